@@ -1,0 +1,19 @@
+namespace Calmedor.ComLib;
+
+/// <summary>
+/// Explicit values keep reasons stable across versions; Generic is negative, outside the 0-based
+/// range.
+/// </summary>
+public enum DisconnectReason
+{
+    Generic = -1,
+    Exception = 0,
+    User = 1,
+    AuthFailed = 2,
+    VpnDriverException = 3,
+    SoftEtherDriverException = 4,
+    SoftEtherConflictedInstallation = 5,
+    SoftEtherMissedFiles = 6,
+    Upgrade = 7,
+    InvalidServerCertificate = 8
+}

@@ -1,0 +1,12 @@
+namespace Calmedor.ComLib;
+
+/// <summary>
+/// Order runs from least to most severe, with implicit values starting at zero.
+/// </summary>
+public enum LogLevel
+{
+    Debug,
+    Info,
+    Warning,
+    Error
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Foundation.Sdk.Features.Fluent;
+using Foundation.Sdk.Features.Toggling;
+
+namespace Foundation.Firewall.NetFilter.Features
+{
+    internal sealed class NetFilterFeatureToggleCatalog : IFeatureToggleCatalog
+    {
+        public IEnumerable<IFeatureToggle> GetFeatureToggles()
+        {
+            // NetFilterSdkAvailable is enabled only while INetFilterState reports the SDK as
+            // available.
+            yield return FeatureToggle.Enable(NetFilterFeature.NetFilterSdkAvailable)
+                .When(new FeatureAvailability(new NetFilterFeatureCondition(true)));
+        }
+    }
+}

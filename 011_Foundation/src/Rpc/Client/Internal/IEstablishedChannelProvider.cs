@@ -1,0 +1,10 @@
+namespace Foundation.Rpc.Client.Internal
+{
+    /// <summary>
+    /// Hands out the channel of the established connection.
+    /// </summary>
+    internal interface IEstablishedChannelProvider
+    {
+        IChannel GetChannel();
+    }
+}

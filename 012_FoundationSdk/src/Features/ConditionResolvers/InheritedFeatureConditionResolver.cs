@@ -1,0 +1,35 @@
+using Foundation.Annotations;
+using Foundation.Sdk.Features.Toggling;
+using Foundation.Sdk.Features.Toggling.Conditions;
+using System.Linq;
+
+namespace Foundation.Sdk.Features.ConditionResolvers
+{
+    internal sealed class InheritedFeatureConditionResolver : IFeatureConditionResolver
+    {
+        private readonly FeatureStateResolver _featureStateResolver;
+
+
+        public InheritedFeatureConditionResolver([NotNull] FeatureStateResolver featureStateResolver)
+        {
+            Check.NotNull(featureStateResolver, nameof(featureStateResolver));
+
+            _featureStateResolver = featureStateResolver;
+        }
+
+
+        public bool CanProcess(IFeatureCondition condition)
+        {
+            return condition is InheritedFeatureCondition;
+        }
+
+        public bool Resolve(IFeatureCondition condition)
+        {
+            var qualifiedCondition = Check.OfType<IFeatureCondition, InheritedFeatureCondition>(condition, nameof(condition));
+
+            // Recurses into the whole resolver for the referenced feature; the recursion validator
+            // catches direct cycles, but longer cycles are not caught.
+            return _featureStateResolver.IsFeatureEnabled(qualifiedCondition.FeatureKey);
+        }
+    }
+}

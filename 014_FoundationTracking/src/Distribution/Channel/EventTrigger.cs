@@ -1,0 +1,11 @@
+namespace Foundation.Tracking.Distribution.Channel
+{
+    /// <summary>
+    /// Reasons a channel is woken to move events.
+    /// </summary>
+    public enum EventTrigger
+    {
+        Flush,
+        SendArchived
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace Calmedor.Common
+{
+    /// <summary>
+    /// Which stage of FilesCopier.Copy failed.
+    /// </summary>
+    public enum FilesCopierFailure
+    {
+        Verify,
+        Lock,
+        Rollback
+    }
+
+    [Serializable]
+    public class FilesCopierException : Exception
+    {
+        private readonly FilesCopierFailure reason;
+
+        /// <summary>
+        /// Stage at which the copy failed.
+        /// </summary>
+        public FilesCopierFailure Reason => reason;
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using App.Exceptions;
+using nfapinet;
+using FilterAction = R99x1LxdtRmnCgj4ZTC.FilterAction;
+using FirewallRuleManager = FirewallRules.FirewallRuleManager;
+using VpnRuleBuilder = VpnFirewall.FirewallRules.VpnRuleBuilder;
+
+namespace Calmedor.VpnLib
+{
+    public partial class LanneTec
+    {
+        private readonly Settings.Configuration configuration;
+        private readonly Calmedor.Common.Logging.ILogger logger;
+        private readonly byte[] dataBuffer;
+        private readonly byte[] ipv6Mask;
+        private UdpClient ipSecClient;
+        private UdpClient ikeClient;
+        private FilterContext diversionRules;
+        private List<string> interfaceNames;
+        private bool isRunning;
+        private bool isBlocking;
+        private readonly FilterEventHandler filterEventHandler;
+        private EventHandler exceptionHandler;
+        private FilterAction currentState;
+        private bool isActive;
+
+        internal static LanneTec Instance;
+
+        /// <summary>
+        /// Lock-free subscribe and unsubscribe: each pass builds a new combined delegate and
+        /// publishes it only if the field still holds the snapshot it was built from; otherwise
+        /// another thread changed it first and the loop retries with the fresh value.
+        /// </summary>
+        public event EventHandler OnException
+        {
+            add
+            {
+                EventHandler onException_ = exceptionHandler;
+                EventHandler comparisand;
+                do
+                {
+                    comparisand = onException_;
+                    EventHandler value2 = (EventHandler)Delegate.Combine(comparisand, value);
+                    onException_ = Interlocked.CompareExchange(ref exceptionHandler, value2, comparisand);
+                }
+                while ((object)onException_ != comparisand);
+            }
+            remove
+            {
+                EventHandler onException_ = exceptionHandler;
+                EventHandler comparisand;
+
+                do
+                {
+                    comparisand = onException_;
+                    EventHandler value2 = (EventHandler)Delegate.Remove(comparisand, value);
+                    onException_ = Interlocked.CompareExchange(ref exceptionHandler, value2, comparisand);
+                }
+                while ((object)onException_ != comparisand);
+            }
+        }
+
+        internal FilterAction GetState()
+        {
+            return currentState;
+        }
+
+        private void SetState(FilterAction state)
+        {
+            currentState = state;
+        }
+
+        /// <summary>
+        /// Clears the current rules and lets traffic reach the remote server, so a connection can
+        /// be set up; the state becomes None only when this succeeds.
+        /// </summary>
+        internal void UnblockEverythingAndDivert(IPAddress remoteIp)
+        {
+            if (remoteIp == null)
+            {
+                throw new ArgumentNullException((string)ResolveString(1800));
+            }
+            // When the first UDP check fails, filters are installed instead and the state is not
+            // changed here.
+            if (!IsFirstUdpOpen())
+            {
+                InstallFilters();
+                return;
+            }
+            // Skipped when rules are already in place and the instance is inactive, so an inactive
+            // instance does not drop an existing block.
+            if (GetState() != FilterAction.None && !isActive)
+            {
+                return;
+            }
+            Calmedor.Common.Logging.IDisposableLogger disposableLogger = logger.GetSubLogger((string)ResolveString(1820));
+            try
+            {
+                LogDebug(disposableLogger, FormatString(ResolveString(1876), GetState()));
+
+                try
+                {
+                    FirewallRuleManager cleaningContainer = new FirewallRuleManager(disposableLogger);
+
+                    // Rules are deleted before the IKE allowances are added, so the new rules are
+                    // not mixed with those left from the previous state.
+                    cleaningContainer.DeleteRules(false);
+                    AllowIkeTraffic(cleaningContainer, diversionRules, (byte[])GetIpAddressBytes(remoteIp));
+                    LogDebug(disposableLogger, ResolveString(1958));
+                    SetState(FilterAction.None);
+                }
+                catch (Exception exception)
+                {
+                    HandleError(exception, (string)ResolveString(1998));
+                }
+            }
+            finally
+            {
+                if (disposableLogger != null)
+                {
+                    ((IDisposable)disposableLogger).Dispose();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks the instance disabled with the same exception that is then thrown, so listeners
+        /// and callers see one error.
+        /// </summary>
+        private void ThrowIfInactive()
+        {
+            if (!isActive)
+            {
+                RecoverableException exception = new RecoverableException((string)ResolveString(2096));
+                SetEnabled(exception, false);
+                throw exception;
+            }
+        }
+
+        /// <summary>
+        /// Applies rules that let traffic through only on the VPN adapter. Returns without changing
+        /// state when no VPN adapter is found.
+        /// </summary>
+        internal void AllowOnlyVpnInterface(IPAddress remote)
+        {
+            Calmedor.Common.Logging.IDisposableLogger disposableLogger = (Calmedor.Common.Logging.IDisposableLogger)GetSubLogger3(logger, ResolveString(2146));
+
+            try
+            {
+                AdapterData.VpnAdapter vpnAdapter = (AdapterData.VpnAdapter)ReadAdapterNames(configuration.NetworkAdapters);
+                if (vpnAdapter == null)
+                {
+                    LogWarning(disposableLogger, ResolveString(2192));
+                    return;
+                }
+                AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)ReadAdapters(GetNetworkAdapters(configuration));
+                adapter.EZJUsvdnR6();
+                ((Calmedor.Common.Logging.ILogger)disposableLogger).Debug((string)FormatString(ResolveString(2236), GetUIntValue(adapter)));
+                ResetHandle(vpnAdapter);
+                int tunnelIndex = (int)vpnAdapter.YRjUxwsRSY();
+                LogDebug(disposableLogger, string.Format((string)ResolveString(2278), tunnelIndex, GetState()));
+                // Base rules cover DHCP, ICMP and loopback; more specific rules are inserted in
+                // front of them.
+                List<NF_RULE_EX> list = new List<NF_RULE_EX>
+                {
+                    VpnRuleBuilder.DhcpRuleFactory.DhcpRule,
+                    VpnRuleBuilder.DhcpRuleFactory.IcmpRule,
+                    VpnRuleBuilder.LoopbackRuleHolder.LoopbackRule
+                };
+                // The server rules depend on the UDP check: either the full VPN rule set with
+                // diversion, or a single rule for the remote address.
+                if (IsFirstUdpOpen())
+                {
+                    list.InsertRange(0, (IEnumerable<NF_RULE_EX>)VpnRuleBuilder.BuildVpnRules(remote, diversionRules));
+                }
+                else
+                {
+                    list.Insert(0, VpnRuleBuilder.DhcpRuleFactory.BuildRemoteRule(remote, null));
+                }
+                // Inserted last at index 0, so the tunnel adapter rule ends up first in the list,
+                // ahead of the server rules.
+                list.Insert(0, GetRuleByIndex((int)vpnAdapter.YRjUxwsRSY()));
+                ApplyRules(disposableLogger, list, true);
+                // Reached only if ApplyRules did not throw; on failure the previous state is kept
+                // and the error is handled.
+                SetState(FilterAction.VpnOnly);
+            }
+            catch (Exception ex2)
+            {
+                HandleError(ex2, (string)ResolveString(2356));
+            }
+            finally
+            {
+                DisposeObject(disposableLogger);
+            }
+        }
+
+        internal void BlockEverything()
+        {
+            ApplyFirewallRules((string)ResolveString(2416), FilterAction.BlockEverything, null, null, null);
+        }
+
+        /// <summary>
+        /// A null remote is logged and still passed on, so the safe-connect rules are applied
+        /// without a server address.
+        /// </summary>
+        internal void PrepareSafeConnect(
+            AdapterData.VpnAdapter vpnAdapter, 
+            IPAddress remote, 
+            Calmedor.ComLib.IKEv2Configuration ikev2conf = null)
+        {
+            logger.Debug(string.Concat((string)ResolveString(2450), remote == null ? null : remote.ToString()));
+            if (remote == null)
+            {
+                LogDebug(logger, ResolveString(2470));
+            }
+            ApplyFirewallRules((string)ResolveString(2508), FilterAction.SafeConnect, vpnAdapter, remote, ikev2conf);
+
+            // The adapter is read again after the rules are applied so the logged value reflects
+            // the state after the change.
+            AdapterData.VpnAdapter c = (AdapterData.VpnAdapter)ReadAdapters(GetNetworkAdapters(configuration));
+            ResetHandle(c);
+            LogDebug(logger, string.Format((string)ResolveString(2236), GetUIntValue(c)));
+        }
+    }
+}

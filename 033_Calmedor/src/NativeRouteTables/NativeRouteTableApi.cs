@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Net;
+using System.Runtime.InteropServices;
+using IpRangeUtilities;
+using RouteEntry = NativeInterop.IpHelperApi.RouteEntry;
+using RouteRowValue = NativeInterop.IpHelperApi.RouteRowValue;
+
+namespace NativeRouteTables
+{
+    internal static class NativeRouteTableApi
+    {
+        public static IEnumerable<RouteEntry> EnumerateRoutes()
+        {
+            var size = 0;
+            // The first call passes no buffer and ignores its result; it only fills size with the
+            // number of bytes needed.
+            NativeInterop.IpHelperApi.C0ddmb6b2H(IntPtr.Zero, ref size, false);
+            var buffer = Marshal.AllocHGlobal(size);
+            try
+            {
+                CheckResult(NativeInterop.IpHelperApi.C0ddmb6b2H(buffer, ref size, false));
+                // The buffer starts with a 32-bit row count, and the rows follow right after it at
+                // offset 4.
+                var count = Marshal.ReadInt32(buffer);
+                var rowSize = Marshal.SizeOf<RouteEntry>(default(RouteEntry));
+                var current = new IntPtr(buffer.ToInt32() + 4);
+                // This is a lazy iterator, so the buffer is freed only when enumeration finishes
+                // or the enumerator is disposed. Each yielded row is a managed copy and stays
+                // usable after that.
+                for (var i = 0; i < count; i++)
+                {
+                    var row = (RouteEntry)Marshal.PtrToStructure(current, typeof(RouteEntry));
+                    current = new IntPtr(current.ToInt32() + rowSize);
+                    yield return row;
+                }
+            }
+            finally
+            {
+                if (buffer != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(buffer);
+                }
+            }
+        }
+
+        public static void DisposeRow(RouteEntry route)
+        {
+            CheckResult(NativeInterop.IpHelperApi.siCdvJDvJJ(ref route));
+        }
+
+        public static uint CalculateSize(int interfaceIndex)
+        {
+            var row = new RouteRowValue();
+            row.bZsN2iieu7 = 2u;
+            row.CMwNgN5wIp = (uint)interfaceIndex;
+            CheckResult(NativeInterop.IpHelperApi.R83d3gdyMJ(ref row));
+            return row.OhoNUU1bjp;
+        }
+
+        public static RouteEntry GetRouteRow(object destination, object mask, int interfaceIndex, IPAddress gateway = null)
+        {
+            var destinationValue = IpRangeHelper.ToIpv4UInt(destination);
+            var maskValue = IpRangeHelper.ToIpv4UInt(mask);
+            // With no gateway, the next hop is 0.
+            var gatewayValue = gateway != null ? IpRangeHelper.ToIpv4UInt(gateway) : 0u;
+            return CreateRouteRow(destinationValue, maskValue, interfaceIndex, gatewayValue);
+        }
+
+        private static RouteEntry CreateRouteRow(uint destination, uint mask, int interfaceIndex, uint nextHop)
+        {
+            var route = new RouteEntry();
+            route.eBMNH4ZjFT = destination;
+            route.mYQNT0st5p = mask;
+            route.Q2xNqIMWh6 = nextHop;
+            route.P4VNpf6hHE = interfaceIndex;
+            route.V58N8A0dlO = 3;
+            route.riRNevBiaJ = 3;
+            // The route takes its metric from the interface, so it matches what CalculateSize
+            // reports for that index.
+            route.Qw3NiRoY8I = (int)CalculateSize(interfaceIndex);
+            CheckResult(NativeInterop.IpHelperApi.C00dLdGAoe(ref route));
+            return route;
+        }
+
+        private static void CheckResult(uint result)
+        {
+            // Any nonzero return is treated as a Win32 error code and thrown, so callers never see
+            // partial failures as return values.
+            if (result != 0)
+            {
+                throw new Win32Exception((int)result);
+            }
+        }
+    }
+}
