@@ -5,7 +5,7 @@ using System.Net;
 namespace ComLib
 {
     /// <summary>
-    /// Finer reason carried in ConnectionStateChanged.ExtendedReason alongside DisconnectReason.
+    /// Finer reason of a disconnect, alongside DisconnectReason.
     /// </summary>
     public enum VPNConnectionDisconnectReason {
         Normal,

@@ -2,25 +2,6 @@ using System.ServiceModel;
 
 namespace ComLib
 {
-    /// <summary>
-    /// Struct sent through the callback; the constructor defaults the reasons for non-disconnect
-    /// states.
-    /// </summary>
-    public struct ConnectionStateChanged
-    {
-        public ConnectionState State;
-        public DisconnectReason Reason;
-        public VPNConnectionDisconnectReason ExtendedReason;
-
-        public ConnectionStateChanged(ConnectionState state)
-        {
-            this.State = state;
-            // None means no disconnect happened, distinct from Unknown.
-            this.Reason = DisconnectReason.None;
-            this.ExtendedReason = VPNConnectionDisconnectReason.Normal;
-        }
-    }
-
     public enum ConnectionState
     {
         Disconnected,

@@ -4,42 +4,6 @@ using System.ServiceModel;
 namespace ComLib
 {
     /// <summary>
-    /// A single value per call, not flags, so each call names one option; member order sets the
-    /// underlying values, so add new members only at the end.
-    /// </summary>
-    public enum EntryOption { 
-        Protocol, 
-        AuthenticationMethod, 
-        EncryptedLayerOverRV,
-        TransportSharedSecret, 
-        Description, 
-        PhoneNumber,
-        PhoneNumberAlternates,
-        DeviceType,
-        ShowMonitorIconInTaskbar,
-        PPP_IPv4_ServerAssignedIPAddress,
-        PPP_IPv6_ServerAssignedIPAddress,
-        PPP_IPv4_AddrCount,
-        PPP_IPv6_AddrCount,
-        PPP_IPv4_DNSAddress,
-        PPP_IPv4_WinsAddress,
-        PPP_IPv6_DNSAddress,
-        PPP_IPv4_DNSAddressAlt,
-        PPP_IPv4_WinsAddressAlt,
-        PPP_IPv6_DNSAddressAlt,
-        VPN_UsingCustomCredentials,
-        VPN_RequireValidServerCert,
-        VPN_HostName,
-        VPN_HostUsesPort,
-        VPN_DelayConnectionWatcher,
-        VPN_ConnectionWatcherIP,
-        VPN_UseIPv6Policy,
-        VPN_VerboseLogging,
-        SupressVPNWindowsError,
-        VPN_TRUE_reconnect
-    }
-
-    /// <summary>
     /// Session required so the path set by SetPhoneBookPath applies to later calls in the same
     /// session.
     /// </summary>
@@ -96,7 +60,7 @@ namespace ComLib
         String GetConnectionName(VPNProtocol protocol);
 
         /// <summary>
-        /// Returns one EntryOption value for the named entry, not a full option set.
+        /// Returns the options of the named entry.
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(NotSupportedFault))]
