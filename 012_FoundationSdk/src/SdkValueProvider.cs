@@ -41,6 +41,8 @@ namespace Foundation.Sdk
 
         public const string GprTopic = nameof(GprTopic);
 
+        public const string GprEndpoint = nameof(GprEndpoint);
+
         public const string VpnInterfaceConfiguration = nameof(VpnInterfaceConfiguration);
     }
 }

@@ -22,7 +22,8 @@ namespace ComLib
         Unknown,
         ConnectionWatcher,
         HostnameNotFound,
-        PauseMode
+        PauseMode,
+        BackspacePressedWhenConnecting
     }
 
     [ServiceContract]

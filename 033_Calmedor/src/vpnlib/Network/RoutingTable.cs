@@ -58,7 +58,7 @@ namespace vpnlib.Network
 				RoutingTable.IsInternetBlocked = true;
 				try
 				{
-					GlobalLog.LogMessage(string.Format("Entering BlockInternet. vpnAdapterIndex={0}", vpnAdapterIndex), LogLevel.VERBOSE, false);
+					GlobalLog.LogMessage(string.Format("Entering BlockInternet. vpnAdapterIndex={0}", vpnAdapterIndex), LogLevel.Debug, false);
 					RoutingTable.DisposeTimer(ref RoutingTable._blockCheckTimer);
 					// Disposing a timer does not wait for a callback that is already running, so
 					// this waits until that callback has left.
@@ -90,7 +90,7 @@ namespace vpnlib.Network
 				}
 				finally
 				{
-					GlobalLog.LogMessage(string.Format("Leaving BlockInternet. vpnAdapterIndex={0}", vpnAdapterIndex), LogLevel.VERBOSE, false);
+					GlobalLog.LogMessage(string.Format("Leaving BlockInternet. vpnAdapterIndex={0}", vpnAdapterIndex), LogLevel.Debug, false);
 				}
 			}
 		}
@@ -105,7 +105,7 @@ namespace vpnlib.Network
 				RoutingTable.IsInternetBlocked = false;
 				try
 				{
-					GlobalLog.LogMessage("Entering UnblockInternet", LogLevel.VERBOSE, false);
+					GlobalLog.LogMessage("Entering UnblockInternet", LogLevel.Debug, false);
 					RoutingTable.DisposeTimer(ref RoutingTable._blockCheckTimer);
 					while (RoutingTable._inBlockCheckTimer)
 					{
@@ -115,8 +115,8 @@ namespace vpnlib.Network
 					// record of the deleted routes.
 					if (RoutingTable._routeList.Count == 0)
 					{
-						GlobalLog.LogMessage("Cannot unblock Internet -- No default routes saved", LogLevel.VERBOSE, false);
-						GlobalLog.LogMessage("Using the backed up routes", LogLevel.VERBOSE, false);
+						GlobalLog.LogMessage("Cannot unblock Internet -- No default routes saved", LogLevel.Debug, false);
+						GlobalLog.LogMessage("Using the backed up routes", LogLevel.Debug, false);
 						string routesPath = RoutingTable.GetRoutesPath();
 						if (File.Exists(routesPath))
 						{
@@ -124,10 +124,10 @@ namespace vpnlib.Network
 						}
 						else
 						{
-							GlobalLog.LogMessage("No backup \"savedRoutes.txt\" found", LogLevel.VERBOSE, false);
+							GlobalLog.LogMessage("No backup \"savedRoutes.txt\" found", LogLevel.Debug, false);
 						}
 					}
-					GlobalLog.LogMessage(string.Format("UnblockInternet: Found {0} routes to restore", RoutingTable._routeList.Count), LogLevel.VERBOSE, false);
+					GlobalLog.LogMessage(string.Format("UnblockInternet: Found {0} routes to restore", RoutingTable._routeList.Count), LogLevel.Debug, false);
 					foreach (NativeMethods.MIB_IPFORWARDROW route in RoutingTable._routeList)
 					{
 						try
@@ -153,7 +153,7 @@ namespace vpnlib.Network
 						}
 						catch (Exception ex)
 						{
-							GlobalLog.LogMessage("Warning: route error: " + ex.Message, LogLevel.ERROR, false);
+							GlobalLog.LogMessage("Warning: route error: " + ex.Message, LogLevel.Error, false);
 						}
 					}
 					// Cleared even when some routes failed to restore, so those routes are never
@@ -163,12 +163,12 @@ namespace vpnlib.Network
 				}
 				catch (Exception ex2)
 				{
-					GlobalLog.LogMessage(ex2.GetType().FullName, LogLevel.ERROR, false);
-					GlobalLog.LogMessage(ex2.Message, LogLevel.ERROR, false);
-					GlobalLog.LogMessage(ex2.StackTrace, LogLevel.ERROR, false);
+					GlobalLog.LogMessage(ex2.GetType().FullName, LogLevel.Error, false);
+					GlobalLog.LogMessage(ex2.Message, LogLevel.Error, false);
+					GlobalLog.LogMessage(ex2.StackTrace, LogLevel.Error, false);
 					if (ex2 is Win32Exception)
 					{
-						GlobalLog.LogMessage("Errorcode: " + ((Win32Exception)ex2).NativeErrorCode, LogLevel.ERROR, false);
+						GlobalLog.LogMessage("Errorcode: " + ((Win32Exception)ex2).NativeErrorCode, LogLevel.Error, false);
 					}
 					// An error before the loop, such as a failed file read, leaves both the list
 					// and the file in place.
@@ -176,7 +176,7 @@ namespace vpnlib.Network
 				}
 				finally
 				{
-					GlobalLog.LogMessage("Leaving UnblockInternet", LogLevel.VERBOSE, false);
+					GlobalLog.LogMessage("Leaving UnblockInternet", LogLevel.Debug, false);
 				}
 			}
 		}
@@ -226,7 +226,7 @@ namespace vpnlib.Network
 			}
 			catch (Exception ex)
 			{
-				GlobalLog.LogMessage("Error while creating adapter: " + ex.Message, LogLevel.ERROR, false);
+				GlobalLog.LogMessage("Error while creating adapter: " + ex.Message, LogLevel.Error, false);
 				throw;
 			}
 		}
@@ -272,14 +272,14 @@ namespace vpnlib.Network
 				// 1 starts at offset 4 and row 2 at 60.
 				int num3 = Marshal.ReadInt32(intPtr);
 				int num4 = Marshal.SizeOf(typeof(NativeMethods.MIB_IPFORWARDROW));
-				IntPtr intPtr2 = new IntPtr(intPtr.ToInt32() + 4);
+				IntPtr intPtr2 = new IntPtr(intPtr.ToInt64() + 4);
 				int i = 0;
 				while (i < num3)
 				{
 					NativeMethods.MIB_IPFORWARDROW mib_IPFORWARDROW = (NativeMethods.MIB_IPFORWARDROW)Marshal.PtrToStructure(intPtr2, typeof(NativeMethods.MIB_IPFORWARDROW));
 					if (mib_IPFORWARDROW.dwForwardDest != 0U || mib_IPFORWARDROW.dwForwardMask != 0U || mib_IPFORWARDROW.dwForwardIfIndex == vpnAdapterIndex || mib_IPFORWARDROW.dwForwardDest == BitConverter.ToUInt32(IPAddress.Parse("203.0.113.10").GetAddressBytes(), 0))
 					{
-						intPtr2 = new IntPtr(intPtr2.ToInt32() + num4);
+						intPtr2 = new IntPtr(intPtr2.ToInt64() + num4);
 					}
 					else
 					{
@@ -290,17 +290,17 @@ namespace vpnlib.Network
 						{
 							throw new Win32Exception(num2);
 						}
-						GlobalLog.LogMessage(string.Format("DeleteDefaultRoutes: Default route has been deleted for Interface:{0}. vpnAdapterIndex={1}", mib_IPFORWARDROW.dwForwardIfIndex, vpnAdapterIndex), LogLevel.VERBOSE, false);
+						GlobalLog.LogMessage(string.Format("DeleteDefaultRoutes: Default route has been deleted for Interface:{0}. vpnAdapterIndex={1}", mib_IPFORWARDROW.dwForwardIfIndex, vpnAdapterIndex), LogLevel.Debug, false);
 						flag = true;
 						RoutingTable._routeList.Add(mib_IPFORWARDROW);
-						intPtr2 = new IntPtr(intPtr2.ToInt32() + num4);
+						intPtr2 = new IntPtr(intPtr2.ToInt64() + num4);
 					}
 					i++;
 				}
 			}
 			catch (Exception ex)
 			{
-				GlobalLog.LogMessage("DeleteDefaultRoutes: Error deleteing route: " + ex.Message.ToString(), LogLevel.ERROR, false);
+				GlobalLog.LogMessage("DeleteDefaultRoutes: Error deleteing route: " + ex.Message.ToString(), LogLevel.Error, false);
 			}
 			finally
 			{

@@ -115,7 +115,7 @@ namespace vpnlib.VPN
                 case ConnectionState.Disconnected:
                     // Only a disconnect with a known reason, other than backspace while
                     // connecting, counts as wanted and lets the internet be unblocked.
-                    OnDisconnectedStateEntered(e.ConnectionState.Reason != DisconnectReason.UnknownReason &&
+                    OnDisconnectedStateEntered(e.ConnectionState.Reason != DisconnectReason.Unknown &&
                                                e.ConnectionState.Reason != DisconnectReason.BackspacePressedWhenConnecting);
                     break;
                 case ConnectionState.Connecting:
@@ -138,7 +138,7 @@ namespace vpnlib.VPN
                     }
                     // An unknown-reason disconnect is treated as unwanted: with the kill switch
                     // on, traffic is blocked already while disconnecting.
-                    if (e.ConnectionState.Reason == DisconnectReason.UnknownReason && Configuration.KillSwitch)
+                    if (e.ConnectionState.Reason == DisconnectReason.Unknown && Configuration.KillSwitch)
                     {
                         var handler = NetworkBlocked;
                         if (handler != null) handler(this, EventArgs.Empty);

@@ -35,9 +35,10 @@ namespace vpnlib.VPN.RAS
         {
             _bookpath = bookpath;
             _protocol = protocol;
-            _lastDisconnectReason = VPNConnectionDisconnectReason.NotSpecified;
+            _lastDisconnectReason = VPNConnectionDisconnectReason.Normal;
 
             _watcher = new RasConnectionWatcher();
+            _watcher.Disconnected += watcher_Disconnected;
             GlobalLog.LogMessage("New connection watcher created");
             ConnectionWatcherShouldTrigger = true;
             _connectionMonitor = new ConnectionMonitor();
@@ -47,8 +48,9 @@ namespace vpnlib.VPN.RAS
         private RASConnection(string bookpath, RasConnection connection)
         {
             _bookpath = bookpath;
-            _lastDisconnectReason = VPNConnectionDisconnectReason.NotSpecified;
+            _lastDisconnectReason = VPNConnectionDisconnectReason.Normal;
             _watcher = new RasConnectionWatcher();
+            _watcher.Disconnected += watcher_Disconnected;
             GlobalLog.LogMessage("New connection watcher created");
             ConnectionWatcherShouldTrigger = true;
             _connectionMonitor = new ConnectionMonitor();
@@ -91,7 +93,7 @@ namespace vpnlib.VPN.RAS
             _watcher.Disconnected -= watcher_Disconnected;
             // Gives pending watcher callbacks a second to drain before the state is changed.
             Thread.Sleep(1000);
-            FireStateChanged(new ConnectionStateChanged(ConnectionState.RasDisconnecting));
+            FireStateChanged(new ConnectionStateChanged(ConnectionState.Disconnecting));
 
             var d = _dialer;
             // While a dialer exists the dial is still in progress, so it is cancelled; otherwise
@@ -121,16 +123,16 @@ namespace vpnlib.VPN.RAS
             // from calling Disconnect a second time.
             _connectionHandle = null;
 
-            // UserRequested is the default; only PauseMode and ConnectionLost map to other
-            // reasons, and every other value reports UserRequested.
-            var state = new ConnectionStateChanged(ConnectionState.NotConnected)
+            // User is the default; only PauseMode and ConnectionMonitor (the main interface went
+            // down) map to other reasons, and every other value reports User.
+            var state = new ConnectionStateChanged(ConnectionState.Disconnected)
             {
-                Reason = DisconnectReason.UserRequested
+                Reason = DisconnectReason.User
             };
             if (reason == VPNConnectionDisconnectReason.PauseMode)
                 state.Reason = DisconnectReason.PauseMode;
-            if (reason == VPNConnectionDisconnectReason.ConnectionLost)
-                state.Reason = DisconnectReason.DevicError;
+            if (reason == VPNConnectionDisconnectReason.ConnectionMonitor)
+                state.Reason = DisconnectReason.Error;
             FireStateChanged(state);
         }
 
@@ -159,7 +161,7 @@ namespace vpnlib.VPN.RAS
                 foreach (var c in cons)
                     c.HangUp();
 
-                FireStateChanged(new ConnectionStateChanged(ConnectionState.RasConnecting));
+                FireStateChanged(new ConnectionStateChanged(ConnectionState.Connecting));
 
                 // Drops any earlier dialer and its handlers so its late events cannot fire states
                 // for this attempt.
@@ -200,10 +202,10 @@ namespace vpnlib.VPN.RAS
             }
             catch (Exception ex)
             {
-                // Any setup failure reports NotConnected before rethrowing so listeners do not
-                // stay in RasConnecting.
+                // Any setup failure reports Disconnected before rethrowing so listeners do not
+                // stay in Connecting.
                 GlobalLog.LogMessage("Exception in dialer initialization: " + ex.Message, LogLevel.Error);
-                FireStateChanged(new ConnectionStateChanged(ConnectionState.NotConnected));
+                FireStateChanged(new ConnectionStateChanged(ConnectionState.Disconnected));
                 throw;
             }
         }
@@ -213,7 +215,7 @@ namespace vpnlib.VPN.RAS
             //we lost internet connectivity
             //disconnect vpn connection
             if (_connectionHandle != null)
-                Disconnect(VPNConnectionDisconnectReason.ConnectionLost);
+                Disconnect(VPNConnectionDisconnectReason.ConnectionMonitor);
         }
 
         private void dialer_StateChanged(object sender, StateChangedEventArgs e)
@@ -226,8 +228,8 @@ namespace vpnlib.VPN.RAS
                 //vpn error something bad happend
                 GlobalLog.LogMessage("Dial Error: " + e.ErrorMessage + " (Code: "+e.ErrorCode+")", LogLevel.Warning);
 
-                var state = new ConnectionStateChanged(ConnectionState.NotConnected) {
-                    Reason = DisconnectReason.Failure,
+                var state = new ConnectionStateChanged(ConnectionState.Disconnected) {
+                    Reason = DisconnectReason.Error,
                     Message = e.ErrorMessage,
                     ErrorCode = e.ErrorCode
                 };
@@ -237,16 +239,16 @@ namespace vpnlib.VPN.RAS
 
         private void dialer_DialCompleted(object sender, DialCompletedEventArgs e)
         {
-            // A failure that is neither a timeout nor an error is reported as NotConnected with no
+            // A failure that is neither a timeout nor an error is reported as Disconnected with no
             // reason set.
             if (!e.Connected)
             {
-                var state = new ConnectionStateChanged(ConnectionState.NotConnected);
+                var state = new ConnectionStateChanged(ConnectionState.Disconnected);
                 //nicht verbunden, aus grund 
                 if (e.TimedOut)
                 {
                     GlobalLog.LogMessage("Timeout during dial", LogLevel.Warning);
-                    state.Reason = DisconnectReason.Timeout;
+                    state.Reason = DisconnectReason.TimeOut;
                     state.Message = "Timeout during dial";
                 }
                 else if (e.Error != null)
@@ -306,7 +308,7 @@ namespace vpnlib.VPN.RAS
 
             // IKEv2 waits 10 s before the watcher starts and the link is checked; other protocols
             // start at once on a new thread.
-            if (_protocol == VPNProtocol.IKEv2)
+            if (_protocol == VPNProtocol.IKEV2)
             {
                 // IKEv2 is not connected immediately
                 var watcherStartup = new Thread(watcher_DelayStartup);
@@ -337,13 +339,13 @@ namespace vpnlib.VPN.RAS
                 if (con == null || con.GetConnectionStatus().ConnectionState != RasConnectionState.Connected)
                 {
                     GlobalLog.LogMessage("DelayWatcher caught unconnected !", LogLevel.Warning);
-                    Disconnect(VPNConnectionDisconnectReason.Timeout);                    
+                    Disconnect(VPNConnectionDisconnectReason.DelayConnectionWatcher);                    
                 }
             }
             catch (Exception)
             {
                 GlobalLog.LogMessage("DelayWatcher caught unconnected !", LogLevel.Warning);
-                Disconnect(VPNConnectionDisconnectReason.Timeout);
+                Disconnect(VPNConnectionDisconnectReason.DelayConnectionWatcher);
             }
         }
 
@@ -364,13 +366,13 @@ namespace vpnlib.VPN.RAS
             }
             else
             {
-                if (_lastDisconnectReason == VPNConnectionDisconnectReason.NotSpecified)
+                if (_lastDisconnectReason == VPNConnectionDisconnectReason.Normal)
                     GlobalLog.LogMessage("Connection disconnect detected by ConnectionWatcher");
 
-                // Any disconnect not skipped here is reported as a device error with ErrorCode -1.
-                var state = new ConnectionStateChanged(ConnectionState.NotConnected)
+                // Any disconnect not skipped here is reported as a ConnectionWatcher drop with ErrorCode -1.
+                var state = new ConnectionStateChanged(ConnectionState.Disconnected)
                 {
-                    Reason = DisconnectReason.DevicError,
+                    Reason = DisconnectReason.ConnectionWatcher,
                     Message = "Connection disconnect detected",
                     ErrorCode = -1
                 };

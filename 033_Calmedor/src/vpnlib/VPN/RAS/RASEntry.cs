@@ -84,17 +84,16 @@ namespace vpnlib.VPN.RAS
             _entry.Options.RequireMSChap2 = credentials.RequireMSChap2;
 
 
-            // String keys map to Client and Base64 keys to Server; with NotUsed the key settings
-            // stay as they were.
-            if (credentials.PreSharedKeyType != PreSharedKeyType.NotUsed)
+            // Client and Server keys are set as such; with None the key settings stay as they were.
+            if (credentials.PreSharedKeyType != PreSharedKeyType.None)
             {
                 var  type = RasPreSharedKey.None;
                 switch (credentials.PreSharedKeyType)
                 {
-                    case PreSharedKeyType.String:
+                    case PreSharedKeyType.Client:
                         type = RasPreSharedKey.Client;
                         break;
-                    case PreSharedKeyType.Base64:
+                    case PreSharedKeyType.Server:
                         type = RasPreSharedKey.Server;
                         break;
                 }
@@ -113,7 +112,7 @@ namespace vpnlib.VPN.RAS
 
         public EntryOption GetConfiguration()
         {
-            // The result always reports PreSharedKeyType NotUsed, whatever key is stored on the
+            // The result always reports PreSharedKeyType None, whatever key is stored on the
             // entry.
             var ret = new EntryOption
             {
@@ -133,7 +132,7 @@ namespace vpnlib.VPN.RAS
                 LoginCredentials =
                     new CredentialOptions
                         {
-                            PreSharedKeyType = PreSharedKeyType.NotUsed,
+                            PreSharedKeyType = PreSharedKeyType.None,
                             RequireChap = _entry.Options.RequireChap,
                             RequireMSChap = _entry.Options.RequireMSChap,
                             RequireMSChap2 = _entry.Options.RequireMSChap2,

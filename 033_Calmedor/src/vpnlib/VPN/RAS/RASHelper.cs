@@ -17,7 +17,7 @@ namespace vpnlib.VPN.RAS
         {
             if (OSVersionHelper.IsWindows7OrGreater)
             {
-                yield return VPNProtocol.IKEv2;
+                yield return VPNProtocol.IKEV2;
             }
             if (OSVersionHelper.IsWindows7OrGreater)
             {
@@ -34,8 +34,8 @@ namespace vpnlib.VPN.RAS
         {
             switch (protocol)
             {
-                case VPNProtocol.IKEv2:
-                    return RasVpnStrategy.Ikev2Only;
+                case VPNProtocol.IKEV2:
+                    return RasVpnStrategy.IkeV2Only;
                 case VPNProtocol.PPTP:
                     return RasVpnStrategy.PptpOnly;
                 case VPNProtocol.L2TP:
@@ -60,8 +60,8 @@ namespace vpnlib.VPN.RAS
                     return VPNProtocol.L2TP;
                 case RasVpnStrategy.SstpOnly:
                     return VPNProtocol.SSTP;
-                case RasVpnStrategy.Ikev2Only:
-                    return VPNProtocol.IKEv2;
+                case RasVpnStrategy.IkeV2Only:
+                    return VPNProtocol.IKEV2;
             }
             throw new NotSupportedException();
         }
@@ -75,7 +75,7 @@ namespace vpnlib.VPN.RAS
             string name;
             switch (protocol)
             {
-                case VPNProtocol.IKEv2:
+                case VPNProtocol.IKEV2:
                     name = "(IKEV2)".ToLower();
                     break;
                 case VPNProtocol.PPTP:

@@ -5,7 +5,6 @@ using System.Windows;
 using Bia.Countries.Iso3166;
 using JaldaLin.OnionFruit.Windows.Components.Events;
 using JaldaLin.OnionFruit.Windows.Components.Events.EventArgs;
-using JaldaLin.OnionFruit.Windows.Components.Network.Server;
 using GarraBex_Updater;
 using PostSharp.Patterns.Model;
 using Serilog;
@@ -15,7 +14,7 @@ namespace JaldaLin.OnionFruit.Windows.Components.Interface
     /// <summary>
     /// The Base class that all Onion Fruit Windows should derive from
     /// </summary>
-    public abstract class OnionFruitWindow : Telerik.Windows.Controls.RadWindow
+    public abstract partial class OnionFruitWindow : Telerik.Windows.Controls.RadWindow
     {
         /// <summary>
         /// Fixed per instance, so one window keeps the same key for its whole lifetime.

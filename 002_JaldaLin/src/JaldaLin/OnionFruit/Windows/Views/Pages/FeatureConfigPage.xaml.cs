@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using JaldaLin.OnionFruit.Windows.Components.Interop;
 using JaldaLin.OnionFruit.Windows.Views.Common;
 using PostSharp.Patterns.Model;
 

@@ -1,6 +1,4 @@
 using JaldaLin.Common.Data;
-using JaldaLin.OnionFruit.Windows.Components.Http;
-using JaldaLin.OnionFruit.Windows.OnionFruitUpdateOptions;
 using GarraBex_Tasks;
 using RallaZa;
 using GarraBex_Updater;

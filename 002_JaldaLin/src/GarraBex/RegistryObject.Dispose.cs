@@ -1,0 +1,11 @@
+namespace GarraBex
+{
+    internal partial class RegistryObject
+    {
+        /// <inheritdoc />
+        public void Dispose()
+        {
+            _registry?.Dispose();
+        }
+    }
+}

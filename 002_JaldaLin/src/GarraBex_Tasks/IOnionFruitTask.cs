@@ -1,0 +1,9 @@
+namespace GarraBex_Tasks
+{
+    /// <summary>
+    /// A job run while the app starts
+    /// </summary>
+    public interface IOnionFruitTask
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using JaldaLin.OnionFruit.Windows.Components.Interface;
+using JaldaLin.OnionFruit.Windows.Localisation;
+using JaldaLin.OnionFruit.Windows.Views.Pages;
+
+namespace JaldaLin.OnionFruit.Windows.Views.Common
+{
+    /// <summary>
+    /// The settings window: a list of tabs, each page shown in one frame
+    /// </summary>
+    public partial class Settings : OnionFruitWindow
+    {
+        public Settings()
+        {
+            InitializeComponent();
+
+            Tabs = new List<TabModel>
+            {
+                new TabModel { Title = Locale.TorConfig, Window = () => new TorConfigPage() },
+                new TabModel { Title = Locale.DNS, Window = () => new DnsConfigPage() },
+                new TabModel { Title = Locale.Features, Window = () => new FeatureConfigPage(TabFrame) }
+            };
+            TabList.ItemsSource = Tabs;
+            TabList.SelectedIndex = 0;
+        }
+
+        public IList<TabModel> Tabs { get; }
+    }
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel;
+using System.Windows.Controls;
+
+namespace JaldaLin.OnionFruit.Windows.Views.Pages
+{
+    /// <summary>
+    /// Change notification for the page's binding properties (woven by PropertyChanged.Fody)
+    /// </summary>
+    public partial class TorConfigPage : Page, INotifyPropertyChanged
+    {
+        public TorConfigPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Foundation.Common.Data
+{
+    public interface IValueProvider<T>
+    {
+        T Value { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Foundation.Common.Data.Persistence
+{
+    /// <summary>
+    /// A store of named values.
+    /// </summary>
+    public interface IDataContainer
+    {
+        /// <summary>
+        /// Reads the value stored under <paramref name="key"/> as <typeparamref name="T"/>; false when
+        /// it is missing or cannot be converted.
+        /// </summary>
+        bool TryRead<T>(string key, out T value);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Foundation.Common
+{
+    public interface ICloneable<out T>
+    {
+        T Clone();
+    }
+}
