@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
+using Foundation.Common.Networking;
 
 namespace Foundation.Networking
 {
@@ -9,5 +10,9 @@ namespace Foundation.Networking
     public interface INetworkInterfaceCatalog
     {
         IEnumerable<NetworkInterface> GetAllNetworkInterfaces();
+
+        bool TryGetNetworkInterface(NetworkInterfaceIndex index, out NetworkInterface networkInterface);
+
+        bool HasActiveTunnelConnections();
     }
 }

@@ -21,7 +21,6 @@ using JetBrains.Annotations;
 using NLog;
 
 using static System.Globalization.CultureInfo;
-using IDataWritable = Foundation.Tracking.Distribution.Channel.IDataWritable;
 
 namespace Foundation.Tracking.Distribution
 {
@@ -79,7 +78,6 @@ namespace Foundation.Tracking.Distribution
 		/// Instance of event serialization object.
 		/// </summary>
 		/// <seealso cref="IEventSerializer"/>
-		/// <seealso cref="IDataWritable"/>
 		private readonly IBatchAdapterFactory _batchAdapterFactory;
 
 		/// <summary>
@@ -680,7 +678,7 @@ namespace Foundation.Tracking.Distribution
 		{
 			var stream = new MemoryStream();
 
-			await _batchAdapterFactory.CreateStreamAdapter(stream).WriteBatch(batch).ConfigureAwait(false);
+			await _batchAdapterFactory.CreateStreamAdapter(stream, false).WriteBatch(batch).ConfigureAwait(false);
 
 			// Rewinds so that StreamContent reads the batch from the start rather than from its
 			// end.
@@ -718,10 +716,10 @@ namespace Foundation.Tracking.Distribution
 			// A record stays eligible while When plus Longevity has not passed and its attempts
 			// are below the maximum; e.g. when a one-day longevity is set, a record from two days
 			// ago is skipped.
-			IReadOnlyList<EventRecord> records = await _eventStorage.Retrieve(
+			IReadOnlyList<EventRecord> records = (await _eventStorage.Retrieve(
 				x => ((x.When + longevity) >= now) && (x.SendAttempts < maxSendAttempts),
 				amount,
-				token).ConfigureAwait(false);
+				token).ConfigureAwait(false)).ToList();
 
 			// The result is copied into an immutable list so that later changes to the storage's
 			// list do not affect it.

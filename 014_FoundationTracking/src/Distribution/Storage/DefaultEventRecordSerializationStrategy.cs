@@ -17,7 +17,7 @@ namespace Foundation.Tracking.Distribution.Storage
     /// <summary>
     ///     Default Event record serialization strategy.
     /// </summary>
-    public sealed class DefaultEventRecordSerializationStrategy : IEventRecordSerializationStrategy
+    public sealed class DefaultEventRecordSerializationStrategy : IEventRecordSerializationStrategy, IDisposable
     {
         private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 
