@@ -13,6 +13,14 @@ namespace Calmedor.Common.GUI
         private readonly TabItem innerTab;
         private readonly ISuggestionContainer container;
 
+        public SuggestionContainerHolder(TabItem outerTab, TabControl innerTabControl, TabItem innerTab, ISuggestionContainer container)
+        {
+            this.outerTab = outerTab;
+            this.innerTabControl = innerTabControl;
+            this.innerTab = innerTab;
+            this.container = container;
+        }
+
         public TabItem OuterTab => this.outerTab;
         public TabControl InnerTabControl => this.innerTabControl;
         public TabItem InnerTab => this.innerTab;

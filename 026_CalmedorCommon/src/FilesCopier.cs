@@ -116,9 +116,8 @@ namespace Calmedor.Common
                 {
                     try
                     {
-                        // Strips the 4 characters of "temp" from "<name>.temp", leaving "<name>."
-                        // rather than "<name>".
-                        File.Move(tempName, tempName.Substring(0, tempName.Length - 4));
+                        // Strips the 5 characters of ".temp" from "<name>.temp", leaving "<name>".
+                        File.Move(tempName, tempName.Substring(0, tempName.Length - 5));
                     }
                     catch (Exception)
                     {

@@ -17,6 +17,11 @@ namespace Calmedor.Common
     {
         private readonly FilesCopierFailure reason;
 
+        public FilesCopierException(string message, FilesCopierFailure reason) : base(message)
+        {
+            this.reason = reason;
+        }
+
         /// <summary>
         /// Stage at which the copy failed.
         /// </summary>

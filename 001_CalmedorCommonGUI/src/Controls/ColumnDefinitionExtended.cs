@@ -11,6 +11,13 @@ public class ColumnDefinitionExtended : ColumnDefinition
 {
     public static readonly DependencyProperty VisibleProperty;
 
+    static ColumnDefinitionExtended()
+    {
+        VisibleProperty = DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ColumnDefinitionExtended), new PropertyMetadata(true, OnVisibleChanged));
+        WidthProperty.OverrideMetadata(typeof(ColumnDefinitionExtended), new FrameworkPropertyMetadata(new GridLength(1, GridUnitType.Star), null, CoerceWidth));
+        MinWidthProperty.OverrideMetadata(typeof(ColumnDefinitionExtended), new FrameworkPropertyMetadata(0.0, null, CoerceMinWidth));
+    }
+
     public bool Visible
     {
         get => (bool)GetValue(VisibleProperty);

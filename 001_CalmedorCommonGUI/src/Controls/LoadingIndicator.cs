@@ -11,6 +11,11 @@ namespace Calmedor.Common.GUI.Controls
         /// </summary>
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(LoadingIndicator), new PropertyMetadata(false, (d, args) => ((LoadingIndicator) d).SetWaitingState((bool) args.NewValue)));
 
+        public LoadingIndicator()
+        {
+            InitializeComponent();
+        }
+
         public bool IsActive
         {
             set => SetValue(IsActiveProperty, value);

@@ -8,6 +8,11 @@ namespace Calmedor.Common.GUI.Controls
 {
     public class RadioButtonExtended : System.Windows.Controls.RadioButton
     {
+        public RadioButtonExtended()
+        {
+            Loaded += RadioButtonLoaded;
+        }
+
         private static void RadioButtonLoaded(object sender, RoutedEventArgs e)
         {
             if (sender is DependencyObject depSender)

@@ -6,7 +6,7 @@ namespace Calmedor.Common.GUI.Interop
     public abstract class NativeMethods
     {
         [System.Runtime.InteropServices.DllImport("Shell32.dll")]
-        internal static extern int SHGetStockIconInfo(Shell32.SHSTOCKICONID p0, Shell32.SHGSI p1, ref Shell32.SHSTOCKICONINFO p2);
+        internal static extern int SHGetStockIconInfo(StockIconTypes.StockIconId p0, IconOptions.IconFlags p1, ref NativeStructs.StockIconInfo p2);
 
         [System.Runtime.InteropServices.DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         static extern ExecutionState SetThreadExecutionState(ExecutionState esFlags);

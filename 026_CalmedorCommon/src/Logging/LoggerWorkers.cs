@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ServiceModel;
 
@@ -57,7 +58,7 @@ namespace Calmedor.Common.Logging
     }
 
     private static readonly IDictionary<string, LoggerWorker>
-      workers;
+      workers = new ConcurrentDictionary<string, LoggerWorker>();
 
   }
 }

@@ -20,12 +20,19 @@ namespace Calmedor.Common.Rpc
 		protected abstract IEnumerable<ServiceDesc> GetServices ();
 
 
+		/// <summary>
+		/// The binding every host of this manager uses.
+		/// </summary>
+		protected virtual Binding GetBinding () => GetServicesBinding ();
+
+
 		public static Binding GetServicesBinding ()
 		{
 			// An infinite receive timeout keeps idle client sessions from being dropped.
-			var binding = new NetNamedPipeBinding {ReceiveTimeout = TimeSpan.MaxValue};
+			var binding = new CustomBinding (new NetNamedPipeBinding {ReceiveTimeout = TimeSpan.MaxValue});
 			var reliable = new ReliableSessionBindingElement ();
-			binding.CreateBindingElements ().Add (reliable);
+			// The session element sits above encoding and transport, below transaction flow.
+			binding.Elements.Insert (binding.Elements.Find<TransactionFlowBindingElement> () == null ? 0 : 1, reliable);
 
 			return binding;
 		}
@@ -44,7 +51,7 @@ namespace Calmedor.Common.Rpc
 
 		public void CreateHosts ()
 		{
-			var binding = GetServicesBinding ();
+			var binding = GetBinding ();
 
 			// Swaps a faulted host for a fresh one with the same description, and opens it only
 			// while the hosts should be running.

@@ -7,7 +7,7 @@ namespace Calmedor.Common.Rpc
     public abstract class ServiceMethod
     {
         /// <summary>
-        /// Every failure leaves as ServiceFaultException; isControlled is false only for
+        /// Every failure leaves as ServiceFaultException; logToSentry is false only for
         /// CommunicationException and TimeoutException, which the scheduler treats as communication
         /// errors rather than disabling the job.
         /// </summary>
@@ -32,11 +32,11 @@ namespace Calmedor.Common.Rpc
 
                 // The detail text travels as the inner exception's message so the remote stack
                 // trace survives the rethrow.
-                throw new ServiceFaultException(originalException, new Exception(originalStackTrace), isControlled: true);
+                throw new ServiceFaultException(originalException, new Exception(originalStackTrace), logToSentry: true);
             }
             catch (FaultException fe)
             {
-                throw new ServiceFaultException(fe.Message, null, isControlled: true);
+                throw new ServiceFaultException(fe.Message, null, logToSentry: true);
             }
             catch (Exception e) when (
                 e is CommunicationException ||
@@ -45,14 +45,14 @@ namespace Calmedor.Common.Rpc
                 // handle these exceptions explicetely to make 
                 // taskscheduler treat then like communication error and 
                 // not NotSupported, which will disable the job
-                throw new ServiceFaultException(e.Message, e, isControlled: false);
+                throw new ServiceFaultException(e.Message, e, logToSentry: false);
             }
             catch (Exception e)
             {
                 // we mark this exceptions as unsupported to take in consideration,
                 // when we see these exceptions in plugin, we should disable
                 // the job to prevent it from running on this host in future
-                throw new ServiceFaultException(e.Message, e, isControlled: true);
+                throw new ServiceFaultException(e.Message, e, logToSentry: true);
             }
         }
     }

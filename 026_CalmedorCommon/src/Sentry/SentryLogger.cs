@@ -50,6 +50,8 @@ namespace Calmedor.Common.Sentry
         /// </summary>
         public static SentryLogger Instance => instance ?? (instance = new SentryLogger());
 
+        public static SentryLogger Me => Instance;
+
         public Func<string> OnGetUserSettings
         {
             get => onGetUserSettings;
@@ -206,13 +208,13 @@ namespace Calmedor.Common.Sentry
         {
             switch (level)
             {
-                case LogLevel.DEBUG:
+                case LogLevel.Debug:
                     return ErrorLevel.Debug;
-                case LogLevel.INFO:
+                case LogLevel.Info:
                     return ErrorLevel.Info;
-                case LogLevel.WARN:
+                case LogLevel.Warning:
                     return ErrorLevel.Warning;
-                case LogLevel.ERROR:
+                case LogLevel.Error:
                     return ErrorLevel.Error;
                 // Any unknown level is mapped to Debug.
                 default:
@@ -294,7 +296,7 @@ namespace Calmedor.Common.Sentry
         public void EnqueueException(Exception exception, string message = null, Dictionary<string, string> extra = null,
             IList<string> fingerprint = null)
         {
-            PrepareAndQueueSentryMessage(exception, message, LogLevel.ERROR, extra, fingerprint);
+            PrepareAndQueueSentryMessage(exception, message, LogLevel.Error, extra, fingerprint);
         }
 
         /// <summary>

@@ -8,5 +8,7 @@ public enum LogLevel
     Debug,
     Info,
     Warning,
-    Error
+    Error,
+    /// <summary>An error that is also reported to Sentry.</summary>
+    Exception
 }

@@ -1,0 +1,8 @@
+using System;
+
+namespace Calmedor.Common.Logging
+{
+    public interface IDisposableLogger : ILogger, IDisposable
+    {
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Calmedor.Common.Tests
+{
+    public class HelperTests
+    {
+        [Fact]
+        public void Json_round_trips_through_a_file()
+        {
+            var path = Path.GetTempFileName();
+            JsonHelper.SerializeToFile(new Dictionary<string, int> { ["port"] = 443 }, path);
+
+            Assert.Equal(443, JsonHelper.DeserializeFromFile<Dictionary<string, int>>(path)["port"]);
+            Assert.Equal(new[] { 1, 2 }, JsonHelper.DeserializeFromBytes<int[]>(JsonHelper.SerializeToBytes(new[] { 1, 2 })));
+        }
+
+        [Theory]
+        [InlineData("sha256", "ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad")]
+        [InlineData("sha1", "a9993e364706816aba3e25717850c26c9cd0d89d")]
+        public void Hash_gives_lower_case_hex(string algorithm, string expected)
+        {
+            var hash = algorithm == "sha1" ? HashHelper.GetSha1() : HashHelper.GetSha256();
+
+            Assert.Equal(expected, hash.ComputeHash("abc"));
+        }
+
+        [Fact]
+        public void SafeDelete_removes_a_folder_with_its_files_and_ignores_a_missing_path()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "calmedor-del-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "sub", "x"), "x");
+
+            IOHelper.SafeDelete(folder);
+            IOHelper.SafeDelete(folder);
+
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Theory]
+        [InlineData("a-b-b", "b", "c", "a-c-b")]
+        [InlineData("a-b", "x", "c", "a-b")]
+        public void ReplaceFirst_replaces_only_the_first_match(string text, string search, string replace, string expected)
+        {
+            Assert.Equal(expected, text.ReplaceFirst(search, replace));
+        }
+
+        [Fact]
+        public void FixedSizedQueue_drops_the_oldest()
+        {
+            var queue = new FixedSizedQueue<int>(3);
+            for (var i = 1; i <= 5; i++)
+                queue.Enqueue(i);
+
+            Assert.Equal(new[] { 3, 4, 5 }, queue.ToArray());
+        }
+
+        [Fact]
+        public void SafeRunner_swallows_the_failure_and_gives_the_fallback()
+        {
+            SafeRunner.Catch(() => throw new InvalidOperationException());
+
+            Assert.Equal("fallback", SafeRunner.Catch<string>(() => throw new InvalidOperationException(), "fallback"));
+        }
+    }
+}
