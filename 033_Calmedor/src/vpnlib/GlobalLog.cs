@@ -18,7 +18,8 @@ namespace vpnlib
         private static string _writerFolder;
 
         /// <summary>
-        /// Raised for every entry, outside the log's lock: the service sends them to its log clients.
+        /// Raised for every entry once it is written, outside the log's lock: the service sends
+        /// them to its log clients.
         /// </summary>
         public static event Action<LogEntry> MessageLogged;
 
@@ -70,8 +71,13 @@ namespace vpnlib
 
         private static void Write(LogEntry entry, bool flush)
         {
+            WriteEntry(entry, flush);
             var handler = MessageLogged;
             if (handler != null) handler(entry);
+        }
+
+        private static void WriteEntry(LogEntry entry, bool flush)
+        {
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", entry.Time, entry.Sender, entry);
             lock (_sync)
             {
