@@ -50,8 +50,6 @@ namespace Calmedor.Common.Sentry
         /// </summary>
         public static SentryLogger Instance => instance ?? (instance = new SentryLogger());
 
-        public static SentryLogger Me => Instance;
-
         public Func<string> OnGetUserSettings
         {
             get => onGetUserSettings;

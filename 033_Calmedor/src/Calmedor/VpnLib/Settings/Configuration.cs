@@ -205,8 +205,8 @@ namespace Calmedor.VpnLib.Settings
 				}
 				// The error reporter is pointed at the folder before settings load, so it can read
 				// client settings from then on.
-				SentryLogger.Me.InitBackupFolder(folderPath);
-				SentryLogger.Me.OnGetUserSettings = GetUserSettingsText;
+				SentryLogger.Instance.InitBackupFolder(folderPath);
+				SentryLogger.Instance.OnGetUserSettings = GetUserSettingsText;
 				// Loading needs ConfigurationStore set beforehand; a null store throws here while
 				// the lock is held.
 				SettingsEnvelope envelope = LoadEnvelope();
