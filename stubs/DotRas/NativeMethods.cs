@@ -19,7 +19,7 @@ namespace DotRas
             RASEO2_DisableMobility = 0x00200000;
         public const int RASNP_Ip = 0x4, RASNP_Ipv6 = 0x8;
         public const int RASCM_UserName = 0x1, RASCM_Password = 0x2, RASCM_Domain = 0x4, RASCM_PreSharedKey = 0x10,
-            RASCM_ServerPreSharedKey = 0x20, RASCM_DdmPreSharedKey = 0x40;
+            RASCM_ServerPreSharedKey = 0x20;
         public const int RASCN_Connection = 0x1, RASCN_Disconnection = 0x2;
 
         public delegate bool RasDialFunc2(IntPtr callbackId, int subEntryId, IntPtr handle, int message, int state, int errorCode, int extendedErrorCode);
@@ -223,17 +223,14 @@ namespace DotRas
         public static void Check(int result)
         {
             if (result != ERROR_SUCCESS)
-                throw new RasException(result, GetErrorString(result));
+                throw new RasException(GetErrorString(result));
         }
     }
 
     public class RasException : Exception
     {
-        public RasException(int errorCode, string message) : base(message)
+        public RasException(string message) : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public int ErrorCode { get; private set; }
     }
 }

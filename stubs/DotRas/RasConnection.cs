@@ -13,13 +13,11 @@ namespace DotRas
         {
             Handle = new RasHandle(native.handle);
             EntryName = native.entryName;
-            PhoneBookPath = native.phoneBook;
             Device = new RasDevice(native.deviceName, native.deviceType);
         }
 
         public RasHandle Handle { get; private set; }
         public string EntryName { get; private set; }
-        public string PhoneBookPath { get; private set; }
         public RasDevice Device { get; private set; }
 
         public static ReadOnlyCollection<RasConnection> GetActiveConnections()
@@ -43,7 +41,7 @@ namespace DotRas
         {
             var status = new NativeMethods.RASCONNSTATUS { size = Marshal.SizeOf(typeof(NativeMethods.RASCONNSTATUS)) };
             NativeMethods.Check(NativeMethods.RasGetConnectStatus(Handle.Value, ref status));
-            return new RasConnectionStatus((RasConnectionState)status.connectionState, status.errorCode);
+            return new RasConnectionStatus((RasConnectionState)status.connectionState);
         }
 
         /// <summary>

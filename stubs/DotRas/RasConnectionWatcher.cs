@@ -8,16 +8,10 @@ namespace DotRas
 {
     public class RasConnectionEventArgs : EventArgs
     {
-        internal RasConnectionEventArgs(RasConnection connection)
-        {
-            Connection = connection;
-        }
-
-        public RasConnection Connection { get; private set; }
     }
 
     /// <summary>
-    /// Watches the connection with Handle, or every connection while Handle is null.
+    /// Watches every connection of the machine.
     /// </summary>
     public class RasConnectionWatcher : IDisposable
     {
@@ -25,8 +19,6 @@ namespace DotRas
         private AutoResetEvent _signal;
         private RegisteredWaitHandle _wait;
         private List<RasConnection> _known = new List<RasConnection>();
-
-        public RasHandle Handle { get; set; }
 
         public event EventHandler<RasConnectionEventArgs> Disconnected;
 
@@ -48,9 +40,8 @@ namespace DotRas
         {
             _known = RasConnection.GetActiveConnections().ToList();
             _signal = new AutoResetEvent(false);
-            IntPtr handle = Handle != null ? Handle.Value : new IntPtr(-1);
-            int flags = Handle != null ? NativeMethods.RASCN_Disconnection : NativeMethods.RASCN_Connection | NativeMethods.RASCN_Disconnection;
-            NativeMethods.Check(NativeMethods.RasConnectionNotification(handle, _signal.SafeWaitHandle.DangerousGetHandle(), flags));
+            NativeMethods.Check(NativeMethods.RasConnectionNotification(new IntPtr(-1), _signal.SafeWaitHandle.DangerousGetHandle(),
+                NativeMethods.RASCN_Connection | NativeMethods.RASCN_Disconnection));
             _wait = ThreadPool.RegisterWaitForSingleObject(_signal, OnSignal, null, -1, false);
         }
 
@@ -69,13 +60,13 @@ namespace DotRas
             {
                 if (_wait == null) return;
                 var now = RasConnection.GetActiveConnections().ToList();
-                gone = _known.Where(k => !now.Any(n => n.Handle == k.Handle) && (Handle == null || k.Handle == Handle)).ToList();
+                gone = _known.Where(k => !now.Any(n => n.Handle == k.Handle)).ToList();
                 _known = now;
             }
             var handler = Disconnected;
             if (handler != null)
                 foreach (var connection in gone)
-                    handler(this, new RasConnectionEventArgs(connection));
+                    handler(this, new RasConnectionEventArgs());
         }
 
         public void Dispose()

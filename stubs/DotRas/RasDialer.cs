@@ -9,15 +9,13 @@ namespace DotRas
 {
     public class StateChangedEventArgs : EventArgs
     {
-        internal StateChangedEventArgs(RasHandle handle, RasConnectionState state, int errorCode, string errorMessage)
+        internal StateChangedEventArgs(RasConnectionState state, int errorCode, string errorMessage)
         {
-            Handle = handle;
             State = state;
             ErrorCode = errorCode;
             ErrorMessage = errorMessage;
         }
 
-        public RasHandle Handle { get; private set; }
         public RasConnectionState State { get; private set; }
         public int ErrorCode { get; private set; }
         public string ErrorMessage { get; private set; }
@@ -111,9 +109,9 @@ namespace DotRas
                 string errorMessage = errorCode != 0 ? NativeMethods.GetErrorString(errorCode) : null;
                 var stateChanged = StateChanged;
                 if (stateChanged != null)
-                    stateChanged(this, new StateChangedEventArgs(new RasHandle(handle), (RasConnectionState)state, errorCode, errorMessage));
+                    stateChanged(this, new StateChangedEventArgs((RasConnectionState)state, errorCode, errorMessage));
                 if (errorCode != 0)
-                    Complete(new RasException(errorCode, errorMessage), false, false, false);
+                    Complete(new RasException(errorMessage), false, false, false);
                 else if (state == (int)RasConnectionState.Connected)
                     Complete(null, false, false, true);
             }

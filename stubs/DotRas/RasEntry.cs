@@ -8,7 +8,6 @@ namespace DotRas
     public class RasEntryOptions
     {
         public bool RemoteDefaultGateway { get; set; }
-        public bool RequireEncryptedPassword { get; set; }
         public bool RequireMSEncryptedPassword { get; set; }
         public bool RequireChap { get; set; }
         public bool RequireMSChap { get; set; }
@@ -24,7 +23,6 @@ namespace DotRas
 
     public class RasNetworkProtocols
     {
-        public bool IP { get; set; }
         public bool IPv6 { get; set; }
     }
 
@@ -56,7 +54,7 @@ namespace DotRas
         /// <summary>
         /// The phonebook the entry was added to or read from; null until then.
         /// </summary>
-        public RasPhoneBook Owner { get; internal set; }
+        internal RasPhoneBook Owner { get; set; }
 
         /// <summary>
         /// A VPN entry over PPP with IPv4 and IPv6, encryption required and the remote side as
@@ -73,10 +71,10 @@ namespace DotRas
             };
             entry._native.framingProtocol = 1;
             entry._native.encryptionType = 1;
-            entry.NetworkProtocols.IP = true;
+            entry._native.networkProtocols = NativeMethods.RASNP_Ip;
+            entry._native.options = NativeMethods.RASEO_RequireEncryptedPassword;
             entry.NetworkProtocols.IPv6 = true;
             entry.Options.RemoteDefaultGateway = true;
-            entry.Options.RequireEncryptedPassword = true;
             return entry;
         }
 
@@ -94,8 +92,7 @@ namespace DotRas
         public bool UpdateCredentials(RasPreSharedKey key, string value)
         {
             int option = key == RasPreSharedKey.Client ? NativeMethods.RASCM_PreSharedKey
-                : key == RasPreSharedKey.Server ? NativeMethods.RASCM_ServerPreSharedKey
-                : key == RasPreSharedKey.Ddm ? NativeMethods.RASCM_DdmPreSharedKey : 0;
+                : key == RasPreSharedKey.Server ? NativeMethods.RASCM_ServerPreSharedKey : 0;
             return SetCredentials(new NativeMethods.RASCREDENTIALS { options = option, password = value });
         }
 
@@ -137,7 +134,6 @@ namespace DotRas
             uint o = native.options, o2 = native.options2;
             var options = entry.Options;
             options.RemoteDefaultGateway = (o & NativeMethods.RASEO_RemoteDefaultGateway) != 0;
-            options.RequireEncryptedPassword = (o & NativeMethods.RASEO_RequireEncryptedPassword) != 0;
             options.RequireMSEncryptedPassword = (o & NativeMethods.RASEO_RequireMSEncryptedPassword) != 0;
             options.RequireChap = (o & NativeMethods.RASEO_RequireChap) != 0;
             options.RequireMSChap = (o & NativeMethods.RASEO_RequireMSChap) != 0;
@@ -149,7 +145,6 @@ namespace DotRas
             options.RegisterIPWithDns = (o2 & NativeMethods.RASEO2_RegisterIpWithDns) != 0;
             options.UseDnsSuffixForRegistration = (o2 & NativeMethods.RASEO2_UseDnsSuffixForRegistration) != 0;
             options.DisableMobility = (o2 & NativeMethods.RASEO2_DisableMobility) != 0;
-            entry.NetworkProtocols.IP = (native.networkProtocols & NativeMethods.RASNP_Ip) != 0;
             entry.NetworkProtocols.IPv6 = (native.networkProtocols & NativeMethods.RASNP_Ipv6) != 0;
             return entry;
         }
@@ -172,7 +167,6 @@ namespace DotRas
             n.redialCount = RedialCount;
             n.redialPause = RedialPause;
             n.options = Set(n.options, NativeMethods.RASEO_RemoteDefaultGateway, Options.RemoteDefaultGateway);
-            n.options = Set(n.options, NativeMethods.RASEO_RequireEncryptedPassword, Options.RequireEncryptedPassword);
             n.options = Set(n.options, NativeMethods.RASEO_RequireMSEncryptedPassword, Options.RequireMSEncryptedPassword);
             n.options = Set(n.options, NativeMethods.RASEO_RequireChap, Options.RequireChap);
             n.options = Set(n.options, NativeMethods.RASEO_RequireMSChap, Options.RequireMSChap);
@@ -184,7 +178,7 @@ namespace DotRas
             n.options2 = Set(n.options2, NativeMethods.RASEO2_RegisterIpWithDns, Options.RegisterIPWithDns);
             n.options2 = Set(n.options2, NativeMethods.RASEO2_UseDnsSuffixForRegistration, Options.UseDnsSuffixForRegistration);
             n.options2 = Set(n.options2, NativeMethods.RASEO2_DisableMobility, Options.DisableMobility);
-            n.networkProtocols = (NetworkProtocols.IP ? NativeMethods.RASNP_Ip : 0) | (NetworkProtocols.IPv6 ? NativeMethods.RASNP_Ipv6 : 0);
+            n.networkProtocols = NetworkProtocols.IPv6 ? n.networkProtocols | NativeMethods.RASNP_Ipv6 : n.networkProtocols & ~NativeMethods.RASNP_Ipv6;
             return n;
         }
 

@@ -63,7 +63,7 @@ namespace DotRas
             Entries = new RasEntryCollection(this);
         }
 
-        public string Path { get; private set; }
+        internal string Path { get; private set; }
 
         public RasEntryCollection Entries { get; private set; }
 

@@ -8,33 +8,23 @@ namespace DotRas
 {
     public enum RasVpnStrategy
     {
-        Default = 0,
         PptpOnly = 1,
-        PptpFirst = 2,
         L2tpOnly = 3,
-        L2tpFirst = 4,
         SstpOnly = 5,
         SstpFirst = 6,
-        IkeV2Only = 7,
-        IkeV2First = 8
+        IkeV2Only = 7
     }
 
     public enum RasPreSharedKey
     {
         None,
         Client,
-        Server,
-        Ddm
+        Server
     }
 
     public enum RasEntryType
     {
-        None = 0,
-        Phone = 1,
-        Vpn = 2,
-        Direct = 3,
-        Internet = 4,
-        Broadband = 5
+        Vpn = 2
     }
 
     public enum RasConnectionState
@@ -78,10 +68,7 @@ namespace DotRas
     /// </summary>
     public static class RasDeviceType
     {
-        public const string Modem = "modem";
-        public const string Isdn = "isdn";
         public const string Vpn = "vpn";
-        public const string PPPoE = "PPPoE";
     }
 
     /// <summary>
@@ -149,13 +136,11 @@ namespace DotRas
 
     public class RasConnectionStatus
     {
-        internal RasConnectionStatus(RasConnectionState state, int errorCode)
+        internal RasConnectionStatus(RasConnectionState state)
         {
             ConnectionState = state;
-            ErrorCode = errorCode;
         }
 
         public RasConnectionState ConnectionState { get; private set; }
-        public int ErrorCode { get; private set; }
     }
 }

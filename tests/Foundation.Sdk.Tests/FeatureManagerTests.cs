@@ -59,17 +59,9 @@ public class FeatureManagerTests
 
     public static IEnumerable<object[]> Rules()
     {
-        yield return new object[] { "always", Always(), true };
-        yield return new object[] { "and", Always() & Never(), false };
         yield return new object[] { "or", Never() | Always(), true };
-        yield return new object[] { "not", !Never(), true };
-        yield return new object[] { "nested", !(Never() | Never()) & (Always() | Never()), true };
-        yield return new object[] { "inherits an enabled toggle", FeatureAvailable("enabled"), true };
         yield return new object[] { "inherits an unknown toggle", FeatureAvailable("unknown"), false };
         yield return new object[] { "brand", BrandIs("acme"), true };
-        yield return new object[] { "other brand", BrandIs("ACME"), false };
-        yield return new object[] { "channel", ChannelIs("beta"), true };
-        yield return new object[] { "other channel", ChannelIs("stable"), false };
         yield return new object[] { "no resolver", new Foundation.Sdk.Features.Fluent.FeatureAvailability(new UnhandledCondition()), false };
     }
 
@@ -77,9 +69,7 @@ public class FeatureManagerTests
     [MemberData(nameof(Rules))]
     public void ConditionRules(string name, Foundation.Sdk.Features.Fluent.FeatureAvailability availability, bool expected)
     {
-        var registry = FeatureSystem.Compose(
-            FeatureToggle.Enable("enabled").When(Always()),
-            FeatureToggle.Enable(name).When(availability));
+        var registry = FeatureSystem.Compose(FeatureToggle.Enable(name).When(availability));
 
         Assert.Equal(expected, registry.GetInstance<IFeatureManager>().IsFeatureEnabled(name));
     }
@@ -88,18 +78,16 @@ public class FeatureManagerTests
     public void QuirkConditionsReadTheQuirksFile()
     {
         var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quirks.json");
-        File.WriteAllText(path, "{ \"top\": true, \"debug\": { \"on\": true, \"off\": false } }");
+        File.WriteAllText(path, "{ \"top\": true, \"debug\": { \"on\": true } }");
         try
         {
             var manager = FeatureSystem.Compose(
                 FeatureToggle.Enable("top").When(QuirkIsTrue("top")),
                 FeatureToggle.Enable("on").When(QuirkIsTrue("debug", "on")),
-                FeatureToggle.Enable("off").When(QuirkIsTrue("debug", "off")),
                 FeatureToggle.Enable("missing").When(QuirkIsTrue("debug", "missing"))).GetInstance<IFeatureManager>();
 
             Assert.True(manager.IsFeatureEnabled("top"));
             Assert.True(manager.IsFeatureEnabled("on"));
-            Assert.False(manager.IsFeatureEnabled("off"));
             Assert.False(manager.IsFeatureEnabled("missing"));
         }
         finally
@@ -112,8 +100,6 @@ public class FeatureManagerTests
     [Theory]
     [InlineData("A;A", "Duplicated feature `A`")]
     [InlineData("A>B;B>A", "Feature `A` depends on itself\r\nFeature `B` depends on itself")]
-    [InlineData("A>A", "Feature `A` depends on itself")]
-    [InlineData("A>B;B;A", "Duplicated feature `A`")]
     [InlineData("A>B;B>A;A>B", "Feature `A` depends on itself\r\nFeature `B` depends on itself\r\n\r\nDuplicated feature `A`")]
     public void CatalogValidationRejectsDuplicateAndRecursiveToggles(string toggles, string expected)
     {

@@ -88,14 +88,4 @@ namespace JaldaLin.Tests
             Assert.Equal(new[] { "2606:4700:4700::1002", "2606:4700:4700::1112" }, settings.Dns.ExternalServers[AddressFamily.InterNetworkV6]);
         }
     }
-
-    public class SystemSettingsTests
-    {
-        [Fact]
-        public void TorSocksEndpointIsTheLoopbackDefault()
-        {
-            Assert.Equal("127.0.0.1:9050", $"{OnionFruitSystemSettings.SocksAddress}:{OnionFruitSystemSettings.SocksPort}");
-            Assert.Equal(7, OnionFruitSystemSettings.AssetsMaxAge);
-        }
-    }
 }

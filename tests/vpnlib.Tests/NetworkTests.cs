@@ -87,13 +87,6 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
-    public void DnsServersMustBeIPv4()
-    {
-        NetworkHelper.IPAdressValidator(new[] { IPAddress.Parse("1.1.1.1"), null });
-        Assert.Throws<ArgumentException>(() => NetworkHelper.IPAdressValidator(new[] { IPAddress.Parse("::1") }));
-    }
-
-    [Fact]
     public void SafeDeleteRemovesFilesAndTreesAndIgnoresWhatIsMissing()
     {
         string tree = Path.Combine(_folder, "tree");

@@ -33,7 +33,7 @@ public class PhonebookTests
     }
 
     [Fact]
-    public void EntryKeepsTheFirstTwoDnsServersAndAnEmptyListClearsThem()
+    public void EntryKeepsTheFirstTwoIPv4DnsServersAndAnEmptyListClearsThem()
     {
         var entry = new RASEntry(new RasEntry("vpn") { VpnStrategy = RasVpnStrategy.SstpOnly });
 
@@ -49,6 +49,8 @@ public class PhonebookTests
 
         entry.UpdateDNS(new DNSOptions { DNSServer = new IPAddress[0] });
         Assert.Equal(new IPAddress[] { null, null }, entry.DnsAddresses);
+
+        Assert.Throws<ArgumentException>(() => entry.UpdateDNS(new DNSOptions { DNSServer = new[] { IPAddress.Parse("::1") } }));
     }
 
     [Theory]

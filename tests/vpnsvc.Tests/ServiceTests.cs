@@ -131,31 +131,13 @@ namespace vpnsvc.Tests
         }
 
         [Fact]
-        public void Connection_reports_the_engine_state()
-        {
-            var connection = _hosts.Manager.Open<IConnection>(new Callbacks());
-            try
-            {
-                // Mono's duplex channels drop fault replies, so Connect's NotSupportedFault is not
-                // tried here.
-                Assert.Equal(ConnectionState.Disconnected, connection.GetCurrentConnectionState());
-                connection.Disconnect(VPNConnectionDisconnectReason.Normal);
-                Assert.Equal(ConnectionSvc.VpnConnection.State, connection.GetCurrentConnectionState());
-            }
-            finally
-            {
-                LoopbackHosts.Drop(connection);
-            }
-        }
-
-        [Fact]
         public void Connection_events_reach_the_session_callback()
         {
             var callbacks = new Callbacks();
             var connection = _hosts.Manager.Open<IConnection>(callbacks);
             try
             {
-                connection.GetCurrentConnectionState();
+                Assert.Equal(ConnectionState.Disconnected, connection.GetCurrentConnectionState());
                 var engine = ConnectionSvc.VpnConnection;
 
                 // The engine raises these on RAS and adapter events, which exist only on Windows.

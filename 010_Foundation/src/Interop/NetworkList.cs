@@ -9,18 +9,13 @@ namespace NETWORKLIST
     internal enum NLM_CONNECTIVITY
     {
         NLM_CONNECTIVITY_DISCONNECTED = 0,
-        NLM_CONNECTIVITY_IPV4_NOTRAFFIC = 0x1,
-        NLM_CONNECTIVITY_IPV6_NOTRAFFIC = 0x2,
         NLM_CONNECTIVITY_IPV4_SUBNET = 0x10,
         NLM_CONNECTIVITY_IPV4_LOCALNETWORK = 0x20,
-        NLM_CONNECTIVITY_IPV4_INTERNET = 0x40,
-        NLM_CONNECTIVITY_IPV6_SUBNET = 0x100,
-        NLM_CONNECTIVITY_IPV6_LOCALNETWORK = 0x200,
-        NLM_CONNECTIVITY_IPV6_INTERNET = 0x400
+        NLM_CONNECTIVITY_IPV4_INTERNET = 0x40
     }
 
     /// <summary>
-    /// The vtable order of the interface; the enumerators are declared as plain objects.
+    /// The vtable order of the interface up to the member used; the enumerators are declared as plain objects.
     /// </summary>
     [ComImport]
     [Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B")]
@@ -40,10 +35,6 @@ namespace NETWORKLIST
         object GetNetworkConnection(Guid networkConnectionId);
 
         bool IsConnectedToInternet { [return: MarshalAs(UnmanagedType.VariantBool)] get; }
-
-        bool IsConnected { [return: MarshalAs(UnmanagedType.VariantBool)] get; }
-
-        NLM_CONNECTIVITY GetConnectivity();
     }
 
     [ComImport]
@@ -88,15 +79,5 @@ namespace NETWORKLIST
             [return: MarshalAs(UnmanagedType.VariantBool)]
             get;
         }
-
-        public virtual extern bool IsConnected
-        {
-            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-            [return: MarshalAs(UnmanagedType.VariantBool)]
-            get;
-        }
-
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern NLM_CONNECTIVITY GetConnectivity();
     }
 }

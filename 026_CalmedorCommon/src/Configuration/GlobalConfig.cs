@@ -10,7 +10,7 @@ namespace Configuration
     /// </summary>
     public static class GlobalConfig
     {
-        public const string FileName = "GlobalConfig.json";
+        private const string FileName = "GlobalConfig.json";
 
         private static string Folder => AppDomain.CurrentDomain.BaseDirectory;
 

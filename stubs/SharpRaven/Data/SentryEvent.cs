@@ -7,7 +7,6 @@ namespace SharpRaven.Data
 {
     public enum ErrorLevel
     {
-        Fatal,
         Error,
         Warning,
         Info,
@@ -27,8 +26,6 @@ namespace SharpRaven.Data
         public string Message { get; }
 
         public static implicit operator SentryMessage(string message) => message == null ? null : new SentryMessage(message);
-
-        public override string ToString() => Message;
     }
 
     /// <summary>

@@ -14,18 +14,16 @@ namespace Foundation.Common.Data
     }
 
     /// <summary>
-    /// Holds a value; setting an equal value (by the comparer) raises nothing.
+    /// Holds a value; setting an equal value raises nothing.
     /// </summary>
     public class Valuable<T> : IValuable<T>
     {
-        private readonly IEqualityComparer<T> _comparer;
         private readonly object _lock = new object();
         private T _value;
 
-        public Valuable(T value, IEqualityComparer<T> comparer = null)
+        public Valuable(T value)
         {
             _value = value;
-            _comparer = comparer ?? EqualityComparer<T>.Default;
         }
 
         public event EventHandler<ValueEventArgs<T>> ValueChanged;
@@ -43,7 +41,7 @@ namespace Foundation.Common.Data
             {
                 lock (_lock)
                 {
-                    if (_comparer.Equals(_value, value))
+                    if (EqualityComparer<T>.Default.Equals(_value, value))
                     {
                         return;
                     }

@@ -10,7 +10,7 @@ namespace Foundation.Common.Debugging
     /// </summary>
     public sealed class Quirks : QuirkContainer
     {
-        public const string FileName = "quirks.json";
+        private const string FileName = "quirks.json";
 
         private static readonly Lazy<Quirks> LazyInstance = new Lazy<Quirks>(Load);
 

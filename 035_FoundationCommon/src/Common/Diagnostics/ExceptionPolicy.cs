@@ -19,24 +19,9 @@ namespace Foundation.Common.Diagnostics
     }
 
     /// <summary>
-    /// The chain of exception types from the outer exception to its innermost cause, e.g.
-    /// "System.AggregateException/System.IO.IOException".
+    /// The chain of exception types from the outer exception to its innermost cause.
     /// </summary>
     public sealed class ExceptionPath
     {
-        private readonly string _path;
-
-        public ExceptionPath(Exception exception)
-        {
-            var path = new System.Text.StringBuilder();
-            for (var current = exception; current != null; current = current.InnerException)
-            {
-                path.Append(path.Length == 0 ? "" : "/").Append(current.GetType().FullName);
-            }
-
-            _path = path.ToString();
-        }
-
-        public override string ToString() => _path;
     }
 }

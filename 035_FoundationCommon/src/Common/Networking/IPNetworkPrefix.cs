@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 
 namespace Foundation.Common.Networking
 {
@@ -23,8 +22,6 @@ namespace Foundation.Common.Networking
         public IPAddress Prefix { get; }
 
         public byte PrefixLength { get; }
-
-        public AddressFamily AddressFamily => Prefix.AddressFamily;
 
         public override string ToString() => $"{Prefix}/{PrefixLength}";
     }

@@ -131,15 +131,15 @@ namespace Foundation.Common.Web
 
     public sealed class ResponseMetadata
     {
-        public ResponseMetadata(Uri requestUri, HttpStatusCode statusCode)
+        internal ResponseMetadata(Uri requestUri, HttpStatusCode statusCode)
         {
             RequestUri = requestUri;
             StatusCode = statusCode;
         }
 
-        public Uri RequestUri { get; }
+        private Uri RequestUri { get; }
 
-        public HttpStatusCode StatusCode { get; }
+        private HttpStatusCode StatusCode { get; }
 
         public override string ToString() => $"{(int) StatusCode} {StatusCode} from {RequestUri}";
     }

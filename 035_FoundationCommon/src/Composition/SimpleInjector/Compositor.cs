@@ -10,13 +10,12 @@ namespace Foundation.Composition.SimpleInjector
     public sealed class Compositor
     {
         private readonly List<ICompositionModule> _modules = new List<ICompositionModule>();
+        private readonly string _name;
 
         private Compositor(string name)
         {
-            Name = name;
+            _name = name;
         }
-
-        public string Name { get; }
 
         [NotNull]
         public static Compositor Create([NotNull] string name)
@@ -44,7 +43,7 @@ namespace Foundation.Composition.SimpleInjector
             container.Options.EnableAutoVerification = false;
             container.RegisterInitializer<IServiceControls>(service => service.Initialize());
 
-            var registry = new ServiceRegistry(Name, container);
+            var registry = new ServiceRegistry(_name, container);
             container.RegisterInstance<IServiceRegistry>(registry);
 
             var registrar = new CompositionRegistrar(container, registry);

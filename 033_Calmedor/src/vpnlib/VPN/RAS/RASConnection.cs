@@ -87,7 +87,7 @@ namespace vpnlib.VPN.RAS
         {
             _lastDisconnectReason = reason;
             // Watcher events are turned off before hanging up so our own disconnect does not come
-            // back as a device error.
+            // back as a ConnectionWatcher drop.
             ConnectionWatcherShouldTrigger = false;
             _watcher.EnableRaisingEvents = false;
             _watcher.Disconnected -= watcher_Disconnected;

@@ -14,16 +14,13 @@ namespace JaldaLin.OnionFruit.Windows.Views.Common
         {
             InitializeComponent();
 
-            Tabs = new List<TabModel>
+            TabList.ItemsSource = new List<TabModel>
             {
                 new TabModel { Title = Locale.TorConfig, Window = () => new TorConfigPage() },
                 new TabModel { Title = Locale.DNS, Window = () => new DnsConfigPage() },
                 new TabModel { Title = Locale.Features, Window = () => new FeatureConfigPage(TabFrame) }
             };
-            TabList.ItemsSource = Tabs;
             TabList.SelectedIndex = 0;
         }
-
-        public IList<TabModel> Tabs { get; }
     }
 }
