@@ -1,0 +1,33 @@
+// Stand-in for Prism's IEventAggregator/EventAggregator: one event instance per event type, bound
+// to the synchronization context the aggregator was created on (the UI thread in the app).
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Prism.Events
+{
+    public interface IEventAggregator
+    {
+        TEventType GetEvent<TEventType>() where TEventType : EventBase, new();
+    }
+
+    public class EventAggregator : IEventAggregator
+    {
+        private readonly Dictionary<Type, EventBase> _events = new Dictionary<Type, EventBase>();
+        private readonly SynchronizationContext _synchronizationContext = SynchronizationContext.Current;
+
+        public TEventType GetEvent<TEventType>() where TEventType : EventBase, new()
+        {
+            lock (_events)
+            {
+                if (!_events.TryGetValue(typeof(TEventType), out var existing))
+                {
+                    existing = new TEventType { SynchronizationContext = _synchronizationContext };
+                    _events.Add(typeof(TEventType), existing);
+                }
+
+                return (TEventType)existing;
+            }
+        }
+    }
+}
