@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using ComLib;
 using BraroTor.Client.Common.Services;
-using BraroTor.JsonData;
 using BraroTor.Localization;
 using Microsoft.Win32;
 using Newtonsoft.Json;

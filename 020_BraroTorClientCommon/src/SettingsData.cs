@@ -32,7 +32,7 @@ namespace BraroTor.Client.Common
             BindVpn = true;
             LimitConnectionToVpn = false;
             AvoidDnsLeaks = false;
-            VpnType = VPNProtocol.OpenVPN;
+            VpnType = VPNProtocol.IKEV2;
             Dns = DNS_DEFAULT;
             Dns2 = DNS2_DEFAULT;
             StartMinimized = false;

@@ -7,10 +7,11 @@ using System.Runtime.InteropServices;
 namespace IWshRuntimeLibrary
 {
     /// <summary>
-    /// Local COM type for the Windows Script Host shortcut; only these members are declared, so the
-    /// DispIds must match the real interface.
+    /// Local COM type for the Windows Script Host shortcut; only these members are declared, so it
+    /// is called through IDispatch and the DispIds must match the real interface.
     /// </summary>
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("FullName")]
     [ComImport]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]

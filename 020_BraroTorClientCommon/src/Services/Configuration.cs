@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Security.Cryptography;
 using System.Diagnostics;
-using ComLib.Logging;
 
 namespace BraroTor.Client.Common.Services {
     /// <summary>
@@ -27,13 +26,13 @@ namespace BraroTor.Client.Common.Services {
         /// NOTE: All exceptions thrown across the border must be part of the specified interface,
         /// not the actual implementation.
         /// </summary>
-        private readonly IConfiguration _proxy;
+        private IConfiguration _proxy;
         /// <summary>
         /// Constructor
         /// </summary>
         /// <param name="proxy"></param>
         internal Configuration(IConfiguration proxy) {
-            // A null proxy is accepted here; SafeExecute handles that case on each call.
+            // A null proxy is accepted here; SafeExecute connects on the first call.
             _proxy = proxy;
         }
 
@@ -101,13 +100,13 @@ namespace BraroTor.Client.Common.Services {
         private void SafeExecute(Action action) {
             Debug.Assert(action != null);
             try {
-                // With no proxy, the shared configuration is initialised first, and the action is
-                // then run through that instance's SafeExecute.
+                // With no proxy, the shared configuration is initialised first and its proxy taken
+                // over, since the action reads this instance's proxy.
                 if(_proxy == null) {
                     ServiceInterface.Instance.InitConfiguration();
-                    ServiceInterface.Instance.Configuration.SafeExecute(action);
+                    _proxy = ServiceInterface.Instance.Configuration._proxy;
                 }
-                else action();
+                action();
             }
             catch(FaultException<ArgumentFault> fex) {
                 // Rebuild the argument fault as a plain ArgumentException, carrying the fault

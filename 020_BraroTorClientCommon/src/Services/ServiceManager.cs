@@ -14,10 +14,10 @@ namespace BraroTor.Client.Common.Services
     public static class ServiceManager
     {
         /// <summary>
-        /// The path depends on the process working directory at first use, not the executable's
-        /// folder, so starting the client from elsewhere points it at a different vpnsvc.exe.
+        /// The service program ships in the client's own folder, whatever the working folder is
+        /// (the client is also started at logon).
         /// </summary>
-        private static string servicebinPath = Directory.GetCurrentDirectory() + "\\vpnsvc.exe";
+        private static string servicebinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vpnsvc.exe");
 
         /// <summary>
         /// Checks if the VPNService is installed

@@ -1,0 +1,29 @@
+using System.Runtime.InteropServices;
+
+namespace IWshRuntimeLibrary
+{
+    /// <summary>
+    /// The Windows Script Host shell object (IWshShell3); only CreateShortcut is declared, and it
+    /// is called through IDispatch by its DispId.
+    /// </summary>
+    [ComImport]
+    [Guid("41904400-BE18-11D3-A28B-00104BD35090")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [CoClass(typeof(WshShellClass))]
+    public interface WshShell
+    {
+        [DispId(1002)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateShortcut([In, MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
+
+    /// <summary>
+    /// The WScript.Shell coclass that "new WshShell()" creates.
+    /// </summary>
+    [ComImport]
+    [Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class WshShellClass
+    {
+    }
+}
