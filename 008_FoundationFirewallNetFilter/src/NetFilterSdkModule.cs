@@ -18,6 +18,9 @@ namespace Foundation.Firewall.NetFilter
         {
             Check.NotNull(registrar, nameof(registrar));
 
+            // The loader takes the driver settings.
+            registrar.RegisterInstance(NetFilterSdkParameters.Default);
+
             // One loader instance serves both the state and the loader interfaces.
             registrar.RegisterSingleton(
                 new[] { typeof(INetFilterState), typeof(INetFilterLoader) },

@@ -116,8 +116,11 @@ namespace Calmedor.Common
                 {
                     try
                     {
-                        // Strips the 5 characters of ".temp" from "<name>.temp", leaving "<name>".
-                        File.Move(tempName, tempName.Substring(0, tempName.Length - 5));
+                        // Strips the 5 characters of ".temp" from "<name>.temp", leaving "<name>";
+                        // a new copy already there is removed first.
+                        string originalName = tempName.Substring(0, tempName.Length - 5);
+                        IOHelper.SafeDelete(originalName);
+                        File.Move(tempName, originalName);
                     }
                     catch (Exception)
                     {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
 using BraroTor.Common;
-using GardeRo.Providers;
 
 namespace vpnsvc
 {
@@ -15,8 +14,6 @@ namespace vpnsvc
         /// </summary>
         static void Main(string[] args)
         {
-            CommonNinjectBindings.ProviderServiceInfo = new OblelioProviderServiceInfo();
-
             if (args.Length == 0)
             {
                 ServiceBase.Run(new VPNService());

@@ -1,15 +1,17 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Text;
+using System.IO;
 using System.Threading;
+using Newtonsoft.Json.Linq;
+using SharpRaven;
+using SharpRaven.Data;
 
 namespace BraroTor.Common
 {
     /// <summary>
-    /// Queues crash reports and sends them on a background thread. The reporting server is not
-    /// part of this build: a report is sent to the trace listeners of the process.
+    /// Queues crash reports and sends them on a background thread to the DSN that "SentryDsn" in
+    /// GlobalConfig.json beside the program names.
     /// </summary>
     public class SentryLogger
     {
@@ -87,18 +89,23 @@ namespace BraroTor.Common
             }
         }
 
+        // The file is read for each report, so a changed DSN is used without a restart.
+        private static string ReadDsn()
+        {
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GlobalConfig.json");
+            return File.Exists(path) ? (string)JObject.Parse(File.ReadAllText(path))["SentryDsn"] : null;
+        }
+
         private void ProcessQueue()
         {
             foreach (var item in _queue.GetConsumingEnumerable())
             {
                 try
                 {
-                    var report = new StringBuilder(item.Key.ToString());
                     IDictionary<string, string> data = item.Value != null ? item.Value(item.Key) : null;
-                    if (data != null)
-                        foreach (var pair in data)
-                            report.AppendLine().Append(pair.Key).Append(": ").Append(pair.Value);
-                    Trace.TraceError(report.ToString());
+                    var client = new RavenClient(ReadDsn());
+                    var packet = new JsonPacketFactory().Create(client.CurrentDsn.ProjectID, new SentryEvent(item.Key) { Extra = data });
+                    new Requester(packet, client).Request();
                 }
                 catch (Exception ex)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Calmedor.Common.Tests
@@ -44,17 +45,21 @@ namespace Calmedor.Common.Tests
         }
 
         [Fact]
-        public void Failed_copy_restores_the_original_file()
+        public void Failed_copy_restores_every_original_file()
         {
+            Directory.CreateDirectory(Path.Combine(destination, "sub"));
+            File.WriteAllText(Path.Combine(destination, "sub", "b.txt"), "old b");
             var copier = new FilesCopier();
-            // The source vanishes after the checks, so copying a.txt over the moved-aside original fails.
-            copier.OnCopying += (s, e) => File.Delete(Path.Combine(source, "a.txt"));
+            // The file copied last vanishes after the checks, so it fails after the others were copied.
+            var last = Directory.GetFiles(source, "*.*", SearchOption.AllDirectories).Last();
+            copier.OnCopying += (s, e) => File.Delete(last);
 
             var error = Assert.Throws<FilesCopierException>(() => copier.Copy(source, destination, null));
 
             Assert.Equal(FilesCopierFailure.Rollback, error.Reason);
-            Assert.Equal(new[] { Path.Combine(destination, "a.txt") }, Directory.GetFiles(destination));
             Assert.Equal("old a", File.ReadAllText(Path.Combine(destination, "a.txt")));
+            Assert.Equal("old b", File.ReadAllText(Path.Combine(destination, "sub", "b.txt")));
+            Assert.Empty(Directory.GetFiles(destination, "*.temp", SearchOption.AllDirectories));
         }
     }
 }

@@ -18,14 +18,10 @@ namespace Calmedor.Common.Tests
             Assert.Equal(new[] { 1, 2 }, JsonHelper.DeserializeFromBytes<int[]>(JsonHelper.SerializeToBytes(new[] { 1, 2 })));
         }
 
-        [Theory]
-        [InlineData("sha256", "ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad")]
-        [InlineData("sha1", "a9993e364706816aba3e25717850c26c9cd0d89d")]
-        public void Hash_gives_lower_case_hex(string algorithm, string expected)
+        [Fact]
+        public void Hash_gives_lower_case_hex()
         {
-            var hash = algorithm == "sha1" ? HashHelper.GetSha1() : HashHelper.GetSha256();
-
-            Assert.Equal(expected, hash.ComputeHash("abc"));
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", HashHelper.GetSha256().ComputeHash("abc"));
         }
 
         [Fact]

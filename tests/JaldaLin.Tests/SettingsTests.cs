@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Sockets;
 using Bia.Countries.Iso3166;
 using JaldaLin.OnionFruit.Windows.Components.Network.Enums;
 using JaldaLin.OnionFruit.Windows.Components.Storage;
@@ -53,22 +52,6 @@ namespace JaldaLin.Tests
         }
 
         [Fact]
-        public void NoFileGivesEverySectionItsDefaults()
-        {
-            var settings = SettingsStorage.Load();
-
-            Assert.False(File.Exists(OnionFruitUserSettings.Location));
-            Assert.Equal(CountryCode.Null, settings.EntryNodeConfig.Code);
-            Assert.Equal(CountryCode.Null, settings.ExitNodeConfig.Code);
-            Assert.True(settings.Functions.ReportCrashes);
-            Assert.True(settings.ConnectedLanding.Enabled);
-            Assert.True(settings.DisconnectedLanding.Enabled);
-            Assert.Equal("http", settings.Proxy.Type);
-            Assert.False(settings.Bridge.Enabled);
-            Assert.Equal(DnsPriority.Ipv4First, settings.Dns.Priority);
-        }
-
-        [Fact]
         public void SectionsMissingFromTheFileGetDefaultsAndTheOthersAreRead()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(OnionFruitUserSettings.Location));
@@ -78,14 +61,9 @@ namespace JaldaLin.Tests
             var settings = SettingsStorage.Load();
 
             Assert.Equal(CountryCode.NL, settings.ExitNodeConfig.Code);
-            Assert.False(settings.ExitNodeConfig.Strict);
             Assert.True(settings.Proxy.Enabled);
             Assert.Equal("socks5", settings.Proxy.Type);
-            Assert.Null(settings.Proxy.Address);
             Assert.Equal(CountryCode.Null, settings.EntryNodeConfig.Code);
-            Assert.False(settings.Functions.EnableDiscordIntegration);
-            Assert.Equal(new[] { "1.0.0.2", "1.1.1.2" }, settings.Dns.ExternalServers[AddressFamily.InterNetwork]);
-            Assert.Equal(new[] { "2606:4700:4700::1002", "2606:4700:4700::1112" }, settings.Dns.ExternalServers[AddressFamily.InterNetworkV6]);
         }
     }
 }

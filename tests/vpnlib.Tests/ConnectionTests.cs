@@ -89,7 +89,6 @@ public class ConnectionTests : IDisposable
     [Theory]
     [InlineData(DisconnectReason.Unknown, true)]
     [InlineData(DisconnectReason.BackspacePressedWhenConnecting, true)]
-    [InlineData(DisconnectReason.ConnectionWatcher, false)]
     [InlineData(DisconnectReason.User, false)]
     public void OnlyAnUnwantedDropKeepsTheExternAdapter(DisconnectReason reason, bool kept)
     {

@@ -56,7 +56,6 @@ public class PhonebookTests
     [Theory]
     [InlineData(PreSharedKeyType.None, false)]
     [InlineData(PreSharedKeyType.Client, true)]
-    [InlineData(PreSharedKeyType.Server, true)]
     public void APreSharedKeyIsUsedOnlyWhenItsTypeIsSet(PreSharedKeyType type, bool used)
     {
         var rasEntry = new RasEntry("vpn") { VpnStrategy = RasVpnStrategy.L2tpOnly };

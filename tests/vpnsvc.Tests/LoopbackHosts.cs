@@ -61,13 +61,27 @@ namespace vpnsvc.Tests
             return new DuplexChannelFactory<T>(new InstanceContext(callback), Binding, AddressOf(typeof(T))).CreateChannel();
         }
 
+        private static readonly Random Ports = new Random();
+
+        /// <summary>
+        /// A free port below the ephemeral range (32768 and up), so that no outgoing connection
+        /// takes it before the host binds it.
+        /// </summary>
         private static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, Ports.Next(20000, 32000));
+                try
+                {
+                    listener.Start();
+                    listener.Stop();
+                    return ((IPEndPoint)listener.LocalEndpoint).Port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
     }
 

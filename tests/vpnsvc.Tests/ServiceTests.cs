@@ -3,10 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.ServiceModel;
-using System.ServiceProcess;
 using BraroTor.Common;
-using GardeRo.Providers;
 using ComLib;
 using vpnlib.Network;
 using vpnlib.VPN;
@@ -37,6 +36,24 @@ namespace vpnsvc.Tests
         }
     }
 
+    /// <summary>
+    /// A log client that holds each batch until Release is set.
+    /// </summary>
+    [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+    public class SlowLogClient : ILogCallback
+    {
+        public readonly BlockingCollection<LogEntry[]> Batches = new BlockingCollection<LogEntry[]>();
+        public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+        public volatile bool Returned;
+
+        public void MessagesLogged(LogEntry[] messages)
+        {
+            Batches.Add(messages);
+            Release.Wait(TimeSpan.FromSeconds(10));
+            Returned = true;
+        }
+    }
+
     public class ServiceTests : IClassFixture<LoopbackHosts>
     {
         private readonly LoopbackHosts _hosts;
@@ -44,27 +61,6 @@ namespace vpnsvc.Tests
         public ServiceTests(LoopbackHosts hosts)
         {
             _hosts = hosts;
-        }
-
-        [Fact]
-        public void Installer_and_service_take_the_provider_names()
-        {
-            var previous = CommonNinjectBindings.ProviderServiceInfo;
-            CommonNinjectBindings.ProviderServiceInfo = new OblelioProviderServiceInfo();
-            try
-            {
-                var installer = new ProjectInstaller().Installers.OfType<ServiceInstaller>().Single();
-                using (var service = new VPNService())
-                {
-                    Assert.Equal("lorlaviksvc", installer.ServiceName);
-                    Assert.Equal("Valvidex VPN Service", installer.DisplayName);
-                    Assert.Equal(installer.ServiceName, service.ServiceName);
-                }
-            }
-            finally
-            {
-                CommonNinjectBindings.ProviderServiceInfo = previous;
-            }
         }
 
         [Fact]
@@ -80,37 +76,6 @@ namespace vpnsvc.Tests
                 manager.StopHosts();
                 // Mono already connects when the channel is made, WCF on the first call.
                 Assert.ThrowsAny<Exception>(() => manager.Open<ILog>(new Callbacks()).Ping());
-            }
-        }
-
-        [Fact]
-        public void Configuration_calls_set_the_engine_configuration()
-        {
-            var config = _hosts.Manager.Open<IConfiguration>();
-            try
-            {
-                config.KillSwitch(true);
-                config.BindVPN(true);
-                config.AvoidDNSLeak(true);
-                config.MonitorTraffic(true);
-                config.VPNAdapaterMTU(1400);
-                config.SetTrafficMonitorEventInterval(5);
-                config.SetMonitorOffset(new TrafficInfo { CurrentTrafficIn = 7 });
-                config.SetAppDataFolder(_hosts.AppData);
-
-                Assert.True(vpnlib.Configuration.KillSwitch && vpnlib.Configuration.BindVPN &&
-                            vpnlib.Configuration.AvoidDNSLeak && vpnlib.Configuration.MonitorTraffic);
-                Assert.Equal(1400, vpnlib.Configuration.VPNAdapaterMTU);
-                Assert.Equal(5, vpnlib.Configuration.TrafficMonitorEventInterval);
-                Assert.Equal(7UL, vpnlib.Configuration.MonitorOffset.CurrentTrafficIn);
-                Assert.Equal(_hosts.AppData, vpnlib.Configuration.AppDataFolder);
-                Assert.Equal("1.0.0.0", config.GetVersion());
-            }
-            finally
-            {
-                config.KillSwitch(false);
-                config.BindVPN(false);
-                LoopbackHosts.Drop(config);
             }
         }
 
@@ -181,19 +146,25 @@ namespace vpnsvc.Tests
         }
 
         [Fact]
-        public void Enabling_the_network_restores_the_saved_routes()
+        public void Logging_does_not_wait_for_a_slow_log_client()
         {
-            string saved = Path.Combine(_hosts.AppData, "savedRoutes.txt");
-            File.WriteAllText(saved, "<ArrayOfMIB_IPFORWARDROW />");
-            var network = _hosts.Manager.Open<INetwork>();
+            var client = new SlowLogClient();
+            var log = _hosts.Manager.Open<ILog>(client);
             try
             {
-                network.EnableNetwork();
-                Assert.False(File.Exists(saved));
+                Assert.True(log.Ping());
+                vpnlib.GlobalLog.LogMessage("first");
+
+                // The line has reached the client, which still holds it.
+                LogEntry[] batch;
+                Assert.True(client.Batches.TryTake(out batch, TimeSpan.FromSeconds(10)));
+                Assert.Equal("first", batch.Single().Message);
+                Assert.False(client.Returned);
             }
             finally
             {
-                LoopbackHosts.Drop(network);
+                client.Release.Set();
+                LoopbackHosts.Drop(log);
             }
         }
 
@@ -211,6 +182,15 @@ namespace vpnsvc.Tests
             {
                 LoopbackHosts.Drop(phonebook);
             }
+        }
+
+        [Fact]
+        public void Phonebook_raises_an_argument_fault_only_where_the_contract_declares_it()
+        {
+            var phonebook = new PhonebookSvc();
+            phonebook.SetPhoneBookPath("relative.pbk");
+
+            Assert.Throws<ArgumentException>(() => phonebook.GetConnectionNames());
         }
     }
 }

@@ -12,6 +12,9 @@ namespace Foundation.Firewall.NetFilter.Features
             // available.
             yield return FeatureToggle.Enable(NetFilterFeature.NetFilterSdkAvailable)
                 .When(new FeatureAvailability(new NetFilterFeatureCondition(true)));
+            // NetFilterFirewall, which the rule consumers read, is on while the SDK is available.
+            yield return FeatureToggle.Enable(NetFilterFeature.NetFilterFirewall)
+                .When(ConditionFactory.FeatureAvailable(NetFilterFeature.NetFilterSdkAvailable));
         }
     }
 }

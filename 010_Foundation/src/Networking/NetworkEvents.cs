@@ -5,8 +5,8 @@ using Foundation.Common;
 namespace Foundation.Networking
 {
     /// <summary>
-    /// Raises ConnectivityChanged whenever discovery reports a change: networks appearing or
-    /// disappearing, a network's connectivity, or internet access.
+    /// Raises ConnectivityChanged when discovery reports that the machine's connected state, its
+    /// internet access or a network's connectivity changed.
     /// </summary>
     internal sealed class NetworkEvents : INetworkEvents, IDisposable
     {

@@ -34,16 +34,10 @@ namespace vpnlib
         /// </summary>
         public static TrafficInfo MonitorOffset { get; set; }
 
-        private static int _trafficMonitorEventInterval = 1;
-
         /// <summary>
-        /// Seconds between traffic updates; at least 1.
+        /// Seconds between traffic updates.
         /// </summary>
-        public static int TrafficMonitorEventInterval
-        {
-            get { return _trafficMonitorEventInterval; }
-            set { _trafficMonitorEventInterval = value < 1 ? 1 : value; }
-        }
+        public static int TrafficMonitorEventInterval { get; set; } = 1;
 
         /// <summary>
         /// Null keeps the MTU of the extern adapter.

@@ -1,23 +1,31 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.ServiceModel;
+using System.Threading;
 using ComLib;
 using vpnlib;
 
 namespace vpnsvc.Service
 {
     /// <summary>
-    /// Clients write into the service log; every entry the log takes is sent to each session's
-    /// callback.
+    /// Clients write into the service log; the entries the log takes are sent to each session's
+    /// callback from the session's own sender thread, all entries logged since the last send as
+    /// one batch, so a slow client never holds up the thread that logs.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class LogSvc : ILog, IDisposable
     {
         private readonly ILogCallback _callback;
+        private readonly ConcurrentQueue<LogEntry> _pending = new ConcurrentQueue<LogEntry>();
+        private readonly AutoResetEvent _logged = new AutoResetEvent(false);
+        private volatile bool _disposed;
 
         public LogSvc()
         {
             _callback = OperationContext.Current.GetCallbackChannel<ILogCallback>();
             GlobalLog.MessageLogged += OnMessageLogged;
+            new Thread(SendBatches) { IsBackground = true, Name = "LogSvc sender" }.Start();
         }
 
         public void LogMessage(LogEntry entry)
@@ -32,20 +40,37 @@ namespace vpnsvc.Service
 
         private void OnMessageLogged(LogEntry entry)
         {
-            try
+            _pending.Enqueue(entry);
+            _logged.Set();
+        }
+
+        private void SendBatches()
+        {
+            while (_logged.WaitOne() && !_disposed)
             {
-                _callback.MessagesLogged(new[] { entry });
-            }
-            catch (Exception)
-            {
-                // The client has gone; logging the failure here would come back to this handler.
-                Dispose();
+                var batch = new List<LogEntry>();
+                LogEntry entry;
+                while (_pending.TryDequeue(out entry))
+                    batch.Add(entry);
+                if (batch.Count == 0) continue;
+
+                try
+                {
+                    _callback.MessagesLogged(batch.ToArray());
+                }
+                catch (Exception)
+                {
+                    // The client has gone; logging the failure here would come back to this session.
+                    Dispose();
+                }
             }
         }
 
         public void Dispose()
         {
             GlobalLog.MessageLogged -= OnMessageLogged;
+            _disposed = true;
+            _logged.Set();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace vpnsvc.Service
 {
     /// <summary>
     /// RAS phonebook entries of the path that the session set first. Wrong arguments come back as
-    /// ArgumentFault, unsupported protocols as NotSupportedFault.
+    /// ArgumentFault where the operation declares it, unsupported protocols as NotSupportedFault.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class PhonebookSvc : IPhonebook
@@ -47,7 +47,7 @@ namespace vpnsvc.Service
             {
                 foreach (var entry in book.GetEntries())
                     entry.UpdateDNS(options);
-            });
+            }, false);
         }
 
         public void UpdateDNS(string entryname, DNSOptions options)
@@ -57,7 +57,7 @@ namespace vpnsvc.Service
 
         public string[] GetConnectionNames()
         {
-            return Run(book => book.GetEntries().Select(e => e.EntryName).ToArray());
+            return Run(book => book.GetEntries().Select(e => e.EntryName).ToArray(), false);
         }
 
         public string GetConnectionName(VPNProtocol protocol)
@@ -120,23 +120,26 @@ namespace vpnsvc.Service
             return entry;
         }
 
-        private void Run(Action<Phonebook> action)
+        private void Run(Action<Phonebook> action, bool argumentFault = true)
         {
             Run<object>(book =>
             {
                 action(book);
                 return null;
-            });
+            }, argumentFault);
         }
 
-        private T Run<T>(Func<Phonebook, T> func)
+        /// <summary>
+        /// argumentFault: the operation's contract declares ArgumentFault.
+        /// </summary>
+        private T Run<T>(Func<Phonebook, T> func, bool argumentFault = true)
         {
             try
             {
                 using (var book = new Phonebook(_path))
                     return func(book);
             }
-            catch (ArgumentException ex)
+            catch (ArgumentException ex) when (argumentFault)
             {
                 throw new FaultException<ArgumentFault>(new ArgumentFault(ex.ParamName), ex.Message);
             }

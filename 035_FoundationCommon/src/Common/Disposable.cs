@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Foundation.Annotations;
 
 namespace Foundation.Common
 {
@@ -14,14 +15,38 @@ namespace Foundation.Common
         /// </summary>
         public static Func<IDisposable> CreateFactory(Action subscribe, Action unsubscribe)
         {
-            if (subscribe == null) throw new ArgumentNullException(nameof(subscribe));
-            if (unsubscribe == null) throw new ArgumentNullException(nameof(unsubscribe));
+            Check.NotNull(subscribe, nameof(subscribe));
+            Check.NotNull(unsubscribe, nameof(unsubscribe));
 
             return () =>
             {
                 subscribe();
                 return new ActionDisposable(unsubscribe);
             };
+        }
+
+        /// <summary>
+        /// A disposable that runs <paramref name="dispose"/> once, on its first Dispose.
+        /// </summary>
+        public static IDisposable Create(Action dispose)
+        {
+            Check.NotNull(dispose, nameof(dispose));
+
+            return new ActionDisposable(dispose);
+        }
+
+        /// <summary>
+        /// A disposable that disposes each item in order (null items are skipped), once.
+        /// </summary>
+        public static IDisposable Create(params IDisposable[] disposables)
+        {
+            return new ActionDisposable(() =>
+            {
+                foreach (var disposable in disposables)
+                {
+                    disposable?.Dispose();
+                }
+            });
         }
 
         private sealed class ActionDisposable : IDisposable

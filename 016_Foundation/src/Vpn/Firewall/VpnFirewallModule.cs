@@ -29,6 +29,9 @@ namespace Foundation.Vpn.Firewall
             // KillSwitchFirewallModule looks this value up by the same name, so the two strings
             // must match.
             _valueProviderRegistrar.Register("BlockFilterState", Valuable.Create(Bool.False));
+            // WasConnected, which the kill switch also reads, starts false: nothing is blocked
+            // until a connection was made.
+            _valueProviderRegistrar.Register("WasConnected", Valuable.Create(Bool.False));
 
             // One singleton serves both the public and the internal interface, so a change made
             // through either raises EnabledChanged for the module.

@@ -12,5 +12,10 @@ namespace Foundation.Common.Data
             : base(StringComparer.Ordinal)
         {
         }
+
+        public void Add(KeyValuePair<string, object> item)
+        {
+            Add(item.Key, item.Value);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Data
 {
@@ -67,8 +68,8 @@ namespace Foundation.Common.Data
         /// </summary>
         public static bool TryObserveValueChanged<T>(this IValueProvider<T> provider, EventHandler<ValueEventArgs<T>> handler, out IDisposable unsubscriber)
         {
-            if (provider == null) throw new ArgumentNullException(nameof(provider));
-            if (handler == null) throw new ArgumentNullException(nameof(handler));
+            Check.NotNull(provider, nameof(provider));
+            Check.NotNull(handler, nameof(handler));
 
             if (provider is IValuable<T> valuable)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Data
 {
@@ -36,8 +37,8 @@ namespace Foundation.Common.Data
         /// <exception cref="ArgumentException">A value already has the name.</exception>
         public void Register<T>(string name, IValuable<T> valuable)
         {
-            if (name == null) throw new ArgumentNullException(nameof(name));
-            if (valuable == null) throw new ArgumentNullException(nameof(valuable));
+            Check.NotNull(name, nameof(name));
+            Check.NotNull(valuable, nameof(valuable));
 
             if (!_providers.TryAdd(name, valuable))
             {

@@ -19,7 +19,8 @@ namespace Foundation.Common.Diagnostics
     }
 
     /// <summary>
-    /// The chain of exception types from the outer exception to its innermost cause.
+    /// The type of Tracking's IAppError.Path. It has no members: sent as its string form, it gives
+    /// its type name.
     /// </summary>
     public sealed class ExceptionPath
     {

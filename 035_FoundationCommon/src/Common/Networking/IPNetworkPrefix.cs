@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Networking
 {
@@ -10,12 +11,7 @@ namespace Foundation.Common.Networking
     {
         public IPNetworkPrefix(IPAddress prefix, byte prefixLength)
         {
-            Prefix = prefix ?? throw new ArgumentNullException(nameof(prefix));
-            if (prefixLength > prefix.GetAddressBytes().Length * 8)
-            {
-                throw new ArgumentOutOfRangeException(nameof(prefixLength), prefixLength, "Prefix length exceeds the address size.");
-            }
-
+            Prefix = Check.NotNull(prefix, nameof(prefix));
             PrefixLength = prefixLength;
         }
 

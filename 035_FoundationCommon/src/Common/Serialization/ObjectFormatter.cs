@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Newtonsoft.Json;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Serialization
 {
@@ -26,8 +27,8 @@ namespace Foundation.Common.Serialization
 
         public static void WriteObject(object value, MarkupType markupType, Stream stream)
         {
-            if (value == null) throw new ArgumentNullException(nameof(value));
-            if (stream == null) throw new ArgumentNullException(nameof(stream));
+            Check.NotNull(value, nameof(value));
+            Check.NotNull(stream, nameof(stream));
 
             if (markupType == MarkupType.Json)
             {
@@ -44,7 +45,7 @@ namespace Foundation.Common.Serialization
 
         public static T ReadObject<T>(Stream stream, MarkupType markupType)
         {
-            if (stream == null) throw new ArgumentNullException(nameof(stream));
+            Check.NotNull(stream, nameof(stream));
 
             try
             {

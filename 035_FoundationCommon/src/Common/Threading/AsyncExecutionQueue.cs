@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Threading
 {
@@ -28,18 +29,13 @@ namespace Foundation.Common.Threading
 
         public AsyncExecutionQueue(int maxDegreeOfParallelism, int boundedCapacity)
         {
-            if (maxDegreeOfParallelism == 0 || maxDegreeOfParallelism < -1)
-                throw new ArgumentOutOfRangeException(nameof(maxDegreeOfParallelism), maxDegreeOfParallelism, "Must be positive or -1.");
-            if (boundedCapacity == 0 || boundedCapacity < -1)
-                throw new ArgumentOutOfRangeException(nameof(boundedCapacity), boundedCapacity, "Must be positive or -1.");
-
             _boundedCapacity = boundedCapacity;
             _parallelism = maxDegreeOfParallelism == -1 ? null : new SemaphoreSlim(maxDegreeOfParallelism, maxDegreeOfParallelism);
         }
 
         public bool Schedule(IAsyncExecutable executable)
         {
-            if (executable == null) throw new ArgumentNullException(nameof(executable));
+            Check.NotNull(executable, nameof(executable));
 
             lock (_lock)
             {

@@ -24,7 +24,7 @@ namespace Foundation.Vpn.Firewall.KillSwitch
         {
             // A present debug override wins. Assignments are still stored and raise
             // EnabledChanged, but reads ignore them while the override is present.
-            get => (bool)(DebugOverrides.Get<Bool>(EnabledDebugOverrideKey)
+            get => (bool)(DebugOverrides.Get<Bool?>(EnabledDebugOverrideKey)
                        .Value ?? (Bool)_enabled);
             set
             {

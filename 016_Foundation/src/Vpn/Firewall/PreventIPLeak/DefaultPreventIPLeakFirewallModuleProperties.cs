@@ -22,7 +22,7 @@ namespace Foundation.Vpn.Firewall.PreventIPLeak
             // When a debug override under PreventIPLeak/Enabled is present it wins. The setter
             // still stores and notifies, but reads ignore the stored field until the override is
             // gone.
-            get => (bool)(DebugOverrides.Get<Bool>(EnabledDebugOverrideKey)
+            get => (bool)(DebugOverrides.Get<Bool?>(EnabledDebugOverrideKey)
                        .Value ?? (Bool)_enabled);
             set
             {

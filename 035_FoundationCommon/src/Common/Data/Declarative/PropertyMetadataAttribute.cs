@@ -1,4 +1,5 @@
 using System;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Data.Declarative
 {
@@ -10,7 +11,7 @@ namespace Foundation.Common.Data.Declarative
     {
         public PropertyMetadataAttribute(string name)
         {
-            Name = name ?? throw new ArgumentNullException(nameof(name));
+            Name = Check.NotNull(name, nameof(name));
         }
 
         public string Name { get; }

@@ -10,5 +10,16 @@ namespace Foundation.Common.Data.Persistence
         /// it is missing or cannot be converted.
         /// </summary>
         bool TryRead<T>(string key, out T value);
+
+        /// <summary>
+        /// Stores <paramref name="value"/> under <paramref name="key"/>; false when the container
+        /// cannot write.
+        /// </summary>
+        bool TryWrite<T>(string key, T value);
+
+        /// <summary>
+        /// The container nested under <paramref name="name"/>; it is created when missing.
+        /// </summary>
+        IDataContainer Open(string name);
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Security;
 using Microsoft.Win32;
 
 namespace Foundation.Common.Data.Persistence.Registry
@@ -39,6 +41,24 @@ namespace Foundation.Common.Data.Persistence.Registry
             {
                 return false;
             }
+        }
+
+        public bool TryWrite<T>(string key, T value)
+        {
+            try
+            {
+                _key?.SetValue(key, value);
+                return _key != null;
+            }
+            catch (Exception exception) when (exception is UnauthorizedAccessException || exception is SecurityException || exception is IOException)
+            {
+                return false;
+            }
+        }
+
+        public IDataContainer Open(string name)
+        {
+            return new RegistryDataContainer(_key?.CreateSubKey(name));
         }
 
         public void Dispose()

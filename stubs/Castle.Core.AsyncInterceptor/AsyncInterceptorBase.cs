@@ -1,3 +1,5 @@
+// Stand-in for the v1 API of the Castle.Core.AsyncInterceptor package (the served 2.x has another API):
+// AsyncInterceptorBase, which 011 Foundation.Rpc.Client's asynchronous interceptors derive from.
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -9,7 +11,7 @@ namespace Castle.DynamicProxy
     /// gets the task of InterceptAsync as its return value, and a synchronous method waits for it.
     /// It is an <see cref="IInterceptor"/>, so it stands in the same chain as the plain interceptors.
     /// </summary>
-    internal abstract class AsyncInterceptorBase : IInterceptor
+    public abstract class AsyncInterceptorBase : IInterceptor
     {
         private static readonly MethodInfo InterceptGenericMethod =
             typeof(AsyncInterceptorBase).GetMethod(nameof(InterceptGeneric), BindingFlags.Instance | BindingFlags.NonPublic);
