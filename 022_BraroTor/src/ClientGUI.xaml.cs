@@ -5,14 +5,9 @@ using BraroTor.Client.Common;
 using BraroTor.Client.Common.Helpers;
 using BraroTor.Client.Common.Services;
 using BraroTor.Client.Controls.WPF;
-using BraroTor.Client.Controls.WPF.Helpers;
 using BraroTor.Helpers;
-using BraroTor.Client.Common.Helpers.WebHelpers;
-using BraroTor.Client.Common.Models;
-using BraroTor.Client.Controls.WPF.Common;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using BraroTor.Client.Controls.WPF.Controls;
 using BraroTor.Layouts;
 
 namespace BraroTor

@@ -84,7 +84,7 @@ namespace BraroTor.Helpers
                 if (ip != null && ip.IsConnected == false)
                 {
                     GlobalLog.Instance.WriteToLog(XamlLocalization.Dynamic["UI_RasHelper_API_NotConnected"], LogLevel.Error);
-                    _serviceInterface.Connection.Disconnect(VPNConnectionDisconnectReason.UnknownError);
+                    _serviceInterface.Connection.Disconnect(VPNConnectionDisconnectReason.ConnectionMonitor);
                 }
 
             });
@@ -95,7 +95,7 @@ namespace BraroTor.Helpers
         {
             // User-requested disconnects are neither logged nor followed by a fallback or help
             // prompt.
-            if (state.Reason == DisconnectReason.UserRequested)
+            if (state.Reason == DisconnectReason.User)
             {
                 //all is ok. we are fine...
                 return;

@@ -10,10 +10,8 @@ using System.Management;
 using System.Security.Cryptography;
 
 using ComLib;
-using ComLib.Providers;
 
 using BraroTor.Localization;
-using BraroTor.Commands;
 using BraroTor.Common.Providers;
 using BraroTor.Helpers;
 using BraroTor.Client.Common;

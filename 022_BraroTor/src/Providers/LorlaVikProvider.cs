@@ -2,18 +2,12 @@ using BraroTor.Localization;
 using BraroTor.Client.Common.API;
 using BraroTor.Client.Common;
 using BraroTor.Client.Controls.WPF;
-using BraroTor.Client.Common.Controls;
 using BraroTor.Client.Common.Helpers;
 
 using ComLib;
-using ComLib.Account;
-using BraroTor.Client.Common.Providers;
-using ComLib.Factories;
-using ComLib.Providers;
 using System.Windows;
 using BraroTor.Client.Common.Services;
 using BraroTor.Helpers;
-using ComLib.SaaS;
 
 
 namespace BraroTor.Providers

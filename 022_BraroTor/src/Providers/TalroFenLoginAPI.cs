@@ -104,7 +104,7 @@ namespace BraroTor.Providers
             {
                 try
                 {
-                    Client.Common.Helpers.RasHelper.Instance.Disconnect(VPNConnectionDisconnectReason.None);
+                    Client.Common.Helpers.RasHelper.Instance.Disconnect(VPNConnectionDisconnectReason.Normal);
                     Logout();
                 }
                 catch

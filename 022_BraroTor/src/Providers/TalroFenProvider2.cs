@@ -1,12 +1,9 @@
 using BraroTor.Client.Common.API;
 using BraroTor.Client.Common;
 
-using CTY = ComLib.VPNConnectionType ;
 using CD = ComLib.VPNConnectionDisconnectReason;
-using VC = BraroTor.Client.Common.VPNConnection;
 using BraroTor.Client.Controls.WPF;
 using System.Windows.Controls;
-using BraroTor.Client.Common.I18NMaps;
 using BraroTor.Localization;
 
 namespace BraroTor.Providers
