@@ -19,7 +19,7 @@ namespace DotRas
             RASEO2_DisableMobility = 0x00200000;
         public const int RASNP_Ip = 0x4, RASNP_Ipv6 = 0x8;
         public const int RASCM_UserName = 0x1, RASCM_Password = 0x2, RASCM_Domain = 0x4, RASCM_PreSharedKey = 0x10,
-            RASCM_ServerPreSharedKey = 0x20;
+            RASCM_ServerPreSharedKey = 0x20, RASCM_DDMPreSharedKey = 0x40;
         public const int RASCN_Connection = 0x1, RASCN_Disconnection = 0x2;
 
         public delegate bool RasDialFunc2(IntPtr callbackId, int subEntryId, IntPtr handle, int message, int state, int errorCode, int extendedErrorCode);

@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace DotRas
 {
-    public class RasConnection
+    public partial class RasConnection
     {
         private RasConnection(NativeMethods.RASCONN native)
         {

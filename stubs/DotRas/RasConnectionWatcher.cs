@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace DotRas
 {
-    public class RasConnectionEventArgs : EventArgs
+    public partial class RasConnectionEventArgs : EventArgs
     {
     }
 
@@ -66,7 +66,7 @@ namespace DotRas
             var handler = Disconnected;
             if (handler != null)
                 foreach (var connection in gone)
-                    handler(this, new RasConnectionEventArgs());
+                    handler(this, new RasConnectionEventArgs { Connection = connection });
         }
 
         public void Dispose()

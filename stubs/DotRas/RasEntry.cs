@@ -26,7 +26,7 @@ namespace DotRas
         public bool IPv6 { get; set; }
     }
 
-    public class RasEntry
+    public partial class RasEntry
     {
         private NativeMethods.RASENTRY _native;
 
@@ -92,7 +92,8 @@ namespace DotRas
         public bool UpdateCredentials(RasPreSharedKey key, string value)
         {
             int option = key == RasPreSharedKey.Client ? NativeMethods.RASCM_PreSharedKey
-                : key == RasPreSharedKey.Server ? NativeMethods.RASCM_ServerPreSharedKey : 0;
+                : key == RasPreSharedKey.Server ? NativeMethods.RASCM_ServerPreSharedKey
+                : key == RasPreSharedKey.Ddm ? NativeMethods.RASCM_DDMPreSharedKey : 0;
             return SetCredentials(new NativeMethods.RASCREDENTIALS { options = option, password = value });
         }
 

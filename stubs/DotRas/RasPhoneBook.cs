@@ -9,7 +9,7 @@ namespace DotRas
     /// <summary>
     /// A collection that can be filled without side effects while _initializing is set.
     /// </summary>
-    public class RasCollection<TItem> : Collection<TItem>
+    public partial class RasCollection<TItem> : Collection<TItem>
     {
         private bool _initializing;
 

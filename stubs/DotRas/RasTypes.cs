@@ -19,7 +19,8 @@ namespace DotRas
     {
         None,
         Client,
-        Server
+        Server,
+        Ddm
     }
 
     public enum RasEntryType

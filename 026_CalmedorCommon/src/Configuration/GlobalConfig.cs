@@ -34,6 +34,15 @@ namespace Configuration
         }
 
         /// <summary>
+        /// The value under key as text, read from the given source: Default is GlobalConfig.json
+        /// beside the program.
+        /// </summary>
+        public static string Get(string key, From from)
+        {
+            return Get(key);
+        }
+
+        /// <summary>
         /// The value under key converted to T (e.g. string[] for a list), or default(T) when it is not set.
         /// </summary>
         public static T Get<T>(string key)
@@ -51,5 +60,13 @@ namespace Configuration
             var token = JObject.Parse(File.ReadAllText(FilePath))[key];
             return token == null || token.Type == JTokenType.Null ? null : token;
         }
+    }
+
+    /// <summary>
+    /// Where GlobalConfig reads a value from.
+    /// </summary>
+    public enum From
+    {
+        Default
     }
 }

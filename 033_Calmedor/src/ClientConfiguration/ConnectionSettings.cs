@@ -17,6 +17,8 @@ namespace ClientConfiguration
 
 		public NetworkCredential Credential { get; set; }
 
+		public string AccessToken { get; set; }
+
 		public IPAddress[] DnsServers { get; set; }
 
 		public IPAddress[] ExcludedAddresses { get; set; }

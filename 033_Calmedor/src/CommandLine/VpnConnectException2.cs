@@ -6,7 +6,7 @@ using Calmedor.ComLib;
 /// <summary>
 /// Carries the start-up parameters so a handler can see what was used.
 /// </summary>
-internal class VpnConnectException2 : Exception
+internal partial class VpnConnectException2 : Exception
 {
     private readonly CommandLineParams parameters;
 

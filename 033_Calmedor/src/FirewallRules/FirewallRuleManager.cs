@@ -320,7 +320,7 @@ namespace FirewallRules
 		}
 
 		/// <summary>
-		/// With ignoreErrors, exceptions from nf_free are swallowed by Try.Catch; otherwise they
+		/// With ignoreErrors, exceptions from nf_free are swallowed by SafeRunner.Catch; otherwise they
 		/// reach the caller.
 		/// </summary>
 		public void Shutdown(bool ignoreErrors = false)
@@ -333,7 +333,7 @@ namespace FirewallRules
 			}
 			else
 			{
-				Try.Catch(NFAPI.nf_free);
+				SafeRunner.Catch(NFAPI.nf_free);
 			}
 		}
 
@@ -341,11 +341,11 @@ namespace FirewallRules
 		{
 			Logger.Debug("nf_deleteRules");
 
-			// Try.Catch also swallows the RecoverableException thrown when the driver stays
+			// SafeRunner.Catch also swallows the RecoverableException thrown when the driver stays
 			// uninitialized.
 			if (ignoreErrors)
 			{
-				Try.Catch(DeleteRulesCore);
+				SafeRunner.Catch(DeleteRulesCore);
 			}
 			else
 			{
@@ -359,7 +359,7 @@ namespace FirewallRules
 
 			if (ignoreErrors)
 			{
-				Try.Catch(DeleteBindingRulesCore);
+				SafeRunner.Catch(DeleteBindingRulesCore);
 			}
 			else
 			{

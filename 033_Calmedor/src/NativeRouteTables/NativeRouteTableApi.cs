@@ -25,14 +25,14 @@ namespace NativeRouteTables
                 // offset 4.
                 var count = Marshal.ReadInt32(buffer);
                 var rowSize = Marshal.SizeOf<RouteEntry>(default(RouteEntry));
-                var current = new IntPtr(buffer.ToInt32() + 4);
+                var current = new IntPtr(buffer.ToInt64() + 4);
                 // This is a lazy iterator, so the buffer is freed only when enumeration finishes
                 // or the enumerator is disposed. Each yielded row is a managed copy and stays
                 // usable after that.
                 for (var i = 0; i < count; i++)
                 {
                     var row = (RouteEntry)Marshal.PtrToStructure(current, typeof(RouteEntry));
-                    current = new IntPtr(current.ToInt32() + rowSize);
+                    current = new IntPtr(current.ToInt64() + rowSize);
                     yield return row;
                 }
             }

@@ -16,6 +16,8 @@ using System.Net.Sockets;
 
 namespace NetworkAdapterDetection
 {
+  using Configuration = Calmedor.VpnLib.Settings.Configuration;
+
   internal partial class NetworkAdapterDetector
   {
     private readonly Configuration configuration;
@@ -72,7 +74,7 @@ namespace NetworkAdapterDetection
     {
       long? latency = null;
       IPAddress localAddress = null;
-      if (!NetworkHelper.CanConnect(address, ref latency, ref localAddress))
+      if (!NetworkHelper.CanConnect(address, out latency, out localAddress))
         return 0;
       foreach (NetworkInterface networkInterface in LoggingHelper.cLok0FJFRV().Where(i => i.OperationalStatus == OperationalStatus.Up))
       {

@@ -10,23 +10,24 @@ using Calmedor.ComLib;
 using Calmedor.VpnLib;
 using System.Net.Sockets;
 using AddressLists;
-using AYfraPx8HJFGVaLLPTh;
-using GC6Qg8dJlmvtq8QqLV0;
+using AdapterData;
+using NativeInterop;
 using HJJ8hCxcs9EtxfdkvUb;
 using InterfaceIndex;
 using Logging;
-using oFKsGuKS7E2TYktGoN;
+using RegistryTools;
 using ProcessRunner;
-using RmmqdBOx7H0vexUTox;
+using Routing;
 using TJrn7JxN0db6b2HI83g;
 using uWWr3RxTVGGSdOVMnRg;
 using VpnNetworkTools;
 using WlanScanner;
-using ypB6tjTtrrXxR8X4Eh0;
+using StringTable;
+using LogLevel = TJrn7JxN0db6b2HI83g.LogLevel;
 
 namespace NetworkAdapters2
 {
-	internal class NetworkAdapter : VpnAdapter, IPublicNetworkAdapter, TrafficCounter
+	internal partial class NetworkAdapter : VpnAdapter, IPublicNetworkAdapter, TrafficCounter
 	{
 		private readonly ILogger log = LoggerFactory.Get("PublicNetworkAdapter");
 		private NetworkInterface networkInterface;
@@ -42,7 +43,7 @@ namespace NetworkAdapters2
 
 			if (networkInterface == null)
 			{
-				throw new ArgumentException("Network interface with id {0} doesn't exist");
+				throw new ArgumentException(string.Format("Network interface with id {0} doesn't exist", id));
 			}
 
 			mByIdFunc = () => FindConfigFor(this);
@@ -63,7 +64,7 @@ namespace NetworkAdapters2
 
 			if (networkInterface == null)
 			{
-				throw new ArgumentException("Network interface with id {0} doesn't exist");
+				throw new ArgumentException(string.Format("Network interface with id {0} doesn't exist", id));
 			}
 
 			mByIdFunc = () => FindConfigFor(this);
@@ -88,7 +89,7 @@ namespace NetworkAdapters2
 
 			if (networkInterface == null)
 			{
-				throw new ArgumentException("Network interface {0} doesn't exist");
+				throw new ArgumentException(string.Format("Network interface {0} doesn't exist", name));
 			}
 
 			// This adapter is matched in WMI by comparing SettingID with the ip argument. The
@@ -129,12 +130,12 @@ namespace NetworkAdapters2
 			get { return networkInterface.GetPhysicalAddress().ToString(); }
 		}
 
-		long TrafficCounter.FiAU8Y9HMb()
+		long TrafficCounter.GetTotalIn()
 		{
 			return networkInterface.GetIPv4Statistics().BytesReceived;
 		}
 
-		long TrafficCounter.jNSUmBFfV6()
+		long TrafficCounter.GetTotalOut()
 		{
 			return networkInterface.GetIPv4Statistics().BytesSent;
 		}
@@ -191,12 +192,12 @@ namespace NetworkAdapters2
 
 		internal bool HasIPv4Properties()
 		{
-			return Try.Catch(() => networkInterface.GetIPProperties().GetIPv4Properties() != null, false);
+			return SafeRunner.Catch(() => networkInterface.GetIPProperties().GetIPv4Properties() != null, false);
 		}
 
 		internal bool HasIPv6Properties()
 		{
-			return Try.Catch(() => networkInterface.GetIPProperties().GetIPv6Properties() != null, false);
+			return SafeRunner.Catch(() => networkInterface.GetIPProperties().GetIPv6Properties() != null, false);
 		}
 
 		/// <summary>
@@ -245,7 +246,7 @@ namespace NetworkAdapters2
 			{
 				// Resolving the WMI instance may throw, so a failure becomes null here and then
 				// the warning below, instead of escaping to the caller.
-				searchForInstance = Try.Catch<ManagementObject>(() => mByIdFunc(), null);
+				searchForInstance = SafeRunner.Catch<ManagementObject>(() => mByIdFunc(), null);
 
 				if (searchForInstance == null)
 				{
@@ -305,7 +306,7 @@ namespace NetworkAdapters2
 			}
 			catch (Exception exc)
 			{
-				log.Warn(string.Format("{0}: Unable to set ip", Name, exc));
+				log.Warn(string.Format("{0}: Unable to set ip: {1}", Name, exc));
 			}
 		}
 
@@ -393,12 +394,12 @@ namespace NetworkAdapters2
 		{
 			// A registry read or parse failure yields an empty list, so one bad entry empties the
 			// whole group.
-			return Try.Catch(() => RegistryHelper.ReadRegistryTokens(Id, flags).Select(new Func<string, IPAddress>(IPAddress.Parse)).ToList<IPAddress>(), new List<IPAddress>());
+			return SafeRunner.Catch(() => RegistryHelper.ReadRegistryTokens(Id, flags).Select(new Func<string, IPAddress>(IPAddress.Parse)).ToList<IPAddress>(), new List<IPAddress>());
 		}
 
 		private List<IPAddress> ReadSecondaryAddresses(RouteFlags flags)
 		{
-			return Try.Catch(() => RegistryHelper.ReadRegistryTokensFromKey(Id, flags).Select(new Func<string, IPAddress>(IPAddress.Parse)).ToList<IPAddress>(), new List<IPAddress>());
+			return SafeRunner.Catch(() => RegistryHelper.ReadRegistryTokensFromKey(Id, flags).Select(new Func<string, IPAddress>(IPAddress.Parse)).ToList<IPAddress>(), new List<IPAddress>());
 		}
 
 		private void SetStaticDns(ManagementObject configuration, string[] servers)

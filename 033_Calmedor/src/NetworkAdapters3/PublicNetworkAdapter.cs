@@ -19,20 +19,15 @@ namespace NetworkAdapters3 {
     /// An adapter that holds no real interface. Every query returns an empty, zero, null or Unknown
     /// value, and every setter does nothing.
     /// </summary>
-    internal class PublicNetworkAdapter : AdapterData.VpnAdapter, Calmedor.VpnLib.IPublicNetworkAdapter, uWWr3RxTVGGSdOVMnRg.TrafficCounter {
+    internal partial class PublicNetworkAdapter : AdapterData.VpnAdapter, Calmedor.VpnLib.IPublicNetworkAdapter, uWWr3RxTVGGSdOVMnRg.TrafficCounter {
 
         private readonly string adapterGuid;
         private readonly System.Collections.Generic.ICollection<System.Net.NetworkInformation.UnicastIPAddressInformation> unicastAddresses;
-
-        static PublicNetworkAdapter() {
-            Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
-        }
 
         /// <summary>
         /// The GUID is always Guid.Empty, written in the format held by string entry 360.
         /// </summary>
         public PublicNetworkAdapter() {
-            RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
             System.Guid guid = System.Guid.Empty;
             adapterGuid = guid.ToString((string)GetLocalizedString(360));
             // This list starts empty and is never filled here. Callers receive this same instance

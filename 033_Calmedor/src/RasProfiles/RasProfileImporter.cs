@@ -62,7 +62,7 @@ namespace RasProfiles
                 // replace false, a stored name differing only in case is left as it is.
                 if (!names.Any(name => name == entryName))
                 {
-                    AddEntry(entryName, RasHelper.GetDialEntry(type), false);
+                    AddEntry(entryName, RasHelper.CreateRasEntry(type), false);
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace RasVpnConnector
             }
             
             GetLogger().Debug("Established connection disappeared.");
-            var connChanged = new ConnectionStateChanged(ConnectionState.Disconnected) { DisconnectReason = DisconnectReason.UnknownError };
+            var connChanged = new ConnectionStateChanged(ConnectionState.Disconnected) { DisconnectReason = DisconnectReason.Generic };
             connChanged.Message = "Established connection disappeared.";
 
             RaiseStateChanged(connChanged);
@@ -122,7 +122,7 @@ namespace RasVpnConnector
 
             var newState = new ConnectionStateChanged(ConnectionState.Disconnected)
             {
-                DisconnectReason = stateChangedEventArgs.ErrorCode == 691 ? DisconnectReason.InvalidCredentials : DisconnectReason.UnknownError
+                DisconnectReason = stateChangedEventArgs.ErrorCode == 691 ? DisconnectReason.AuthFailed : DisconnectReason.Generic
             };
             newState.Message = stateChangedEventArgs.ErrorMessage;
             RaiseStateChanged(newState);
@@ -135,7 +135,7 @@ namespace RasVpnConnector
 
             entry.AreDnsAddressesValid(entryAdapter.DnsServers, RouteFlags.None);
             entry.AreDnsAddressesValid(entryAdapter.IPv6DnsServers, RouteFlags.IPv6);
-            if (settings.SplitTunnel != SplitTunnelMode.Off)
+            if (settings.SplitTunnel != SplitTunnelMode.None)
             {
                 // The interface is refreshed so the index used for the route calls is current.
                 entry.RefreshInterface();

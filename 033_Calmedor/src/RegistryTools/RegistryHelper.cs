@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Win32;
-using RmmqdBOx7H0vexUTox;
+using Routing;
 
 namespace RegistryTools;
 

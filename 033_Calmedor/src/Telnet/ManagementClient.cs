@@ -16,7 +16,7 @@ internal class ManagementClient : IDisposable
         this.client = new TcpClient(address.ToString(), port);
     }
 
-    public bool WriteLine(string text)
+    public bool SendCommand(string text)
     {
         return this.Send(text + Environment.NewLine);
     }
@@ -38,7 +38,7 @@ internal class ManagementClient : IDisposable
     /// <summary>
     /// Returns null when not connected and an empty string when nothing arrived.
     /// </summary>
-    public string ReadAvailable()
+    public string ReadResponse()
     {
         if (!this.client.Connected)
         {
@@ -117,7 +117,7 @@ internal class ManagementClient : IDisposable
             }
             else if (verb == 255)
             {
-                builder.Append(verb);
+                builder.Append((char)verb);
             }
         }
     }

@@ -4,6 +4,7 @@ using Calmedor.ComLib;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using uWWr3RxTVGGSdOVMnRg;
 
 namespace TrafficMonitoring
 {
@@ -68,7 +69,7 @@ namespace TrafficMonitoring
 				{
 					// When a read fails, wait up to 200 ms, or less if cancelled, then retry until
 					// cancellation.
-					Try.Catch<bool>(new Func<bool>(waiter.WaitBriefly), false);
+					SafeRunner.Catch<bool>(new Func<bool>(waiter.WaitBriefly), false);
 				}
 			}
 			totals = default(TrafficWatcher.TrafficTotals);

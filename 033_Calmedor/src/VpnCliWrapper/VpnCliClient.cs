@@ -271,7 +271,7 @@ namespace VpnCliWrapper
         log.Debug(ResolveText(15450));
 
         /// Kill
-        Try.Catch(() => process.Kill());
+        SafeRunner.Catch(() => process.Kill());
       }
 
       /// Wait for exit
@@ -283,7 +283,7 @@ namespace VpnCliWrapper
       }
       catch (Exception)
       {
-        Try.Catch(() => process.Kill());
+        SafeRunner.Catch(() => process.Kill());
       }
 
       /// Log

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
-using boLBtTxGVvAtYSmuZAi;
-using DVlQyKx5u5Fcrs2JLgy;
+using ConnectionModel;
+using VpnClients;
 using Calmedor.Common.Logging;
 using Calmedor.ComLib;
 
@@ -11,7 +11,7 @@ namespace VpnConnections
     /// Shared base for connection types: holds the logger and connection info and does the shared
     /// part of disposal.
     /// </summary>
-    internal abstract class VpnConnectionBase : IVpnClient, IDisposable
+    internal abstract partial class VpnConnectionBase : IVpnClient, IDisposable
     {
         /// <summary>
         /// Held as object so Volatile.Read can read it without a lock; the State property casts it

@@ -12,15 +12,22 @@ using App.Networking;
 using Calmedor.ComLib;
 using Calmedor.Common;
 using Calmedor.Common.Logging;
-using Calmedor.VpnLib.Helpers;
+using Calmedor.VpnLib;
+using CommandLine;
+using HJJ8hCxcs9EtxfdkvUb;
+using Routing;
+using StringTable;
+using Telnet;
 using Calmedor.VpnLib.Vpn;
 using NetworkAdapters2;
 using VpnConnections;
 using VpnNetworkTools;
+using ConnectionSettings = VpnSettings.ConnectionSettings;
+using LogLevel = TJrn7JxN0db6b2HI83g.LogLevel;
 
 namespace VpnLauncher
 {
-	class OpenVpnConnection : VpnConnectionBase
+	partial class OpenVpnConnection : VpnConnectionBase
 	{
 		static readonly Random random;
 		ManagementClient managementClient;
@@ -65,9 +72,9 @@ namespace VpnLauncher
 			{
 				return;
 			}
-			context.ManagementPort = NetworkHelper.GetFreePort();
+			context.ManagementPort = LocalPorts.GetFreePort();
 			context.AuthFilePath = Path.GetTempFileName();
-			File.WriteAllLines(context.AuthFilePath, new[] { context.Configuration.GetCredential().UserName, context.Configuration.GetCredential().Password });
+			File.WriteAllLines(context.AuthFilePath, new[] { context.Configuration.GetCredentials().UserName, context.Configuration.GetCredentials().Password });
 			context.ConfigPath = Path.GetTempFileName();
 			context.LogFilePath = Path.GetTempFileName();
 			context.ManagementSecret = Guid.NewGuid().ToString();
@@ -80,24 +87,24 @@ namespace VpnLauncher
 			addLine(ResourceStrings.Get(20300), string.Format(ResourceStrings.Get(20324), IPAddress.Loopback, context.ManagementPort, context.LogFilePath.Replace(ResourceStrings.Get(4762), ResourceStrings.Get(20354))));
 			addLine(ResourceStrings.Get(20362), context.AuthFilePath.Replace(ResourceStrings.Get(4762), ResourceStrings.Get(20354)));
 			addLine(ResourceStrings.Get(20394), null);
-			addLine(ResourceStrings.Get(20422), configuration.Protocol == OpenVpnProtocol.UDP ? ResourceStrings.Get(20436) : ResourceStrings.Get(20446));
-			addLine(ResourceStrings.Get(20456), string.Format(ResourceStrings.Get(20472), context.Configuration.GetRemoteHost(), port));
+			addLine(ResourceStrings.Get(20422), configuration.Protocol == OpenVpnProtocol.Udp ? ResourceStrings.Get(20436) : ResourceStrings.Get(20446));
+			addLine(ResourceStrings.Get(20456), string.Format(ResourceStrings.Get(20472), context.Configuration.GetHostname(), port));
 			addLine(ResourceStrings.Get(20490), ResourceStrings.Get(20516));
 			addLine(ResourceStrings.Get(20562), ResourceStrings.Get(20584));
 			addLine(ResourceStrings.Get(20592), ResourceStrings.Get(20616));
-			if (configuration.Adapter == OpenVpnAdapter.TAPAuto)
+			if (configuration.Adapter == OpenVpnAdapter.Tap)
 			{
 				addLine(ResourceStrings.Get(20634), ResourceStrings.Get(19364));
 			}
 			context.IsReady = false;
-			if (context.Configuration.GetSplitTunnelMode() != SplitTunnelMode.Disabled)
+			if (context.Configuration.GetSplitTunnelMode() != SplitTunnelMode.None)
 			{
 				addLine(ResourceStrings.Get(20666), ResourceStrings.Get(20702));
 				context.IsReady = true;
 			}
 			context.ConfigLines.RemoveAll(line => line.StartsWith(ResourceStrings.Get(30348), StringComparison.OrdinalIgnoreCase));
-			context.RouteAddresses = context.Configuration.GetRouteAddresses();
-			context.DnsAddresses = context.Configuration.GetDnsAddresses();
+			context.RouteAddresses = context.Configuration.GetExcludedAddresses();
+			context.DnsAddresses = context.Configuration.GetDnsServers();
 			if (!context.RouteAddresses.IsEmptyOrWithNulls() || !context.DnsAddresses.IsEmptyOrWithNulls())
 			{
 				addLine(ResourceStrings.Get(20490), ResourceStrings.Get(20714));
@@ -136,12 +143,12 @@ namespace VpnLauncher
 			{
 				return;
 			}
-			Disconnect(DisconnectReason.Regular, !active);
+			Disconnect(DisconnectReason.User, !active);
 			if (!processStarted)
 			{
 				RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Disconnected)
 				{
-					DisconnectReason = DisconnectReason.Regular
+					DisconnectReason = DisconnectReason.User
 				});
 			}
 		}
@@ -196,7 +203,7 @@ namespace VpnLauncher
 			{
 				return;
 			}
-			Try.Catch(new Action(Shutdown));
+			SafeRunner.Catch(new Action(Shutdown));
 		}
 
 		void OnErrorDataReceived(object sender, DataReceivedEventArgs e)
@@ -223,7 +230,7 @@ namespace VpnLauncher
 			GetLogger().Debug(ResourceStrings.Get(21286) + matcher.Line);
 			if (e.Data.Contains(ResourceStrings.Get(21336)))
 			{
-				Disconnect(DisconnectReason.AuthenticationFailed);
+				Disconnect(DisconnectReason.AuthFailed);
 				return;
 			}
 			string pattern = deviceOpenedPatterns.FirstOrDefault(new Func<string, bool>(matcher.ContainsDevicePattern));
@@ -242,14 +249,14 @@ namespace VpnLauncher
 				string adapterName = matcher.Line.Substring(startIndex, length);
 				GetLogger().Debug(ResourceStrings.Get(21446) + adapterName + ResourceStrings.Get(21510));
 				NetworkAdapter adapter = new NetworkAdapter(adapterName);
-				adapterId = adapter.Id();
+				adapterId = adapter.Id;
 				GetLogger().Debug(ResourceStrings.Get(21522) + adapterName + ResourceStrings.Get(21556) + adapterId);
 				adapter.RenewDhcpLease();
 			}
 			catch (Exception exception)
 			{
 				GetLogger().ErrorWithSentry(ResourceStrings.Get(21572), exception, null, null);
-				Disconnect(DisconnectReason.Error);
+				Disconnect(DisconnectReason.Exception);
 			}
 		}
 
@@ -341,7 +348,7 @@ namespace VpnLauncher
 				{
 					Owner.RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Disconnected)
 					{
-						DisconnectReason = Owner.disconnectReason ?? DisconnectReason.Unknown
+						DisconnectReason = Owner.disconnectReason ?? DisconnectReason.Generic
 					});
 					return;
 				}
@@ -351,17 +358,17 @@ namespace VpnLauncher
 				}
 				catch (Exception exception)
 				{
-					DisconnectReason reason = DisconnectReason.Error;
+					DisconnectReason reason = DisconnectReason.Exception;
 					string extra = null;
 					VpnConnectException2 connectException = exception as VpnConnectException2;
 					if (connectException != null)
 					{
-						reason = DisconnectReason.UnableToConnect;
-						extra = JsonHelper.SerializeToString(connectException.GetDetails());
+						reason = DisconnectReason.ConnectFailed;
+						extra = JsonHelper.SerializeToString(connectException.GetParameters());
 					}
 					else if (exception is VpnConnectException)
 					{
-						reason = DisconnectReason.Unknown;
+						reason = DisconnectReason.Generic;
 					}
 					Owner.RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Disconnected)
 					{
@@ -410,11 +417,11 @@ namespace VpnLauncher
 								if (line == ResourceStrings.Get(29758))
 								{
 									client.ReadResponse();
-									if (!client.SendCommand(ResourceStrings.Get(29840) + RemoveLineBreaks(Configuration.GetCredential().UserName)))
+									if (!client.SendCommand(ResourceStrings.Get(29840) + RemoveLineBreaks(Configuration.GetCredentials().UserName)))
 									{
 										Owner.GetLogger().Warn(ResourceStrings.Get(29876));
 									}
-									if (!client.SendCommand(ResourceStrings.Get(29946) + RemoveLineBreaks(Configuration.GetCredential().Password)))
+									if (!client.SendCommand(ResourceStrings.Get(29946) + RemoveLineBreaks(Configuration.GetCredentials().Password)))
 									{
 										Owner.GetLogger().Warn(ResourceStrings.Get(29982));
 									}
@@ -478,7 +485,7 @@ namespace VpnLauncher
 										catch (Exception exception)
 										{
 											Owner.GetLogger().ErrorWithSentry(ResourceStrings.Get(29412), exception, null, null);
-											Owner.Disconnect(DisconnectReason.Error);
+											Owner.Disconnect(DisconnectReason.Exception);
 											return;
 										}
 										Owner.RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Connected));
@@ -530,7 +537,7 @@ namespace VpnLauncher
 
 			internal void SendFirewallRules()
 			{
-				Context.Owner.tapInstaller.RunInstallerAndLog(Command.Id(), EventCategory.General, LogLevel.All);
+				Context.Owner.tapInstaller.RunInstallerAndLog(Command.Id, EventCategory.General, LogLevel.All);
 			}
 		}
 

@@ -15,5 +15,11 @@ public enum DisconnectReason
     SoftEtherConflictedInstallation = 5,
     SoftEtherMissedFiles = 6,
     Upgrade = 7,
-    InvalidServerCertificate = 8
+    InvalidServerCertificate = 8,
+    /// <summary>The tunnel could not be set up; Extra carries the command that repairs it.</summary>
+    ConnectFailed = 9,
+    /// <summary>The tunnel program did not start; Extra carries the command that was run.</summary>
+    StartFailed = 10,
+    ServiceFailed = 11,
+    ConfigFailed = 12
 }

@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Text;
 
 using Calmedor.ComLib;
-using CJxBsJdq1H8tildw3ir;
+using CommandLine;
 using Logging;
 
 namespace App.Networking
@@ -48,7 +48,7 @@ namespace App.Networking
 
 				_arguments = "install-tap \"" + driverPath + "\"";
 			}
-			else if (adapter == OpenVpnAdapter.Wintun)
+			else if (adapter == OpenVpnAdapter.Tun)
 			{
 				_hardwareId = "wintun";
 				_driverName = @"OAS\wintun.cat";

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NativeInterop.IpHelperApi;
+using static NativeInterop.IpHelperApi;
 using Newtonsoft.Json;
 
 namespace App.Routing

@@ -10,6 +10,6 @@ namespace Calmedor.VpnLib
 		/// </summary>
 		public bool Handled { get; set; }
 
-		public NetworkChangeInfo NetworkChangeInfo { get; }
+		public NetworkChangeInfo NetworkChangeInfo { get; } = new NetworkChangeInfo();
 	}
 }

@@ -4,10 +4,14 @@ using Calmedor.VpnLib.Settings;
 using Calmedor.VpnLib.Vpn;
 using System;
 using System.Net.NetworkInformation;
+using AdapterData;
+using ServiceCore;
 
 namespace Calmedor.VpnLib
 {
-	public class ExternAdapterChangeHandler
+	using Configuration = Settings.Configuration;
+
+	public partial class ExternAdapterChangeHandler
 	{
 		#region Private fields
 
@@ -45,7 +49,7 @@ namespace Calmedor.VpnLib
 			{
 				return;
 			}
-			if (e.GetNetworkInterfaceType() == NetworkInterfaceType.Unknown)
+			if (e.GetInterfaceType() == NetworkInterfaceType.Unknown)
 			{
 				return;
 			}
@@ -55,9 +59,9 @@ namespace Calmedor.VpnLib
 			// A connection that exists but is inactive may already be recovering; the checks below
 			// skip the change when the worker is signaled, or when it is not fully disconnected
 			// and reconnect-on-drop or VPN binding is set.
-			if (connection != null && !connection.IsActive())
+			if (connection != null && !connection.IsActive)
 			{
-				if (connection.IsWorkerSignaled())
+				if (connection.IsWorkerSignaled)
 				{
 					this.logger.Debug("No need to handle DNS change");
 					return;
@@ -77,9 +81,9 @@ namespace Calmedor.VpnLib
 				}
 			}
 
-			this.logger.Debug(string.Format("Handling DNS change to '{0}' ('{1}')", e.GetNetworkInterfaceType(), e.GetWifiInfo()?.Ssid));
+			this.logger.Debug(string.Format("Handling DNS change to '{0}' ('{1}')", e.GetInterfaceType(), e.GetWifiInfo()?.Ssid));
 			var eventArgs = new ExternAdapterChangeEventArgs();
-			eventArgs.NetworkChangeInfo.NetworkInterfaceType = e.GetNetworkInterfaceType();
+			eventArgs.NetworkChangeInfo.NetworkInterfaceType = e.GetInterfaceType();
 			eventArgs.NetworkChangeInfo.WifiInfo = e.GetWifiInfo();
 			// Copying the delegate first keeps a concurrent unsubscribe from nulling it between
 			// check and call.

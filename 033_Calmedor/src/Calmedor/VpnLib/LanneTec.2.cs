@@ -65,7 +65,7 @@ namespace Calmedor.VpnLib
 			}
 		}
 
-		private void ApplyFirewallRules(string caller = null, FilterEnums.FilterAction action = default(FilterEnums.FilterAction), AdapterData.VpnAdapter adapter = null, IPAddress serverAddress = null, IKEv2Configuration ikev2Config = null)
+		private void ApplyFirewallRules(string caller = null, FilterAction action = default(FilterAction), AdapterData.VpnAdapter adapter = null, IPAddress serverAddress = null, IKEv2Configuration ikev2Config = null)
 		{
 			IDisposableLogger logger = (IDisposableLogger)GetSubLogger3(this.logger, caller);
 			try

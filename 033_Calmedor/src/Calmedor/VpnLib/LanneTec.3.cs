@@ -49,7 +49,7 @@ namespace Calmedor.VpnLib
                     }
                     // Exclude mode acts on the blacklisted apps and Include mode on the
                     // whitelisted ones.
-                    List<string> list = (fp.Mode == SplitTunnelMode.Exclude) ? fp.BlacklistedApps : fp.WhitelistedApps;
+                    List<string> list = (fp.Mode == SplitTunnelMode.Blacklisted) ? fp.BlacklistedApps : fp.WhitelistedApps;
                     disposableLogger.Info(string.Format((string)ResolveString(3032), fp.Mode) + (list.Any() ? Environment.NewLine + string.Join(Environment.NewLine, list) : (string)ResolveString(3108)));
                     ResetHandle(vpnAdapter);
                     ResetHandle(defaultAdapter);
@@ -59,7 +59,7 @@ namespace Calmedor.VpnLib
                     disposableLogger.Debug((string)ResolveString(3122) + ((ipv4 == null) ? (string)ResolveString(3166) : ipv4.Address.ToString()));
                     UnicastIPAddressInformation ipv6 = null;
                     disposableLogger.Debug((string)ResolveString(3178) + ((ipv6 == null) ? (string)ResolveString(3166) : ipv6.Address.ToString()));
-                    if (fp.Mode == SplitTunnelMode.Include)
+                    if (fp.Mode == SplitTunnelMode.Whitelisted)
                     {
                         // Driver paths are appended only in Include mode, before trimming, so they
                         // are trimmed like the configured entries.
@@ -71,7 +71,7 @@ namespace Calmedor.VpnLib
                     SplitTunnelMode splitTunnelMode = fp.Mode;
                     switch (splitTunnelMode)
                     {
-                    case SplitTunnelMode.Exclude:
+                    case SplitTunnelMode.Blacklisted:
                         // A rule is added only for address families the default adapter actually
                         // has.
                         if (ipv4 != null)
@@ -83,7 +83,7 @@ namespace Calmedor.VpnLib
                             AddExcludeRule(ruleManager, ipv6.Address, list);
                         }
                         break;
-                    case SplitTunnelMode.Include:
+                    case SplitTunnelMode.Whitelisted:
                         if (ipv4 != null)
                         {
                             AddIncludeRule(ruleManager, ipv4.Address, list);

@@ -20,7 +20,7 @@ namespace Calmedor.VpnLib
       {
         List<NF_RULE_EX> rulesEx;
         bool enablenetbios;
-        Filtering.FilterAction state;
+        FilterAction state;
         string message;
         try
         {
@@ -59,7 +59,7 @@ namespace Calmedor.VpnLib
             {
               rulesEx = new List<NF_RULE_EX> { RuleSet.ReservedRuleFactory.ReservedRule };
               enablenetbios = true;
-              state = Filtering.FilterAction.BlockAll;
+              state = FilterAction.BlockAll;
               message = (string)ResolveString(4286);
             }
             else
@@ -71,7 +71,7 @@ namespace Calmedor.VpnLib
               }
               rulesEx.Add(RuleSet.ReservedRuleFactory.ReservedRule);
               enablenetbios = true;
-              state = Filtering.FilterAction.LimitApps;
+              state = FilterAction.LimitApps;
               message = (string)ResolveString(4200);
             }
           }
@@ -108,7 +108,7 @@ namespace Calmedor.VpnLib
               rulesEx.Insert(0, RuleSet.ProcessRuleFactory.BuildAddressRule(remote, null));
 
             enablenetbios = false;
-            state = Filtering.FilterAction.LimitConnectivity;
+            state = FilterAction.LimitConnectivity;
             message = (string)ResolveString(4098);
           }
 
@@ -174,7 +174,7 @@ namespace Calmedor.VpnLib
     {
       ResetHandle(nf);
 
-      var localafc = nf.GetAddressGroups();
+      var localafc = nf.CreateStatistics();
 
       bool attempt = false;
 
@@ -217,7 +217,7 @@ namespace Calmedor.VpnLib
       // last.
       sockets.DeleteBindingRules(true);
       SetFlag(sockets, true);
-      SetState(Filtering.FilterAction.BlockAll);
+      SetState(FilterAction.BlockAll);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using Calmedor.ComLib;
-using static nfapinet;
+using nfapinet;
 
 namespace Calmedor.VpnLib
 {
@@ -116,7 +116,7 @@ namespace Calmedor.VpnLib
 				remoteMask = GetAddressFamily(address) == AddressFamily.InterNetwork ? dataBuffer : ipv6Mask;
 			rule.remoteIpAddressMask = remoteMask;
 			NF_RULE finalRule = rule;
-			ruleManager.CaHikilket(finalRule, 1);
+			ruleManager.AddRule(finalRule, 1);
 		}
 	}
 }

@@ -9,9 +9,7 @@ using System.Net.Sockets;
 using System.ServiceProcess;
 using Calmedor.Common;
 using Calmedor.Common.Logging;
-using Calmedor.VpnLib.Helpers;
 using Calmedor.VpnLib.Settings;
-using Configuration = Calmedor.VpnLib.Settings.Configuration;
 
 
 namespace Calmedor.VpnLib

@@ -254,7 +254,7 @@ namespace Calmedor.VpnLib
                     }
                 }
 
-                string[] domains = Configuration.GlobalConfig.Get<string[]>("");
+                string[] domains = Configuration.GlobalConfig.Get<string[]>("DnsAllowedDomains");
                 for (int i = 0; i < domains.Length; i++)
                 {
                     string domain = domains[i];

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using App.Exceptions;
 using nfapinet;
-using FilterAction = R99x1LxdtRmnCgj4ZTC.FilterAction;
+using FilterAction = Calmedor.VpnLib.FilterAction;
 using FirewallRuleManager = FirewallRules.FirewallRuleManager;
 using VpnRuleBuilder = VpnFirewall.FirewallRules.VpnRuleBuilder;
 
@@ -86,7 +86,7 @@ namespace Calmedor.VpnLib
             }
             // When the first UDP check fails, filters are installed instead and the state is not
             // changed here.
-            if (!IsFirstUdpOpen())
+            if (!IsFirstUdpOpen)
             {
                 InstallFilters();
                 return;
@@ -158,10 +158,10 @@ namespace Calmedor.VpnLib
                     return;
                 }
                 AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)ReadAdapters(GetNetworkAdapters(configuration));
-                adapter.EZJUsvdnR6();
+                adapter.Refresh();
                 ((Calmedor.Common.Logging.ILogger)disposableLogger).Debug((string)FormatString(ResolveString(2236), GetUIntValue(adapter)));
                 ResetHandle(vpnAdapter);
-                int tunnelIndex = (int)vpnAdapter.YRjUxwsRSY();
+                int tunnelIndex = (int)vpnAdapter.GetInterfaceIndex();
                 LogDebug(disposableLogger, string.Format((string)ResolveString(2278), tunnelIndex, GetState()));
                 // Base rules cover DHCP, ICMP and loopback; more specific rules are inserted in
                 // front of them.
@@ -173,7 +173,7 @@ namespace Calmedor.VpnLib
                 };
                 // The server rules depend on the UDP check: either the full VPN rule set with
                 // diversion, or a single rule for the remote address.
-                if (IsFirstUdpOpen())
+                if (IsFirstUdpOpen)
                 {
                     list.InsertRange(0, (IEnumerable<NF_RULE_EX>)VpnRuleBuilder.BuildVpnRules(remote, diversionRules));
                 }
@@ -183,7 +183,7 @@ namespace Calmedor.VpnLib
                 }
                 // Inserted last at index 0, so the tunnel adapter rule ends up first in the list,
                 // ahead of the server rules.
-                list.Insert(0, GetRuleByIndex((int)vpnAdapter.YRjUxwsRSY()));
+                list.Insert(0, GetRuleByIndex((int)vpnAdapter.GetInterfaceIndex()));
                 ApplyRules(disposableLogger, list, true);
                 // Reached only if ApplyRules did not throw; on failure the previous state is kept
                 // and the error is handled.

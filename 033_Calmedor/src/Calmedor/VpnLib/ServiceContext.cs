@@ -6,6 +6,8 @@ using ServiceCore;
 
 namespace Calmedor.VpnLib
 {
+  using Configuration = Settings.Configuration;
+
   public class ServiceContext : ServiceBase
   {
     private readonly Configuration configuration;
@@ -39,10 +41,9 @@ namespace Calmedor.VpnLib
 
     public SoftEtherVpnUpdater SoftEtherVpnUpdater => this.softEtherVpnUpdater;
 
-    public Connection Connection
+    public override Connection Connection
     {
       get => this.connection;
-      private set => this.connection = value;
     }
 
     /// <summary>
@@ -52,7 +53,7 @@ namespace Calmedor.VpnLib
     public Connection CreateConnection()
     {
       Connection connection;
-      return this.Connection = connection = new Connection(this);
+      return this.connection = connection = new Connection(this);
     }
 
     public void FreeFirewall() => this.LanneTec.DisableFiltering();

@@ -311,9 +311,8 @@ namespace Tunnel.Client
 
         private T PostRequest<T>(string c, ushort requestPort, byte[] e, bool n = true)
         {
-            // This tests the stored port, not requestPort. While probing, the stored port is still
-            // 0, so the full apiBase is used even when trying 443.
-            string apiPath = (GetPort() == 443) ? apiBase.Split('.')[0] : apiBase;
+            // Port 443 takes the short form of apiBase, also while probing.
+            string apiPath = (requestPort == 443) ? apiBase.Split('.')[0] : apiBase;
             string responseText;
             try
             {

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Calmedor.ComLib;
 using Calmedor.Common;
+using Calmedor.Common.Logging;
 using Calmedor.Common.Sentry;
 using Newtonsoft.Json;
 using Backups;
@@ -165,7 +166,7 @@ namespace Calmedor.VpnLib.Settings
 		{
 			get
 			{
-				return NetworkAdapters.Es7FtJKPID();
+				return NetworkAdapters.ProposedNetworkAdapter();
 			}
 		}
 
@@ -203,6 +204,8 @@ namespace Calmedor.VpnLib.Settings
 				{
 					System.IO.Directory.CreateDirectory(folderPath);
 				}
+				// From here on the service's log entries are written to a file in the folder.
+				LoggerWorkers.GetOrAdd(() => new LoggerWorker(folderPath, "service", LogLevel.Debug)).Start();
 				// The error reporter is pointed at the folder before settings load, so it can read
 				// client settings from then on.
 				SentryLogger.Instance.InitBackupFolder(folderPath);
@@ -277,7 +280,7 @@ namespace Calmedor.VpnLib.Settings
 			string json = (string)ConfigurationStore.Load();
 			// Unreadable or failed JSON yields null here, and defaults are used instead, so a
 			// corrupt file resets settings and backups rather than failing startup.
-			SettingsEnvelope result = Try.Catch<SettingsEnvelope>(() => JsonHelper.DeserializeFromString<SettingsEnvelope>(json), null);
+			SettingsEnvelope result = SafeRunner.Catch<SettingsEnvelope>(() => JsonHelper.DeserializeFromString<SettingsEnvelope>(json), null);
 			if (result != null)
 			{
 				return result;

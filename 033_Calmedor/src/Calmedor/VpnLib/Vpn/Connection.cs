@@ -10,10 +10,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using AdapterData;
 using ConfigErrors;
-using ConnectErrors;
+using CommandLine;
 using ConnectionModel;
-using FirewallFilters;
-using FirewallSetup;
 using ProcessWatch;
 using RasVpnConnector;
 using RegistryTools;
@@ -25,6 +23,7 @@ using TrafficMonitoring;
 using VpnClients;
 using VpnConnectionHandling;
 using VpnLauncher;
+using FirewallCore = VpnFirewall.FirewallRules;
 
 namespace Calmedor.VpnLib.Vpn
 {
@@ -117,7 +116,7 @@ namespace Calmedor.VpnLib.Vpn
 
                 if(_trafficMonitor != null)
                 {
-                    _trafficMonitor.RemoveTrafficUpdated(TrafficMonitor_TrafficInfo);
+                    _trafficMonitor.TrafficUpdated -= TrafficMonitor_TrafficInfo;
                     _trafficMonitor.Dispose();
                 }
 
@@ -131,8 +130,8 @@ namespace Calmedor.VpnLib.Vpn
 
             // IKEv2 connections always resolve over IPv4, whatever IP version the caller asked
             // for.
-            if(protocol == VpnProtocol.IKEv2)
-                serverIpVersion = ServerIpVersionType.V4;
+            if(protocol == VpnProtocol.Ikev2)
+                serverIpVersion = ServerIpVersionType.IPv4;
 
             // postprocessing
             var ipv4Ending = "_ipv4";
@@ -166,10 +165,10 @@ namespace Calmedor.VpnLib.Vpn
                         case ServerIpVersionType.Auto:
                             hostSuffix = autoEnding;
                             break;
-                        case ServerIpVersionType.V4:
+                        case ServerIpVersionType.IPv4:
                             hostSuffix = ipv4Ending;
                             break;
-                        case ServerIpVersionType.V6:
+                        case ServerIpVersionType.IPv6:
                             hostSuffix = ipv6Ending;
                             break;
                     }
@@ -186,7 +185,7 @@ namespace Calmedor.VpnLib.Vpn
 
             // Blocks the calling thread until DNS resolution finishes. IPAddress.None means it
             // failed.
-            RemoteAddress = NetworkHelper.ResolveHostAsync(host, serverIpVersion, false).Result;
+            RemoteAddress = NetworkHelper.ResolveHostAsync(host, (AddressFamily)serverIpVersion, false).Result;
 
             if(RemoteAddress.Equals(IPAddress.None))
             {
@@ -219,7 +218,7 @@ namespace Calmedor.VpnLib.Vpn
                             if(address.AddressFamily != family)
                                 continue;
 
-                            if(NetworkHelper.CanConnect(address, ref latency, ref localAddress))
+                            if(NetworkHelper.CanConnect(address, out latency, out localAddress))
                             {
                                 RemoteAddress = address;
                                 break;
@@ -247,7 +246,7 @@ namespace Calmedor.VpnLib.Vpn
 
             // While all traffic is blocked, no new tunnel is started. The block is turned into
             // either a reconnect or a reported failure.
-            if(LanneTec.GetState() == FilterAction.BlockAll)
+            if(LanneTec.GetState() == FilterAction.BlockEverything)
             {
                 _logger.Debug("Network is blocked, preparing safe reconnect");
                 _worker.Cancel();
@@ -256,7 +255,7 @@ namespace Calmedor.VpnLib.Vpn
                 {
                     RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Disconnected)
                     {
-                        DisconnectReason = DisconnectReason.Failed
+                        DisconnectReason = DisconnectReason.Generic
                     });
                 }
                 HandleNetworkRestore(restore);
@@ -283,7 +282,7 @@ namespace Calmedor.VpnLib.Vpn
                 catch(Exception e)
                 {
                     _logger.Error(e.Message, null);
-                    var stateChange = new ConnectionStateChanged(ConnectionState.Disconnected) { DisconnectReason = DisconnectReason.Failed };
+                    var stateChange = new ConnectionStateChanged(ConnectionState.Disconnected) { DisconnectReason = DisconnectReason.Generic };
                     stateChange.Message = e.Message;
                     RaiseStateChanged(stateChange);
                     return;
@@ -292,20 +291,20 @@ namespace Calmedor.VpnLib.Vpn
 
             switch(options.Protocol)
             {
-                case VpnProtocol.IKEv2:
-                case VpnProtocol.SSTP:
+                case VpnProtocol.Ikev2:
+                case VpnProtocol.Sstp:
                     {
                         var settings = new global::App.Vpn.ConnectionSettings();
                         settings.ServerName = selectedServer;
                         settings.Protocol = options.Protocol;
-                        settings.RemoteAddress = RemoteAddress;
+                        settings.LocalAddress = RemoteAddress;
                         settings.DnsServers = options.DnsAddresses;
                         // RAS settings get the IPv6 DNS list as route addresses. The other tunnel
                         // types take it as DnsAddressesV6.
                         settings.RouteAddresses = options.DnsAddressesV6;
                         settings.SplitTunnel = Configuration.GetServiceSettings().FirewallParams.Mode;
                         settings.Ikev2Settings = options.IKEv2Configuration;
-                        settings.Reconnection = options.Reconnection;
+                        settings.AutoConnect = options.Reconnection;
                         var rasConnection = new RasVpnConnection(settings, this);
                         // Assigning VpnConnection disposes the previous client and moves the state
                         // handler to the new one.
@@ -316,28 +315,27 @@ namespace Calmedor.VpnLib.Vpn
                             rasConnection.Connect(credential);
                     }
                     break;
-                case VpnProtocol.OpenVPN:
+                case VpnProtocol.OpenVpn:
                     {
                         var openVpnConnection = new OpenVpnConnection(this);
                         VpnConnection = openVpnConnection;
+                        var openVpnSettings = new global::VpnSettings.ConnectionSettings();
+                        openVpnSettings.SetConfiguration(options.OpenVpnConfiguration);
+                        openVpnSettings.SetHostname(RemoteAddress.ToString());
+                        openVpnSettings.SetCredentials(credential);
+                        openVpnSettings.SetDnsServers(options.DnsAddresses);
+                        openVpnSettings.SetExcludedAddresses(options.DnsAddressesV6);
+                        openVpnSettings.SetSplitTunnelMode(Configuration.GetServiceSettings().FirewallParams.Mode);
                         _connectAsync = () =>
-                            openVpnConnection.Connect(new global::OpenVpnSetup.ConnectionSettings
-                            {
-                                OpenVpnConfiguration = options.OpenVpnConfiguration,
-                                Server = RemoteAddress.ToString(),
-                                Credentials = credential,
-                                DnsAddresses = options.DnsAddresses,
-                                DnsAddressesV6 = options.DnsAddressesV6,
-                                SplitTunnelMode = Configuration.GetServiceSettings().FirewallParams.Mode
-                            });
+                            openVpnConnection.Connect(openVpnSettings);
                     }
                     break;
-                case VpnProtocol.SoftEther:
+                case VpnProtocol.SoftEtherVpn:
                     {
                         var connectionHandler = new VpnConnectionHandler(this);
                         VpnConnection = connectionHandler;
                         _connectAsync = () =>
-                            connectionHandler.Connect(new VpnSettings
+                            connectionHandler.Connect(new SoftEtherSetup.VpnSettings
                             {
                                 SoftEtherConfiguration = options.SoftEtherVpnConfiguration,
                                 ServerAddress = RemoteAddress.ToString(),
@@ -348,20 +346,20 @@ namespace Calmedor.VpnLib.Vpn
                             });
                     }
                     break;
-                case VpnProtocol.WireGuard:
+                case VpnProtocol.Wireguard:
                     {
                         var tokenConnection = new TokenVpnConnection(this);
                         VpnConnection = tokenConnection;
                         _connectAsync = () =>
                             tokenConnection.Connect(new global::ClientConfiguration.ConnectionSettings
                             {
-                                ServerName = options.Server,
-                                ServerAddress = RemoteAddress.ToString(),
+                                Hostname = options.Server,
+                                Endpoint = RemoteAddress.ToString(),
                                 AccessToken = options.AccessToken,
-                                Credentials = credential,
-                                DnsAddresses = options.DnsAddresses,
-                                DnsAddressesV6 = options.DnsAddressesV6,
-                                SplitTunnelMode = Configuration.GetServiceSettings().FirewallParams.Mode
+                                Credential = credential,
+                                DnsServers = options.DnsAddresses,
+                                ExcludedAddresses = options.DnsAddressesV6,
+                                TunnelRouting = Configuration.GetServiceSettings().FirewallParams.Mode
                             });
                     }
                     break;
@@ -394,8 +392,9 @@ namespace Calmedor.VpnLib.Vpn
 
         private void ConnectionStateChangedHandler(ConnectionStateChanged args, bool existingConnection)
         {
-            // Drops events that repeat the state already published.
-            if(State == args.State)
+            // Drops events that repeat the state already published, unless another change is
+            // still queued (a failure right after Connecting must still be taken).
+            if(State == args.State && _lastState == args.State)
             {
                 _logger.Warn(String.Format("State {0} is already current", args.State));
                 return;
@@ -497,7 +496,7 @@ namespace Calmedor.VpnLib.Vpn
                 return;
 
             _adapterWatcherRunning = false;
-            watcher.RemoveProcessStarted(AdapterWatcher_ProcessStarted);
+            watcher.ProcessStarted -= AdapterWatcher_ProcessStarted;
             watcher.Stop();
         }
 
@@ -561,7 +560,7 @@ namespace Calmedor.VpnLib.Vpn
                 case NetworkRestoreParams.Drop:
                     // Blocking again is skipped when everything is already blocked. Listeners are
                     // notified either way.
-                    if(LanneTec.GetState() != FilterAction.BlockAll)
+                    if(LanneTec.GetState() != FilterAction.BlockEverything)
                     {
                         LanneTec.BlockEverything();
                     }
@@ -589,8 +588,8 @@ namespace Calmedor.VpnLib.Vpn
                 // protocols pass null.
                 switch(VpnConnection.Protocol)
                 {
-                    case VpnProtocol.SoftEther:
-                    case VpnProtocol.OpenVPN:
+                    case VpnProtocol.SoftEtherVpn:
+                    case VpnProtocol.OpenVpn:
                         networkAdapter = Configuration.NetworkAdapters.GetCurrentAdapter();
                         break;
                 }
@@ -653,9 +652,9 @@ namespace Calmedor.VpnLib.Vpn
                 _adapterChangeHandled = false;
 
                 NetworkAdapters networkAdapters = Configuration.NetworkAdapters;
-                VpnAdapter vpnAdapter = networkAdapters.GetVpnAdapter();
+                VpnAdapter vpnAdapter = networkAdapters.GetCurrentAdapter();
                 vpnAdapter.ApplySettings();
-                log.Debug(String.Format("VPN adapter index: {0}", vpnAdapter.Index));
+                log.Debug(String.Format("VPN adapter index: {0}", vpnAdapter.GetInterfaceIndex()));
 
                 VpnAdapter currentAdapter = networkAdapters.GetCurrentAdapter();
                 // Without the current adapter, the firewall, MTU, traffic and ARP steps are
@@ -680,7 +679,7 @@ namespace Calmedor.VpnLib.Vpn
 
                     // Only a full tunnel is limited to the VPN interface. After a worker
                     // reconnect, the earlier block is lifted instead.
-                    if(settings.LimitConnectionToVpn && settings.FirewallParams.Mode == SplitTunnelMode.Disabled)
+                    if(settings.LimitConnectionToVpn && settings.FirewallParams.Mode == SplitTunnelMode.None)
                     {
                         LanneTec.AllowOnlyVpnInterface(RemoteAddress);
                     }
@@ -700,10 +699,10 @@ namespace Calmedor.VpnLib.Vpn
 
                 // Only IKEv2 gets an adapter watcher. The watcher is stored even when Start fails,
                 // so a later stop can release it.
-                if(VpnConnection.Protocol == VpnProtocol.IKEv2 && IsConnected())
+                if(VpnConnection.Protocol == VpnProtocol.Ikev2 && IsConnected())
                 {
                     var watcher = new WmiProcessWatcher(vpnAdapter);
-                    watcher.AddProcessStarted(AdapterWatcher_ProcessStarted);
+                    watcher.ProcessStarted += AdapterWatcher_ProcessStarted;
                     try
                     {
                         log.Debug("Starting adapter watcher for " + vpnAdapter.Name);
@@ -727,7 +726,7 @@ namespace Calmedor.VpnLib.Vpn
                 if(trafficMonitorParams != null && IsConnected())
                 {
                     TrafficMonitor = TrafficWatcher.Start(currentAdapter, trafficMonitorParams, out Task mt);
-                    TrafficMonitor.AddTrafficUpdated(TrafficMonitor_TrafficInfo);
+                    TrafficMonitor.TrafficUpdated += TrafficMonitor_TrafficInfo;
                 }
 
                 // After 10 seconds the marker is set, unless a new connect attempt has begun by
@@ -808,7 +807,7 @@ namespace Calmedor.VpnLib.Vpn
             }
             catch(Exception e)
             {
-                DisconnectReason reason = DisconnectReason.Unknown;
+                DisconnectReason reason = DisconnectReason.Generic;
                 string extra = null;
 
                 // VpnConnectException2 is tested before VpnConnectException, so the more specific
@@ -816,7 +815,7 @@ namespace Calmedor.VpnLib.Vpn
                 if(e is VpnConnectException2 connectException)
                 {
                     reason = DisconnectReason.ConnectFailed;
-                    extra = JsonHelper.SerializeToString(connectException.GetErrorDetails());
+                    extra = JsonHelper.SerializeToString(connectException.GetParameters());
                 }
                 else if(e is VpnStartException startException)
                 {
@@ -833,7 +832,7 @@ namespace Calmedor.VpnLib.Vpn
                 }
                 else if(e is VpnConnectException)
                 {
-                    reason = DisconnectReason.Failed;
+                    reason = DisconnectReason.Generic;
                 }
 
                 var stateChange = new ConnectionStateChanged(ConnectionState.Disconnected) { DisconnectReason = reason };
@@ -916,8 +915,8 @@ namespace Calmedor.VpnLib.Vpn
                 Cancel();
                 // Cancel may leave the token source disposed or null. Failures here are swallowed
                 // so that the event handle still gets disposed.
-                Try.Catch(() => _cancellation.Dispose());
-                Try.Catch(() => _signal.Dispose());
+                SafeRunner.Catch(() => _cancellation.Dispose());
+                SafeRunner.Catch(() => _signal.Dispose());
             }
 
             private void StartLoop(CancellationToken token)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Configuration;
 using Calmedor.ComLib;
-using Calmedor.ComLib.Crypto;
-using Calmedor.VpnLib.Principal;
 using DotRas;
 using RasProfiles;
 
@@ -34,9 +32,9 @@ namespace Calmedor.VpnLib.Vpn.Ras
         {
             switch (protocol)
             {
-                case VpnProtocol.IKEv2:
+                case VpnProtocol.Ikev2:
                     return RasVpnStrategy.IkeV2Only;
-                case VpnProtocol.SSTP:
+                case VpnProtocol.Sstp:
                     return RasVpnStrategy.SstpOnly;
                 default:
                     throw new NotSupportedException();
@@ -53,9 +51,9 @@ namespace Calmedor.VpnLib.Vpn.Ras
             switch (strategy)
             {
                 case RasVpnStrategy.IkeV2Only:
-                    return VpnProtocol.IKEv2;
+                    return VpnProtocol.Ikev2;
                 case RasVpnStrategy.SstpOnly:
-                    return VpnProtocol.SSTP;
+                    return VpnProtocol.Sstp;
                 default:
                     throw new NotSupportedException();
             }
@@ -66,8 +64,8 @@ namespace Calmedor.VpnLib.Vpn.Ras
         /// </summary>
         internal static IEnumerable<VpnProtocol> GetProtocols()
         {
-            yield return VpnProtocol.IKEv2;
-            yield return VpnProtocol.SSTP;
+            yield return VpnProtocol.Ikev2;
+            yield return VpnProtocol.Sstp;
         }
 
         internal static RasDevice FindDevice(VpnProtocol protocol)
@@ -75,10 +73,10 @@ namespace Calmedor.VpnLib.Vpn.Ras
             string virtualizedDevice;
             switch (protocol)
             {
-                case VpnProtocol.IKEv2:
+                case VpnProtocol.Ikev2:
                     virtualizedDevice = "vpn";
                     break;
-                case VpnProtocol.SSTP:
+                case VpnProtocol.Sstp:
                     virtualizedDevice = "sstp";
                     break;
                 default:
@@ -98,11 +96,11 @@ namespace Calmedor.VpnLib.Vpn.Ras
         {
             switch (protocol)
             {
-                case VpnProtocol.SSTP:
+                case VpnProtocol.Sstp:
                     // SSTP and IKEv2 resolve to the same phonebook path, both built by plain
                     // concatenation, so the directory value must end with its separator.
                     return RasBookDirectory + GlobalConfig.Get(VpnPaths.CfgPathVpnCertPub);
-                case VpnProtocol.IKEv2:
+                case VpnProtocol.Ikev2:
                     return
                         RasBookDirectory +
                         GlobalConfig.Get(VpnPaths.CfgPathVpnCertPub);
@@ -123,12 +121,12 @@ namespace Calmedor.VpnLib.Vpn.Ras
 
             switch (protocol)
             {
-                case VpnProtocol.IKEv2:
-                    vpnEntry.SetProtocol(VpnProtocol.IKEv2);
+                case VpnProtocol.Ikev2:
+                    vpnEntry.SetProtocol(VpnProtocol.Ikev2);
                     vpnEntry.AddOption(new OptionModel.DialOptions());
                     break;
-                case VpnProtocol.SSTP:
-                    vpnEntry.SetProtocol(VpnProtocol.SSTP);
+                case VpnProtocol.Sstp:
+                    vpnEntry.SetProtocol(VpnProtocol.Sstp);
                     // SSTP gets explicitly configured options (flag off, enabled on), while IKEv2
                     // takes the defaults.
                     var options = new OptionModel.DialOptions();

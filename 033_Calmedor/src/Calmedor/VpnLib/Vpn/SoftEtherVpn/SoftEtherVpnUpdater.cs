@@ -136,7 +136,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
         private void StopVpnService()
         {
             this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14430));
-            using (ServiceController controller = StringTable.ResourceStrings.xXIgRQwRZE(13054).GetService())
+            using (ServiceController controller = ServiceControllerExtensions.GetService(StringTable.ResourceStrings.xXIgRQwRZE(13054)))
             {
                 if (controller != null)
                 {

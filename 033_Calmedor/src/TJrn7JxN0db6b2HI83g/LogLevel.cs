@@ -1,0 +1,19 @@
+using System;
+
+namespace TJrn7JxN0db6b2HI83g
+{
+    /// <summary>
+    /// The adapter bindings the adapter tool acts on, one run per flag set.
+    /// </summary>
+    [Flags]
+    internal enum LogLevel
+    {
+        None = 0,
+        Trace = 1,
+        Debug = 2,
+        Info = 4,
+        Warn = 8,
+        Error = 16,
+        All = Trace | Debug | Info | Warn | Error
+    }
+}

@@ -1,0 +1,12 @@
+namespace uWWr3RxTVGGSdOVMnRg
+{
+    /// <summary>
+    /// Byte totals of an adapter since it came up.
+    /// </summary>
+    internal interface TrafficCounter
+    {
+        long GetTotalIn();
+
+        long GetTotalOut();
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using Calmedor.VpnLib;
+using Newtonsoft.Json.Linq;
+using nfapinet;
+using Xunit;
+
+// The NetFilter stand-in and the program settings are shared by the whole process, so the tests
+// run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Calmedor.VpnLib.Tests
+{
+    /// <summary>
+    /// The engine's settings in GlobalConfig.json beside the program, and a fresh service hub over
+    /// the NetFilter stand-in.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string WireGuardFolder = Path.Combine(Path.GetTempPath(), "calmedor-wireguard-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnvironment()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GlobalConfig.json");
+            JObject settings = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+            settings["DnsAllowedDomains"] = new JArray(".allowed.test", "exact.test");
+            settings["DriverInstallPath"] = "firewall-helper.exe";
+            settings["IKEv2WinConfFile"] = "ikev2-conf.exe";
+            settings["FirewallFile"] = "firewall.exe";
+            settings["DivertProcessName"] = new JArray("192.0.2.9");
+            settings["FirewallIpExceptions"] = new JArray("192.0.2.7");
+            settings["ServerDomain"] = "vpn.test";
+            settings["VpnServiceName"] = "Calmedor";
+            settings["WireGuardPath"] = WireGuardFolder;
+            File.WriteAllText(path, settings.ToString());
+            Directory.CreateDirectory(WireGuardFolder);
+        }
+
+        /// <summary>
+        /// A new hub; the stand-in driver is emptied first, so it holds what this hub hands it.
+        /// </summary>
+        public static ServiceContext NewContext()
+        {
+            NFAPI.nf_free();
+            return new ServiceContext();
+        }
+
+        /// <summary>
+        /// This machine's loopback interface, as the engine's adapter.
+        /// </summary>
+        internal static NetworkAdapters2.NetworkAdapter Loopback()
+        {
+            return new NetworkAdapters2.NetworkAdapter(NetworkInterface.GetAllNetworkInterfaces()
+                .First(i => i.NetworkInterfaceType == NetworkInterfaceType.Loopback));
+        }
+    }
+}
