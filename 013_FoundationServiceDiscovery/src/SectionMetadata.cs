@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using Foundation.Annotations;
 using Foundation.Common;
 using Foundation.Common.Serialization;
-using Foundation.Common.Validation;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

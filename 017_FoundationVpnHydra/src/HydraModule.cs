@@ -3,6 +3,7 @@ using Foundation.Composition;
 using Foundation.Common.Networking;
 using Foundation.ExtProc.Hydra;
 using Foundation.Firewall.Modules;
+using Foundation.Networking.Sockets;
 using Foundation.Sdk.Features;
 using Foundation.Vpn.Identity;
 using JetBrains.Annotations;
@@ -28,14 +29,15 @@ namespace Foundation.Vpn.Hydra
             registrar.RegisterSingleton<ISupportedNetworkDevicesProvider, DefaultSupportedNetworkDevicesProvider>();
             registrar.AppendToSingletonCollection<IVpnProtocol, HydraProtocol>();
             // HydraFirewallModule is registered twice, as a firewall module and as
-            // IHydraConsumeFirewallRules. The firewall's instance and the one fed with socket
-            // events are the same object only if the registrar shares them; otherwise rules would
-            // reach an instance the firewall never reads.
+            // IHydraConsumeFirewallRules; the registrar keeps one singleton per implementation
+            // type, so the firewall reads the instance that is fed with socket events.
             registrar.AppendToSingletonCollection<IFirewallModule, HydraFirewallModule>();
             registrar.RegisterSingleton<IHydraConsumeFirewallRules, HydraFirewallModule>();
             registrar.RegisterSingleton<HydraExecutablePathProvider>();
             registrar.RegisterSingleton<IHydraLauncher, DefaultHydraLauncher>();
             registrar.RegisterSingleton<IExtProcConfiguration, ExtProcConfiguration>();
+            // HydraProtocol puts the engine's socket factory in place through this registrar.
+            registrar.RegisterSingleton(new[] { typeof(ISocketFactoryRegistrar), typeof(ISocketFactory) }, typeof(SocketFactoryRegistrar));
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Foundation.Vpn.Hydra
                 var stateChangedTask = TaskServices.WaitForEventAsync<ValueEventArgs<OperationalState>>(
                     h => host.StateChanged += h,
                     h => host.StateChanged -= h,
-                    args => args.Value == OperationalState.Started,
+                    args => args.Value == OperationalState.Connected,
                     token);
 
                 var connectErrorOccuredTask = TaskServices.WaitForEventAsync<ValueEventArgs<OperationalError>>(
@@ -277,7 +277,7 @@ namespace Foundation.Vpn.Hydra
             
             // The device is initialized even when the check below then throws, and this method
             // does not undo it.
-            var networkDevice = host.InitNetworkDevice(NetworkDevice.Tap, _supportedNetworkDevicesProvider.SupportedNetworkDevices.ToArray());
+            var networkDevice = host.InitNetworkDevice(NetworkDevice.TunTap, _supportedNetworkDevicesProvider.SupportedNetworkDevices.ToArray());
             if (hasTunnelConnections)
             {
                 // This internal network adapter status indicates problematic network adapter driver. This may cause driver to get unresponsive or even leave bluescreen.

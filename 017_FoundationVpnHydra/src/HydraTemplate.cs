@@ -143,7 +143,7 @@ namespace Foundation.Vpn.Hydra
 
 			if (transportNode.Type != JTokenType.Array)
 			{
-				Logger.Fatal(CultureInfo.InvariantCulture, "'{0}' is not an object ({1})", DnsProxyRulesJPath, transportNode.Type);
+				Logger.Fatal(CultureInfo.InvariantCulture, "'{0}' is not an array ({1})", DnsProxyRulesJPath, transportNode.Type);
 				throw new InvalidApplicationException("Hydra configuration template is broken.");
 			}
 

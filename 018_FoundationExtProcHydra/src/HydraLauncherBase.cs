@@ -80,7 +80,6 @@ namespace Foundation.ExtProc.Hydra
             return BitConverter.ToString(buffer).Replace("-", string.Empty).ToUpperInvariant();
         }
 
-        [PathReference]
         protected static string GetLogFile([PathReference] string logsDirectory)
         {
             // The logsDirectory argument is not used; the path comes from quirks only.

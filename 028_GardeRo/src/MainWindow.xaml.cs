@@ -24,8 +24,8 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Windows.Interop;
 using GardeRo.ViewModel;
-using Hardcodet.Wpf.TaskbarNotification;
-using Hardcodet.Wpf.TaskbarNotification.Interop;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using Point = System.Drawing.Point;
 using System.Runtime.CompilerServices;
 using System.Runtime;
@@ -110,7 +110,7 @@ namespace GardeRo
 
         private void Tray_DisconnectClick(object sender, RoutedEventArgs e)
         {
-            ConnectionHelper.Instance.Disconnect();
+            ConnectionHelper.Instance.Disconnect(VPNConnectionDisconnectReason.Normal);
         }
 
         internal void ShowTrayIconMessage(string message, string title)
@@ -124,7 +124,7 @@ namespace GardeRo
             }
 
             lock (trayIcon)
-                trayIcon.ShowBalloonTip(title, message, BalloonFlags.User | BalloonFlags.LargeIcon, trayIcon.Icon.Handle);
+                trayIcon.ShowNotification(title, message, NotificationIcon.None, trayIcon.Icon.Handle, true);
         }
 
         
@@ -142,7 +142,7 @@ namespace GardeRo
                     {
                         // The dialog runs only while connected. The exit branch runs when it
                         // returns false; any other result leaves the app running.
-                        if (!DialogHelper.ShowDialog(new ExitDialog()).Value)
+                        if (DialogHelper.ShowDialog(new ExitDialog()) == false)
                         {
                             if (parsed && !clear)
                             {
@@ -217,7 +217,8 @@ namespace GardeRo
 
         public bool IsHidden()
         {
-            return (this.Visibility != Visibility.Visible);
+            // Asked by the traffic refresh on a worker thread; the window is read on its own thread.
+            return this.Dispatcher.Invoke(() => this.Visibility != Visibility.Visible);
         }
 
         /// <summary>

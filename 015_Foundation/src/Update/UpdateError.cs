@@ -19,6 +19,11 @@ namespace Foundation.Update
         InvalidUpdateFileHash,
         InvalidUpdateFileSignature,
         InvalidUpdateFileProcess,
-        InvalidUpdateFileExitCode
+        InvalidUpdateFileExitCode,
+
+        /// <summary>
+        /// The lowest code of the file validation failures.
+        /// </summary>
+        UpdateValidationErrorBegin = InvalidUpdateFileSize
     }
 }

@@ -234,8 +234,8 @@ namespace Foundation.Update
 
             try
             {
-                await _configurationFactory.CreateAsync()
-                                           .ConfigureAwait(false);
+                StartUpdater(await _configurationFactory.CreateAsync()
+                                                        .ConfigureAwait(false));
             }
             catch (Exception exception)
             {

@@ -73,7 +73,7 @@ namespace GardeRo.Helpers
                                                   if (!RasHelper.Instance.Connect(GlobalInfo.Settings.VpnType))
                                                   {
                                                       GlobalLog.Instance.WriteToLog(XamlLocalization.Dynamic["ERROR_Connecting_VPN"] + @" Unable to connect!", LogLevel.Error);
-                                                      vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType, LogLevel.Fatal);
+                                                      vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType, LogLevel.Error);
                                                       MainViewConnectionPageViewModel.Instance.ConnectionButtonChecked = false;
                                                       MainViewConnectionPageViewModel.Instance.CurrentConnectionState =
                                                           MainViewConnectionPageViewModel.ConnectionStateExtended.Disconnected;
@@ -81,8 +81,8 @@ namespace GardeRo.Helpers
                                               }
                                               catch (Exception x)
                                               {
-                                                  vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType + " Exception: " + x.ToString(), LogLevel.Fatal);
-                                                  vpnlib.GlobalLog.LogException(x, LogLevel.Fatal);
+                                                  vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType + " Exception: " + x.ToString(), LogLevel.Error);
+                                                  vpnlib.GlobalLog.LogException(x, LogLevel.Error);
                                                   MainViewConnectionPageViewModel.Instance.ConnectionButtonChecked = false;
                                                   GlobalLog.Instance.WriteToLog(XamlLocalization.Dynamic["ERROR_Connecting_VPN"] + x.Message, LogLevel.Error);
                                                   MainViewConnectionPageViewModel.Instance.CurrentConnectionState =
@@ -92,8 +92,8 @@ namespace GardeRo.Helpers
             }
             catch (Exception x)
             {
-                vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType + " Exception: " + x.ToString(), LogLevel.Fatal);
-                vpnlib.GlobalLog.LogException(x, LogLevel.Fatal);
+                vpnlib.GlobalLog.LogMessage("Unable to connect with VPN Protocol: " + GlobalInfo.Settings.VpnType + " Exception: " + x.ToString(), LogLevel.Error);
+                vpnlib.GlobalLog.LogException(x, LogLevel.Error);
                 MainViewConnectionPageViewModel.Instance.ConnectionButtonChecked = false;
                 GlobalLog.Instance.WriteToLog(XamlLocalization.Dynamic["ERROR_Connecting_VPN"] + x.Message, LogLevel.Error);
                 MainViewConnectionPageViewModel.Instance.CurrentConnectionState =
@@ -121,9 +121,9 @@ namespace GardeRo.Helpers
                                                  }
                                                  catch (Exception x)
                                                  {
-                                                     GlobalLog.Instance.WriteToLog(x.Message, LogLevel.Fatal);
-                                                     vpnlib.GlobalLog.LogMessage("Unable to disconnect " + x.ToString(), LogLevel.Fatal);
-                                                     vpnlib.GlobalLog.LogException(x, LogLevel.Fatal);
+                                                     GlobalLog.Instance.WriteToLog(x.Message, LogLevel.Error);
+                                                     vpnlib.GlobalLog.LogMessage("Unable to disconnect " + x.ToString(), LogLevel.Error);
+                                                     vpnlib.GlobalLog.LogException(x, LogLevel.Error);
                                                  }
 
                                              });

@@ -6,6 +6,7 @@ using ComLib;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Cache;
@@ -20,6 +21,7 @@ using GardeRo.ViewModel;
 using GardeRo.Helpers;
 using GardeRo.UI;
 using GardeRo.Localization;
+using UserType = GardeRo.Helpers.UserType;
 
 namespace GardeRo.Providers
 {
@@ -90,8 +92,8 @@ namespace GardeRo.Providers
             public bool noplan { get; set; }
         }
 
-        // Defines an entry point into the API.
-        private const String API_ENDPOINT = "https://api.vpn-service.example/v1";
+        // Defines an entry point into the API: the "ApiEndpoint" app setting, else the provider's server.
+        internal static String API_ENDPOINT = ConfigurationManager.AppSettings["ApiEndpoint"] ?? "https://api.vpn-service.example/v1";
         private String retrievedUsername;
         public API_UserInfo LastUserInfo;
         public API_UserInfo VeryFirstUserInfo;
@@ -110,6 +112,14 @@ namespace GardeRo.Providers
         {
             add { ServersUpdated += value; }
             remove { ServersUpdated -= value; }
+        }
+
+        /// <summary>
+        /// Takes up the session saved by an earlier run.
+        /// </summary>
+        public LorlaVikPLoginAPI()
+        {
+            Token = GlobalInfo.Settings.Token;
         }
 
         /// <summary>
@@ -170,12 +180,12 @@ namespace GardeRo.Providers
             // logged and does not stop the login.
             try
             {
-                RasHelper.Instance.Disconnect(VPNConnectionDisconnectReason.UserRequested);
+                RasHelper.Instance.Disconnect(VPNConnectionDisconnectReason.Normal);
             }
             catch (Exception ex)
             {
-                vpnlib.GlobalLog.LogMessage("Error disconnecting at login : " + ex.ToString(), LogLevel.Warn, true);
-                vpnlib.GlobalLog.LogException(ex, LogLevel.Warn, true);
+                vpnlib.GlobalLog.LogMessage("Error disconnecting at login : " + ex.ToString(), LogLevel.Warning, true);
+                vpnlib.GlobalLog.LogException(ex, LogLevel.Warning, true);
             }
 
             try
@@ -469,8 +479,8 @@ namespace GardeRo.Providers
             }
             catch (Exception ex)
             {
-                vpnlib.GlobalLog.LogMessage("Error retrieving server list:" + ex.ToString(), LogLevel.Warn, true);
-                vpnlib.GlobalLog.LogException(ex, LogLevel.Warn, true);
+                vpnlib.GlobalLog.LogMessage("Error retrieving server list:" + ex.ToString(), LogLevel.Warning, true);
+                vpnlib.GlobalLog.LogException(ex, LogLevel.Warning, true);
                 return false;
             }
         }
@@ -579,7 +589,7 @@ namespace GardeRo.Providers
             }
             catch (WebException webException)
             {
-                GlobalLog.Instance.WriteToLog("Web exception requesting: "+url+" : " + webException.Message, LogLevel.Warn);
+                GlobalLog.Instance.WriteToLog("Web exception requesting: "+url+" : " + webException.Message, LogLevel.Warning);
             
 
             var resp = webException.Response;
@@ -598,8 +608,8 @@ namespace GardeRo.Providers
             }
             catch (Exception ex)
             {
-                vpnlib.GlobalLog.LogMessage("Error sending http request : " + ex.ToString(), LogLevel.Warn, true);
-                vpnlib.GlobalLog.LogException(ex, LogLevel.Warn, true);
+                vpnlib.GlobalLog.LogMessage("Error sending http request : " + ex.ToString(), LogLevel.Warning, true);
+                vpnlib.GlobalLog.LogException(ex, LogLevel.Warning, true);
             }
             return null;
         }
@@ -617,12 +627,12 @@ namespace GardeRo.Providers
             // While connected, the session is kept so the tunnel is not torn down.
             if (BraroTor.Client.Common.Helpers.RasHelper.Instance.CurrentState == ConnectionState.Connected)
             {
-                BraroTor.Client.Common.GlobalLog.Instance.WriteToLog("User token invalid, but user is still connected. Skipping force logout... Token: " + lastTK, LogLevel.Warn);
+                BraroTor.Client.Common.GlobalLog.Instance.WriteToLog("User token invalid, but user is still connected. Skipping force logout... Token: " + lastTK, LogLevel.Warning);
                 return;
             }
                 
 
-            BraroTor.Client.Common.GlobalLog.Instance.WriteToLog("User token invalid, logging out... Token:  " + lastTK, LogLevel.Warn);
+            BraroTor.Client.Common.GlobalLog.Instance.WriteToLog("User token invalid, logging out... Token:  " + lastTK, LogLevel.Warning);
 
             // The stored credentials are cleared and the logout command runs only when a saved
             // token exists. The login page is shown in every case.

@@ -362,15 +362,15 @@ namespace GardeRo.ViewModel
         }
 
         /// <summary>
-        /// This fires for any state other than NOT_CONNECTED, so a connection that is still being
+        /// This fires for any state other than Disconnected, so a connection that is still being
         /// set up is also dropped.
         /// </summary>
         private void DisconnectUserIfConnected()
         {
-            if (RasHelper.Instance.CurrentState != ConnectionState.NOT_CONNECTED)
+            if (RasHelper.Instance.CurrentState != ConnectionState.Disconnected)
             {
                 GlobalLog.Instance.WriteToLog("Disconnecting user because he ran out of traffic/membership", LogLevel.Warning);
-                ConnectionHelper.Instance.Disconnect(VPNConnectionDisconnectReason.USER_REQUEST);
+                ConnectionHelper.Instance.Disconnect(VPNConnectionDisconnectReason.Normal);
             }
         }
 
@@ -388,7 +388,7 @@ namespace GardeRo.ViewModel
                 {
                     if (GlobalInfo.Settings.Username != null && (GlobalInfo.APIInstance as LorlaVikPLoginAPI).VeryFirstUserInfo != null)
                     {
-                        if (RasHelper.Instance.CurrentState != ConnectionState.NOT_CONNECTED || !Global.MainWindow.IsHidden())
+                        if (RasHelper.Instance.CurrentState != ConnectionState.Disconnected || !Global.MainWindow.IsHidden())
                         {
                             UpdateUserData();
                         }
@@ -398,7 +398,7 @@ namespace GardeRo.ViewModel
                             // 1,800,000 ms is 30 minutes.
                             Thread.Sleep(1800000);
                         }
-                        else if ((GlobalInfo.APIInstance as LorlaVikPLoginAPI).VeryFirstUserInfo.Type.ToLower() == "free" && RasHelper.Instance.CurrentState != ConnectionState.NOT_CONNECTED)
+                        else if ((GlobalInfo.APIInstance as LorlaVikPLoginAPI).VeryFirstUserInfo.Type.ToLower() == "free" && RasHelper.Instance.CurrentState != ConnectionState.Disconnected)
                         {
 
                             Thread.Sleep(60000);
@@ -575,8 +575,8 @@ namespace GardeRo.ViewModel
                                                                                 Global.MainWindow.SetTrayDisconnected();
                                                                                 
                                                                             }
-                                                                            else if (RasHelper.Instance.CurrentState == ConnectionState.NOT_CONNECTED ||
-                                                                                RasHelper.Instance.CurrentState == ConnectionState.DISCONNECTING)
+                                                                            else if (RasHelper.Instance.CurrentState == ConnectionState.Disconnected ||
+                                                                                RasHelper.Instance.CurrentState == ConnectionState.Disconnecting)
                                                                                 ConnectCommand.Execute(null);
                                                                             else
                                                                             {
@@ -613,8 +613,8 @@ namespace GardeRo.ViewModel
                                                               {
                                                                   GlobalLog.Instance.WriteToLog("User pressed connect button");
 
-                                                                  if (RasHelper.Instance.CurrentState == ConnectionState.NOT_CONNECTED ||
-                                                                      RasHelper.Instance.CurrentState == ConnectionState.DISCONNECTING)
+                                                                  if (RasHelper.Instance.CurrentState == ConnectionState.Disconnected ||
+                                                                      RasHelper.Instance.CurrentState == ConnectionState.Disconnecting)
                                                                   {
                                                                       // Free users picking a server they cannot use get
                                                                       // the premium dialog instead of a connection
@@ -654,10 +654,10 @@ namespace GardeRo.ViewModel
                     {
                         GlobalLog.Instance.WriteToLog("User pressed disconnect button");
 
-                        if (RasHelper.Instance.CurrentState == ConnectionState.CONNECTED ||
-                            RasHelper.Instance.CurrentState == ConnectionState.CONNECTING)
+                        if (RasHelper.Instance.CurrentState == ConnectionState.Connected ||
+                            RasHelper.Instance.CurrentState == ConnectionState.Connecting)
                         {
-                            ConnectionHelper.Instance.Disconnect(VPNConnectionDisconnectReason.USER_REQUEST);
+                            ConnectionHelper.Instance.Disconnect(VPNConnectionDisconnectReason.Normal);
                             Instance.ConnectionButtonChecked = false;
                         }
                     });
@@ -676,7 +676,7 @@ namespace GardeRo.ViewModel
 
             GlobalLog.Instance.WriteToLog("VPN state change: " + newState.ToString());
 
-            if (newState == ComLib.ConnectionState.CONNECTED)
+            if (newState == ComLib.ConnectionState.Connected)
             {
                 CurrentConnectionState = ConnectionStateExtended.Connected;
             }
@@ -689,22 +689,22 @@ namespace GardeRo.ViewModel
             {
                 CurrentConnectionState = connectionStateExtended;
 
-                if (newState == ConnectionState.NOT_CONNECTED)
+                if (newState == ConnectionState.Disconnected)
                 {
 
                     UpdateIP();
                     Global.MainWindow.SetTrayDisconnected();
                 }
-                if (newState == ConnectionState.CONNECTED)
+                if (newState == ConnectionState.Connected)
                 {
                     Global.MainWindow.SetTrayConnected();
                 }
 
-                if (newState == ConnectionState.CONNECTING)
+                if (newState == ConnectionState.Connecting)
                 {
                     Global.MainWindow.SetTrayConnectingDisconnecting();
                 }
-                if (newState == ConnectionState.DISCONNECTING)
+                if (newState == ConnectionState.Disconnecting)
                 {
                     Global.MainWindow.SetTrayConnectingDisconnecting();
                 }
@@ -779,7 +779,7 @@ namespace GardeRo.ViewModel
             }
             set
             {
-                if (_selectedServer != null && RasHelper.Instance.CurrentState == ConnectionState.NOT_CONNECTED && value != null && value.Server.CanUse)
+                if (_selectedServer != null && RasHelper.Instance.CurrentState == ConnectionState.Disconnected && value != null && value.Server.CanUse)
                 {
                     _selectedServer = value;
                     if (value == null) return;

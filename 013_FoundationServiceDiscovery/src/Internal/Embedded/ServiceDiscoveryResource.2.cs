@@ -4,8 +4,7 @@ namespace Foundation.ServiceDiscovery.Internal.Embedded {
     using System.Collections.Generic;
     
     
-    [GeneratedCodeAttribute("Microsoft.VisualStudio.TextTemplating.Sdk.Host.15.0", "16.0.0.0")]
-    internal static class ServiceDiscoveryResource {
+    internal static partial class ServiceDiscoveryResource {
         
         public static class CR {
             

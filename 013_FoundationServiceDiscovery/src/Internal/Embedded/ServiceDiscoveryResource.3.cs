@@ -5,8 +5,7 @@ namespace Foundation.ServiceDiscovery.Internal.Embedded
     using System.Runtime.CompilerServices;
     
     
-    [GeneratedCodeAttribute("Microsoft.VisualStudio.TextTemplating.Sdk.Host.15.0", "16.0.0.0")]
-    internal static class ServiceDiscoveryResource
+    internal static partial class ServiceDiscoveryResource
     {
         public static class USMCI
         {

@@ -35,12 +35,5 @@ namespace Foundation.Update.Configuration
             : base(updaterError, string.Empty, inner)
         {
         }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            // Adds the error code to the serialized data under the name "Error".
-            info.AddValue("Error", Error);
-        }
     }
 }

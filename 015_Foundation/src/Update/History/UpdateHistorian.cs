@@ -32,10 +32,9 @@ namespace Foundation.Update.History
         private readonly IEnumerableStorage<UpdateAttempt> _updateAttemptStorage;
 
         /// <summary>
-        /// Stays 0 until the first configuration change arrives. Until then, every saved attempt is
-        /// trimmed away.
+        /// The default limit until the first configuration change arrives.
         /// </summary>
-        private int _attemptsToKeep;
+        private int _attemptsToKeep = UpdateAppConfiguration.Default.AttemptsToKeep;
         
         private ImmutableList<UpdateInfo> _cachedUpdateInfos = ImmutableList<UpdateInfo>.Empty;
 

@@ -4,9 +4,9 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Foundation.Annotations;
-using RasBindings;
-using RasBindings.Enums;
-using RasBindings.Structures;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Enums;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Structures;
 
 namespace Foundation.Vpn.Ipsec.Ras.Internal;
 
@@ -49,13 +49,8 @@ internal sealed class Connection : IConnection
     {
         Check.NotNull(handle, nameof(handle));
 
-        var ret = 0;
-        // A zero return leaves the loop only on a nonzero result, so this repeats until the call
-        // reports something other than success.
-        while (ret == 0)
-        {
-            ret = NativeMethods.RasHangUp(handle);
-        }
+        // One call: success, or no connection left to hang up, then waits below until it is gone.
+        var ret = NativeMethods.RasHangUp(handle);
 
         if ((ret == (int) RasErrors.SUCCESS) || (ret == ErrorNoConnection))
         {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using RasBindings;
-using RasBindings.Structures;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Structures;
 
 namespace Foundation.Vpn.Ipsec.Ras.Internal;
 

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Threading;
 using Foundation.Annotations;
 using Microsoft.Win32.SafeHandles;
-using RasBindings;
-using RasBindings.Enums;
-using RasBindings.Structures;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Enums;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Structures;
 
 namespace Foundation.Vpn.Ipsec.Ras.Internal;
 

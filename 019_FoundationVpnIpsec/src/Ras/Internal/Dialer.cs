@@ -5,8 +5,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Foundation.Annotations;
 using Foundation.Common;
-using RasBindings;
-using RasBindings.Structures;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Structures;
 
 namespace Foundation.Vpn.Ipsec.Ras.Internal;
 

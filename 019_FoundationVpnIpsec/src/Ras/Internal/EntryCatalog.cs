@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Net;
 using System.Runtime.InteropServices;
 using Foundation.Annotations;
-using RasBindings;
-using RasBindings.Enums;
-using RasBindings.Structures;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Enums;
+using static Foundation.Vpn.Ipsec.Ras.Internal.RasBindings.Structures;
 
 namespace Foundation.Vpn.Ipsec.Ras.Internal;
 

@@ -18,7 +18,7 @@ namespace Foundation.Vpn.Ipsec.Ras.Internal
         /// <param name="size">Size of structure.</param>
         /// <param name="count">Count of individual structures to load.</param>
         /// <returns>The managed instances.</returns>
-        public static T[] CreateArrayOfUnmanagedStructures<T>(IntPtr ptr, int size, int count)
+        public static T[] CreateArrayOfUnmanagedStructures<T>(this IntPtr ptr, int size, int count)
         {
             // A count of zero returns an empty array and reads no memory.
             T[] result = new T[count];

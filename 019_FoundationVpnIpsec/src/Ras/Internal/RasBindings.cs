@@ -39,6 +39,17 @@ namespace Foundation.Vpn.Ipsec.Ras.Internal
             /// <param name="extendedErrorCode">Any extended error code.</param>
             /// <returns>True to stop notification and clean up; otherwise false.</returns>
             public delegate bool RasDialFunc2(IntPtr callbackId, int subEntryId, IntPtr handle, int message, RasDialState state, int errorCode, int extendedErrorCode);
+
+            /// <summary>
+            /// The notifier type RasDial is given: which callback form the notifier is.
+            /// </summary>
+            public enum RasDialVersion
+            {
+                /// <summary>
+                /// The notifier is a RasDialFunc2.
+                /// </summary>
+                Version2 = 2,
+            }
         }
 
         #region Enumerations
@@ -59,6 +70,17 @@ namespace Foundation.Vpn.Ipsec.Ras.Internal
         /// </summary>
         public static class Enums
         {
+            /// <summary>
+            /// Return codes of the RAS functions.
+            /// </summary>
+            public enum RasErrors
+            {
+                /// <summary>
+                /// The call succeeded.
+                /// </summary>
+                SUCCESS = 0,
+            }
+
             /// <summary>
             /// Connection configuration flags.  
             /// </summary>

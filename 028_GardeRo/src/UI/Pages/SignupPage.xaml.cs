@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using GardeRo.ViewModel;
 using GardeRo.Helpers;
-using GardeRo.UI.Dialog;
 
 namespace GardeRo.UI.Pages
 {

@@ -21,14 +21,14 @@ namespace GardeRo.UI.Styles
         /// </summary>
         public static DependencyProperty ImageWidthProperty =
             DependencyProperty.RegisterAttached("ImageWidth", typeof (int),
-                typeof (FlatImageButtonExtension), new PropertyMetadata(null));
+                typeof (FlatImageButtonExtension), new PropertyMetadata(0));
 
         /// <summary>
         /// Height for the button image. The getter unboxes the stored value as int.
         /// </summary>
         public static DependencyProperty ImageHeightProperty =
             DependencyProperty.RegisterAttached("ImageHeight", typeof (int),
-                typeof (FlatImageButtonExtension), new PropertyMetadata(null));
+                typeof (FlatImageButtonExtension), new PropertyMetadata(0));
 
         /// <summary>
         /// Foreground brush to use while hovered. Reads back as null when unset.

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using GardeRo.Background;
 using System.Windows;
 using System.Windows.Input;
 using GardeRo.ViewModel;

@@ -22,7 +22,6 @@ namespace Foundation.Common.Diagnostics
 
         public object this[string name]
         {
-            get => _details.TryGetValue(name, out var value) ? value : null;
             set => _details[name] = value;
         }
 

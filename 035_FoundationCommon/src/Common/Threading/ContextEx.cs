@@ -14,6 +14,13 @@ namespace Foundation.Common.Threading
         {
             return new SwitchToThreadPool();
         }
+
+        /// <param name="alwaysYield">When true, the continuation is queued even if the method already
+        /// runs on a thread-pool thread.</param>
+        public static SwitchToThreadPool SwitchToThreadPool(bool alwaysYield)
+        {
+            return new SwitchToThreadPool(alwaysYield);
+        }
     }
 
     /// <summary>
@@ -22,12 +29,19 @@ namespace Foundation.Common.Threading
     /// </summary>
     public readonly struct SwitchToThreadPool : INotifyCompletion
     {
+        private readonly bool _alwaysYield;
+
+        public SwitchToThreadPool(bool alwaysYield)
+        {
+            _alwaysYield = alwaysYield;
+        }
+
         public SwitchToThreadPool GetAwaiter()
         {
             return this;
         }
 
-        public bool IsCompleted => Thread.CurrentThread.IsThreadPoolThread && SynchronizationContext.Current == null;
+        public bool IsCompleted => !_alwaysYield && Thread.CurrentThread.IsThreadPoolThread && SynchronizationContext.Current == null;
 
         public void OnCompleted(Action continuation)
         {

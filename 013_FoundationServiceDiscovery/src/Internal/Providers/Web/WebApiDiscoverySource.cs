@@ -29,7 +29,7 @@ namespace Foundation.ServiceDiscovery.Internal.Providers.Web
     using Newtonsoft.Json.Linq;
     using Premium;
     using Sdk;
-    using Tracking;
+    using Foundation.Tracking;
 
     /// <summary>
     /// Represents a service discovery document provider based on the Service Discovery HTTP API.
@@ -456,7 +456,7 @@ namespace Foundation.ServiceDiscovery.Internal.Providers.Web
         {
             // Connections pooled on the old network are discarded. This handler blocks the thread
             // raising the event until the recycle completes.
-            _channel.Recycle( true ).Wait();
+            _channel.Recycle().Wait();
         }
 
         private void HandleBaseEndpointValueChanged( [NotNull] object sender, [NotNull] ValueEventArgs<Uri> e )

@@ -16,5 +16,17 @@ namespace Foundation.Common.Rpc.Subscription
 
         [DataMember(Name = "login")]
         public string Login { get; set; }
+
+        /// <summary>
+        /// The account's subscription packages, expired ones included.
+        /// </summary>
+        [DataMember(Name = "packages")]
+        public SubscriptionPackage[] Packages { get; set; } = new SubscriptionPackage[0];
+
+        [DataMember(Name = "devices_used")]
+        public int DevicesUsed { get; set; }
+
+        [DataMember(Name = "devices_max")]
+        public int DevicesMax { get; set; }
     }
 }
