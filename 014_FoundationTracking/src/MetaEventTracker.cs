@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Foundation.Annotations;
 using Foundation.Common;
+using Foundation.Common.Data;
 using Foundation.Common.Data.Coding;
 using Foundation.Common.Data.Declarative;
 using Foundation.Extensions;
@@ -57,6 +58,13 @@ namespace Foundation.Tracking
             var unixTime = property.GetCustomAttribute<ToUnixTimeAttribute>();
             if (unixTime != null)
             {
+                if (value is TimeDuration duration)
+                {
+                    return unixTime.Kind == UnixTimeKind.Milliseconds
+                        ? (long) duration.Value.TotalMilliseconds
+                        : (long) duration.Value.TotalSeconds;
+                }
+
                 var time = value is DateTime dateTime ? new DateTimeOffset(dateTime) : (DateTimeOffset) value;
                 return unixTime.Kind == UnixTimeKind.Milliseconds
                     ? Chrono.ToUnixTimeMilliseconds(time)

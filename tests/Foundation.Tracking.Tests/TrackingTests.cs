@@ -7,7 +7,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Foundation.Common.Data;
+using Foundation.Common.Data.Coding;
 using Foundation.Common.Data.Declarative;
+using Foundation.Common.Web;
 using Foundation.Composition;
 using Foundation.Composition.SimpleInjector;
 using Foundation.Sdk;
@@ -26,12 +28,16 @@ namespace Foundation.Tracking.Tests
         string Reason { get; set; }
 
         int WindowCount { get; set; }
+
+        [ToUnixTime(Kind = UnixTimeKind.Milliseconds)]
+        TimeDuration Duration { get; set; }
     }
 
     public sealed class AppStarted : IAppStarted
     {
         public string Reason { get; set; }
         public int WindowCount { get; set; }
+        public TimeDuration Duration { get; set; }
     }
 
     public sealed class PathCatalog : IPathCatalog
@@ -55,11 +61,11 @@ namespace Foundation.Tracking.Tests
         public void Register(ICompositionRegistrar registrar)
         {
             var catalog = new ValueProviderCatalog();
-            catalog.Register(SdkValueProvider.GprEndpoint, Valuable.Create(_endpoint));
             catalog.Register(SdkValueProvider.GprTopic, Valuable.Create("client"));
             catalog.Register(SdkValueProvider.IsTrafficDiverted, Valuable.Create(Bool.False));
             registrar.RegisterInstance<IValueProviderCatalog>(catalog);
             registrar.RegisterInstance<IPathCatalog>(new PathCatalog(_dataPath));
+            registrar.RegisterInstance(new HttpChannel(_endpoint, new ChannelParameters()));
         }
     }
 
@@ -144,7 +150,7 @@ namespace Foundation.Tracking.Tests
 
             var first = Start();
             first.GetInstance<GlobalPropertiesEventBuilder>().AddGlobalProperty("user_type", "free");
-            first.GetInstance<IMetaEventTracker>().Track<IAppStarted>(new AppStarted { Reason = "manual", WindowCount = 2 });
+            first.GetInstance<IMetaEventTracker>().Track<IAppStarted>(new AppStarted { Reason = "manual", WindowCount = 2, Duration = TimeSpan.FromSeconds(2) });
             await first.DisposeAsync();
 
             Assert.True(_listener.Requests.TryTake(out var refused, TimeSpan.FromSeconds(10)));
@@ -165,6 +171,7 @@ namespace Foundation.Tracking.Tests
             var appStart = (JObject) events[0]["payload"];
             Assert.Equal("manual", (string) appStart["m_reason"]);
             Assert.Equal(2, (int) appStart["window_count"]);
+            Assert.Equal(2000, (long) appStart["duration"]);
             Assert.Equal("free", (string) appStart["user_type"]);
             Assert.Equal(0, (long) appStart[TrackingModule.SequenceNumberPropertyName]);
             Assert.True((long) appStart[TrackingModule.TimestampPropertyName] > 0);
