@@ -41,8 +41,6 @@ namespace Foundation.Sdk
 
         public const string GprTopic = nameof(GprTopic);
 
-        public const string GprEndpoint = nameof(GprEndpoint);
-
         public const string VpnInterfaceConfiguration = nameof(VpnInterfaceConfiguration);
     }
 }

@@ -15,9 +15,11 @@ namespace Foundation.Tracking
     /// <summary>
     /// Registers event tracking: <see cref="IEventTracker"/> and <see cref="IMetaEventTracker"/> over
     /// an <see cref="EventLog"/> that numbers, timestamps and enriches each event with the global
-    /// properties, and a backlog that batches the events, posts them to the endpoint and topic named
-    /// by the value providers "GprEndpoint" and "GprTopic", and keeps what could not be sent in
-    /// "events.dat" under the common data root.
+    /// properties, and a backlog that batches the events, posts them through the registered
+    /// <see cref="HttpChannel"/> to the topic named by the value provider "GprTopic", and keeps what
+    /// could not be sent in "events.dat" under the common data root. The channel's address is the
+    /// application's (service discovery's GPR endpoints, which this assembly cannot reference), so the
+    /// application registers the channel.
     /// </summary>
     [PublicAPI]
     public sealed class TrackingModule : ICompositionModule
@@ -29,7 +31,6 @@ namespace Foundation.Tracking
 
         private const long StorageCapacity = 1024 * 1024;
         private static readonly TimeSpan SendArchivedEventsPeriod = TimeSpan.FromMinutes(5);
-        private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
 
         private static readonly DistributionPolicy Policy = new DistributionPolicy
         {
@@ -45,17 +46,10 @@ namespace Foundation.Tracking
 
             registrar.RegisterSingleton<GlobalPropertiesEventBuilder>();
             registrar.RegisterSingleton(typeof(DefaultEventRecordSerializationStrategy), _ => new DefaultEventRecordSerializationStrategy(StorageCapacity));
-            registrar.RegisterSingleton(typeof(HttpChannel), CreateHttpChannel);
             registrar.RegisterSingleton(typeof(EventBacklog), CreateEventBacklog);
             registrar.RegisterSingleton(typeof(EventLog), CreateEventLog);
             registrar.RegisterSingleton(typeof(IEventTracker), registry => new LoggingEventTrackerDecorator(registry.GetInstance<EventLog>()));
             registrar.RegisterSingleton<IMetaEventTracker, MetaEventTracker>();
-        }
-
-        private static object CreateHttpChannel(IServiceRegistry registry)
-        {
-            var endpoint = registry.GetInstance<IValueProviderCatalog>().Get<Uri>(SdkValueProvider.GprEndpoint).Value;
-            return new HttpChannel(endpoint, new ChannelParameters { Timeout = RequestTimeout });
         }
 
         private static object CreateEventBacklog(IServiceRegistry registry)
