@@ -11,7 +11,7 @@ namespace Velbelor.Client.Interface.CustomProtocol
     {
         #region Constants and Fields
 
-        private static readonly Uri DefaultUri = new Uri("http://www.velbelor.co/");
+        private static readonly Uri DefaultUri = new Uri("velbelor://Activate");
 
         private static Timer _timer;
 
@@ -33,8 +33,8 @@ namespace Velbelor.Client.Interface.CustomProtocol
                 IUriHandler uriHandler = UriHandler.GetHandler();
                 if (uriHandler != null)
                 {
-                    // A second launch without a link forwards the default address, then exits so
-                    // only one instance stays running.
+                    // A second launch without a link asks the running instance to activate its
+                    // window, then exits so only one instance stays running.
                     uriHandler.HandleUri(uri ?? DefaultUri);
                     Environment.Exit(0);
                 }

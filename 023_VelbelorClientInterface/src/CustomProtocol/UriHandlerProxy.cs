@@ -16,7 +16,24 @@ namespace Velbelor.Client.Interface.CustomProtocol
 
         #endregion
 
+        #region Constructors
+
+        public UriHandlerProxy(EndpointAddress address)
+            : base(new NetNamedPipeBinding(), address)
+        {
+        }
+
+        #endregion
+
         #region Public methods
+
+        /// <summary>
+        /// Opens the channel, waiting at most <paramref name="timeout"/>.
+        /// </summary>
+        public void Open(TimeSpan timeout)
+        {
+            ((ICommunicationObject)this).Open(timeout);
+        }
 
         /// <summary>
         /// Failures are logged rather than thrown, so the caller still exits after forwarding.

@@ -7,7 +7,7 @@ namespace Velbelor.Client.Interface.Product
         /// <summary>
         /// Both keys are built by explicit conversion from string literals.
         /// </summary>
-        public static readonly FeatureKey PreventIPLeak = (FeatureKey)"";
-        public static readonly FeatureKey SecondFeature = (FeatureKey)"";
+        public static readonly FeatureKey PreventIPLeak = (FeatureKey)"PreventIPLeak";
+        public static readonly FeatureKey SecondFeature = (FeatureKey)"ExcludeDomains";
     }
 }

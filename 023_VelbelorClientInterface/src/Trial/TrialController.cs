@@ -8,9 +8,7 @@ using Foundation.Tracking;
 using Vpn.Client.Interface.Common;
 using Vpn.Client.Interface.Tracking;
 using Vpn.Client.Interface.ViewModels;
-using Vpn.Client.Services.Settings;
 using Vpn.Client.Interface.Extensions;
-using Vpn.Client.Interface.Consts;
 using Foundation.Common.Data.Persistence;
 
 using System.Runtime.CompilerServices;
@@ -135,7 +133,7 @@ namespace Velbelor.Client.Interface.Trial
         {
             try
             {
-                return this._wasShown || (DataContainerExtensions.TryRead<bool>(this.DataContainer, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11698), out var flag) && flag);
+                return this._wasShown || (this.DataContainer.TryRead<bool>(OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11698), out var flag) && flag);
             }
             catch (System.Exception ex)
             {
@@ -153,7 +151,7 @@ namespace Velbelor.Client.Interface.Trial
         {
             try
             {
-                return DataContainerExtensions.TryRead<System.DateTimeOffset>(this.DataContainer, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11718), out var result) ? result : System.DateTimeOffset.UtcNow;
+                return this.DataContainer.TryRead<System.DateTimeOffset>(OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11718), out var result) ? result : System.DateTimeOffset.UtcNow;
             }
             catch (System.Exception ex)
             {

@@ -180,7 +180,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			{
 				var parameters = new NavigationParameters();
 				parameters.Add(Vpn.Client.Interface.Common.BrowserNavigationConstants.NavigationNotes, description.Action);
-				parameters.Add("ApplySettings", new Func<UIEventDescription, Task>(async applyDescription =>
+				parameters.Add(Vpn.Client.Interface.ViewModels.Common.ControlParameter.Callback, new Func<UIEventDescription, Task>(async applyDescription =>
 				{
 					await OnApplyCommand(applyDescription);
 					base.GoBack(description);

@@ -4,12 +4,10 @@ using System;
 using System.Windows.Input;
 using Velbelor.Client.Interface.Tracking;
 using Velbelor.Client.Interface.Views.Dialogs;
-using Foundation.Gui;
 using Prism.Commands;
 using Prism.Regions;
 using Vpn.Client.Interface.Tracking;
 using Vpn.Client.Interface.ViewModels;
-using Vpn.Client.Interface.Views.Dialogs;
 using Vpn.Client.Services.Linking;
 
 #endregion
@@ -78,12 +76,12 @@ namespace Velbelor.Client.Interface.ViewModels
             // tracked.
             switch (this.LinkingStatus)
             {
-                case DeviceLinkingStatus.Linked:
+                case DeviceLinkingStatus.Confirmed:
                     // The click's action is passed along so the dialog receives it through its
                     // navigation parameters.
                     DialogService.Show<SignOutDialog>(parameters, false);
                     break;
-                case DeviceLinkingStatus.AwaitingEmailVerification:
+                case DeviceLinkingStatus.WaitingForConfirmation:
                     DialogService.Show<EmailVerificationDialog>(parameters
                         , false);
                     break;

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Prism.Regions;
 
 using Prism.Commands;
-using Velbelor.Client.Interface.Resources;
 using Velbelor.Client.Interface.Views;
 using Velbelor.Client.Interface.Views.Dialogs;
 
@@ -95,7 +94,7 @@ namespace Velbelor.Client.Interface.ViewModels
             // linked; ContainsKey guards the bool cast, which would throw on a missing key.
             if (navigationContext.Parameters.ContainsKey("ShowSignInAfterPopup") &&
                 (bool)navigationContext.Parameters["ShowSignInAfterPopup"] &&
-                this.SettingsService.LinkingStatus.Value == Vpn.Client.Services.Linking.DeviceLinkingStatus.None)
+                this.SettingsService.LinkingStatus.Value == Vpn.Client.Services.Linking.DeviceLinkingStatus.NotLinked)
                 this.DialogService.Show<SignInDialog>(null, false);
         }
 

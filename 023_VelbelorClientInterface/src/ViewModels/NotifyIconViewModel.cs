@@ -28,7 +28,6 @@ namespace Velbelor.Client.Interface.ViewModels
     using Vpn.Client.Interface.Events;
     using Vpn.Client.Interface.Events.MainWindow;
     using Vpn.Client.Interface.Extensions;
-    using Vpn.Client.Interface.Resources;
     using Vpn.Client.Interface.Tracking;
     using Vpn.Client.Services.Connection;
 

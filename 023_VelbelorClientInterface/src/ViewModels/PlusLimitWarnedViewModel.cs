@@ -5,12 +5,10 @@ using System.Windows.Media;
 using NLog;
 using Prism.Commands;
 using Prism.Regions;
-using Vpn.Client.AdvancedFeatures;
 using Vpn.Client.Interface.Common;
 using Vpn.Client.Interface.Tracking;
 using Unity;
 using Velbelor.Client.Interface.Services;
-using Velbelor.Client.Interface.Serialization;
 using Velbelor.Client.Interface.Views;
 
 using Vpn.Client.Services.Bandwidth;
@@ -197,7 +195,7 @@ namespace Velbelor.Client.Interface.ViewModels
             {
                 switch (state)
                 {
-                    case BandwidthLimitState.OverLimitRestored:
+                    case BandwidthLimitState.Limited:
                         Title = LocalizedResources.Bandwidth_ConnectionRestoredTitle;
                         // TrafficLimit is divided by 1048576 (1024 * 1024) to give whole
                         // mebibytes, truncating; e.g. 524288000 bytes shows as 500. The format
@@ -211,13 +209,13 @@ namespace Velbelor.Client.Interface.ViewModels
                         // label.
                         Notes = "limit";
                         break;
-                    case BandwidthLimitState.ReachedFifty:
+                    case BandwidthLimitState.Reached50Limit:
                         Title = LocalizedResources.Bandwidth_Limit50ReachedTitle;
                         Text = LocalizedResources.Bandwidth_Limit50ReachedText;
                         Brush = OrangeBrush;
                         Notes = "50TB";
                         break;
-                    case BandwidthLimitState.ReachedEighty:
+                    case BandwidthLimitState.Reached80Limit:
                         Title = LocalizedResources.Bandwidth_Limit80ReachedTitle;
                         // Same conversion to whole mebibytes as the restored case; only the 80%
                         // and restored texts take the limit and a line break as arguments.
@@ -225,7 +223,7 @@ namespace Velbelor.Client.Interface.ViewModels
                         Brush = OrangeBrush;
                         Notes = "80TB";
                         break;
-                    case BandwidthLimitState.ReachedHundred:
+                    case BandwidthLimitState.Reached100Limit:
                         Title = LocalizedResources.Bandwidth_Limit100ReachedTitle;
                         Text = LocalizedResources.Bandwidth_Limit100ReachedText;
                         Brush = RedBrush;

@@ -1,22 +1,14 @@
 using System;
 using System.Windows.Input;
-using Foundation.Common.Service;
-using Foundation.Common.Tracking;
 using Foundation.Sdk.Features;
 using Prism.Commands;
 using Prism.Regions;
 using Vpn.Client.Dialogs.Service;
-using Vpn.Client.Interface.Common.Helpers;
-using Vpn.Client.Interface.Common.ViewModels;
 using Vpn.Client.Interface.Events.MainWindow;
-using Vpn.Client.Interface.Events.Settings;
 using Vpn.Client.Interface.Extensions;
-using Vpn.Client.Interface.Services.Firewall;
 using Vpn.Client.Interface.Tracking;
 using Vpn.Client.Interface.ViewModels;
-using Vpn.Client.Interface.Views;
 using Vpn.Client.Services.UserSettings;
-using Vpn.Client.Services.VpnStateMachine;
 
 namespace Velbelor.Client.Interface.ViewModels
 {

@@ -11,7 +11,6 @@ using Vpn.Client.Interface.Events;
 using Vpn.Client.Interface.Extensions;
 using Vpn.Client.Interface.Tracking;
 using Vpn.Client.Interface.ViewModels;
-using Velbelor.Client.Interface.Events;
 using Velbelor.Client.Interface.Views.Dialogs;
 using Velbelor.Client.Interface.LaunchStrategy;
 using Unity;
@@ -30,7 +29,7 @@ namespace Velbelor.Client.Interface.ViewModels
 		public string TrialSku
 		{
 			get => _trialSku;
-			set => SetProperty( ref _trialSku, value, "OnPropertyChanged" );
+			set => SetProperty( ref _trialSku, value, nameof( TrialSku ) );
 		}
 
 		public ICommand StartTrialCommand
@@ -53,7 +52,7 @@ namespace Velbelor.Client.Interface.ViewModels
 		private Uri TrialUrl
 		{
 			get => _trialUrl;
-			set => SetProperty( ref _trialUrl, value, "OnPropertyChanged" );
+			set => SetProperty( ref _trialUrl, value, nameof( TrialUrl ) );
 		}
 
 		public override void Initialize()
@@ -126,7 +125,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			TrackUIClickEvent( description );
 			// Declining keeps the user on this screen and shows the opt-in dialog, passing the
 			// same notes on.
-			DialogService.Show<SecondOptinDialog>( Notes );
+			DialogService.Show<SecondOptinDialog>( new Prism.Regions.NavigationParameters { { Vpn.Client.Interface.Common.NavigationConstants.Text, Notes } } );
 		}
 	}
 }

@@ -5,7 +5,6 @@ namespace Velbelor.Client.Interface.ViewModels
 	using Velbelor.Client.Interface.Views;
 	using Velbelor.Client.Interface.Views.Dialogs;
 	using Prism.Commands;
-	using Vpn.Client.Interface.Commands;
 	using Vpn.Client.Interface.Events;
 	using Vpn.Client.Interface.Extensions;
 	using Vpn.Client.Interface.Tracking;

@@ -30,7 +30,7 @@ namespace Velbelor.Client.Interface.ViewModels
 
 		private ProductInfo annualPlan;
 
-		private JIBGLLMMDCCCFMKFPBIDLKCKGHJCBGKOPFBF.KHFOOFGCFIKICBFJGNHNIIHPNKAHDJIKKBGO type;
+		private SubscriptionViewMode type;
 
 		private Velbelor.Client.Interface.ViewModels.LinkingButtonViewModel linkingButtonViewModel;
 
@@ -83,7 +83,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			}
 		}
 
-		public JIBGLLMMDCCCFMKFPBIDLKCKGHJCBGKOPFBF.KHFOOFGCFIKICBFJGNHNIIHPNKAHDJIKKBGO Type
+		public SubscriptionViewMode Type
 		{
 			get
 			{
@@ -91,7 +91,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			}
 			set
 			{
-				this.SetProperty<JIBGLLMMDCCCFMKFPBIDLKCKGHJCBGKOPFBF.KHFOOFGCFIKICBFJGNHNIIHPNKAHDJIKKBGO>(ref this.type, value, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(10162));
+				this.SetProperty<SubscriptionViewMode>(ref this.type, value, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(10162));
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			// Both parameters are cast directly: a missing Notes entry gives null, but a missing
 			// or wrongly typed Type entry throws on the unboxing cast.
 			base.Notes = (string)navigationContext.Parameters[OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(3806)];
-			this.Type = (JIBGLLMMDCCCFMKFPBIDLKCKGHJCBGKOPFBF.KHFOOFGCFIKICBFJGNHNIIHPNKAHDJIKKBGO)navigationContext.Parameters[OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(6030)];
+			this.Type = (SubscriptionViewMode)navigationContext.Parameters[OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(6030)];
 			base.TrackUIViewEvent(OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(10174), base.Notes);
 			// Plans are filled from the products already known before a refresh is requested; a
 			// refresh that changes the products arrives through HandleAvailableProductsChanged.

@@ -50,8 +50,7 @@ namespace Vpn.Client.Services.Bandwidth
                 }
                 catch (Exception ex)
                 {
-                    // The format has a placeholder but no argument is passed.
-                    Logger.Error(ex, CultureInfo.InvariantCulture, "{0}: Failed to update bandwidth status.");
+                    Logger.Error(ex, CultureInfo.InvariantCulture, "{0}: Failed to update bandwidth status.", nameof(BandwidthResetWatcher));
                 }
             });
         }

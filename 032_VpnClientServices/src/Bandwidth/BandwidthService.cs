@@ -129,9 +129,9 @@ namespace Vpn.Client.Services.Bandwidth
                     break;
 
                 case BandwidthNotificationType.ThrottlingReset:
-                    // A throttling reset returns to Limited for free users and Unlimited for any
-                    // other type.
-                    BandwidthLimitState = UserService.UserType == UserType.Free ? BandwidthLimitState.Limited : BandwidthLimitState.Unlimited;
+                    // A throttling reset returns to Limited for free and trial users and Unlimited
+                    // for premium ones.
+                    BandwidthLimitState = UserService.UserType != UserType.Premium ? BandwidthLimitState.Limited : BandwidthLimitState.Unlimited;
                     break;
             }
         }

@@ -10,13 +10,22 @@ namespace Vpn.Client.Services.Bandwidth
     public enum BandwidthLimitState
     {
         /// <summary>
-        /// Ordered by usage threshold, from the free limit up to 100%, with Unlimited last.
+        /// Ordered by usage threshold, from the free limit up to 100%, then Unlimited.
         /// </summary>
         Limited,
         Reached50Limit,
         Reached80Limit,
         Reached100Limit,
         Unlimited,
+
+        /// <summary>
+        /// The states of a time-limited allowance, which the home screen also answers: no state
+        /// known yet, the time limit near, its last warning, and the time used up.
+        /// </summary>
+        Unknown,
+        TimeLimitApproaching,
+        TimeLimitWarning,
+        TimeExceeded,
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using Foundation.Annotations;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Foundation.Backend;
 using Foundation.UnifiedApi;
@@ -83,7 +84,7 @@ namespace Vpn.Client.Services.Linking
             Check.NotNull(trackingAction, nameof(trackingAction));
 
             var linkDeviceStatus = await TryLinkDevice(email);
-            ProcessLinkStatus(linkDeviceStatus, trackingAction);
+            ProcessLinkStatus(linkDeviceStatus, email, trackingAction);
 
             await SubscriptionService.UpdateSubscriptionInfo();
         }
@@ -111,7 +112,7 @@ namespace Vpn.Client.Services.Linking
             }
         }
 
-        private void ProcessLinkStatus(DeviceLinkStatus status, Action<string> trackingAction)
+        private void ProcessLinkStatus(DeviceLinkStatus status, string email, Action<string> trackingAction)
         {
             // The poll starts for every outcome, including failures, and any earlier poll is
             // replaced.
@@ -120,7 +121,7 @@ namespace Vpn.Client.Services.Linking
             switch (status)
             {
                 case DeviceLinkStatus.WaitingConfirmation:
-                    DialogService.ShowSuccess(Resources.SignIn_CheckYourInbox);
+                    DialogService.ShowSuccess(string.Format(CultureInfo.CurrentCulture, Resources.SignIn_CheckYourInbox, email));
                     trackingAction(null);
                     break;
                 case DeviceLinkStatus.Confirmed:

@@ -6,6 +6,7 @@ using Foundation.Common;
 using Foundation.Common.Vpn;
 using Vpn.Client.Services.Connection;
 using Vpn.Common.Rpc;
+using ConnectionState = Vpn.Client.Services.Connection.ConnectionState;
 
 namespace Vpn.Client.Services.Location
 {

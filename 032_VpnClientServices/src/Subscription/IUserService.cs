@@ -5,12 +5,16 @@ using JetBrains.Annotations;
 namespace Vpn.Client.Services.Subscription
 {
     /// <summary>
-    /// Free users are subject to the daily bandwidth limit.
+    /// Free users are subject to the daily bandwidth limit. Trial users hold only a trial package:
+    /// they are not premium (the limit and the premium-only locations stay), and they get the trial
+    /// screen. Paid is the premium user who has paid (the same value as Premium).
     /// </summary>
     public enum UserType
     {
         Free,
-        Premium
+        Premium,
+        Trial,
+        Paid = Premium
     }
 
     /// <summary>

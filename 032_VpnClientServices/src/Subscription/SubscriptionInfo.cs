@@ -32,10 +32,11 @@ namespace Vpn.Client.Services.Subscription
                 .OrderBy(x => x.ExpirationDate)
                 .FirstOrDefault();
 
-            // An anonymous account is always Free, even if it holds unexpired packages.
+            // An anonymous account is always Free, even if it holds unexpired packages. An account
+            // whose unexpired packages are all trials is Trial.
             UserType = subscription.IsAnonymous || validSubscription == null
                 ? UserType.Free
-                : UserType.Premium;
+                : subscription.Packages.Any(x => !x.HasExpired && !x.IsTrial) ? UserType.Premium : UserType.Trial;
             // With no unexpired package this stays default(DateTime), which is DateTime.MinValue.
             _expirationDate = validSubscription?.ExpirationDate ?? default(DateTime);
             LinkedDevices = subscription.DevicesUsed;

@@ -82,7 +82,7 @@ namespace Vpn.Client.Services.UserIP
         {
             switch (e.Value)
             {
-                case ConnectionState.None:
+                case ConnectionState.Disconnected:
                 case ConnectionState.Connected:
                     // The cancel-previous queue aborts any lookup still running, so a stale result
                     // from an earlier state cannot override the new one.

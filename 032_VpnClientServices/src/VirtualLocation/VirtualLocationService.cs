@@ -53,9 +53,9 @@ namespace Vpn.Client.Services.VirtualLocation
             UserService.UserTypeChanged += HandleUserTypeChanged;
             _virtualLocation = valueProviderCatalog.Get<string>("VirtualLocation")
                 .GetValuableOrDefault(VpnLocation.Default.Code, "VirtualLocation");
-            // A stored default code, or a free user, starts with no selection (null) instead of a
-            // restored location.
-            CurrentLocation = _virtualLocation.Value == VpnLocation.Default.Code || UserService.UserType == UserType.Free
+            // A stored default code, or a user who is not premium, starts with no selection (null)
+            // instead of a restored location.
+            CurrentLocation = _virtualLocation.Value == VpnLocation.Default.Code || UserService.UserType != UserType.Premium
                 ? null
                 : new VpnLocation(_virtualLocation.Value);
             // The remote refresh runs in the background so construction never waits on the

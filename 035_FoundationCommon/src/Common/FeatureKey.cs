@@ -4,8 +4,10 @@ using Foundation.Annotations;
 namespace Foundation.Common
 {
     /// <summary>
-    /// Names a feature toggle. Keys compare by their name, ordinally.
+    /// Names a feature toggle. Keys compare by their name, ordinally. Serializable, so it travels
+    /// over the client's RPC to the VPN service.
     /// </summary>
+    [Serializable]
     public sealed class FeatureKey : IEquatable<FeatureKey>
     {
         private readonly string _name;

@@ -114,7 +114,7 @@ namespace Velbelor.Client.Interface.Views.Settings
                 var parameters = new NavigationParameters
                 {
                     { "Notes", eventDescription.Action },
-                    { "OkHandler", new Func<UIEventDescription, Task>(async description =>
+                    { Vpn.Client.Interface.ViewModels.Common.ControlParameter.Callback, new Func<UIEventDescription, Task>(async description =>
                         {
                             AnalyticsService.ScreenView("Settings/Protocol/Reconnect");
                             // This tracks the event that started the back navigation, not the
@@ -137,7 +137,7 @@ namespace Velbelor.Client.Interface.Views.Settings
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnServiceEstablished(object sender, EventArgs e)
         {
-            RaisePropertyChanged("Settings/Protocol");
+            RaisePropertyChanged(nameof(Protocols));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

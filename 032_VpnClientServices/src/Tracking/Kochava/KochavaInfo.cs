@@ -9,18 +9,24 @@ namespace Vpn.Client.Services.Tracking.Kochava
     /// </summary>
     public sealed class KochavaInfo
     {
-        private KochavaInfo(String kochavaAppId)
+        private KochavaInfo(String kochavaAppId, Uri endpoint)
         {
             KochavaAppId = kochavaAppId;
+            Endpoint = endpoint;
         }
 
         internal String KochavaAppId { get; }
+
+        /// <summary>
+        /// Where the install is reported; null for the tracker's own address.
+        /// </summary>
+        internal Uri Endpoint { get; }
 
         internal Boolean IsEnabled => !String.IsNullOrEmpty(KochavaAppId);
 
         public static KochavaInfo NoKochavaTracking()
         {
-            return new KochavaInfo(null);
+            return new KochavaInfo(null, null);
         }
 
         /// <summary>
@@ -28,9 +34,18 @@ namespace Vpn.Client.Services.Tracking.Kochava
         /// </summary>
         public static KochavaInfo Create(String kochavaAppId)
         {
+            return Create(kochavaAppId, null);
+        }
+
+        /// <summary>
+        /// As <see cref="Create(String)"/>, reporting to <paramref name="endpoint"/> instead of the
+        /// tracker's own address (a local tracker in tests and runs on this machine).
+        /// </summary>
+        public static KochavaInfo Create(String kochavaAppId, Uri endpoint)
+        {
             Check.NotEmpty(kochavaAppId, nameof(kochavaAppId));
 
-            return new KochavaInfo(kochavaAppId);
+            return new KochavaInfo(kochavaAppId, endpoint);
         }
     }
 }

@@ -77,6 +77,8 @@ internal static class SdkBootstrapper
         valueProviderCatalog.Register("SubscriptionConfiguration", subscriptionConfiguratorProvider);
         valueProviderCatalog.Register("VirtualLocation", _virtualLocation);
         valueProviderCatalog.Register("TimeZone", _timeZone);
+        // The topic Foundation.Tracking posts the product's events to.
+        valueProviderCatalog.Register("GprTopic", Valuable.Create(productInfo.PrimaryCanonicalName.ToLowerInvariant()));
 
         var compositionContainerBuilder = Compositor.Create("root")
             .AddModule(ServiceModule.Create(x => x.RegisterInstance<IValueProviderCatalog>(valueProviderCatalog)))
@@ -91,6 +93,7 @@ internal static class SdkBootstrapper
             .AddModule(new FeaturesModule())
             .AddModule(new Foundation.Premium.PremiumModule())
             .AddModule(new Foundation.ServiceDiscovery.ServiceDiscoveryModule())
+            .AddModule(new Foundation.Update.UpdateModule())
             .AddModule(new Foundation.Backend.BackendModule())
             .AddModule(new Foundation.Networking.NetworkingModule())
             .AddModule(new Foundation.Analytics.AnalyticsModule())

@@ -1,7 +1,6 @@
 using Foundation.Annotations;
 using Foundation.Common;
 using Foundation.Common.Data;
-using Foundation.Common.Logging;
 using Foundation.Composition;
 using JetBrains.Annotations;
 using NLog;
@@ -14,7 +13,7 @@ namespace Vpn.Client.Sdk
     /// Mirrors the service connection state into the "IsTrafficDiverted" value: true only while the
     /// state is Connected, false for every other state.
     /// </summary>
-    internal sealed class TrafficDivertedValuableUpdateService : IModuleScopeService
+    internal sealed class TrafficDivertedValuableUpdateService : IModuleScopeService, System.IDisposable
     {
         private readonly IValueProvider<Bool> _isTrafficDiverted;
         private readonly IServiceManagement _serviceManagement;

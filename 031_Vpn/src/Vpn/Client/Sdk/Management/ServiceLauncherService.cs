@@ -15,7 +15,7 @@ namespace Vpn.Client.Sdk.Management
     /// Keeps the background service running: it launches it at start and again after every drop,
     /// and stops it on async disposal.
     /// </summary>
-    internal sealed class ServiceLauncherService : IModuleScopeService, IAsyncDisposable
+    internal sealed class ServiceLauncherService : IModuleScopeService, IDisposable, IAsyncDisposable
     {
         /// <summary>
         /// The pause between launch attempts while the link is not yet established.

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Foundation.Common.Data;
+using Foundation.Composition;
+using Foundation.Sdk;
+using Foundation.Sdk.Composition;
+using Prism.Ioc;
+using Prism.Modularity;
+using Velbelor.Client.Interface.Services;
+using Vpn.Client.Sdk;
+using Vpn.Client.Services.Subscription;
+using Vpn.Client.Services.Tracking.Kochava;
+using Vpn.Common.Sdk.Analytics;
+
+namespace Velbelor.Client.Interface.Product
+{
+    /// <summary>
+    /// The product module: the SDK composed for this product (its static info, instance, paths and
+    /// analytics id), and what the client services take from the product (the fallback plans, the
+    /// paths, no install tracker).
+    /// </summary>
+    internal sealed class VelbelorModule : SdkModule, IModule
+    {
+        private readonly StaticProductInfo _product;
+        private readonly PathCatalog _pathCatalog;
+        private readonly AnalyticsInfo _analyticsInfo;
+
+        public VelbelorModule()
+        {
+            _product = new StaticProductInfo();
+            _pathCatalog = new PathCatalog(_product);
+            _analyticsInfo = new AnalyticsInfo();
+        }
+
+        protected override IStaticProductInfo Product => _product;
+
+        protected override IEnumerable<ICompositionModule> GetAdditionalSdkModules(IValueProviderRegistrar valueProviderRegistrar)
+        {
+            yield return ServiceModule.Create(x =>
+            {
+                x.RegisterSingleton<IProductInstance, ProductInstance>();
+                x.RegisterInstance<IPathCatalog>(_pathCatalog);
+                x.RegisterInstance<IAnalyticsInfo>(_analyticsInfo);
+            });
+        }
+
+        void IModule.RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            RegisterTypes(containerRegistry);
+
+            containerRegistry.RegisterInstance<IPathCatalog>(_pathCatalog);
+            containerRegistry.RegisterSingleton<IDefaultProductsProvider, VelbelorDefaultProductsProvider>();
+            containerRegistry.RegisterInstance(KochavaInfo.NoKochavaTracking());
+        }
+    }
+}
