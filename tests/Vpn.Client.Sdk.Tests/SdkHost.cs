@@ -107,16 +107,6 @@ namespace Vpn.Client.Sdk.Tests
     }
 
     /// <summary>
-    /// No part implements IIPInformationService yet (it belongs to Foundation.Networking); the
-    /// product's module hands this one in so SdkModule finds one. It knows no address.
-    /// </summary>
-    public sealed class IPInformationService : IIPInformationService
-    {
-        public Task<IIPInformation> GetIPInformationAsync(CancellationToken cancellationToken) =>
-            Task.FromException<IIPInformation>(new NotSupportedException("No address lookup in the tests."));
-    }
-
-    /// <summary>
     /// The test's VPN service: it answers the client's calls from its own state and keeps the
     /// callback of the session that subscribed last.
     /// </summary>
@@ -206,7 +196,6 @@ namespace Vpn.Client.Sdk.Tests
                 x.RegisterInstance<IPathCatalog>(new PathCatalog(dataPath));
                 x.RegisterInstance<IServiceNameInfo>(new ServiceNameInfo(product.PrimaryCanonicalName));
                 x.RegisterInstance<IAnalyticsInfo>(new AnalyticsInfo());
-                x.RegisterInstance<IIPInformationService>(new IPInformationService());
             });
         }
 

@@ -28,7 +28,7 @@ namespace Vpn.Client.Sdk.Tests
                 harmony.Patch(AccessTools.PropertyGetter(typeof(WindowsIdentity), nameof(WindowsIdentity.User)),
                     new HarmonyMethod(typeof(WindowsOnly), nameof(User)));
 
-                var strategy = AccessTools.TypeByName("Foundation.Networking.Internet.NetworkAwarenessServiceInternetConnectionCheckingStrategy");
+                var strategy = typeof(Foundation.Networking.NetworkingModule).Assembly.GetType("Foundation.Networking.Internet.NetworkAwarenessServiceInternetConnectionCheckingStrategy");
                 harmony.Patch(AccessTools.Constructor(strategy), new HarmonyMethod(typeof(WindowsOnly), nameof(Skip)));
                 harmony.Patch(AccessTools.PropertyGetter(strategy, "IsConnectedToInternet"),
                     new HarmonyMethod(typeof(WindowsOnly), nameof(Connected)));

@@ -4,13 +4,14 @@ using Foundation.Networking.Availability;
 using Foundation.Networking.DomainName;
 using Foundation.Networking.DomainName.Internal;
 using Foundation.Networking.Internet;
+using Foundation.Networking.Web;
 using JetBrains.Annotations;
 
 namespace Foundation.Networking
 {
     /// <summary>
     /// Registers the networking services: discovery and its events, network-change decisions, the
-    /// interface catalog, Wi-Fi safety, internet checking and the DNS helpers.
+    /// interface catalog, Wi-Fi safety, internet checking, the DNS helpers and the public address lookup.
     /// </summary>
     [PublicAPI]
     public sealed class NetworkingModule : ICompositionModule
@@ -30,6 +31,7 @@ namespace Foundation.Networking
             registrar.RegisterSingleton<INetworkChangeManager, NetworkChangeManager>();
             registrar.RegisterSingleton<IDnsPacketParser, DnsPacketParser>();
             registrar.RegisterSingleton<IDnsCacheService, DnsCacheService>();
+            registrar.RegisterSingleton<IIPInformationService, IPInformationService>();
         }
     }
 }

@@ -7,6 +7,7 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Velbelor.Client.Interface.Services;
 using Vpn.Client.Sdk;
+using Vpn.Client.Sdk.Management;
 using Vpn.Client.Services.Subscription;
 using Vpn.Client.Services.Tracking.Kochava;
 using Vpn.Common.Sdk.Analytics;
@@ -14,9 +15,9 @@ using Vpn.Common.Sdk.Analytics;
 namespace Velbelor.Client.Interface.Product
 {
     /// <summary>
-    /// The product module: the SDK composed for this product (its static info, instance, paths and
-    /// analytics id), and what the client services take from the product (the fallback plans, the
-    /// paths, no install tracker).
+    /// The product module: the SDK composed for this product (its static info, instance, service name,
+    /// paths, analytics id and the backend's direct-endpoint switch), and what the client services take
+    /// from the product (the fallback plans, the paths, no install tracker).
     /// </summary>
     internal sealed class VelbelorModule : SdkModule, IModule
     {
@@ -35,9 +36,13 @@ namespace Velbelor.Client.Interface.Product
 
         protected override IEnumerable<ICompositionModule> GetAdditionalSdkModules(IValueProviderRegistrar valueProviderRegistrar)
         {
+            // The backend client's direct-endpoint switch (a hidden name in 024, given there as its member's name).
+            valueProviderRegistrar.Register("UseDirectEndpointPropertyName", Valuable.Create(Bool.False));
+
             yield return ServiceModule.Create(x =>
             {
                 x.RegisterSingleton<IProductInstance, ProductInstance>();
+                x.RegisterSingleton<IServiceNameInfo, ServiceNameInfo>();
                 x.RegisterInstance<IPathCatalog>(_pathCatalog);
                 x.RegisterInstance<IAnalyticsInfo>(_analyticsInfo);
             });

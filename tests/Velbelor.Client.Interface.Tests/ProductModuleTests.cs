@@ -1,0 +1,44 @@
+using System.Reflection;
+using Foundation.Backend;
+using Foundation.Extensions;
+using Foundation.Networking.Web;
+using HarmonyLib;
+using Prism.Modularity;
+using Prism.Unity.Ioc;
+using Velbelor.Client.Interface.Product;
+using Vpn.Client.Sdk.Tests;
+using Xunit;
+
+namespace Velbelor.Client.Interface.Tests
+{
+    /// <summary>
+    /// The SDK composed by the product's module, with its addresses pointed at a loopback listener.
+    /// </summary>
+    public class ProductModuleTests
+    {
+        [Fact]
+        public void The_product_module_composes_the_sdk_with_its_service_name_address_lookup_and_backend()
+        {
+            WindowsOnly.Patch();
+            // ProductInstance reads its version from the entry assembly, which the test runner lacks.
+            var harmony = new Harmony("velbelor.client.interface.tests");
+            foreach (var method in new[] { nameof(AssemblyExtensions.GetProductVersionShort), nameof(AssemblyExtensions.GetProductRelease) })
+            {
+                harmony.Patch(AccessTools.Method(typeof(AssemblyExtensions), method), new HarmonyMethod(typeof(ProductModuleTests), nameof(EntryAssembly)));
+            }
+            using (var listener = new Listener())
+            {
+                SdkHost.PointAddressesAt(listener.Endpoint);
+                var container = new UnityContainerExtension();
+
+                // Building the registry creates the service launcher, which takes IServiceNameInfo.
+                ((IModule) new VelbelorModule()).RegisterTypes(container);
+
+                Assert.Equal("IPInformationService", container.Resolve(typeof(IIPInformationService)).GetType().Name);
+                Assert.IsAssignableFrom<IApiClient>(container.Resolve(typeof(IApiClient)));
+            }
+        }
+
+        private static void EntryAssembly(ref Assembly assembly) => assembly = assembly ?? typeof(VelbelorModule).Assembly;
+    }
+}
