@@ -43,10 +43,5 @@ namespace Prism.Events
         {
             InternalPublish(payload);
         }
-
-        public virtual void Unsubscribe(Action<TPayload> subscriber)
-        {
-            InternalUnsubscribe(subscriber);
-        }
     }
 }

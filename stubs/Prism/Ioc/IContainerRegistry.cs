@@ -9,8 +9,6 @@ namespace Prism.Ioc
 
         void RegisterSingleton(Type from, Type to);
 
-        void Register(Type from, Type to);
-
         void Register(Type from, Type to, string name);
     }
 }

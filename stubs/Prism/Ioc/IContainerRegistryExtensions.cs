@@ -16,20 +16,6 @@ namespace Prism.Ioc
             return containerRegistry;
         }
 
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry containerRegistry)
-            where TTo : TFrom
-        {
-            containerRegistry.Register(typeof(TFrom), typeof(TTo));
-            return containerRegistry;
-        }
-
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry containerRegistry, string name)
-            where TTo : TFrom
-        {
-            containerRegistry.Register(typeof(TFrom), typeof(TTo), name);
-            return containerRegistry;
-        }
-
         /// <summary>
         /// Registers a view for region navigation under <paramref name="name"/>, by default its
         /// type's short name; each navigation to a name no view in the region accepts creates a new one.

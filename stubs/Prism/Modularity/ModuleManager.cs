@@ -4,12 +4,7 @@ using Prism.Ioc;
 
 namespace Prism.Modularity
 {
-    public interface IModuleManager
-    {
-        void Run();
-    }
-
-    public class ModuleManager : IModuleManager
+    public class ModuleManager
     {
         private readonly IModuleCatalog _moduleCatalog;
         private readonly IContainerExtension _containerExtension;

@@ -9,7 +9,6 @@ namespace Prism.Regions
     {
         public NavigationContext(IRegionNavigationService navigationService, Uri uri, NavigationParameters navigationParameters)
         {
-            NavigationService = navigationService;
             Uri = uri;
             Parameters = new NavigationParameters();
 
@@ -21,8 +20,6 @@ namespace Prism.Regions
                 }
             }
         }
-
-        public IRegionNavigationService NavigationService { get; }
 
         public Uri Uri { get; }
 

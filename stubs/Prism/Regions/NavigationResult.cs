@@ -5,15 +5,13 @@ namespace Prism.Regions
 {
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool result)
+        public NavigationResult(bool result)
         {
-            Context = context;
             Result = result;
         }
 
-        public NavigationResult(NavigationContext context, Exception error)
+        public NavigationResult(Exception error)
         {
-            Context = context;
             Error = error;
             Result = false;
         }
@@ -21,7 +19,5 @@ namespace Prism.Regions
         public bool Result { get; }
 
         public Exception Error { get; }
-
-        public NavigationContext Context { get; }
     }
 }

@@ -12,8 +12,6 @@ namespace Prism.Regions
     {
         IRegionCollection Regions { get; }
 
-        void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters);
-
         void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters);
     }
 
@@ -42,11 +40,6 @@ namespace Prism.Regions
 
         public IRegionCollection Regions { get; }
 
-        public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters)
-        {
-            RequestNavigate(regionName, source, null, navigationParameters);
-        }
-
         /// <summary>
         /// The callback gets a failed result when the region is not there or the view cannot be
         /// loaded; without a callback such a failure goes unseen.
@@ -58,7 +51,7 @@ namespace Prism.Regions
 
             if (!Regions.ContainsRegionWithName(regionName))
             {
-                navigationCallback(new NavigationResult(new NavigationContext(null, target, navigationParameters), false));
+                navigationCallback(new NavigationResult(false));
                 return;
             }
 

@@ -6,8 +6,6 @@ namespace Prism.Regions
 {
     public interface IRegionNavigationJournal
     {
-        bool CanGoBack { get; }
-
         /// <summary>
         /// Navigates the region back to the previous entry with its parameters.
         /// </summary>

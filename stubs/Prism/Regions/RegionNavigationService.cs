@@ -11,8 +11,6 @@ namespace Prism.Regions
 {
     public interface IRegionNavigationService
     {
-        IRegion Region { get; }
-
         IRegionNavigationJournal Journal { get; }
 
         void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters);
@@ -59,11 +57,11 @@ namespace Prism.Regions
             }
             catch (Exception e)
             {
-                navigationCallback(new NavigationResult(context, e));
+                navigationCallback(new NavigationResult(e));
                 return;
             }
 
-            navigationCallback(new NavigationResult(context, true));
+            navigationCallback(new NavigationResult(true));
         }
 
         private object LoadContent(NavigationContext context)

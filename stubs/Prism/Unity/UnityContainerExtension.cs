@@ -10,13 +10,8 @@ namespace Prism.Unity.Ioc
     public class UnityContainerExtension : IContainerExtension, IContainerInfo
     {
         public UnityContainerExtension()
-            : this(new UnityContainer())
         {
-        }
-
-        public UnityContainerExtension(IUnityContainer container)
-        {
-            Instance = container ?? throw new ArgumentNullException(nameof(container));
+            Instance = new UnityContainer();
         }
 
         public IUnityContainer Instance { get; }
@@ -29,11 +24,6 @@ namespace Prism.Unity.Ioc
         public void RegisterSingleton(Type from, Type to)
         {
             Instance.RegisterSingleton(from, to);
-        }
-
-        public void Register(Type from, Type to)
-        {
-            Instance.RegisterType(from, to);
         }
 
         public void Register(Type from, Type to, string name)

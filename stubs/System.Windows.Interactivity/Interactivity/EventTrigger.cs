@@ -1,5 +1,5 @@
 // Stand-in for Blend's EventTrigger: invokes its actions when the named event of the element it is
-// attached to (or of its SourceObject) is raised, with the event's arguments as the parameter.
+// attached to is raised, with the event's arguments as the parameter.
 using System.Reflection;
 using System.Windows.Markup;
 
@@ -17,11 +17,6 @@ namespace System.Windows.Interactivity
 
         public EventTrigger()
         {
-        }
-
-        public EventTrigger(string eventName)
-        {
-            EventName = eventName;
         }
 
         public string EventName
