@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using Foundation.Composition;
+using Foundation.Update;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -74,6 +76,7 @@ namespace Velbelor.Client.Interface
         {
             Container.Resolve<NotifyIconViewModel>().InitializeTray();
             Container.Resolve<IPowerModeService>().Initialize();
+            Container.Resolve<IServiceRegistry>().GetInstance<IUpdateService>().Initialize();
             Container.Resolve<IAppStartTrackingService>().TrackAppStart(_startUri != null ? "link" : "user");
             Container.Resolve<IEventAggregator>().GetEvent<ApplicationExitEvent>().Subscribe(OnApplicationExit, ThreadOption.UIThread);
 

@@ -3,6 +3,8 @@ using Foundation.Common.Data;
 using Foundation.Composition;
 using Foundation.Sdk;
 using Foundation.Sdk.Composition;
+using Foundation.Update;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Velbelor.Client.Interface.Services;
@@ -16,7 +18,7 @@ namespace Velbelor.Client.Interface.Product
 {
     /// <summary>
     /// The product module: the SDK composed for this product (its static info, instance, service name,
-    /// paths, analytics id and the backend's direct-endpoint switch), and what the client services take
+    /// paths, analytics id, update notice and the backend's direct-endpoint switch), and what the client services take
     /// from the product (the fallback plans, the paths, no install tracker).
     /// </summary>
     internal sealed class VelbelorModule : SdkModule, IModule
@@ -24,12 +26,14 @@ namespace Velbelor.Client.Interface.Product
         private readonly StaticProductInfo _product;
         private readonly PathCatalog _pathCatalog;
         private readonly AnalyticsInfo _analyticsInfo;
+        private readonly UpdateNotificator _updateNotificator;
 
-        public VelbelorModule()
+        public VelbelorModule(IEventAggregator eventAggregator)
         {
             _product = new StaticProductInfo();
             _pathCatalog = new PathCatalog(_product);
             _analyticsInfo = new AnalyticsInfo();
+            _updateNotificator = new UpdateNotificator(eventAggregator);
         }
 
         protected override IStaticProductInfo Product => _product;
@@ -45,6 +49,7 @@ namespace Velbelor.Client.Interface.Product
                 x.RegisterSingleton<IServiceNameInfo, ServiceNameInfo>();
                 x.RegisterInstance<IPathCatalog>(_pathCatalog);
                 x.RegisterInstance<IAnalyticsInfo>(_analyticsInfo);
+                x.RegisterInstance<IUpdateNotificator>(_updateNotificator);
             });
         }
 

@@ -84,6 +84,7 @@ namespace Vpn.Client.Sdk
             containerRegistry.RegisterInstance(serviceRegistry.GetInstance<IEventBus>());
             containerRegistry.RegisterInstance(serviceRegistry.GetInstance<IIPInformationService>());
             containerRegistry.RegisterInstance(serviceRegistry.GetInstance<IServiceConfigurationDiscoverer<ClientOverrides>>());
+            containerRegistry.RegisterInstance(serviceRegistry);
         }
 
         /// <inheritdoc />

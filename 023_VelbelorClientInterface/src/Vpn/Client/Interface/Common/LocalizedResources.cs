@@ -44,6 +44,7 @@ namespace Vpn.Client.Interface.Common
         public static string Notification_LocationUnavailable => "This location is not available now.";
         public static string Notification_ProtocolError => "Can't connect with this protocol.";
         public static string Notification_Settings => "Settings";
+        public static string Notification_UpdateReady => "An update is ready and is being installed.";
 
         public static string SelectVl_Title => "Virtual location";
     }
