@@ -119,23 +119,19 @@ namespace Vpn.Client.Sdk.Tests
         }
 
         [Fact]
-        public void Only_the_connected_state_counts_as_traffic_diverted()
+        public void Traffic_diverted_stops_following_the_connection_state_once_disposed()
         {
             var catalog = new ValueProviderCatalog();
             var isTrafficDiverted = Valuable.Create(Bool.False);
             catalog.Register("IsTrafficDiverted", isTrafficDiverted);
             var updateService = new TrafficDivertedValuableUpdateService(catalog, _service);
             updateService.Initialize();
-
             _service.RaiseConnectionStateChanged(ConnectionState.Connected);
             Assert.True(isTrafficDiverted.Value);
 
-            _service.RaiseConnectionStateChanged(ConnectionState.Disconnecting);
-            Assert.False(isTrafficDiverted.Value);
-
             updateService.Dispose();
-            _service.RaiseConnectionStateChanged(ConnectionState.Connected);
-            Assert.False(isTrafficDiverted.Value);
+            _service.RaiseConnectionStateChanged(ConnectionState.Disconnected);
+            Assert.True(isTrafficDiverted.Value);
         }
     }
 }

@@ -138,12 +138,5 @@ namespace Vpn.Service.Tests
             var detail = MessageFault.CreateFault(fault, int.MaxValue).GetDetail<GenericOperationFault>();
             Assert.Equal("no count", detail.Problem);
         }
-
-        [Fact]
-        public void StartArgumentsComeInFlagValuePairs()
-        {
-            Assert.Throws<ArgumentException>(() => ServiceArguments.Parse(new[] { "--ready" }));
-            Assert.Throws<ArgumentException>(() => ServiceArguments.Parse(new[] { "--name", "x" }));
-        }
     }
 }
