@@ -716,10 +716,10 @@ namespace Foundation.Tracking.Distribution
 			// A record stays eligible while When plus Longevity has not passed and its attempts
 			// are below the maximum; e.g. when a one-day longevity is set, a record from two days
 			// ago is skipped.
-			IReadOnlyList<EventRecord> records = (await _eventStorage.Retrieve(
+			IEnumerable<EventRecord> records = await _eventStorage.Retrieve(
 				x => ((x.When + longevity) >= now) && (x.SendAttempts < maxSendAttempts),
 				amount,
-				token).ConfigureAwait(false)).ToList();
+				token).ConfigureAwait(false);
 
 			// The result is copied into an immutable list so that later changes to the storage's
 			// list do not affect it.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Foundation.Annotations;
 
@@ -27,22 +26,5 @@ namespace Foundation.Common.Diagnostics
 
         public override string ToString() =>
             string.Join(Environment.NewLine, new[] { Exception.ToString() }.Concat(_details.Select(x => $"{x.Key}: {x.Value}")));
-    }
-
-    public static class ExceptionInfoPolicy
-    {
-        extension(ExceptionPolicy)
-        {
-            /// <summary>
-            /// Reports the exception with its details: both are written to the trace listeners.
-            /// </summary>
-            public static void ReportException(ExceptionInfo info)
-            {
-                if (info != null)
-                {
-                    Trace.TraceError("{0}", info);
-                }
-            }
-        }
     }
 }

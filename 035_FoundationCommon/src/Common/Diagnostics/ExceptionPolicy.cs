@@ -16,6 +16,17 @@ namespace Foundation.Common.Diagnostics
                 Trace.TraceError("{0}", exception);
             }
         }
+
+        /// <summary>
+        /// Reports the exception with its details: both are written to the trace listeners.
+        /// </summary>
+        public static void ReportException(ExceptionInfo info)
+        {
+            if (info != null)
+            {
+                Trace.TraceError("{0}", info);
+            }
+        }
     }
 
     /// <summary>
