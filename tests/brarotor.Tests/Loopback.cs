@@ -1,107 +1,25 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.ServiceModel;
-using System.ServiceModel.Channels;
 using BraroTor.Client.Common;
 using BraroTor.Client.Common.Services;
-using Calmedor.Common.Rpc;
+using BraroTor.Client.Common.Tests;
 using ComLib;
-using vpnsvc.Service;
 using Xunit;
 
-// The client keeps its state in statics.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
+// The vpnsvc hosts on loopback and the client's service connection to them come from 020's tests (LoopbackService.cs).
 namespace BraroTor.Tests
 {
-    /// <summary>
-    /// vpnsvc's five services over NetTcp on loopback, one port each (Mono's WCF has no named pipes).
-    /// </summary>
-    internal class TcpHosts : ServiceInterfacesManager
+    internal static class Recorders
     {
-        internal static readonly Binding Binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(20) };
-        private readonly Dictionary<Type, EndpointAddress> _addresses = new Dictionary<Type, EndpointAddress>();
-
-        public TcpHosts() : base("net.tcp://localhost/LorlaVikService")
-        {
-            CreateHosts();
-        }
-
-        protected override Binding GetBinding()
-        {
-            return Binding;
-        }
-
-        protected override IEnumerable<ServiceDesc> GetServices()
-        {
-            yield return Describe(typeof(ConnectionSvc), typeof(IConnection));
-            yield return Describe(typeof(ConfigurationSvc), typeof(IConfiguration));
-            yield return Describe(typeof(NetworkSvc), typeof(INetwork));
-            yield return Describe(typeof(LogSvc), typeof(ILog));
-            yield return Describe(typeof(PhonebookSvc), typeof(IPhonebook));
-        }
-
-        private ServiceDesc Describe(Type service, Type contract)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var address = new EndpointAddress("net.tcp://localhost:" + port + "/LorlaVikService/" + contract.Name.Substring(1));
-            _addresses[contract] = address;
-            return new ServiceDesc(service, contract, address.Uri.ToString());
-        }
-
-        public EndpointAddress AddressOf(Type contract)
-        {
-            return _addresses[contract];
-        }
-    }
-
-    /// <summary>
-    /// The client's service connection with the test binding and the hosts' addresses.
-    /// </summary>
-    internal class LoopbackServiceInterface : ServiceInterface
-    {
-        private readonly TcpHosts _hosts;
-
-        public LoopbackServiceInterface(TcpHosts hosts)
-        {
-            _hosts = hosts;
-        }
-
-        protected override Binding GetBinding()
-        {
-            return TcpHosts.Binding;
-        }
-
-        protected override EndpointAddress GetAddress(Type contract)
-        {
-            return _hosts.AddressOf(contract);
-        }
-
         /// <summary>
         /// The service's side of the session where the RAS calls of vpnlib have no Windows to run on.
         /// </summary>
-        public void UseRecorders(RecordingConnection connection, RecordingPhonebook phonebook)
+        public static void UseRecorders(this LoopbackServiceInterface serviceInterface, RecordingConnection connection, RecordingPhonebook phonebook)
         {
-            typeof(Connection).GetProperty("Proxy", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Connection, connection);
-            typeof(ServiceInterface).GetProperty("Phonebook").SetValue(this, phonebook);
-        }
-
-        /// <summary>
-        /// Mono's duplex channels hang in Close, so the tests abort them.
-        /// </summary>
-        public void Drop()
-        {
-            var proxy = typeof(Connection).GetProperty("Proxy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Connection);
-            foreach (var channel in new[] { proxy, Network, Log, Phonebook })
-                if (channel is ICommunicationObject) ((ICommunicationObject)channel).Abort();
+            serviceInterface.Connection.Proxy = connection;
+            typeof(ServiceInterface).GetProperty("Phonebook").SetValue(serviceInterface, phonebook);
         }
     }
 
@@ -163,8 +81,8 @@ namespace BraroTor.Tests
         /// </summary>
         internal LoopbackServiceInterface NewServiceInterface()
         {
-            var serviceInterface = new LoopbackServiceInterface(Hosts);
-            typeof(ServiceInterface).GetProperty("Instance").SetValue(null, serviceInterface);
+            var serviceInterface = new LoopbackServiceInterface(Hosts.AddressOf);
+            ServiceInterface.Instance = serviceInterface;
             return serviceInterface;
         }
 

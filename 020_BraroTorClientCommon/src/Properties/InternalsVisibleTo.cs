@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
 
-// The GardeRo client's tests put the service connection on a loopback binding, as this part's tests do.
+// The GardeRo and BraroTor clients' tests put the service connection on a loopback binding, as this part's tests do.
 [assembly: InternalsVisibleTo("lorlavik.Tests")]
+[assembly: InternalsVisibleTo("brarotor.Tests")]
