@@ -134,44 +134,11 @@ namespace BraroTor
             _globalLog.WriteToLog("Username: " + GlobalInfo.Settings.Username, LogLevel.Info);
             _globalLog.WriteToLog("Arguments: " + Environment.CommandLine, LogLevel.Info);
 
-            if (!HandleCommandLine(cmdLineParams))
-            {
-                Application.Current.Shutdown();
-                return false;
-            }
-            
-            if (!NetworkHelper.HasInternetConnection())
-            {
-                bool hadVPN = RasHelper.Instance.HasActiveConnection();
-
-                // Networking is re-enabled and DNS leak protection is turned off before
-                // connectivity is checked again.
-                _serviceInterface.Network.EnableNetwork();
-                
-                _serviceInterface.Configuration.AvoidDNSLeak(false);
-                // To ensure network adapter is ready to establish connections
-                Thread.Sleep(3000);
-                HandleInternetDisconnectionSituation();
-            }
-            _globalLog.WriteToLog("Checking and creating shortcut", LogLevel.Info);
-
-            CreateLogShortcut();
-
-            // The watcher starts last, so its dialogs cannot appear during startup.
-            CheckServiceAndNetStatusInThread(TaskScheduler.Default, uiScheduler);
-
-            return true;
-        }
-
-        /// <summary>
-        /// Applies the command-line switches to the settings. False when the run must end.
-        /// </summary>
-        internal bool HandleCommandLine(string[] cmdLineParams)
-        {
             // Contains matches whole arguments only. A "hibernation" launch exits without a window
             // unless autostart is enabled.
             if (cmdLineParams.Contains("hibernation") && !GlobalInfo.Settings.AutosStart)
             {
+                Application.Current.Shutdown();
                 return false;
             }
 
@@ -242,23 +209,34 @@ namespace BraroTor
                         break;
                 }
             }
+            
+            if (!NetworkHelper.HasInternetConnection())
+            {
+                bool hadVPN = RasHelper.Instance.HasActiveConnection();
 
-            return true;
-        }
+                // Networking is re-enabled and DNS leak protection is turned off before
+                // connectivity is checked again.
+                _serviceInterface.Network.EnableNetwork();
+                
+                _serviceInterface.Configuration.AvoidDNSLeak(false);
+                // To ensure network adapter is ready to establish connections
+                Thread.Sleep(3000);
+                HandleInternetDisconnectionSituation();
+            }
+            _globalLog.WriteToLog("Checking and creating shortcut", LogLevel.Info);
 
-        /// <summary>
-        /// The shortcut to the log beside the program, made when it is missing.
-        /// </summary>
-        internal void CreateLogShortcut()
-        {
-            const string shortcutName = "debuglog";
-            string shortcutPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), shortcutName + ".lnk");
+            string shortcutPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\debuglog.lnk";
 
             // The shortcut is created only once, on the first run where it is missing.
             if (!File.Exists(shortcutPath))
             {
-                Tools.CreateShortcut(shortcutName, Path.GetDirectoryName(shortcutPath), Path.Combine(GlobalInfo.AppDataFolder, "log.txt"));
+                Tools.CreateShortcut("debuglog", Path.GetDirectoryName(shortcutPath), Path.Combine(GlobalInfo.AppDataFolder, "log.txt"));
             }
+
+            // The watcher starts last, so its dialogs cannot appear during startup.
+            CheckServiceAndNetStatusInThread(TaskScheduler.Default, uiScheduler);
+
+            return true;
         }
 
         private void OnSentryExceptionOccured(Exception exc)

@@ -2,7 +2,6 @@
 // It keeps accounts in memory: a signed-in account holds no package, so every user is unpaid; nothing is sold
 // (purchases and upsells are refused); a package is added only by a caller's own AddPackage call.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -36,11 +35,6 @@ namespace SubscriptionBackend
         public Product[] Products { get; set; } = new Product[0];
 
         /// <summary>
-        /// The operations called, in order.
-        /// </summary>
-        public ConcurrentQueue<string> Calls { get; } = new ConcurrentQueue<string>();
-
-        /// <summary>
         /// Gives the account <paramref name="login"/> a package (paid or trial).
         /// </summary>
         public void AddPackage(string login, SubscriptionPackage package)
@@ -60,7 +54,6 @@ namespace SubscriptionBackend
 
         public Task<SubscriptionStatus> SignIn(SignInInfo info, Func<IApiOperationMetadata, Task> continuation)
         {
-            Calls.Enqueue("signin");
             if (string.IsNullOrWhiteSpace(info?.Login) || string.IsNullOrEmpty(info.Password))
             {
                 return Refuse<SubscriptionStatus>("The credentials are incomplete.");
@@ -77,7 +70,6 @@ namespace SubscriptionBackend
 
         public Task<SubscriptionStatus> SignIn(string token, Func<IApiOperationMetadata, Task> continuation)
         {
-            Calls.Enqueue("signin");
             return Refuse<SubscriptionStatus>("The token is unknown.");
         }
 
@@ -85,7 +77,6 @@ namespace SubscriptionBackend
 
         public Task<SubscriptionStatus> SignOut(Func<IApiOperationMetadata, Task> continuation)
         {
-            Calls.Enqueue("signout");
             lock (_lock)
             {
                 _login = null;
@@ -98,7 +89,6 @@ namespace SubscriptionBackend
         /// </summary>
         public Task<DeviceLinkStatus> LinkDevice(string email)
         {
-            Calls.Enqueue("device/link");
             if (string.IsNullOrEmpty(email) || !email.Contains("@"))
             {
                 return Refuse<DeviceLinkStatus>("The address is not an email address.");
@@ -109,13 +99,11 @@ namespace SubscriptionBackend
 
         public Task<PurchaseReceipt> Purchase(string plan, PaymentDetails details)
         {
-            Calls.Enqueue("purchase");
             return Refuse<PurchaseReceipt>("Purchases are not available.");
         }
 
         public Task<PurchaseReceipt> SubmitUpsellDecision(UpsellProduct product, bool accept)
         {
-            Calls.Enqueue("upsell");
             return Refuse<PurchaseReceipt>("Purchases are not available.");
         }
 
@@ -123,7 +111,6 @@ namespace SubscriptionBackend
 
         public Task<SubscriptionStatus> QuerySubscription(CancellationToken token)
         {
-            Calls.Enqueue("subscription");
             lock (_lock)
             {
                 return Task.FromResult(CurrentStatus());
@@ -134,7 +121,6 @@ namespace SubscriptionBackend
 
         public Task<SubscriptionConfiguration> QuerySubscriptionConfiguration(CancellationToken token)
         {
-            Calls.Enqueue("subscription/configuration");
             return Task.FromResult(new SubscriptionConfiguration { Products = Products.ToArray() });
         }
 

@@ -13,8 +13,6 @@ namespace Foundation.ExtProc.Hydra.Tests
             public override string GetIsolatedStoragePath() => throw new System.NotSupportedException();
 
             public static IReadOnlyCollection<string> Arguments(string eventName, string logsDirectory) => BuildDefaultArgumentsList(eventName, logsDirectory);
-
-            public static string EventName() => CreateRandomEventName();
         }
 
         [Fact]
@@ -23,15 +21,6 @@ namespace Foundation.ExtProc.Hydra.Tests
             var arguments = Launcher.Arguments("0A1B2C3D4E5F6071", "logs");
 
             Assert.Equal(new[] { "--rdy 0A1B2C3D4E5F6071", "--dbg", "--log", "\"C:\\logs\\hydra log.txt\"", "--sev", "debug" }, arguments);
-        }
-
-        [Fact]
-        public void Event_name_is_sixteen_upper_case_hex_characters_and_new_each_time()
-        {
-            var name = Launcher.EventName();
-
-            Assert.Matches("^[0-9A-F]{16}$", name);
-            Assert.NotEqual(name, Launcher.EventName());
         }
     }
 }

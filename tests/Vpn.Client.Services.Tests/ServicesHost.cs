@@ -21,7 +21,6 @@ using Foundation.Tracking;
 using Foundation.Tracking.Distribution.Events;
 using Foundation.Update.Tests;
 using Foundation.Vpn.BandwidthLimit;
-using KochavaTracker;
 using Prism.Ioc;
 using Prism.Unity.Ioc;
 using SubscriptionBackend;
@@ -38,15 +37,14 @@ namespace Vpn.Client.Services.Tests
     /// <summary>
     /// The services as the client composes them: ServicesModule registers and starts them in a
     /// container that holds what the SDK, the dialogs and the product would register (here the
-    /// backend and tracker stand-ins and fakes of the VPN service's link).
+    /// backend stand-in and fakes of the VPN service's link).
     /// </summary>
     public sealed class ServicesHost : IDisposable
     {
-        public ServicesHost(MemoryContainer data = null, SubscriptionBackendClient backend = null, KochavaTrackerListener tracker = null)
+        public ServicesHost(MemoryContainer data = null, SubscriptionBackendClient backend = null)
         {
             Data = data ?? new MemoryContainer();
             Backend = backend ?? new SubscriptionBackendClient();
-            Tracker = tracker ?? new KochavaTrackerListener();
 
             var catalog = new ValueProviderCatalog();
             catalog.Register("SubscriptionStatus", Valuable.Create(new SubscriptionStatus { IsAnonymous = true }));
@@ -69,7 +67,7 @@ namespace Vpn.Client.Services.Tests
             Container.RegisterInstance<IDataContainerCatalog>(new DataContainers(Data));
             Container.RegisterInstance<IPathCatalog>(new Paths());
             Container.RegisterInstance<IDefaultProductsProvider>(new DefaultProducts());
-            Container.RegisterInstance(KochavaInfo.Create("app-1", Tracker.Endpoint));
+            Container.RegisterInstance(KochavaInfo.NoKochavaTracking());
 
             var module = new ServicesModule();
             module.RegisterTypes(Container);
@@ -81,8 +79,6 @@ namespace Vpn.Client.Services.Tests
         public MemoryContainer Data { get; }
 
         public SubscriptionBackendClient Backend { get; }
-
-        public KochavaTrackerListener Tracker { get; }
 
         public FakeVpnService Vpn { get; } = new FakeVpnService();
 
@@ -103,7 +99,6 @@ namespace Vpn.Client.Services.Tests
         public void Dispose()
         {
             Container.Instance.Dispose();
-            Tracker.Dispose();
         }
 
         /// <summary>

@@ -9,24 +9,18 @@ namespace Vpn.Client.Services.Tracking.Kochava
     /// </summary>
     public sealed class KochavaInfo
     {
-        private KochavaInfo(String kochavaAppId, Uri endpoint)
+        private KochavaInfo(String kochavaAppId)
         {
             KochavaAppId = kochavaAppId;
-            Endpoint = endpoint;
         }
 
         internal String KochavaAppId { get; }
-
-        /// <summary>
-        /// Where the install is reported; null for the tracker's own address.
-        /// </summary>
-        internal Uri Endpoint { get; }
 
         internal Boolean IsEnabled => !String.IsNullOrEmpty(KochavaAppId);
 
         public static KochavaInfo NoKochavaTracking()
         {
-            return new KochavaInfo(null, null);
+            return new KochavaInfo(null);
         }
 
         /// <summary>
@@ -34,18 +28,9 @@ namespace Vpn.Client.Services.Tracking.Kochava
         /// </summary>
         public static KochavaInfo Create(String kochavaAppId)
         {
-            return Create(kochavaAppId, null);
-        }
-
-        /// <summary>
-        /// As <see cref="Create(String)"/>, reporting to <paramref name="endpoint"/> instead of the
-        /// tracker's own address (a local tracker in tests and runs on this machine).
-        /// </summary>
-        public static KochavaInfo Create(String kochavaAppId, Uri endpoint)
-        {
             Check.NotEmpty(kochavaAppId, nameof(kochavaAppId));
 
-            return new KochavaInfo(kochavaAppId, endpoint);
+            return new KochavaInfo(kochavaAppId);
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Vpn.Client.Services.Tracking.Kochava
       var requestBody = CreateRequestBody();
 
       using (var httpClient = new HttpClient())
-      using (var requestMessage = new HttpRequestMessage(HttpMethod.Post, _kochavaInfo.Endpoint ?? KochavaApiEndpoint))
+      using (var requestMessage = new HttpRequestMessage(HttpMethod.Post, KochavaApiEndpoint))
       using (var requestContent = new ByteArrayContent(requestBody))
       {
         requestMessage.Headers.ExpectContinue = false; // EXPECT header may not be accepted by some proxies
