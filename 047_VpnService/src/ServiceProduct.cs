@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using Foundation.Common.Data;
+using Foundation.Common.Security.Instance;
 using Foundation.Sdk;
 
 namespace Vpn.Service
@@ -25,7 +23,7 @@ namespace Vpn.Service
             FullImageName = typeof(ServiceProduct).Assembly.Location;
             ApplicationCommonDataPath = applicationCommonDataPath
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), PrimaryCanonicalName);
-            DeviceHash = ValueProvider.Create(ComputeDeviceHash());
+            DeviceHash = InstanceIdFactory.CreateValueProvider(string.Empty, ValueProvider.Create((byte)0), true);
         }
 
         public string PrimaryCanonicalName => string.Empty;
@@ -55,19 +53,5 @@ namespace Vpn.Service
         public string ApplicationCommonDataPath { get; }
 
         public string WriteRootCommonDataPath => ApplicationCommonDataPath;
-
-        private static string ComputeDeviceHash()
-        {
-            using (var algorithm = SHA1.Create())
-            {
-                var builder = new StringBuilder();
-                foreach (var b in algorithm.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName.ToUpperInvariant())))
-                {
-                    builder.Append(b.ToString("x2", CultureInfo.InvariantCulture));
-                }
-
-                return builder.ToString();
-            }
-        }
     }
 }

@@ -21,24 +21,7 @@ namespace Velbelor.Client.Interface.Tests
     public class ProductModuleTests
     {
         [Fact]
-        public void The_product_module_composes_the_sdk_with_its_service_name_address_lookup_and_backend()
-        {
-            PatchForMono();
-            using (var listener = new Listener())
-            {
-                SdkHost.PointAddressesAt(listener.Endpoint);
-                var container = new UnityContainerExtension();
-
-                // Building the registry creates the service launcher, which takes IServiceNameInfo.
-                ((IModule) new VelbelorModule(new EventAggregator())).RegisterTypes(container);
-
-                Assert.Equal("IPInformationService", container.Resolve(typeof(IIPInformationService)).GetType().Name);
-                Assert.IsAssignableFrom<IApiClient>(container.Resolve(typeof(IApiClient)));
-            }
-        }
-
-        [Fact]
-        public void The_updater_the_client_starts_tells_the_user_through_the_client_notice()
+        public void The_product_module_composes_the_sdk_and_the_updater_it_starts_tells_the_user_through_the_client_notice()
         {
             PatchForMono();
             using (var listener = new Listener())
@@ -49,7 +32,10 @@ namespace Velbelor.Client.Interface.Tests
                 string notice = null;
                 eventAggregator.GetEvent<NotificationMessageEvent>().Subscribe(message => notice = message);
 
+                // Building the registry creates the service launcher, which takes IServiceNameInfo.
                 ((IModule) new VelbelorModule(eventAggregator)).RegisterTypes(container);
+                Assert.Equal("IPInformationService", container.Resolve(typeof(IIPInformationService)).GetType().Name);
+                Assert.IsAssignableFrom<IApiClient>(container.Resolve(typeof(IApiClient)));
                 var registry = (IServiceRegistry) container.Resolve(typeof(IServiceRegistry));
                 Assert.Equal("UpdateService", registry.GetInstance<IUpdateService>().GetType().Name);
                 registry.GetInstance<IUpdateNotificator>().ShowNotification().Wait();

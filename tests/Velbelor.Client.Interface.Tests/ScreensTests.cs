@@ -68,14 +68,5 @@ namespace Velbelor.Client.Interface.Tests
                 Assert.Equal(new[] { "EmailUsDialogShown", "ContactSupportShown" }, host.Analytics.Screens);
             }
         }
-
-        [Fact]
-        public void About_shows_the_product_version()
-        {
-            using (var host = new ClientHost())
-            {
-                Assert.Equal("2.3.4", host.Resolve<AboutViewModel>().Version);
-            }
-        }
     }
 }

@@ -111,7 +111,7 @@ namespace Velbelor.Client.Interface.Product
         /// </summary>
         private static string ReadChannel(IDataContainerCatalog dataContainerCatalog)
         {
-            return dataContainerCatalog.SystemDataContainer.CreateValuable<string>("", string.Empty).Value;
+            return DataContainerExtensions.CreateValuable<string>(dataContainerCatalog.SystemDataContainer, "", string.Empty).Value;
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Velbelor.Client.Interface.Trial
         {
             try
             {
-                return this._wasShown || (this.DataContainer.TryRead<bool>(OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11698), out var flag) && flag);
+                return this._wasShown || (DataContainerExtensions.TryRead<bool>(this.DataContainer, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11698), out var flag) && flag);
             }
             catch (System.Exception ex)
             {
@@ -151,7 +151,7 @@ namespace Velbelor.Client.Interface.Trial
         {
             try
             {
-                return this.DataContainer.TryRead<System.DateTimeOffset>(OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11718), out var result) ? result : System.DateTimeOffset.UtcNow;
+                return DataContainerExtensions.TryRead<System.DateTimeOffset>(this.DataContainer, OHLEINBPKGCFADMBGLHJGFFNGDHHPEEBLGLP.AGBEFAFKIBGIOHAHKCEDONLPOHEBDJGCNECG.FPOELELEPKHACOHJADHKFJFBGNGHBHFMJIFK(11718), out var result) ? result : System.DateTimeOffset.UtcNow;
             }
             catch (System.Exception ex)
             {

@@ -501,7 +501,7 @@ namespace Velbelor.Client.Interface.ViewModels
 			// screen was recorded. That screen name becomes the event's placement.
 			if (userType == UserType.Free && UserType == UserType.Paid && !string.IsNullOrEmpty(text))
 			{
-				NameValueCollection nameValueCollection = System.Web.HttpUtility.ParseQueryString(uri.Query);
+				NameValueCollection nameValueCollection = UrlUtility.ParseQueryString(uri.Query);
 				if (string.Equals(nameValueCollection["status"], "paid", StringComparison.OrdinalIgnoreCase))
 				{
 					string value = nameValueCollection["transactionID"];

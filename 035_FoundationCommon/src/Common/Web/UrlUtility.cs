@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Specialized;
+using System.Web;
 
 namespace Foundation.Common.Web
 {
@@ -8,5 +10,10 @@ namespace Foundation.Common.Web
         /// Escapes the text for a URL query value; null gives the empty string.
         /// </summary>
         public static string UrlEncode(string text) => text == null ? string.Empty : Uri.EscapeDataString(text);
+
+        /// <summary>
+        /// The name/value pairs of a URL query, with or without its leading '?', decoded.
+        /// </summary>
+        public static NameValueCollection ParseQueryString(string query) => HttpUtility.ParseQueryString(query);
     }
 }

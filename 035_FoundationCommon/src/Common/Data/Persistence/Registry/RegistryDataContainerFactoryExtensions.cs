@@ -1,18 +1,18 @@
 using System;
 using System.IO;
 using System.Security;
+using Foundation.Annotations;
 
 namespace Foundation.Common.Data.Persistence.Registry
 {
-    internal static class RegistryDataContainerFactoryExtensions
+    public static class RegistryDataContainerFactoryExtensions
     {
         /// <summary>
         /// Opens the key like Open; false when it cannot be opened (access denied, I/O).
         /// </summary>
-        public static bool TryOpen(this IRegistryDataContainerFactory factory, string name, bool readOnly, out IRegistryDataContainer container)
+        public static bool TryOpen([NotNull] this IRegistryDataContainerFactory factory, string name, bool readOnly, out IRegistryDataContainer container)
         {
-            if (factory == null)
-                throw new ArgumentNullException(nameof(factory));
+            Check.NotNull(factory, nameof(factory));
 
             try
             {

@@ -10,7 +10,7 @@ namespace Foundation.Common.Security.Instance
     /// The instance (device) id: a hash of this machine's name salted with the product's key, in the
     /// algorithm version recorded for the installation.
     /// </summary>
-    internal static class InstanceIdFactory
+    public static class InstanceIdFactory
     {
         /// <param name="key">The product's salt.</param>
         /// <param name="versionProvider">The recorded algorithm version: 0 is SHA-1, any other SHA-256.</param>
