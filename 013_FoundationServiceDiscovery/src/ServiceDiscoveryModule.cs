@@ -54,6 +54,7 @@ namespace Foundation.ServiceDiscovery
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<GoogleAnalyticsSettings>, GoogleAnalyticsSettingsDiscoverer>();
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<GprEndpoints>, GprEndpointsDiscoverer>();
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<GprDomains>, GprDomainsDiscoverer>();
+            registrar.RegisterSingleton<IServiceConfigurationDiscoverer<UApi>, UapiDiscoverer>();
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<InterfaceConfig>, InterfaceConfigDiscoverer>();
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<LatencyCheckerSettings>, LatencyCheckerSettingsDiscoverer>();
             registrar.RegisterSingleton<IServiceConfigurationDiscoverer<NativeCrashReportSettings>, NativeCrashReportSettingsDiscoverer>();

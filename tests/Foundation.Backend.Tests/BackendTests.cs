@@ -20,6 +20,7 @@ namespace Foundation.Backend.Tests
     public class BackendTests : IDisposable
     {
         private readonly Listener _listener = new Listener();
+        private readonly Listener _discovery = new Listener();
         private readonly Valuable<Bool> _useDirectEndpoint = Valuable.Create(Bool.False);
         private readonly IServiceRegistry _registry;
 
@@ -27,7 +28,7 @@ namespace Foundation.Backend.Tests
         {
             var catalog = new ValueProviderCatalog();
             catalog.Register(Symbols.UseDirectEndpointPropertyName, _useDirectEndpoint);
-            _registry = DiscoveryHost.Start(_listener.Endpoint,
+            _registry = DiscoveryHost.Start(_discovery.Endpoint,
                 ServiceModule.Create(x =>
                 {
                     x.RegisterInstance<IValueProviderCatalog>(catalog);
@@ -44,6 +45,7 @@ namespace Foundation.Backend.Tests
         {
             _registry.Dispose();
             _listener.Dispose();
+            _discovery.Dispose();
         }
 
         private IApiClient Client => _registry.GetInstance<IApiClient>();
