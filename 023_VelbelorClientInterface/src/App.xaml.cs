@@ -17,6 +17,7 @@ using Vpn.Client.Dialogs.Service;
 using Vpn.Client.Interface;
 using Vpn.Client.Interface.Events;
 using Vpn.Client.Sdk;
+using Vpn.Client.Sdk.Diagnostics;
 using Vpn.Client.Services;
 using Vpn.Client.Services.Power;
 using Vpn.Client.Services.Tracking;
@@ -42,6 +43,8 @@ namespace Velbelor.Client.Interface
             CustomUriProcessor.Process(_startUri);
 
             var app = new App();
+            // An exception that reaches the dispatcher (the start, navigation, a binding) is reported instead of ending the client.
+            DispatcherExceptionPolicy.Attach(app.Dispatcher);
             app.InitializeComponent();
             app.Run();
         }

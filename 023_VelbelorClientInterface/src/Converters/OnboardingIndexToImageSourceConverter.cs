@@ -48,7 +48,7 @@ namespace Velbelor.Client.Interface.Converters
         /// </summary>
         private static Uri CreateImageUri(string fileName)
         {
-            return new Uri(String.Format(CultureInfo.InvariantCulture, "../Images/Onboarding/{0}", fileName));
+            return new Uri(String.Format(CultureInfo.InvariantCulture, "../Images/Onboarding/{0}", fileName), UriKind.Relative);
         }
 
         #endregion
