@@ -1,8 +1,10 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Foundation.Annotations;
+using Foundation.Common.Interop;
 using Foundation.ExtProc.Hydra;
 using NLog;
 
@@ -10,7 +12,7 @@ namespace Foundation.Vpn.Hydra
 {
     /// <summary>
     /// Starts hydra.exe from the tools folder with a fresh ready event; the engine signals that
-    /// event once it is up.
+    /// event once it is up. An engine that cannot be started (e.g. missing) gives ExtProcException.
     /// </summary>
     internal sealed class DefaultHydraLauncher : HydraLauncherBase
     {
@@ -43,10 +45,10 @@ namespace Foundation.Vpn.Hydra
 
                 return Task.FromResult(new MelraDorConnectParameters(eventName, readyEvent, process, executable, process.Handle));
             }
-            catch
+            catch (Exception e)
             {
                 readyEvent.Dispose();
-                throw;
+                throw new ExtProcException($"VPN host '{executable}' could not be started: {e.Message}", e);
             }
         }
 

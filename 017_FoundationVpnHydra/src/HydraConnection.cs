@@ -10,7 +10,8 @@ namespace Foundation.Vpn.Hydra
 {
     /// <summary>
     /// A started engine as an IVpnConnection: reports the engine's disconnect, errors and exit as
-    /// ConnectionBroken, and collects the final connection log until it is disposed.
+    /// ConnectionBroken (an error with its ValueEventArgs&lt;OperationalError&gt;), and collects the
+    /// final connection log until it is disposed.
     /// </summary>
     internal sealed class HydraConnection : IVpnConnection
     {
@@ -75,7 +76,7 @@ namespace Foundation.Vpn.Hydra
         private void HostOnErrorOccurred(object sender, ValueEventArgs<OperationalError> e)
         {
             Logger.Warn("VPN host error {0}.", e.Value);
-            OnConnectionBroken();
+            ConnectionBroken?.Invoke(this, e);
         }
 
         private void OnConnectionBroken()

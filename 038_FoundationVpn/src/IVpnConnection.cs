@@ -11,6 +11,11 @@ namespace Foundation.Vpn
         IVpnConnectionInfo ConnectionInfo { get; }
 
         event EventHandler ConnectionBroken;
+
+        /// <summary>
+        /// The bytes received and sent on the connection so far.
+        /// </summary>
+        VpnConnectionCounters GetStatistics();
     }
 
     /// <summary>

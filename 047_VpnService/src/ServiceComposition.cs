@@ -1,5 +1,8 @@
+using Foundation.Backend;
 using Foundation.Common.Data;
+using Foundation.Common.Data.Persistence;
 using Foundation.Common.Data.Persistence.Registry;
+using Foundation.Common.Diagnostics;
 using Foundation.Common.Events;
 using Foundation.Common.Rpc.Subscription;
 using Foundation.Composition;
@@ -27,9 +30,9 @@ namespace Vpn.Service
 {
     /// <summary>
     /// Composes the service: the product and shared values, features, service discovery with what it
-    /// takes (premium status, tracking), networking, the firewall (NetFilter's rule consumers before
-    /// FirewallModule) with the VPN firewall modules, the protocols, the RPC endpoint, and the
-    /// service's own session, channel end and host.
+    /// takes (premium status, tracking), the backend, networking, the firewall (NetFilter's rule
+    /// consumers before FirewallModule) with the VPN firewall modules, the protocols, the RPC
+    /// endpoint, and the service's own session, bandwidth, channel end and host.
     /// </summary>
     internal static class ServiceComposition
     {
@@ -40,6 +43,8 @@ namespace Vpn.Service
             // The client signs in; the service knows no subscription, so the user counts as not premium.
             values.Register(SdkValueProvider.SubscriptionStatus, Valuable.Create<SubscriptionStatus>(null));
             values.Register(SdkValueProvider.GprTopic, Valuable.Create(product.PrimaryCanonicalName.ToLowerInvariant()));
+            // The backend is reached through its bypass endpoints, as the client's product module sets it.
+            values.Register("UseDirectEndpointPropertyName", Valuable.Create(Bool.False));
 
             var compositor = Compositor.Create("service")
                 .AddModule(ServiceModule.Create(x =>
@@ -48,10 +53,15 @@ namespace Vpn.Service
                     x.RegisterInstance(new[] { typeof(IProductInstance), typeof(IStaticProductInfo), typeof(IPathCatalog) }, product);
                     x.RegisterSingleton<IEventBus, EventBus>();
                     x.RegisterSingleton<IRegistryDataContainerFactory, RegistryDataContainerFactory>();
+                    x.RegisterSingleton<IComputerSystem, ComputerSystem>();
+                    // The machine's container of the product, the one the client reads as its system container.
+                    x.RegisterSingleton(typeof(IDataContainer),
+                        r => r.GetInstance<IRegistryDataContainerFactory>().Open($"HKLM32:Software\\{product.PrimaryCanonicalName}"));
                 }))
                 .AddModule(new FeaturesModule())
                 .AddModule(new PremiumModule())
                 .AddModule(new ServiceDiscoveryModule())
+                .AddModule(new BackendModule())
                 .AddModule(new TrackingModule())
                 .AddModule(new AppTrackingModule())
                 .AddModule(new NetworkingModule())
@@ -66,6 +76,7 @@ namespace Vpn.Service
                     x.RegisterSingleton(new[] { typeof(VpnSession), typeof(IVpnSessionEvents), typeof(INetworkStateAwareness), typeof(INetworkAdapterInfoService) },
                         typeof(VpnSession));
                     x.RegisterSingleton<IAuthorizationStringBuilderFactory, AuthorizationStringBuilderFactory>();
+                    x.RegisterSingleton<ServiceBandwidth>();
                     x.RegisterSingleton<ServiceManagement>();
                     x.AppendToSingletonCollection<IModuleScopeService, RpcHost>();
                 }));

@@ -19,8 +19,8 @@ namespace Vpn.Service
 {
     /// <summary>
     /// The service's end of the RPC channel: one instance serves every client session. Connects and
-    /// disconnects go to the VPN session with the user's settings; the connection state and feature
-    /// changes go back to every subscribed client.
+    /// disconnects go to the VPN session with the user's settings; the connection state, feature
+    /// changes, the user's traffic and the bandwidth go back to every subscribed client.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     internal sealed class ServiceManagement : IServiceManagementChannel, IDisposable
@@ -30,18 +30,23 @@ namespace Vpn.Service
         private readonly VpnSession _session;
         private readonly IFeatureManager _featureManager;
         private readonly IPreventIPLeakFirewallModuleProperties _preventIPLeak;
+        private readonly ServiceBandwidth _bandwidth;
         private readonly List<IServiceManagementCallback> _subscribers = new List<IServiceManagementCallback>();
         private volatile UserSettingsData _settings = new UserSettingsData();
 
         public ServiceManagement([NotNull] VpnSession session, [NotNull] IFeatureManager featureManager,
-            [NotNull] IPreventIPLeakFirewallModuleProperties preventIPLeak)
+            [NotNull] IPreventIPLeakFirewallModuleProperties preventIPLeak, [NotNull] ServiceBandwidth bandwidth)
         {
             _session = Check.NotNull(session, nameof(session));
             _featureManager = Check.NotNull(featureManager, nameof(featureManager));
             _preventIPLeak = Check.NotNull(preventIPLeak, nameof(preventIPLeak));
+            _bandwidth = Check.NotNull(bandwidth, nameof(bandwidth));
 
             _session.StateChanged += HandleStateChanged;
             _featureManager.FeatureChanged += HandleFeatureChanged;
+            _bandwidth.TrafficChanged += HandleTrafficChanged;
+            _bandwidth.BandwidthStatusChanged += HandleBandwidthStatusChanged;
+            _bandwidth.BandwidthNotification += HandleBandwidthNotification;
         }
 
         public void SubscribeToEvents()
@@ -64,7 +69,8 @@ namespace Vpn.Service
         public ConnectionState GetConnectionState() => _session.State;
 
         /// <summary>
-        /// A failed connection attempt reaches the client as <see cref="VpnConnectionFault"/>.
+        /// A failed connection attempt, whatever its cause, reaches the client as
+        /// <see cref="VpnConnectionFault"/>.
         /// </summary>
         public async Task ConnectAsync(string locationCode, string reason)
         {
@@ -83,7 +89,7 @@ namespace Vpn.Service
             {
                 await _session.ConnectAsync(settings.VpnProtocol, options).ConfigureAwait(false);
             }
-            catch (VpnException e)
+            catch (Exception e)
             {
                 throw new FaultException<VpnConnectionFault>(new VpnConnectionFault(), e.Message);
             }
@@ -110,23 +116,17 @@ namespace Vpn.Service
             _preventIPLeak.Enabled = settings.PreventIPLeaks;
         }
 
-        /// <summary>
-        /// The service keeps no traffic statistics per user.
-        /// </summary>
-        public UserTrafficStatistics[] GetTrafficStatistics() => new UserTrafficStatistics[0];
+        public UserTrafficStatistics[] GetTrafficStatistics() => _session.GetTrafficStatistics();
 
-        /// <summary>
-        /// No module of the service counts the bandwidth of the last 24 hours.
-        /// </summary>
-        public Task<BandwidthStatus> QueryBandwidthFor24HoursAsync()
-        {
-            throw new NotSupportedException("The service keeps no bandwidth count.");
-        }
+        public Task<BandwidthStatus> QueryBandwidthFor24HoursAsync() => _bandwidth.QueryBandwidthFor24Hours();
 
         public void Dispose()
         {
             _session.StateChanged -= HandleStateChanged;
             _featureManager.FeatureChanged -= HandleFeatureChanged;
+            _bandwidth.TrafficChanged -= HandleTrafficChanged;
+            _bandwidth.BandwidthStatusChanged -= HandleBandwidthStatusChanged;
+            _bandwidth.BandwidthNotification -= HandleBandwidthNotification;
         }
 
         private void HandleStateChanged(object sender, ValueEventArgs<ConnectionState> e)
@@ -137,6 +137,21 @@ namespace Vpn.Service
         private void HandleFeatureChanged(object sender, FeatureChangedEventArgs e)
         {
             Broadcast(x => x.OnFeatureChanged(e.FeatureKey, e.IsFeatureEnabled));
+        }
+
+        private void HandleTrafficChanged(object sender, ValueEventArgs<UserTrafficStatistics[]> e)
+        {
+            Broadcast(x => x.OnUserTrafficChanged(e.Value));
+        }
+
+        private void HandleBandwidthStatusChanged(object sender, ValueEventArgs<BandwidthStatus> e)
+        {
+            Broadcast(x => x.OnBandwidthStatusChanged(e.Value));
+        }
+
+        private void HandleBandwidthNotification(object sender, ValueEventArgs<BandwidthNotificationData> e)
+        {
+            Broadcast(x => x.OnBandwidthNotification(e.Value));
         }
 
         /// <summary>

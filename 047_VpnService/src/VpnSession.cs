@@ -7,6 +7,7 @@ using Foundation.Annotations;
 using Foundation.Common;
 using Foundation.Common.Data;
 using Foundation.Common.Networking;
+using Foundation.Common.Rpc;
 using Foundation.Networking.Vpn;
 using Foundation.Sdk;
 using Foundation.Vpn;
@@ -56,6 +57,9 @@ namespace Vpn.Service
         /// </summary>
         public event EventHandler<ValueEventArgs<IVpnConnectionInfo>> SessionRestarted;
 
+        /// <summary>
+        /// A break, with the argument the connection gave (e.g. the engine's error).
+        /// </summary>
         public event EventHandler ConnectionBroken;
 
         public event EventHandler<ValueEventArgs<bool>> IsTrafficDivertedChanged;
@@ -194,6 +198,27 @@ namespace Vpn.Service
             EndSession();
         }
 
+        /// <summary>
+        /// The counters of the connection that is up, as the user's traffic; none while no
+        /// connection is up.
+        /// </summary>
+        public UserTrafficStatistics[] GetTrafficStatistics()
+        {
+            IVpnConnection connection;
+            lock (_lock)
+            {
+                connection = _connection;
+            }
+
+            if (connection == null)
+            {
+                return new UserTrafficStatistics[0];
+            }
+
+            var counters = connection.GetStatistics();
+            return new[] { new UserTrafficStatistics { Received = counters.Received, Sent = counters.Sent } };
+        }
+
         public void Dispose()
         {
             IVpnConnection connection;
@@ -236,7 +261,7 @@ namespace Vpn.Service
 
             Logger.Warn("The connection broke.");
             connection.ConnectionBroken -= HandleConnectionBroken;
-            ConnectionBroken.SafeInvoke(this, EventArgs.Empty);
+            ConnectionBroken.SafeInvoke(this, e);
             EndSession();
 
             // Released off the thread that reported the break, which may belong to the connection.

@@ -246,7 +246,11 @@ namespace Vpn.Service.Tests
 
         public bool IsDisposed { get; private set; }
 
-        public void Break() => ConnectionBroken?.Invoke(this, EventArgs.Empty);
+        public VpnConnectionCounters Counters { get; set; }
+
+        public VpnConnectionCounters GetStatistics() => Counters;
+
+        public void Break(EventArgs e = null) => ConnectionBroken?.Invoke(this, e ?? EventArgs.Empty);
 
         public void Dispose() => IsDisposed = true;
     }

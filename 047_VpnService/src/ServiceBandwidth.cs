@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Foundation.Annotations;
+using Foundation.Backend;
+using Foundation.Common;
+using Foundation.Common.Rpc;
+using Foundation.Common.Rpc.Subscription;
+using Foundation.ExtProc.Hydra;
+using Foundation.ServiceDiscovery;
+using Foundation.ServiceDiscovery.Bandwidth;
+using Foundation.Vpn.BandwidthLimit;
+using NLog;
+using BandwidthNotificationData = Vpn.Common.Rpc.BandwidthNotificationData;
+using ConnectionState = Vpn.Common.Rpc.ConnectionState;
+
+namespace Vpn.Service
+{
+    /// <summary>
+    /// The user's traffic and bandwidth as the service tells them. While a connection is up, its
+    /// counters are read at connect and then every bw-info timeout (013 BandwidthSettings); with
+    /// bw-info disabled, the traffic also goes out as the unlimited notification. The 24-hour count
+    /// and the reached limit are the backend's (024 IApiClient): when the engine ends a connection
+    /// because the user exceeded the bandwidth (018 DcnBlockedBw), the backend is told and the
+    /// status it answers goes out as the 100% and limit notifications and the status change.
+    /// </summary>
+    internal sealed class ServiceBandwidth : IBandwidth24HoursService, IDisposable
+    {
+        private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
+
+        private readonly IApiClient _apiClient;
+        private readonly IServiceConfigurationDiscoverer<BandwidthSettings> _settingsDiscoverer;
+        private readonly VpnSession _session;
+        private readonly object _lock = new object();
+        private BandwidthSettings _settings;
+        private Timer _timer;
+
+        public ServiceBandwidth([NotNull] IApiClient apiClient, [NotNull] IServiceConfigurationDiscoverer<BandwidthSettings> settingsDiscoverer,
+            [NotNull] VpnSession session)
+        {
+            _apiClient = Check.NotNull(apiClient, nameof(apiClient));
+            _settingsDiscoverer = Check.NotNull(settingsDiscoverer, nameof(settingsDiscoverer));
+            _session = Check.NotNull(session, nameof(session));
+            _settings = settingsDiscoverer.DefaultConfiguration;
+
+            _session.StateChanged += HandleStateChanged;
+            _session.ConnectionBroken += HandleConnectionBroken;
+        }
+
+        public event ValueEventHandler<BandwidthStatus> BandwidthStatusChanged;
+
+        public event ValueEventHandler<BandwidthNotificationData> BandwidthNotification;
+
+        public event ValueEventHandler<UserTrafficStatistics[]> TrafficChanged;
+
+        public bool IsEnabled => _settings.IsEnabled;
+
+        /// <summary>
+        /// Asks the backend; its answer (Bandwidth) names no figure, so the status stays unknown and
+        /// the query fails, as a failed backend call does: the client keeps its default limit.
+        /// </summary>
+        public async Task<BandwidthStatus> QueryBandwidthFor24Hours(CancellationToken token = default)
+        {
+            await _apiClient.QueryBandwidthFor24Hours(token).ConfigureAwait(false);
+
+            throw new NotSupportedException("The backend's 24-hour bandwidth names no figure.");
+        }
+
+        public async Task<BandwidthStatus> SubmitBandwidthLimitReached(CancellationToken token)
+        {
+            var status = await _apiClient.SubmitBandwidthLimitReached(token).ConfigureAwait(false);
+            Notify(BandwidthNotificationType.Show100Notification, status);
+            Notify(BandwidthNotificationType.BandwidthLimit, status);
+            BandwidthStatusChanged.SafeEmit(this, status);
+
+            return status;
+        }
+
+        public void Dispose()
+        {
+            _session.StateChanged -= HandleStateChanged;
+            _session.ConnectionBroken -= HandleConnectionBroken;
+            lock (_lock)
+            {
+                _timer?.Dispose();
+            }
+        }
+
+        private async void HandleStateChanged(object sender, ValueEventArgs<ConnectionState> e)
+        {
+            lock (_lock)
+            {
+                _timer?.Dispose();
+                _timer = null;
+            }
+
+            if (e.Value != ConnectionState.Connected)
+            {
+                return;
+            }
+
+            var settings = await _settingsDiscoverer.QueryConfigurationAsync().ConfigureAwait(false);
+            lock (_lock)
+            {
+                _settings = settings;
+                if (_timer == null && _session.State == ConnectionState.Connected)
+                {
+                    _timer = new Timer(_ => ReportTraffic(), null, TimeSpan.Zero, settings.Timeout);
+                }
+            }
+        }
+
+        private void ReportTraffic()
+        {
+            var statistics = _session.GetTrafficStatistics();
+            TrafficChanged.SafeEmit(this, statistics);
+            if (!IsEnabled)
+            {
+                BandwidthNotification.SafeEmit(this, new BandwidthNotificationData
+                {
+                    NotificationType = BandwidthNotificationType.ShowNotificationUnlimited,
+                    Traffic = statistics.Sum(x => x.Received + x.Sent)
+                });
+            }
+        }
+
+        private async void HandleConnectionBroken(object sender, EventArgs e)
+        {
+            if ((e as ValueEventArgs<OperationalError>)?.Value != OperationalError.DcnBlockedBw)
+            {
+                return;
+            }
+
+            try
+            {
+                await SubmitBandwidthLimitReached(CancellationToken.None).ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception, "Failed to tell the backend that the bandwidth limit is reached.");
+            }
+        }
+
+        private void Notify(BandwidthNotificationType type, BandwidthStatus status)
+        {
+            BandwidthNotification.SafeEmit(this, new BandwidthNotificationData
+            {
+                NotificationType = type,
+                Traffic = status.Consumed,
+                Limit = status.Limit,
+                IsLimitReached = status.IsLimitReached,
+                ResetTimeRemaining = status.ResetTimeRemaining
+            });
+        }
+    }
+}
