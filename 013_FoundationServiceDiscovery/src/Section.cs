@@ -33,6 +33,14 @@ namespace Foundation.ServiceDiscovery
 		}
 
 		/// <summary>
+		/// JSON reading only: the members are set from the text (the constructor above would get no
+		/// metadata, as its parameter is not named after the "meta" member).
+		/// </summary>
+		private Section()
+		{
+		}
+
+		/// <summary>
 		/// Section header or metadata.
 		/// </summary>
 		[DataMember(Name = "meta")]

@@ -136,12 +136,16 @@ namespace Foundation.ServiceDiscovery
     /// Manages <see cref="GeneratedAt"/> value. Can be null (inherit).
     /// </summary>
     [DataMember(Name = "ts")]
+    // Left out of JSON, where a TimeOffset cannot be built: the getter reads it again from Token.
+    [JsonIgnore]
     private TimeOffset _generatedAt;
 
     /// <summary>
     /// Manages <see cref="ExpiresAt"/> value. Can be null (inherit).
     /// </summary>
     [DataMember(Name = "exp")]
+    // Left out of JSON, where a TimeOffset cannot be built: the getter reads it again from Token.
+    [JsonIgnore]
     private TimeOffset _expiresAt;
 
     #endregion

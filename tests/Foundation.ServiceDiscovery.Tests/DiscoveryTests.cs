@@ -2,12 +2,15 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Foundation.Common.Data.Persistence;
 using Foundation.Common.Vpn;
 using Foundation.Composition;
 using Foundation.ServiceDiscovery.Features;
 using Foundation.ServiceDiscovery.NativeCrashReport;
 using Foundation.ServiceDiscovery.Update;
+using Foundation.Sdk.Composition;
 using Foundation.Sdk.Features.Toggling;
+using Foundation.Update.Tests;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,7 +26,7 @@ namespace Foundation.ServiceDiscovery.Tests
 
         public DiscoveryTests()
         {
-            _registry = DiscoveryHost.Start(_listener.Endpoint);
+            _registry = DiscoveryHost.Start(_listener.Endpoint, ServiceModule.Create(x => x.RegisterInstance<IDataContainer>(new MemoryContainer())));
         }
 
         public void Dispose()

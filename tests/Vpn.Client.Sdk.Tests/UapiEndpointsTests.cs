@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -25,6 +26,7 @@ namespace Vpn.Client.Sdk.Tests
         private readonly Uri _endpoint;
         private readonly Product _product = new Product("VelbelorTest" + Guid.NewGuid().ToString("N").Substring(0, 8));
         private readonly string _dataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private bool _discoveryDown;
 
         public UapiEndpointsTests()
         {
@@ -50,7 +52,7 @@ namespace Vpn.Client.Sdk.Tests
         }
 
         [Fact]
-        public async Task A_uapi_section_from_service_discovery_moves_the_backend_calls_to_its_address_and_into_the_cache()
+        public async Task A_uapi_section_from_service_discovery_moves_the_backend_calls_to_its_address_also_after_a_restart()
         {
             var api = new Uri(_endpoint, "uapi/");
             using (var registry = SdkBootstrapper.BuildServiceRegistry(_product, registrar => SdkHost.ProductModules(registrar, _product, _dataPath)))
@@ -62,6 +64,16 @@ namespace Vpn.Client.Sdk.Tests
                 Assert.Contains("/uapi/subscription", _paths);
                 Assert.True(registry.GetInstance<IServiceDiscoveryCache>().TryGetObject("CachedEndpointsKey", out ICollection<Uri> cached));
                 Assert.Equal(new[] { api }, cached);
+            }
+
+            // The next start, over the same user data container, while discovery does not answer.
+            _discoveryDown = true;
+            var before = _paths.Count;
+            using (var registry = SdkBootstrapper.BuildServiceRegistry(_product, registrar => SdkHost.ProductModules(registrar, _product, _dataPath)))
+            {
+                await registry.GetInstance<IApiClient>().QuerySubscription();
+
+                Assert.Equal("/uapi/subscription", _paths.Skip(before).First(x => x.EndsWith("/subscription")));
             }
         }
 
@@ -81,6 +93,12 @@ namespace Vpn.Client.Sdk.Tests
 
                 var path = context.Request.Url.AbsolutePath;
                 _paths.Enqueue(path);
+                if (_discoveryDown && path.StartsWith("/ServiceDiscoveryEndpoints/"))
+                {
+                    context.Response.Abort();
+                    continue;
+                }
+
                 var answer = Encoding.UTF8.GetBytes(path.StartsWith("/ServiceDiscoveryEndpoints/")
                     ? "{\"sections\":{\"uapi\":{\"meta\":{\"id\":\"uapi-1\",\"timestamp\":1600000000},\"value\":{\"endpoints\":{\"antiblk\":[\"" + _endpoint + "uapi/\"]}}}}}"
                     : "{\"result\":{\"anonymous\":true}}");

@@ -1,18 +1,29 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.Serialization;
 using Foundation.Annotations;
+using Foundation.Common.Data.Persistence;
+using Foundation.Common.Serialization;
 using Foundation.Common.Vpn;
 
 namespace Foundation.ServiceDiscovery.Internal.Providers.Cache
 {
     /// <summary>
-    /// Keeps objects in memory by key (ignoring case). Each defined location has a cache of its
-    /// own; an undefined location uses this one.
+    /// Keeps objects in memory by key (ignoring case) and writes each through, as protected JSON, to
+    /// the data container, where a later start reads it back on a memory miss; a stored value that
+    /// cannot be read back counts as missing. Each defined location has a cache of its own, kept in
+    /// the container nested under its code; an undefined location uses this one.
     /// </summary>
     internal sealed class ServiceDiscoveryCache : IServiceDiscoveryCache
     {
         private readonly ConcurrentDictionary<string, object> _objects = new ConcurrentDictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly ConcurrentDictionary<string, ServiceDiscoveryCache> _locations = new ConcurrentDictionary<string, ServiceDiscoveryCache>(StringComparer.OrdinalIgnoreCase);
+        private readonly IDataContainer _container;
+
+        public ServiceDiscoveryCache([NotNull] IDataContainer container)
+        {
+            _container = Check.NotNull(container, nameof(container));
+        }
 
         public bool TryGetObject<T>([NotNull] string key, out T cachedObject)
         {
@@ -25,7 +36,22 @@ namespace Foundation.ServiceDiscovery.Internal.Providers.Cache
             }
 
             cachedObject = default;
-            return false;
+            if (!_container.TryReadSecure(key, out var json))
+            {
+                return false;
+            }
+
+            try
+            {
+                cachedObject = ObjectFormatter.FromJson<T>(json);
+            }
+            catch (SerializationException)
+            {
+                return false;
+            }
+
+            _objects[key] = cachedObject;
+            return true;
         }
 
         public void UpdateObject<T>([NotNull] string key, T cachedObject)
@@ -33,6 +59,7 @@ namespace Foundation.ServiceDiscovery.Internal.Providers.Cache
             Check.NotNull(key, nameof(key));
 
             _objects[key] = cachedObject;
+            _container.TryWriteSecure(key, ObjectFormatter.FormatToJson(cachedObject));
         }
 
         /// <summary>
@@ -42,7 +69,7 @@ namespace Foundation.ServiceDiscovery.Internal.Providers.Cache
         {
             Check.NotNull(location, nameof(location));
 
-            result = location.IsDefined ? _locations.GetOrAdd(location.Code, _ => new ServiceDiscoveryCache()) : this;
+            result = location.IsDefined ? _locations.GetOrAdd(location.Code, code => new ServiceDiscoveryCache(_container.Open(code))) : this;
             return true;
         }
     }
