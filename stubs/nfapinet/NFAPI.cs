@@ -1,7 +1,7 @@
 // Stand-in for the NetFilter SDK's nfapinet wrapper class NFAPI (the managed face of nfapi.dll and its
 // Windows-only driver). No driver is reached: the state the driver would hold is kept in memory
-// (options, driver name, handlers, filtering and binding rules, completed connect requests, posted
-// data), so callers run and tests can read what was handed to the driver.
+// (handlers, filtering and binding rules, posted data), so callers run and tests can read what was
+// handed to the driver.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -35,14 +35,8 @@ namespace nfapinet
         private static readonly List<NF_RULE_EX> rules = new List<NF_RULE_EX>();
         private static readonly List<NF_BINDING_RULE> bindingRules = new List<NF_BINDING_RULE>();
         private static readonly List<Post> posts = new List<Post>();
-        private static readonly List<KeyValuePair<ulong, NF_TCP_CONN_INFO>> tcpCompletions = new List<KeyValuePair<ulong, NF_TCP_CONN_INFO>>();
-        private static readonly List<KeyValuePair<ulong, NF_UDP_CONN_REQUEST>> udpCompletions = new List<KeyValuePair<ulong, NF_UDP_CONN_REQUEST>>();
         private static bool initialized;
 
-        public static uint ThreadCount { get; private set; }
-        public static uint Flags { get; private set; }
-        public static string RegisteredDriver { get; private set; }
-        public static string DriverName { get; private set; }
         public static NF_EventHandler EventHandler { get; private set; }
         public static NF_IPEventHandler IPEventHandler { get; private set; }
         public static bool IsInitialized { get { lock (Sync) return initialized; } }
@@ -51,31 +45,21 @@ namespace nfapinet
         public static IReadOnlyList<NF_RULE_EX> Rules { get { lock (Sync) return rules.ToArray(); } }
         public static IReadOnlyList<NF_BINDING_RULE> BindingRules { get { lock (Sync) return bindingRules.ToArray(); } }
         public static IReadOnlyList<Post> Posts { get { lock (Sync) return posts.ToArray(); } }
-        public static IReadOnlyList<KeyValuePair<ulong, NF_TCP_CONN_INFO>> CompletedTcpConnectRequests { get { lock (Sync) return tcpCompletions.ToArray(); } }
-        public static IReadOnlyList<KeyValuePair<ulong, NF_UDP_CONN_REQUEST>> CompletedUdpConnectRequests { get { lock (Sync) return udpCompletions.ToArray(); } }
 
         public static void nf_setOptions(uint nThreads, uint flags)
         {
-            lock (Sync)
-            {
-                ThreadCount = nThreads;
-                Flags = flags;
-            }
         }
 
         public static NF_STATUS nf_registerDriver(string driverName)
         {
-            lock (Sync)
-                RegisteredDriver = driverName;
             return NF_STATUS.NF_STATUS_SUCCESS;
         }
 
-        /// <summary>Stores the driver name and handler; the filtering thread starts, so threadStart is called.</summary>
+        /// <summary>Stores the handler; the filtering thread starts, so threadStart is called.</summary>
         public static NF_STATUS nf_init(string driverName, NF_EventHandler pHandler)
         {
             lock (Sync)
             {
-                DriverName = driverName;
                 EventHandler = pHandler;
                 initialized = true;
             }
@@ -97,14 +81,11 @@ namespace nfapinet
             {
                 handler = initialized ? EventHandler : null;
                 initialized = false;
-                DriverName = null;
                 EventHandler = null;
                 IPEventHandler = null;
                 rules.Clear();
                 bindingRules.Clear();
                 posts.Clear();
-                tcpCompletions.Clear();
-                udpCompletions.Clear();
             }
             handler?.threadEnd();
         }
@@ -199,24 +180,12 @@ namespace nfapinet
 
         public static NF_STATUS nf_completeTCPConnectRequest(ulong id, ref NF_TCP_CONN_INFO pConnInfo)
         {
-            lock (Sync)
-            {
-                if (!initialized)
-                    return NF_STATUS.NF_STATUS_NOT_INITIALIZED;
-                tcpCompletions.Add(new KeyValuePair<ulong, NF_TCP_CONN_INFO>(id, pConnInfo));
-            }
-            return NF_STATUS.NF_STATUS_SUCCESS;
+            return IsInitialized ? NF_STATUS.NF_STATUS_SUCCESS : NF_STATUS.NF_STATUS_NOT_INITIALIZED;
         }
 
         public static NF_STATUS nf_completeUDPConnectRequest(ulong id, ref NF_UDP_CONN_REQUEST pConnInfo)
         {
-            lock (Sync)
-            {
-                if (!initialized)
-                    return NF_STATUS.NF_STATUS_NOT_INITIALIZED;
-                udpCompletions.Add(new KeyValuePair<ulong, NF_UDP_CONN_REQUEST>(id, pConnInfo));
-            }
-            return NF_STATUS.NF_STATUS_SUCCESS;
+            return IsInitialized ? NF_STATUS.NF_STATUS_SUCCESS : NF_STATUS.NF_STATUS_NOT_INITIALIZED;
         }
 
         public static NF_STATUS nf_tcpPostReceive(ulong id, IntPtr buf, int len)

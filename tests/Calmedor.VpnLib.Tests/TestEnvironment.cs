@@ -19,23 +19,16 @@ namespace Calmedor.VpnLib.Tests
     /// </summary>
     internal static class TestEnvironment
     {
-        public static readonly string WireGuardFolder = Path.Combine(Path.GetTempPath(), "calmedor-wireguard-" + Guid.NewGuid().ToString("N"));
-
         static TestEnvironment()
         {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GlobalConfig.json");
-            JObject settings = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+            JObject settings = JObject.Parse(File.ReadAllText(path));
             settings["DnsAllowedDomains"] = new JArray(".allowed.test", "exact.test");
             settings["DriverInstallPath"] = "firewall-helper.exe";
             settings["IKEv2WinConfFile"] = "ikev2-conf.exe";
-            settings["FirewallFile"] = "firewall.exe";
             settings["DivertProcessName"] = new JArray("192.0.2.9");
             settings["FirewallIpExceptions"] = new JArray("192.0.2.7");
-            settings["ServerDomain"] = "vpn.test";
-            settings["VpnServiceName"] = "Calmedor";
-            settings["WireGuardPath"] = WireGuardFolder;
             File.WriteAllText(path, settings.ToString());
-            Directory.CreateDirectory(WireGuardFolder);
         }
 
         /// <summary>

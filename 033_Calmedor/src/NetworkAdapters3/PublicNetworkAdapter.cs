@@ -24,10 +24,15 @@ namespace NetworkAdapters3 {
         private readonly string adapterGuid;
         private readonly System.Collections.Generic.ICollection<System.Net.NetworkInformation.UnicastIPAddressInformation> unicastAddresses;
 
+        static PublicNetworkAdapter() {
+            Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
+        }
+
         /// <summary>
         /// The GUID is always Guid.Empty, written in the format held by string entry 360.
         /// </summary>
         public PublicNetworkAdapter() {
+            RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
             System.Guid guid = System.Guid.Empty;
             adapterGuid = guid.ToString((string)GetLocalizedString(360));
             // This list starts empty and is never filled here. Callers receive this same instance

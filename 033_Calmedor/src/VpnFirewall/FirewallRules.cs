@@ -25,6 +25,7 @@ namespace VpnFirewall {
             Initialize();
         }
         internal static void Initialize() {
+            Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
         }
 
         /// <summary>
@@ -66,6 +67,7 @@ namespace VpnFirewall {
                 return ((System.Net.IPAddress)address).GetAddressBytes();
             }
             internal static void EnsureNativeLoaded() {
+                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
             }
             /// <summary>
             /// Ports go to the driver in network byte order. For example, 500 (0x01F4) becomes
@@ -102,16 +104,20 @@ namespace VpnFirewall {
                 BlockRule = rule;
             }
             internal static void LoadConfiguration() {
+                Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
             }
             internal static void PrepareNativeLibrary() {
+                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
             }
         }
 
         internal abstract class ReservedRuleFactory {
             internal static readonly nfapinet.NF_RULE_EX ReservedRule;
             internal static void LoadReservedConfiguration() {
+                Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
             }
             internal static void PrepareReservedLibrary() {
+                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
             }
         }
 
@@ -175,6 +181,7 @@ namespace VpnFirewall {
                 return System.Net.IPAddress.HostToNetworkOrder(port);
             }
             internal static void LoadSettings() {
+                Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
             }
 
             /// <summary>
@@ -206,6 +213,7 @@ namespace VpnFirewall {
                     return rule;
                 }
                 static DhcpRuleFactory() {
+                    Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
                     InitializeDhcpNative();
                     nfapinet.NF_RULE_EX rule = default(nfapinet.NF_RULE_EX);
                     rule.filteringFlag = 384u;
@@ -235,6 +243,7 @@ namespace VpnFirewall {
                     return ((System.Net.IPAddress)mask).GetAddressBytes();
                 }
                 internal static void InitializeDhcpNative() {
+                    RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
                 }
                 internal static short ToNetworkPort(short port) {
                     return System.Net.IPAddress.HostToNetworkOrder(port);
@@ -248,11 +257,13 @@ namespace VpnFirewall {
                 internal static readonly nfapinet.NF_RULE_EX LoopbackRule;
                 static LoopbackRuleHolder() {
                     LoadSettingsData();
+                    RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
                     nfapinet.NF_RULE_EX rule = default(nfapinet.NF_RULE_EX);
                     rule.filteringFlag = 129u;
                     LoopbackRule = rule;
                 }
                 internal static void LoadSettingsData() {
+                    Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
                 }
             }
         }

@@ -12,12 +12,12 @@ namespace Calmedor.VpnLib
         VpnOnly,
         VpnConnected = VpnOnly,
         BlockEverything,
-        Block = BlockEverything,
         /// <summary>Only the VPN server (and the given adapter) are allowed, for a reconnect.</summary>
         SafeConnect,
         KillSwitch = SafeConnect,
         SplitTunnel,
         /// <summary>The disconnected state's rule sets.</summary>
+        Block,
         BlockAll,
         LimitApps,
         AppFilter = LimitApps,

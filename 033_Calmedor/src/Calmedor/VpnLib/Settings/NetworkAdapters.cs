@@ -78,6 +78,15 @@ namespace Calmedor.VpnLib.Settings
 			return currentAdapter;
 		}
 
+		/// <summary>
+		/// The external adapter the tunnel runs over, the one Configuration.PublicExternAdapter gives
+		/// (never null). The current adapter is the tunnel's own, which the VPN client registers.
+		/// </summary>
+		internal VpnAdapter GetVpnAdapter()
+		{
+			return ProposedNetworkAdapter();
+		}
+
 		internal void RefreshAdapters(VpnAdapter networkAdapter)
 		{
 			// The current adapter is stored before the null check, so a null argument clears the

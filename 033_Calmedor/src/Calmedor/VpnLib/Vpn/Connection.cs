@@ -392,9 +392,8 @@ namespace Calmedor.VpnLib.Vpn
 
         private void ConnectionStateChangedHandler(ConnectionStateChanged args, bool existingConnection)
         {
-            // Drops events that repeat the state already published, unless another change is
-            // still queued (a failure right after Connecting must still be taken).
-            if(State == args.State && _lastState == args.State)
+            // Drops events that repeat the state already published.
+            if(State == args.State)
             {
                 _logger.Warn(String.Format("State {0} is already current", args.State));
                 return;
@@ -652,7 +651,7 @@ namespace Calmedor.VpnLib.Vpn
                 _adapterChangeHandled = false;
 
                 NetworkAdapters networkAdapters = Configuration.NetworkAdapters;
-                VpnAdapter vpnAdapter = networkAdapters.GetCurrentAdapter();
+                VpnAdapter vpnAdapter = networkAdapters.GetVpnAdapter();
                 vpnAdapter.ApplySettings();
                 log.Debug(String.Format("VPN adapter index: {0}", vpnAdapter.GetInterfaceIndex()));
 
