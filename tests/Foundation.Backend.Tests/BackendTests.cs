@@ -84,7 +84,7 @@ namespace Foundation.Backend.Tests
             Assert.True(_listener.Requests.TryTake(out var signIn, TimeSpan.FromSeconds(5)));
             Assert.Equal("secret", JObject.Parse(signIn.Body)["credentials"].Value<string>("password"));
             Assert.True(_listener.Requests.TryTake(out var link, TimeSpan.FromSeconds(5)));
-            Assert.Equal("Bearer token-1", link.Authorization);
+            Assert.Equal("Bearer token-1", link.Headers["Authorization"]);
         }
 
         [Fact]

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Foundation.Common.Data;
 using Foundation.Common.Events;
 using Foundation.Composition;
@@ -19,81 +14,6 @@ using Foundation.Tracking;
 
 namespace Foundation.ServiceDiscovery.Tests
 {
-    /// <summary>
-    /// A loopback HTTP listener on a port chosen at run time: it answers a GET with the file kept
-    /// under the request's path (404 when there is none) and any other request with the JSON its
-    /// answer function gives for the request's body; it keeps what it received.
-    /// </summary>
-    public sealed class Listener : IDisposable
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public Listener()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Endpoint = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(Endpoint.ToString());
-            _listener.Start();
-            Task.Run(Serve);
-        }
-
-        public Uri Endpoint { get; }
-
-        public Func<string, string> Answer { get; set; } = _ => "{}";
-
-        public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
-
-        public BlockingCollection<(string Method, Uri Url, string Body, string Authorization)> Requests { get; } =
-            new BlockingCollection<(string, Uri, string, string)>();
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                {
-                    body = reader.ReadToEnd();
-                }
-
-                Requests.Add((context.Request.HttpMethod, context.Request.Url, body, context.Request.Headers["Authorization"]));
-                byte[] answer;
-                if (context.Request.HttpMethod == "GET")
-                {
-                    if (!Files.TryGetValue(context.Request.Url.AbsolutePath, out answer))
-                    {
-                        context.Response.StatusCode = 404;
-                        answer = new byte[0];
-                    }
-                }
-                else
-                {
-                    answer = Encoding.UTF8.GetBytes(Answer(body));
-                    context.Response.ContentType = "application/json";
-                }
-
-                context.Response.OutputStream.Write(answer, 0, answer.Length);
-                context.Response.Close();
-            }
-        }
-
-        public void Dispose() => _listener.Close();
-    }
-
     public sealed class Product : IProductInstance
     {
         public string PrimaryCanonicalName => "Velbelor";

@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Foundation.Common.Data;
 using Foundation.Common.Data.Coding;
@@ -69,62 +65,10 @@ namespace Foundation.Tracking.Tests
         }
     }
 
-    /// <summary>
-    /// A loopback HTTP listener on a port chosen at run time; it answers each request with the next
-    /// status code of its script and keeps what it received.
-    /// </summary>
-    public sealed class ReportListener : IDisposable
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public ReportListener()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Endpoint = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(Endpoint.ToString());
-            _listener.Start();
-            Task.Run(Serve);
-        }
-
-        public Uri Endpoint { get; }
-        public ConcurrentQueue<HttpStatusCode> Script { get; } = new ConcurrentQueue<HttpStatusCode>();
-        public BlockingCollection<(string Path, string Timestamp, string Body)> Requests { get; } = new BlockingCollection<(string, string, string)>();
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                {
-                    Requests.Add((context.Request.Url.AbsolutePath, context.Request.Headers["X-AF-CLIENT-TS"], reader.ReadToEnd()));
-                }
-
-                context.Response.StatusCode = (int) (Script.TryDequeue(out var status) ? status : HttpStatusCode.OK);
-                context.Response.Close();
-            }
-        }
-
-        public void Dispose() => _listener.Close();
-    }
-
     public class TrackingTests : IDisposable
     {
         private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "tracking-" + Guid.NewGuid().ToString("N"));
-        private readonly ReportListener _listener = new ReportListener();
+        private readonly Listener _listener = new Listener();
 
         public void Dispose()
         {
@@ -146,24 +90,23 @@ namespace Foundation.Tracking.Tests
         [Fact]
         public async Task An_event_that_could_not_be_sent_is_kept_across_a_restart_and_sent_with_the_next_batch()
         {
-            _listener.Script.Enqueue(HttpStatusCode.InternalServerError);
-
             var first = Start();
             first.GetInstance<GlobalPropertiesEventBuilder>().AddGlobalProperty("user_type", "free");
             first.GetInstance<IMetaEventTracker>().Track<IAppStarted>(new AppStarted { Reason = "manual", WindowCount = 2, Duration = TimeSpan.FromSeconds(2) });
             await first.DisposeAsync();
 
             Assert.True(_listener.Requests.TryTake(out var refused, TimeSpan.FromSeconds(10)));
-            Assert.Equal("/api/report/client", refused.Path);
+            Assert.Equal("/api/report/client", refused.Url.AbsolutePath);
             Assert.True(File.Exists(Path.Combine(_dataPath, TrackingModule.StorageFileName)));
 
+            _listener.Answer = _ => "{}";
             var second = Start();
             second.GetInstance<IEventTracker>().Track("screen_view", new System.Collections.Generic.Dictionary<string, object> { ["screen"] = "home" });
             await second.DisposeAsync();
 
             Assert.True(_listener.Requests.TryTake(out var accepted, TimeSpan.FromSeconds(10)));
-            Assert.Equal("/api/report/client", accepted.Path);
-            Assert.True(long.Parse(accepted.Timestamp) > 0);
+            Assert.Equal("/api/report/client", accepted.Url.AbsolutePath);
+            Assert.True(long.Parse(accepted.Headers["X-AF-CLIENT-TS"]) > 0);
 
             var events = Events(accepted.Body).OrderBy(x => (string) x["event"]).ToArray();
             Assert.Equal(new[] { "app_start", "screen_view" }, events.Select(x => (string) x["event"]));

@@ -27,7 +27,7 @@ namespace Velbelor.Client.Interface.Tests
             using (var host = new ClientHost())
             {
                 var service = host.Resolve<IVirtualLocationService>();
-                Assert.True(ClientHost.Eventually(() => service.AvailableLocations.Count == 4));
+                Assert.True(ClientHost.Eventually(() => service.AvailableLocations.Count == 6));
                 var locations = host.Resolve<VpnLocationViewModel>();
                 Assert.Equal(service.AvailableLocations, locations.AvailableLocations);
                 Assert.Equal("OP", locations.CurrentLocationCode);

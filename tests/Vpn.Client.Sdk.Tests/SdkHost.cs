@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,54 +19,6 @@ using Vpn.Common.Sdk.Analytics;
 
 namespace Vpn.Client.Sdk.Tests
 {
-    /// <summary>
-    /// A loopback HTTP listener on a port chosen at run time that answers every request with 404,
-    /// so service discovery falls back to its embedded sections; it keeps the requested paths.
-    /// </summary>
-    public sealed class Listener : IDisposable
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public Listener()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Endpoint = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(Endpoint.ToString());
-            _listener.Start();
-            Task.Run(Serve);
-        }
-
-        public Uri Endpoint { get; }
-
-        public ConcurrentQueue<string> Paths { get; } = new ConcurrentQueue<string>();
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                Paths.Enqueue(context.Request.Url.AbsolutePath);
-                context.Response.StatusCode = 404;
-                context.Response.Close();
-            }
-        }
-
-        public void Dispose() => _listener.Close();
-    }
-
     public sealed class Product : IProductInstance
     {
         public Product(string name) => PrimaryCanonicalName = name;

@@ -31,15 +31,17 @@ using Vpn.Client.Services.Tracking.Kochava;
 using Vpn.Common.Rpc;
 using Vpn.Common.Rpc.Faults;
 using BandwidthNotificationData = Foundation.Vpn.BandwidthLimit.BandwidthNotificationData;
+using ConnectionState = Vpn.Common.Rpc.ConnectionState;
 
 namespace Vpn.Client.Services.Tests
 {
     /// <summary>
     /// The services as the client composes them: ServicesModule registers and starts them in a
     /// container that holds what the SDK, the dialogs and the product would register (here the
-    /// backend stand-in and fakes of the VPN service's link).
+    /// backend stand-in and fakes of the VPN service's link). The client's tests link this file and
+    /// add the screens' services (Register, before the module).
     /// </summary>
-    public sealed class ServicesHost : IDisposable
+    public class ServicesHost : IDisposable
     {
         public ServicesHost(MemoryContainer data = null, SubscriptionBackendClient backend = null)
         {
@@ -68,6 +70,7 @@ namespace Vpn.Client.Services.Tests
             Container.RegisterInstance<IPathCatalog>(new Paths());
             Container.RegisterInstance<IDefaultProductsProvider>(new DefaultProducts());
             Container.RegisterInstance(KochavaInfo.NoKochavaTracking());
+            Register();
 
             var module = new ServicesModule();
             module.RegisterTypes(Container);
@@ -96,6 +99,10 @@ namespace Vpn.Client.Services.Tests
 
         public T Resolve<T>() => Container.Resolve<T>();
 
+        protected virtual void Register()
+        {
+        }
+
         public void Dispose()
         {
             Container.Instance.Dispose();
@@ -123,15 +130,14 @@ namespace Vpn.Client.Services.Tests
 
     /// <summary>
     /// The VPN service as the client's link shows it: connecting goes through Connecting to
-    /// Connected (or fails with the set fault), disconnecting through Disconnecting to Disconnected.
+    /// Connected (or fails with the set fault), disconnecting through Disconnecting to Disconnected;
+    /// features are off unless set.
     /// </summary>
     public sealed class FakeVpnService : IServiceManagement
     {
-        private Common.Rpc.ConnectionState _state;
-
-        public event ValueEventHandler<Common.Rpc.ConnectionState> ConnectionStateChanged;
+        public event ValueEventHandler<ConnectionState> ConnectionStateChanged;
         public event ValueEventHandler<BandwidthStatus> BandwidthStatusChanged;
-        public event ValueEventHandler<Common.Rpc.BandwidthNotificationData> BandwidthNotification;
+        public event ValueEventHandler<Vpn.Common.Rpc.BandwidthNotificationData> BandwidthNotification;
         public event ValueEventHandler<(FeatureKey feature, bool isEnabled)> FeatureChanged;
         public event ValueEventHandler<UserTrafficStatistics[]> UserTrafficChanged;
 
@@ -146,37 +152,35 @@ namespace Vpn.Client.Services.Tests
         /// </summary>
         public ConnectionFailedState? Fault { get; set; }
 
-        public Common.Rpc.ConnectionState State
-        {
-            get => _state;
-            set => _state = value;
-        }
+        public HashSet<FeatureKey> Features { get; } = new HashSet<FeatureKey>();
 
-        public Common.Rpc.ConnectionState GetConnectionState() => _state;
+        public ConnectionState State { get; set; }
+
+        public ConnectionState GetConnectionState() => State;
 
         public Task ConnectAsync(string locationCode, string reason)
         {
             Connects.Enqueue((locationCode, reason));
-            Raise(Common.Rpc.ConnectionState.Connecting);
+            Raise(ConnectionState.Connecting);
             if (Fault.HasValue)
             {
-                Raise(Common.Rpc.ConnectionState.Disconnected);
+                Raise(ConnectionState.Disconnected);
                 throw new VpnConnectionFaultException(new VpnConnectionFault { FaultType = Fault.Value });
             }
 
-            Raise(Common.Rpc.ConnectionState.Connected);
+            Raise(ConnectionState.Connected);
             return Task.CompletedTask;
         }
 
         public Task DisconnectAsync(string reason)
         {
             Disconnects.Enqueue(reason);
-            Raise(Common.Rpc.ConnectionState.Disconnecting);
-            Raise(Common.Rpc.ConnectionState.Disconnected);
+            Raise(ConnectionState.Disconnecting);
+            Raise(ConnectionState.Disconnected);
             return Task.CompletedTask;
         }
 
-        public bool IsFeatureEnabled(FeatureKey featureKey) => false;
+        public bool IsFeatureEnabled(FeatureKey featureKey) => Features.Contains(featureKey);
 
         public string[] GetVpnProtocolOptions() => new[] { "auto" };
 
@@ -186,11 +190,19 @@ namespace Vpn.Client.Services.Tests
 
         public Task<BandwidthStatus> QueryBandwidthFor24HoursAsync() => Task.FromResult(new BandwidthStatus());
 
-        public void Raise(Common.Rpc.ConnectionState state)
+        public void Raise(ConnectionState state)
         {
-            _state = state;
-            ConnectionStateChanged?.Invoke(this, new ValueEventArgs<Common.Rpc.ConnectionState>(state));
+            State = state;
+            ConnectionStateChanged?.Invoke(this, new ValueEventArgs<ConnectionState>(state));
         }
+
+        /// <summary>
+        /// Goes through <paramref name="states"/> on the thread pool, as the service's callbacks
+        /// arrive. A screen handler that needs WPF (a dialog) fails there under Mono and ends that
+        /// round of the event, as it would end a callback; the returned task ends either way.
+        /// </summary>
+        public Task Switch(params ConnectionState[] states) =>
+            Task.Run(() => Array.ForEach(states, Raise)).ContinueWith(task => task.Exception);
     }
 
     public sealed class FakeCommunication : IServiceCommunication

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Foundation.Common.Data;
@@ -130,39 +128,6 @@ namespace Vpn.Service.Tests
         private sealed class ClientProduct : IStaticProductInfo
         {
             public string PrimaryCanonicalName => string.Empty;
-        }
-    }
-
-    /// <summary>
-    /// A loopback HTTP listener on a port chosen at run time that answers every request with 404.
-    /// </summary>
-    public sealed class Listener
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public Listener()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Endpoint = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(Endpoint.ToString());
-            _listener.Start();
-            Task.Run(Serve);
-        }
-
-        public Uri Endpoint { get; }
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                var context = await _listener.GetContextAsync();
-                context.Response.StatusCode = 404;
-                context.Response.Close();
-            }
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Net;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -66,7 +65,7 @@ namespace Vpn.Service.Tests
         [Fact]
         public async Task TheBandwidthIsTheBackendsAndTheEnginesLimitReachesTheClient()
         {
-            using (var backend = new Backend("{\"result\":{\"Consumed\":1000,\"Limit\":1000,\"IsLimitReached\":true,\"ResetTimeRemaining\":\"05:00:00\"}}"))
+            using (var backend = new Listener(47330) { Answer = _ => "{\"result\":{\"Consumed\":1000,\"Limit\":1000,\"IsLimitReached\":true,\"ResetTimeRemaining\":\"05:00:00\"}}" })
             using (var loopback = new Loopback())
             {
                 var statuses = new ConcurrentQueue<BandwidthStatus>();
@@ -83,38 +82,8 @@ namespace Vpn.Service.Tests
 
                 Assert.True(SpinWait.SpinUntil(() => statuses.Any(x => x.Limit == 1000 && x.IsLimitReached && x.ResetTimeRemaining == TimeSpan.FromHours(5))
                     && notifications.Contains(BandwidthNotificationType.Show100Notification) && notifications.Contains(BandwidthNotificationType.BandwidthLimit), TimeSpan.FromSeconds(5)));
-                Assert.Equal(new[] { "/bandwidth", "/bandwidth/limit" }, backend.Paths);
+                Assert.Equal(new[] { "/bandwidth", "/bandwidth/limit" }, backend.Requests.Select(x => x.Url.AbsolutePath));
             }
-        }
-
-        /// <summary>
-        /// The backend at the address of quirks.json: answers every call with the same text.
-        /// </summary>
-        private sealed class Backend : IDisposable
-        {
-            private readonly HttpListener _listener = new HttpListener();
-
-            public Backend(string answer)
-            {
-                _listener.Prefixes.Add("http://127.0.0.1:47330/");
-                _listener.Start();
-                Task.Run(async () =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        var context = await _listener.GetContextAsync();
-                        Paths.Enqueue(context.Request.Url.AbsolutePath);
-                        var body = System.Text.Encoding.UTF8.GetBytes(answer);
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public ConcurrentQueue<string> Paths { get; } = new ConcurrentQueue<string>();
-
-            public void Dispose() => _listener.Close();
         }
     }
 }
