@@ -118,15 +118,19 @@ namespace BraroTor.Client.Common.Tests
     /// <summary>
     /// The user's folders in a folder of its own, and the service hosts listening.
     /// </summary>
-    public sealed class ClientFixture : IDisposable
+    public class ClientFixture : IDisposable
     {
         private readonly string _home = Path.Combine(Path.GetTempPath(), "brarotor-client-tests-" + Guid.NewGuid().ToString("N"));
         internal readonly TcpHosts Hosts;
 
-        public ClientFixture()
+        public ClientFixture() : this(() => GlobalInfo.ProviderInstance = new TestProvider())
+        {
+        }
+
+        protected ClientFixture(Action useProvider)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
-            GlobalInfo.ProviderInstance = new TestProvider();
+            useProvider();
             Directory.CreateDirectory(GlobalInfo.AppDataFolder);
             vpnlib.Configuration.AppDataFolder = GlobalInfo.AppDataFolder;
             Hosts = new TcpHosts();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Foundation.Common.Data;
 using Foundation.Common.Events;
 using Foundation.Composition;
 using Foundation.Composition.SimpleInjector;
@@ -14,22 +13,6 @@ using Foundation.Tracking;
 
 namespace Foundation.ServiceDiscovery.Tests
 {
-    public sealed class Product : IProductInstance
-    {
-        public string PrimaryCanonicalName => "Velbelor";
-        public string FullImageName => "velbelor.exe";
-        public string DisplayName => "Velbelor";
-        public ICollection<string> AlternativeCanonicalNames { get; } = new string[0];
-        public string Brand => "Velbelor";
-        public Version Version => new Version(2, 3, 4, 5);
-        public int Release => 5;
-        public string PackageId => "2.3.4-velbelor-5";
-        public IValueProvider<string> Channel { get; } = ValueProvider.Create("stable");
-        public IValueProvider<string> ServiceDiscoveryChannel { get; } = ValueProvider.Create("sd-stable");
-        public IValueProvider<string> Tag { get; } = ValueProvider.Create("tag");
-        public IValueProvider<string> DeviceHash { get; } = ValueProvider.Create("hash-1");
-    }
-
     public sealed class NetworkEvents : INetworkEvents
     {
         public event EventHandler ConnectivityChanged;

@@ -1,53 +1,43 @@
-using System.Security.Principal;
 using HarmonyLib;
 
-namespace Vpn.Client.Sdk.Tests
+/// <summary>
+/// Calls the tests' code makes that are Windows-only and throw under Mono: here the Network List
+/// Manager COM object (Foundation.Networking's internet check creates it for INetworkEvents), and
+/// each test project's own in its part. Under Mono the tests answer them (connected, without the
+/// COM object), so the rest runs as it would on Windows. On .NET Framework nothing is patched.
+/// Shared by the Vpn.Client.Sdk, Velbelor.Client.Interface and Vpn.Service tests.
+/// </summary>
+internal static partial class WindowsOnly
 {
-    /// <summary>
-    /// Two calls the composition makes are Windows-only and throw under Mono: WindowsIdentity.User
-    /// (ServiceLauncher reads the user's SID when the registry creates it) and the Network List
-    /// Manager COM object (Foundation.Networking's internet check creates it for INetworkEvents).
-    /// Under Mono the tests answer both (a user SID; connected, without the COM object), so the rest
-    /// of the composition runs as it would on Windows. On .NET Framework nothing is patched.
-    /// </summary>
-    internal static class WindowsOnly
+    private static readonly object Lock = new object();
+    private static bool _patched;
+
+    public static void Patch()
     {
-        private static readonly object Lock = new object();
-        private static bool _patched;
-
-        public static void Patch()
+        lock (Lock)
         {
-            lock (Lock)
+            if (_patched || System.Type.GetType("Mono.Runtime") == null)
             {
-                if (_patched || System.Type.GetType("Mono.Runtime") == null)
-                {
-                    return;
-                }
-
-                var harmony = new Harmony("vpn.client.sdk.tests");
-                harmony.Patch(AccessTools.PropertyGetter(typeof(WindowsIdentity), nameof(WindowsIdentity.User)),
-                    new HarmonyMethod(typeof(WindowsOnly), nameof(User)));
-
-                var strategy = typeof(Foundation.Networking.NetworkingModule).Assembly.GetType("Foundation.Networking.Internet.NetworkAwarenessServiceInternetConnectionCheckingStrategy");
-                harmony.Patch(AccessTools.Constructor(strategy), new HarmonyMethod(typeof(WindowsOnly), nameof(Skip)));
-                harmony.Patch(AccessTools.PropertyGetter(strategy, "IsConnectedToInternet"),
-                    new HarmonyMethod(typeof(WindowsOnly), nameof(Connected)));
-                _patched = true;
+                return;
             }
-        }
 
-        private static bool User(ref SecurityIdentifier __result)
-        {
-            __result = new SecurityIdentifier("S-1-5-21-1000-2000-3000-1001");
-            return false;
+            var harmony = new Harmony(nameof(WindowsOnly));
+            var strategy = typeof(Foundation.Networking.NetworkingModule).Assembly.GetType("Foundation.Networking.Internet.NetworkAwarenessServiceInternetConnectionCheckingStrategy");
+            harmony.Patch(AccessTools.Constructor(strategy), new HarmonyMethod(typeof(WindowsOnly), nameof(Skip)));
+            harmony.Patch(AccessTools.PropertyGetter(strategy, "IsConnectedToInternet"),
+                new HarmonyMethod(typeof(WindowsOnly), nameof(Connected)));
+            PatchOwn(harmony);
+            _patched = true;
         }
+    }
 
-        private static bool Skip() => false;
+    static partial void PatchOwn(Harmony harmony);
 
-        private static bool Connected(ref bool __result)
-        {
-            __result = true;
-            return false;
-        }
+    private static bool Skip() => false;
+
+    private static bool Connected(ref bool __result)
+    {
+        __result = true;
+        return false;
     }
 }

@@ -11,9 +11,9 @@ namespace BraroTor.Tests
     [Collection("brarotor")]
     public class ConnectionTests
     {
-        private readonly ClientFixture _fixture;
+        private readonly ProgramFixture _fixture;
 
-        public ConnectionTests(ClientFixture fixture)
+        public ConnectionTests(ProgramFixture fixture)
         {
             _fixture = fixture;
         }

@@ -1,14 +1,11 @@
-using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Net;
-using BraroTor.Client.Common;
 using BraroTor.Client.Common.Services;
 using BraroTor.Client.Common.Tests;
 using ComLib;
 using Xunit;
 
-// The vpnsvc hosts on loopback and the client's service connection to them come from 020's tests (LoopbackService.cs).
+// The vpnsvc hosts on loopback, the client's service connection to them and the fixture come from 020's tests (LoopbackService.cs).
 namespace BraroTor.Tests
 {
     internal static class Recorders
@@ -54,44 +51,17 @@ namespace BraroTor.Tests
     }
 
     [CollectionDefinition("brarotor")]
-    public class ClientCollection : ICollectionFixture<ClientFixture>
+    public class ClientCollection : ICollectionFixture<ProgramFixture>
     {
     }
 
     /// <summary>
-    /// The user's folders in a folder of their own, the program's provider, and the service hosts.
+    /// The client's fixture with the program's provider and login API.
     /// </summary>
-    public sealed class ClientFixture : IDisposable
+    public sealed class ProgramFixture : ClientFixture
     {
-        private readonly string _home = Path.Combine(Path.GetTempPath(), "brarotor-tests-" + Guid.NewGuid().ToString("N"));
-        internal readonly TcpHosts Hosts;
-
-        public ClientFixture()
+        public ProgramFixture() : base(NinjectBindings.Init1)
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
-            NinjectBindings.Init1();
-            Directory.CreateDirectory(GlobalInfo.AppDataFolder);
-            vpnlib.Configuration.AppDataFolder = GlobalInfo.AppDataFolder;
-            Hosts = new TcpHosts();
-            Hosts.StartHosts();
-        }
-
-        /// <summary>
-        /// A new service connection, made the one the client uses.
-        /// </summary>
-        internal LoopbackServiceInterface NewServiceInterface()
-        {
-            var serviceInterface = new LoopbackServiceInterface(Hosts.AddressOf);
-            ServiceInterface.Instance = serviceInterface;
-            return serviceInterface;
-        }
-
-        public void Dispose()
-        {
-            Hosts.Dispose();
-            vpnlib.GlobalLog.Dispose();
-            vpnlib.Configuration.AppDataFolder = null;
-            Directory.Delete(_home, true);
         }
     }
 }

@@ -43,9 +43,9 @@ namespace BraroTor.Tests
     public class WatcherTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
-        private readonly ClientFixture _fixture;
+        private readonly ProgramFixture _fixture;
 
-        public WatcherTests(ClientFixture fixture)
+        public WatcherTests(ProgramFixture fixture)
         {
             _fixture = fixture;
         }
