@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
@@ -10,35 +11,59 @@ using Xunit;
 namespace Calmedor.VpnLib.Tests
 {
     /// <summary>
-    /// Connections through the hub. The tunnel programs and RAS are Windows-only, so a connect
-    /// fails here.
+    /// Connections through the hub. The tunnel programs and RAS are Windows-only, so each client
+    /// fails here the way its error tells which client was set going.
     /// </summary>
     public class ConnectionTests
     {
+        private static ConnectionStateChanged ConnectUntilDisconnected(ConnectOptions options, out Connection connection)
+        {
+            connection = TestEnvironment.NewContext().CreateConnection();
+            connection.ApiResolve = (host, family) => new IPAddress[0];
+            var changes = new BlockingCollection<ConnectionStateChanged>();
+            connection.StateChanged += (sender, change) => changes.Add(change);
+
+            connection.Connect(options, "Test server");
+
+            ConnectionStateChanged change;
+            while (changes.TryTake(out change, TimeSpan.FromSeconds(20)))
+            {
+                if (change.State == ConnectionState.Disconnected)
+                    return change;
+            }
+            throw new TimeoutException("No disconnected state");
+        }
+
         private static ConnectOptions Options(VpnProtocol protocol) => new ConnectOptions
         {
             Protocol = protocol,
             Server = "127.0.0.1",
             Username = "user",
-            Password = "secret"
+            Password = "secret",
+            OpenVpnConfiguration = new OpenVpnConfiguration { Adapter = OpenVpnAdapter.Tun, PortRange = Tuple.Create(1194, 1194) }
         };
 
         [Fact]
-        public void Connect_resolves_the_server_and_reports_the_attempt()
+        public void Connect_sets_the_client_of_the_protocol_going_and_ends_disconnected()
         {
-            var connection = TestEnvironment.NewContext().CreateConnection();
-            var changes = new BlockingCollection<ConnectionStateChanged>();
-            connection.StateChanged += (sender, change) => changes.Add(change);
             var ras = Options(VpnProtocol.Ikev2);
-
-            connection.Connect(ras, "Test server");
-
-            // The dial fails at once here. That failure is dropped as a repeated state when it
-            // comes before Connecting is published, so only Connecting is sure to come.
-            Assert.True(changes.TryTake(out ConnectionStateChanged first, TimeSpan.FromSeconds(20)));
-            Assert.Equal(ConnectionState.Connecting, first.State);
+            var change = ConnectUntilDisconnected(ras, out Connection connection);
+            Assert.Equal(DisconnectReason.Generic, change.DisconnectReason);
+            Assert.Equal(ConnectionState.Disconnected, connection.State);
             Assert.Equal(IPAddress.Loopback, connection.RemoteAddress);
             Assert.Null(ras.Password);
+
+            // OpenVPN first makes sure of its adapter, with the tool that is missing here.
+            change = ConnectUntilDisconnected(Options(VpnProtocol.OpenVpn), out connection);
+            Assert.Equal(DisconnectReason.ConnectFailed, change.DisconnectReason);
+            Assert.Contains("DriverInstaller.exe", change.Extra);
+
+            change = ConnectUntilDisconnected(Options(VpnProtocol.SoftEtherVpn), out connection);
+            Assert.Equal(DisconnectReason.ConfigFailed, change.DisconnectReason);
+
+            change = ConnectUntilDisconnected(Options(VpnProtocol.Wireguard), out connection);
+            Assert.Equal(DisconnectReason.StartFailed, change.DisconnectReason);
+            Assert.Contains("wg.exe", change.Extra);
 
             connection = TestEnvironment.NewContext().CreateConnection();
             Assert.Throws<ArgumentOutOfRangeException>(() => connection.Connect(Options(VpnProtocol.Auto), "Test server"));

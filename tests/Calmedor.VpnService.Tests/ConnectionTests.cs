@@ -4,14 +4,16 @@ using System.Net;
 using System.Reflection;
 using System.ServiceModel;
 using Calmedor.ComLib;
+using Calmedor.VpnLib;
 using Calmedor.VpnLib.Vpn;
+using nfapinet;
 using Xunit;
 
 namespace Calmedor.VpnService.Tests
 {
     /// <summary>
     /// The connection contract over the hub's connection. RAS is Windows-only, so a connect here
-    /// fails at the dial.
+    /// ends disconnected the way the RAS client fails.
     /// </summary>
     public class ConnectionTests : IClassFixture<LoopbackHosts>
     {
@@ -30,14 +32,24 @@ namespace Calmedor.VpnService.Tests
             try
             {
                 Assert.Equal(ConnectionState.Disconnected, connection.GetCurrentConnectionState());
+                Assert.Equal(FilterAction.None, Program.Context.LanneTec.GetState());
+                Assert.Empty(NFAPI.Rules);
 
                 connection.Connect(new ConnectOptions { Protocol = VpnProtocol.Ikev2, Server = "127.0.0.1", Username = "user", Password = "secret" });
 
-                // The dial fails at once here (rasapi32 is Windows-only). That failure is dropped
-                // as a repeated state when it comes before Connecting is published, so only
-                // Connecting is sure to come back.
-                Assert.NotNull(callbacks.Next<ConnectionStateChanged>(s => s.State == ConnectionState.Connecting));
+                // The dial fails at once here (rasapi32 is Windows-only): the attempt ends
+                // disconnected with its reason, and the disconnected rule set is applied.
+                var end = callbacks.Next<ConnectionStateChanged>(s => s.State == ConnectionState.Disconnected);
+                Assert.Equal(DisconnectReason.Generic, end.DisconnectReason);
+                Assert.Contains("rasapi32", end.Message);
                 Assert.Equal(IPAddress.Loopback, connection.RemoteAddress());
+                Assert.Equal(ConnectionState.Disconnected, connection.GetCurrentConnectionState());
+                Assert.Equal(FilterAction.BlockAll, Program.Context.LanneTec.GetState());
+                Assert.Single(NFAPI.Rules);
+
+                // With no client left, a disconnect has nothing to stop.
+                connection.Disconnect(true);
+                Assert.Equal(ConnectionState.Disconnected, connection.GetCurrentConnectionState());
             }
             finally
             {

@@ -392,8 +392,9 @@ namespace Calmedor.VpnLib.Vpn
 
         private void ConnectionStateChangedHandler(ConnectionStateChanged args, bool existingConnection)
         {
-            // Drops events that repeat the state already published.
-            if(State == args.State)
+            // Drops events that repeat the state already published, unless another change is
+            // still queued (a failure right after Connecting must still be taken).
+            if(State == args.State && _lastState == args.State)
             {
                 _logger.Warn(String.Format("State {0} is already current", args.State));
                 return;
