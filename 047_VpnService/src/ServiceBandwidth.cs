@@ -20,8 +20,10 @@ namespace Vpn.Service
     /// <summary>
     /// The user's traffic and bandwidth as the service tells them. While a connection is up, its
     /// counters are read at connect and then every bw-info timeout (013 BandwidthSettings); with
-    /// bw-info disabled, the traffic also goes out as the unlimited notification. The 24-hour count
-    /// and the reached limit are the backend's (024 IApiClient): when the engine ends a connection
+    /// bw-info disabled, the traffic also goes out as the unlimited notification; with it enabled,
+    /// the traffic is added to the backend's 24-hour count asked at connect, and passing 50% and
+    /// 80% of the limit goes out once each as the threshold notification. The 24-hour count and the
+    /// reached limit are the backend's (024 IApiClient): when the engine ends a connection
     /// because the user exceeded the bandwidth (018 DcnBlockedBw), the backend is told and the
     /// status it answers goes out as the 100% and limit notifications and the status change.
     /// </summary>
@@ -35,6 +37,8 @@ namespace Vpn.Service
         private readonly object _lock = new object();
         private BandwidthSettings _settings;
         private Timer _timer;
+        private BandwidthStatus _connectStatus;
+        private int _usageSent;
 
         public ServiceBandwidth([NotNull] IApiClient apiClient, [NotNull] IServiceConfigurationDiscoverer<BandwidthSettings> settingsDiscoverer,
             [NotNull] VpnSession session)
@@ -57,14 +61,19 @@ namespace Vpn.Service
         public bool IsEnabled => _settings.IsEnabled;
 
         /// <summary>
-        /// Asks the backend; its answer (Bandwidth) names no figure, so the status stays unknown and
-        /// the query fails, as a failed backend call does: the client keeps its default limit.
+        /// Answers the backend's figures; a failed backend call fails the query.
         /// </summary>
         public async Task<BandwidthStatus> QueryBandwidthFor24Hours(CancellationToken token = default)
         {
-            await _apiClient.QueryBandwidthFor24Hours(token).ConfigureAwait(false);
+            var bandwidth = await _apiClient.QueryBandwidthFor24Hours(token).ConfigureAwait(false);
 
-            throw new NotSupportedException("The backend's 24-hour bandwidth names no figure.");
+            return new BandwidthStatus
+            {
+                Consumed = bandwidth.Consumed,
+                Limit = bandwidth.Limit,
+                IsLimitReached = bandwidth.IsLimitReached,
+                ResetTimeRemaining = bandwidth.ResetTimeRemaining
+            };
         }
 
         public async Task<BandwidthStatus> SubmitBandwidthLimitReached(CancellationToken token)
@@ -101,11 +110,26 @@ namespace Vpn.Service
             }
 
             var settings = await _settingsDiscoverer.QueryConfigurationAsync().ConfigureAwait(false);
+            BandwidthStatus status = null;
+            if (settings.IsEnabled)
+            {
+                try
+                {
+                    status = await QueryBandwidthFor24Hours().ConfigureAwait(false);
+                }
+                catch (Exception exception)
+                {
+                    Logger.Error(exception, "Failed to query the 24-hour bandwidth at connect.");
+                }
+            }
+
             lock (_lock)
             {
                 _settings = settings;
                 if (_timer == null && _session.State == ConnectionState.Connected)
                 {
+                    _connectStatus = status;
+                    _usageSent = 0;
                     _timer = new Timer(_ => ReportTraffic(), null, TimeSpan.Zero, settings.Timeout);
                 }
             }
@@ -114,13 +138,38 @@ namespace Vpn.Service
         private void ReportTraffic()
         {
             var statistics = _session.GetTrafficStatistics();
+            var traffic = statistics.Sum(x => x.Received + x.Sent);
             TrafficChanged.SafeEmit(this, statistics);
             if (!IsEnabled)
             {
                 BandwidthNotification.SafeEmit(this, new BandwidthNotificationData
                 {
                     NotificationType = BandwidthNotificationType.ShowNotificationUnlimited,
-                    Traffic = statistics.Sum(x => x.Received + x.Sent)
+                    Traffic = traffic
+                });
+                return;
+            }
+
+            foreach (var usage in new[] { 50, 80 })
+            {
+                BandwidthStatus status;
+                lock (_lock)
+                {
+                    status = _connectStatus;
+                    if (status == null || status.Limit == 0 || _usageSent >= usage || (status.Consumed + traffic) * 100 < status.Limit * usage)
+                    {
+                        continue;
+                    }
+
+                    _usageSent = usage;
+                }
+
+                BandwidthNotification.SafeEmit(this, new BandwidthNotificationData
+                {
+                    NotificationType = BandwidthNotificationType.BandwidthThreshold,
+                    Usage = usage,
+                    Traffic = status.Consumed + traffic,
+                    Limit = status.Limit
                 });
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Foundation.UnifiedApi
@@ -32,6 +33,17 @@ namespace Foundation.UnifiedApi
     [DataContract]
     public sealed class Bandwidth
     {
+        [DataMember]
+        public long Consumed { get; set; }
+
+        [DataMember]
+        public long Limit { get; set; }
+
+        [DataMember]
+        public bool IsLimitReached { get; set; }
+
+        [DataMember]
+        public TimeSpan ResetTimeRemaining { get; set; }
     }
 
     /// <summary>
