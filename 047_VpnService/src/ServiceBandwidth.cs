@@ -110,28 +110,38 @@ namespace Vpn.Service
             }
 
             var settings = await _settingsDiscoverer.QueryConfigurationAsync().ConfigureAwait(false);
-            BandwidthStatus status = null;
-            if (settings.IsEnabled)
-            {
-                try
-                {
-                    status = await QueryBandwidthFor24Hours().ConfigureAwait(false);
-                }
-                catch (Exception exception)
-                {
-                    Logger.Error(exception, "Failed to query the 24-hour bandwidth at connect.");
-                }
-            }
-
+            Timer timer = null;
             lock (_lock)
             {
                 _settings = settings;
                 if (_timer == null && _session.State == ConnectionState.Connected)
                 {
-                    _connectStatus = status;
+                    _connectStatus = null;
                     _usageSent = 0;
-                    _timer = new Timer(_ => ReportTraffic(), null, TimeSpan.Zero, settings.Timeout);
+                    _timer = timer = new Timer(_ => ReportTraffic(), null, TimeSpan.Zero, settings.Timeout);
                 }
+            }
+
+            if (timer == null || !settings.IsEnabled)
+            {
+                return;
+            }
+
+            // Asked after the timer starts, so a slow backend does not hold back the traffic reports.
+            try
+            {
+                var status = await QueryBandwidthFor24Hours().ConfigureAwait(false);
+                lock (_lock)
+                {
+                    if (_timer == timer)
+                    {
+                        _connectStatus = status;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception, "Failed to query the 24-hour bandwidth at connect.");
             }
         }
 
