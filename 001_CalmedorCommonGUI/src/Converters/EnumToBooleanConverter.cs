@@ -23,8 +23,13 @@ public class EnumToBooleanConverter : IValueConverter
         // The parameter is often an int or a different boxed form, so it is turned into the enum
         // type before comparing.
         if (!value.Equals(parameter)) {
+            if (parameter == null) {
+                return false;
+            }
             return value.Equals(
-                Enum.ToObject(value.GetType(), parameter)
+                parameter is string name
+                    ? Enum.Parse(value.GetType(), name)
+                    : Enum.ToObject(value.GetType(), parameter)
             );
         }
         return true;
