@@ -32,10 +32,22 @@ namespace Calmedor.Common.GUI.Helpers
         /// </summary>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            // Convert.ToInt32 throws on non-numeric text or out-of-range values instead of
-            // returning an invalid result. Null converts to 0.
-            var @int = System.Convert.ToInt32(value);
-            if (@int < Min || @int > Max)
+            // Non-numeric text or out-of-range values give an invalid result. Null converts to 0.
+            var parsed = true;
+            var @int = 0;
+            try
+            {
+                @int = System.Convert.ToInt32(value);
+            }
+            catch (System.FormatException)
+            {
+                parsed = false;
+            }
+            catch (System.OverflowException)
+            {
+                parsed = false;
+            }
+            if (!parsed || @int < Min || @int > Max)
             {
                  // Placeholders {0}, {1} and {2} receive ObjectName, Min and Max.
                  var msg = string.Format(gBFBoloubIQnBE5tRM.EkO4qBEbAkalxdyTIb.j1CcNmyPtn(244), ObjectName, Min, Max);
