@@ -18,8 +18,8 @@ namespace Calmedor.Common.GUI.Interop
     }
 
     /// <summary>
-    /// Wraps one stock shell icon. Each size is built on first access and then cached, so every
-    /// caller gets the same Image instance.
+    /// Wraps one stock shell icon. Each size is built on first access and then cached, and every
+    /// caller gets a new Image that shares the cached source.
     /// </summary>
     public class SystemImage
     {
@@ -40,7 +40,7 @@ namespace Calmedor.Common.GUI.Interop
                 {
                     _small = CreateImage(_id, IconOptions.IconFlags.Icon | IconOptions.IconFlags.SmallIcon);
                 }
-                return _small;
+                return new Image { Source = _small.Source };
             }
         }
 
@@ -52,7 +52,7 @@ namespace Calmedor.Common.GUI.Interop
                 {
                     _large = CreateImage(_id, IconOptions.IconFlags.Icon | IconOptions.IconFlags.LargeIcon);
                 }
-                return _large;
+                return new Image { Source = _large.Source };
             }
         }
 
