@@ -21,6 +21,7 @@ public class FeatureManagerTests
         var registry = FeatureSystem.Compose(product,
             FeatureToggle.Enable("Switched").When(new Foundation.Sdk.Features.Fluent.FeatureAvailability(watched)),
             FeatureToggle.Enable("Derived").When(FeatureAvailable("Switched") & Always()),
+            FeatureToggle.Enable("Grandchild").When(FeatureAvailable("Derived")),
             FeatureToggle.Enable("Beta").When(ChannelIs("beta") & !BrandIs("other")));
         var manager = registry.GetInstance<IFeatureManager>();
         var changes = new List<string>();
@@ -37,20 +38,20 @@ public class FeatureManagerTests
         var resolver = registry.GetInstance<FeatureSystem.SwitchResolver>();
         watched.IsOn = true;
         resolver.RaiseConditionsChanged();
-        Assert.Equal(new[] { "Derived=True", "Switched=True" }, changes);
+        Assert.Equal(new[] { "Grandchild=True", "Derived=True", "Switched=True" }, changes);
         Assert.True(manager.IsFeatureEnabled("Derived"));
 
         resolver.RaiseConditionsChanged();
-        Assert.Equal(2, changes.Count);
+        Assert.Equal(3, changes.Count);
 
         watched.IsOn = false;
         resolver.RaiseConditionsChanged();
-        Assert.Equal(new[] { "Derived=False", "Switched=False" }, changes.Skip(2));
+        Assert.Equal(new[] { "Grandchild=False", "Derived=False", "Switched=False" }, changes.Skip(3));
 
         registry.Dispose();
         watched.IsOn = true;
         resolver.RaiseConditionsChanged();
-        Assert.Equal(4, changes.Count);
+        Assert.Equal(6, changes.Count);
     }
 
     private sealed class UnhandledCondition : IFeatureCondition

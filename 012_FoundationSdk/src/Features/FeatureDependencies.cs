@@ -44,7 +44,7 @@ namespace Foundation.Sdk.Features
         private IReadOnlyCollection<FeatureKey> GetFeaturesDependentOnCore([NotNull] IFeatureConditionResolver resolver)
         {
             // Example: if A's condition uses the resolver and B inherits A, the result is B, A.
-            // Only one level of inheritance is followed, and a key may appear more than once.
+            // Inheritance is followed transitively, and a key may appear more than once.
             return
                 EnumerateFeaturesAffectedBy(resolver)
                 .SelectMany(EnumerateDependentFeatures)
@@ -84,6 +84,13 @@ namespace Foundation.Sdk.Features
         [NotNull, ItemNotNull]
         private IEnumerable<FeatureKey> EnumerateDependentFeatures(FeatureKey featureKey)
         {
+            return EnumerateDependentFeaturesRecursive(featureKey, new HashSet<FeatureKey>());
+        }
+
+        [NotNull, ItemNotNull]
+        private IEnumerable<FeatureKey> EnumerateDependentFeaturesRecursive(FeatureKey featureKey, [NotNull] ISet<FeatureKey> visited)
+        {
+            visited.Add(featureKey);
             foreach (var toggle in _featurePolicies.SelectMany(catalog => catalog.GetFeatureToggles()))
             {
                 // A toggle that inherits from itself is skipped here, because the feature is added
@@ -93,9 +100,12 @@ namespace Foundation.Sdk.Features
                     continue;
                 }
 
-                if (CheckConditionDependsOnFeatureRecursive(toggle.Condition, featureKey))
+                if (!visited.Contains(toggle.FeatureKey) && CheckConditionDependsOnFeatureRecursive(toggle.Condition, featureKey))
                 {
-                    yield return toggle.FeatureKey;
+                    foreach (var dependentKey in EnumerateDependentFeaturesRecursive(toggle.FeatureKey, visited))
+                    {
+                        yield return dependentKey;
+                    }
                 }
             }
 
