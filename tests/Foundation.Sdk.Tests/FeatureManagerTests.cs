@@ -101,6 +101,7 @@ public class FeatureManagerTests
     [Theory]
     [InlineData("A;A", "Duplicated feature `A`")]
     [InlineData("A>B;B>A", "Feature `A` depends on itself\r\nFeature `B` depends on itself")]
+    [InlineData("A>B;B>C;C>A", "Feature `A` depends on itself\r\nFeature `B` depends on itself\r\nFeature `C` depends on itself")]
     [InlineData("A>B;B>A;A>B", "Feature `A` depends on itself\r\nFeature `B` depends on itself\r\n\r\nDuplicated feature `A`")]
     public void CatalogValidationRejectsDuplicateAndRecursiveToggles(string toggles, string expected)
     {

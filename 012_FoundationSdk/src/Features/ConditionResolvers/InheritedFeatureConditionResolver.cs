@@ -28,7 +28,7 @@ namespace Foundation.Sdk.Features.ConditionResolvers
             var qualifiedCondition = Check.OfType<IFeatureCondition, InheritedFeatureCondition>(condition, nameof(condition));
 
             // Recurses into the whole resolver for the referenced feature; the recursion validator
-            // catches direct cycles, but longer cycles are not caught.
+            // rejects every cycle, of any length, when the catalogs are validated.
             return _featureStateResolver.IsFeatureEnabled(qualifiedCondition.FeatureKey);
         }
     }

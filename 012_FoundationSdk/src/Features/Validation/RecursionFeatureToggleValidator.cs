@@ -24,15 +24,15 @@ namespace Foundation.Sdk.Features.Validation
 
             var dependencyChains = BuildFeatureDependencyChains(toggles);
 
-            // Checks only two steps: A is reported when A references B and B directly references
-            // A. A self-reference counts too, since A's chain then contains A.
+            // Follows references to any depth: A is reported when A references B and B leads back
+            // to A through any number of steps. A self-reference counts too.
             foreach (var (toggleFeatureKey, toggleFeatureDependencyChain) in dependencyChains)
             {
                 foreach (var featureKey in toggleFeatureDependencyChain)
                 {
                     // A feature referenced but without a toggle of its own has no chain and is
                     // skipped.
-                    if (dependencyChains.TryGetValue(featureKey, out var chain) && chain.Contains(toggleFeatureKey))
+                    if (LeadsTo(dependencyChains, featureKey, toggleFeatureKey))
                     {
                         // Each matching dependency adds a line, so one feature can be reported
                         // several times.
@@ -68,6 +68,30 @@ namespace Foundation.Sdk.Features.Validation
                     chain.Add(inheritedFeatureCondition.FeatureKey);
                     break;
             }
+        }
+
+        private static bool LeadsTo(IReadOnlyDictionary<FeatureKey, HashSet<FeatureKey>> dependencyChains, FeatureKey start, FeatureKey target)
+        {
+            var visited = new HashSet<FeatureKey>();
+            var pending = new Stack<FeatureKey>();
+            pending.Push(start);
+            while (pending.Count > 0)
+            {
+                var current = pending.Pop();
+                if (Equals(current, target))
+                {
+                    return true;
+                }
+                if (!visited.Add(current) || !dependencyChains.TryGetValue(current, out var chain))
+                {
+                    continue;
+                }
+                foreach (var next in chain)
+                {
+                    pending.Push(next);
+                }
+            }
+            return false;
         }
 
         private IReadOnlyDictionary<FeatureKey, HashSet<FeatureKey>> BuildFeatureDependencyChains(IEnumerable<IFeatureToggle> toggles)
