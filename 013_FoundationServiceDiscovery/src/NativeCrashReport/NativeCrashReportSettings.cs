@@ -40,7 +40,7 @@ namespace Foundation.ServiceDiscovery.NativeCrashReport
 		{
 			set
 			{
-				Modules = ImmutableDictionary.CreateRange<string, NativeCrashReportModuleSettings>(
+				Modules = value == null ? null : ImmutableDictionary.CreateRange<string, NativeCrashReportModuleSettings>(
 					StringComparer.OrdinalIgnoreCase, value);
 			}
 			get { return Modules; }
