@@ -278,7 +278,7 @@ namespace Foundation.ServiceDiscovery
     /// <summary>
     /// Returns a copy, so callers cannot edit this instance's Token.
     /// </summary>
-    public JToken AsToken() => Token.DeepClone();
+    public JToken AsToken() => Token?.DeepClone();
 
     #endregion
 
@@ -301,9 +301,12 @@ namespace Foundation.ServiceDiscovery
       unchecked
       {
         // Combines the same members that Equals compares, so equal instances hash alike.
-        var hashCode = (_id != null ? _id.GetHashCode() : 0);
-        hashCode = (hashCode*397) ^ (_generatedAt != null ? _generatedAt.GetHashCode() : 0);
-        hashCode = (hashCode*397) ^ (_expiresAt != null ? _expiresAt.GetHashCode() : 0);
+        var id = Id;
+        var generatedAt = GeneratedAt;
+        var expiresAt = ExpiresAt;
+        var hashCode = (id != null ? id.GetHashCode() : 0);
+        hashCode = (hashCode*397) ^ (generatedAt != null ? generatedAt.GetHashCode() : 0);
+        hashCode = (hashCode*397) ^ (expiresAt != null ? expiresAt.GetHashCode() : 0);
         hashCode = (hashCode*397) ^ (Key != null ? Key.GetHashCode() : 0);
         hashCode = (hashCode*397) ^ (Token != null ? JToken.EqualityComparer.GetHashCode(Token) : 0);
         return hashCode;
@@ -330,10 +333,10 @@ namespace Foundation.ServiceDiscovery
         return false;
       if (ReferenceEquals(this, other))
         return true;
-      // Compares the backing fields directly, without triggering the lazy loads in Id, GeneratedAt
-      // or ExpiresAt.
-      return _id == other._id && Equals(_generatedAt, other._generatedAt)
-        && Equals(_expiresAt, other._expiresAt) && Key == other.Key
+      // Compares through Id, GeneratedAt and ExpiresAt, so the result does not depend on whether
+      // their lazy loads have already run.
+      return Id == other.Id && Equals(GeneratedAt, other.GeneratedAt)
+        && Equals(ExpiresAt, other.ExpiresAt) && Key == other.Key
         && JToken.EqualityComparer.Equals(Token, other.Token);
     }
 
