@@ -132,7 +132,7 @@ namespace Foundation.ServiceDiscovery
 
         /// <summary>
         /// Here a bad section is not turned into a default. The ServiceDiscoveryException
-        /// propagates to whoever raised the notification event, and no ConfigurationChanged is
+        /// is logged, and no ConfigurationChanged is
         /// raised.
         /// </summary>
         private void HandleConfigurationChanged(object sender, ConfigurationChangedEventArgs e)
@@ -140,7 +140,16 @@ namespace Foundation.ServiceDiscovery
             Section section;
             if (e.IsSectionChanged(SectionKey, out section))
             {
-                var configuration = ExtractConfiguration(section);
+                TEntity configuration;
+                try
+                {
+                    configuration = ExtractConfiguration(section);
+                }
+                catch (ServiceDiscoveryException ex)
+                {
+                    _logger.Error(ex, "Failed to extract changed '{0}' section.", SectionKey);
+                    return;
+                }
                 var args = new ValueEventArgs<TEntity>(configuration);
                 ConfigurationChanged?.Invoke(this, args);
             }
