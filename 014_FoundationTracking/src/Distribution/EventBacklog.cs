@@ -473,7 +473,14 @@ namespace Foundation.Tracking.Distribution
 			{
 				// Stored records are added after the fresh ones, so fresh events keep their place
 				// at the front of the send order.
-				await AppendFromArchive(batches, token).ConfigureAwait(false);
+				try
+				{
+					await AppendFromArchive(batches, token).ConfigureAwait(false);
+				}
+				catch (OperationCanceledException)
+				{
+					Logger.Trace("Retrieving archived events data operation canceled.");
+				}
 			}
 
 			foreach (var batch in batches)
@@ -564,6 +571,11 @@ namespace Foundation.Tracking.Distribution
 				Logger.Error(exception, "Unable to send events data to {0}.", _httpChannel.BaseAddress);
 				EndpointFailed.SafeEmit(this, _httpChannel.BaseAddress);
 			}
+			catch (TimeoutException exception)
+			{
+				Logger.Error(exception, "Unable to send events data to {0}.", _httpChannel.BaseAddress);
+				EndpointFailed.SafeEmit(this, _httpChannel.BaseAddress);
+			}
 
 			// Operations below are out of 'catch' block because it is need in 'await' expression,
 			// which is not allowed in 'catch' block.
@@ -595,7 +607,7 @@ namespace Foundation.Tracking.Distribution
 				}
 			}
 
-			// Only exceptions of the three caught types reach this point; any other exception
+			// Only exceptions of the four caught types reach this point; any other exception
 			// propagates before the store step.
 			return false;
 		}
