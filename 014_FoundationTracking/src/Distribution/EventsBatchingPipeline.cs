@@ -82,9 +82,11 @@ namespace Foundation.Tracking.Distribution {
         /// </summary>
         public async Task TriggerBatchAsync() {
             var flushObject = new NotifyConsumedBatchItem();
-            // If the batch block is already completed the post is refused and the marker is never
-            // consumed, so the returned task never ends.
-            DataflowBlock.Post(_batchEventsBlock, flushObject);
+            // If the batch block is already completed the post is refused and the call returns at
+            // once.
+            if (!DataflowBlock.Post(_batchEventsBlock, flushObject)) {
+                return;
+            }
             _batchEventsBlock.TriggerBatch();
             await flushObject.ConsumedTask.ConfigureAwait(false);
         }
@@ -116,6 +118,9 @@ namespace Foundation.Tracking.Distribution {
             var eventsForProcessing = records.OfType<EventRecordContainer>().Select(container => container.EventRecord).ToReadOnlyCollection(records.Length);
             try {
                 await _receiveAction.Invoke(eventsForProcessing).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch (Exception ex) {
+                Logger.Error(CultureInfo.InvariantCulture, "{0}: receive action failed: {1}", "ReceiveAction", ex);
             }
             finally {
                 // The finally block makes sure flush waiters are released even when delivery
