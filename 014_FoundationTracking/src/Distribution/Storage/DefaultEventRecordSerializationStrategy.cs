@@ -400,7 +400,17 @@ namespace Foundation.Tracking.Distribution.Storage
                     }
 
                     // After compaction, unread data starts at 0 and the write offset marks its
-                    // end. The bytes after the write offset are stale but are not truncated.
+                    // end. The stale bytes after the write offset are truncated.
+                    try
+                    {
+                        _fileStream.SetLength(_writeOffset);
+                    }
+                    catch (IOException)
+                    {
+                        HandleStreamFailure();
+                        return EmptyRecords;
+                    }
+
                     _readOffset = 0;
                     dummy = null;
                 }
@@ -476,7 +486,7 @@ namespace Foundation.Tracking.Distribution.Storage
                     }
                     catch (IOException)
                     {
-                        /**/
+                        _fileStream = null;
                     }
                 }
             }
