@@ -298,11 +298,12 @@ namespace Foundation.Update
                 return CheckUpdateResult.AlreadyChecking;
             }
 
+            UpdateInfo updateInfo = null;
             try
             {
                 Logger.Trace("Checking update.");
 
-                UpdateInfo updateInfo = await _infoDiscoverer.QueryConfigurationAsync(cancellationToken).ConfigureAwait(false);
+                updateInfo = await _infoDiscoverer.QueryConfigurationAsync(cancellationToken).ConfigureAwait(false);
                 // Compared by reference with UpdateInfo.Default, the value the discoverer returns
                 // when it has nothing.
                 if (updateInfo == UpdateInfo.Default)
@@ -347,8 +348,9 @@ namespace Foundation.Update
                 UpdateFileReady.SafeInvoke(this, EventArgs.Empty);
                 return CheckUpdateResult.UpdateFileReady;
             }
-            catch (UpdateValidationException)
+            catch (UpdateValidationException exception)
             {
+                AddUpdateAttemptToHistory(updateInfo, exception);
                 CleanupFailedDownload();
                 throw;
             }
