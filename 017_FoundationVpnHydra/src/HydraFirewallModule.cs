@@ -36,9 +36,11 @@ namespace Foundation.Vpn.Hydra
 
         private readonly object _processPermitRulesLocker = new object();
 
+        private readonly object _updateRulesLocker = new object();
+
         /// <summary>
-        /// These lists are replaced or cleared under their own locker, and UpdateRules reads each
-        /// reference under that locker before concatenating.
+        /// These lists are replaced or cleared under their own locker, and UpdateRules copies each
+        /// list under that locker before concatenating.
         /// </summary>
         private List<FilteringRule> _transportPermitRules = new List<FilteringRule>();
 
@@ -141,8 +143,7 @@ namespace Foundation.Vpn.Hydra
                 UpdateRules();
             }
 
-            // Disposing clears the list in place but does not call UpdateRules. The last published
-            // FilteringRules stay in effect until the next update.
+            // Disposing clears the list in place and republishes the rules while initialized.
             return Disposable.Create(() =>
             {
                 lock (_virtualAdapterPermitRulesLocker)
@@ -150,6 +151,10 @@ namespace Foundation.Vpn.Hydra
                     _virtualAdapterPermitRules.Clear();
                 }
 
+                if (_isInitialized == true)
+                {
+                    UpdateRules();
+                }
             });
         }
 
@@ -172,12 +177,17 @@ namespace Foundation.Vpn.Hydra
                 UpdateRules();
             }
 
-            // As with the adapter handle, clearing here does not republish the rules.
+            // Disposing clears the list in place and republishes the rules while initialized.
             return Disposable.Create(() =>
             {
                 lock (_processPermitRulesLocker)
                 {
                     _processPermitRules.Clear();
+                }
+
+                if (_isInitialized == true)
+                {
+                    UpdateRules();
                 }
             });
         }
@@ -196,26 +206,29 @@ namespace Foundation.Vpn.Hydra
 
         private void UpdateRules()
         {
-            List<FilteringRule> transportRules;
-            List<FilteringRule> virtualAdapterRules;
-            List<FilteringRule> processRules;
-            lock (_transportPermitRulesLocker)
+            lock (_updateRulesLocker)
             {
-                transportRules = _transportPermitRules;
-            }
-            lock (_virtualAdapterPermitRulesLocker)
-            {
-                virtualAdapterRules = _virtualAdapterPermitRules;
-            }
-            lock (_processPermitRulesLocker)
-            {
-                processRules = _processPermitRules;
-            }
+                List<FilteringRule> transportRules;
+                List<FilteringRule> virtualAdapterRules;
+                List<FilteringRule> processRules;
+                lock (_transportPermitRulesLocker)
+                {
+                    transportRules = _transportPermitRules;
+                }
+                lock (_virtualAdapterPermitRulesLocker)
+                {
+                    virtualAdapterRules = _virtualAdapterPermitRules.ToList();
+                }
+                lock (_processPermitRulesLocker)
+                {
+                    processRules = _processPermitRules.ToList();
+                }
 
-            // The concatenation is copied into a new array, so later list changes do not reach the
-            // published rules until the next call.
-            FilteringRules = transportRules.Concat(virtualAdapterRules).Concat(processRules).ToArray();
-            Context.UpdateRules();
+                // The concatenation is copied into a new array, so later list changes do not reach the
+                // published rules until the next call.
+                FilteringRules = transportRules.Concat(virtualAdapterRules).Concat(processRules).ToArray();
+                Context.UpdateRules();
+            }
         }
 
         private void UpdateTransportPermits()

@@ -64,8 +64,7 @@ namespace Foundation.Vpn.Hydra
             _host.SocketCreated -= HostOnSocketCreated;
             _host.SocketClosed -= HostOnSocketClosed;
 
-            // Disposing these clears the adapter and process rules. The firewall is republished
-            // when the following ForbidSocket calls run UpdateRules.
+            // Disposing these clears the adapter and process rules and republishes the firewall.
             _disposables.ForEach(disposable => disposable.Dispose());
 
             IEnumerable<SocketInfo> openSockets;
