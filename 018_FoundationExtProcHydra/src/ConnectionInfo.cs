@@ -65,9 +65,27 @@ namespace Foundation.ExtProc.Hydra
         {
             unchecked
             {
-                // Hashes collection references, not contents, so equal instances holding different
-                // collection objects can hash differently.
-                return ((this.Connected != null ? this.Connected.GetHashCode() : 0) * 397) ^ (this.Failed != null ? this.Failed.GetHashCode() : 0);
+                // Hashes collection contents in order, consistent with Equals.
+                return (HashItems(this.Connected) * 397) ^ HashItems(this.Failed);
+            }
+        }
+
+        private static int HashItems(IEnumerable<DomainInfo> items)
+        {
+            if (items == null)
+            {
+                return 0;
+            }
+
+            unchecked
+            {
+                int hash = 17;
+                foreach (var item in items)
+                {
+                    hash = (hash * 31) + EqualityComparer<DomainInfo>.Default.GetHashCode(item);
+                }
+
+                return hash;
             }
         }
         // ReSharper restore NonReadonlyMemberInGetHashCode
