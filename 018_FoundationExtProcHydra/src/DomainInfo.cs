@@ -65,9 +65,9 @@ namespace Foundation.ExtProc.Hydra
         {
             unchecked
             {
-                // HostName hashes case-sensitively and Addresses by reference, so values that
-                // compare equal may still hash differently.
-                return ((((this.HostName != null ? this.HostName.GetHashCode() : 0) * 397) ^ (int) this.Error) * 397) ^ (this.Addresses != null ? this.Addresses.GetHashCode() : 0);
+                // HostName hashes case-insensitively and Addresses by their ordered contents,
+                // matching Equals.
+                return ((((this.HostName != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(this.HostName) : 0) * 397) ^ (int) this.Error) * 397) ^ (this.Addresses != null ? this.Addresses.Aggregate(0, (h, a) => unchecked((h * 397) ^ EqualityComparer<IPConnInfo>.Default.GetHashCode(a))) : 0);
             }
         }
         // ReSharper restore NonReadonlyMemberInGetHashCode
