@@ -146,6 +146,7 @@ internal sealed class Dialer : IDialer
         // The wrapper does not own the handle, so disposing it in finally leaves the connection
         // open.
         var handle = new RasConnectionHandle(dangerousHandle);
+        var handedOff = false;
         try
         {
             OnStateChanged(state);
@@ -154,12 +155,14 @@ internal sealed class Dialer : IDialer
                 // On a dial error the connection is hung up before completion is reported;
                 // returning false stops further callbacks.
                 Abort(handle);
+                handedOff = true;
                 OnCompleted(handle, RasErrorHelper.CreateRasException(errorCode), false, false, false);
                 return false;
             }
 
             if (state == RasDialState.Connected)
             {
+                handedOff = true;
                 OnCompleted(handle, null, false, false, true);
             }
         }
@@ -169,7 +172,10 @@ internal sealed class Dialer : IDialer
         }
         finally
         {
-            handle.Dispose();
+            if (!handedOff)
+            {
+                handle.Dispose();
+            }
         }
 
         return true;
@@ -203,7 +209,6 @@ internal sealed class Dialer : IDialer
         // event still holds its own reference.
         lock (_currentConnectionLock)
         {
-            _currentConnectionHandle?.Dispose();
             _currentConnectionHandle = null;
         }
     }
