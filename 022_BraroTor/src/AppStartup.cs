@@ -221,7 +221,7 @@ namespace BraroTor
                 _serviceInterface.Configuration.AvoidDNSLeak(false);
                 // To ensure network adapter is ready to establish connections
                 Thread.Sleep(3000);
-                HandleInternetDisconnectionSituation();
+                if (!HandleInternetDisconnectionSituation()) return false;
             }
             _globalLog.WriteToLog("Checking and creating shortcut", LogLevel.Info);
 
