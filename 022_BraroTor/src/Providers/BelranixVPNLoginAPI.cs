@@ -342,9 +342,9 @@ namespace BraroTor.Providers
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
-                // Accepts cached responses up to a day old, so a repeat GET may not reach the
+                // Bypasses the cache, so every request reaches the
                 // server.
-                request.CachePolicy = new HttpRequestCachePolicy(HttpCacheAgeControl.MaxAge, TimeSpan.FromDays(1));
+                request.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 request.Method = !string.IsNullOrEmpty(json) ? "POST" : "GET";
                 request.ContentType = "application/json";
                 request.UserAgent = "VANTIX.APP-" + GlobalInfo.Version;
