@@ -203,7 +203,7 @@ namespace BraroTor.Providers {
         private WebResponse PerformRequest(string url, Dictionary<string, string> additionalHeaders = null, string json = null) {
             try {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpCacheAgeControl.MaxAge, TimeSpan.FromDays(1));
+                req.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 req.Method = string.IsNullOrEmpty(json) ? "GET" : "POST";
                 req.ContentType = "application/json";
                 req.UserAgent = "VPNCLIENT.APP-" + GlobalInfo.Version;
