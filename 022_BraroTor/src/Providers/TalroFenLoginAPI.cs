@@ -350,9 +350,8 @@ namespace BraroTor.Providers
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
-                // Cached responses up to one day old are accepted, so a repeated GET may be
-                // answered without reaching the server.
-                request.CachePolicy = new HttpRequestCachePolicy(HttpCacheAgeControl.MaxAge, TimeSpan.FromDays(1));
+                // Cached responses are not used, so every request reaches the server.
+                request.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 request.Method = !string.IsNullOrEmpty(json) ? "POST" : "GET";
                 request.ContentType = "application/json";
                 request.UserAgent = "VANTIX.APP-" + GlobalInfo.Version;
