@@ -304,8 +304,9 @@ namespace Velbelor.Client.Interface.Controls
 
             this.MessageContainer.BeginAnimation(FrameworkElement.HeightProperty, heightAnimation);
             this.MessageContainer.BeginAnimation(FrameworkElement.WidthProperty, widthAnimation);
-            // Calling Start on a running DispatcherTimer restarts its interval, so each new
+            // Stopping the timer before starting it again restarts its interval, so each new
             // message gets a full five seconds.
+            this.StopAnimationDelayTimer();
             this.ResetAnimationDelayTimer();
         }
 
