@@ -144,10 +144,11 @@ namespace Velbelor.Client.Interface.ViewModels
             Notes = (string)navigationContext.Parameters[KnownNavigationKey.NavigateSource];
             TrackUIViewEvent(EventConstants.PrivacySettingsPageName, Notes);
 
-            // Only these two are refreshed, because they can be changed elsewhere while the page
+            // Only these are refreshed, because they can be changed elsewhere while the page
             // is cached.
             RaisePropertyChanged(nameof(KillSwitch));
             RaisePropertyChanged(nameof(SelectedProtocol));
+            RaisePropertyChanged(nameof(ExcludedDomainsCount));
 
             //Attach event handlers after RaisePropertyChanged calls
             AttachEventHandlers();
