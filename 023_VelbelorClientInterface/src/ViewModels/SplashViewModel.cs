@@ -26,7 +26,7 @@ namespace Velbelor.Client.Interface.ViewModels
 		public DateTimeOffset EffectiveDate
 		{
 			get => _effectiveDate;
-			private set => _effectiveDate = value;
+			private set => SetProperty( ref _effectiveDate, value );
 		}
 
 		/// <summary>
@@ -99,8 +99,8 @@ namespace Velbelor.Client.Interface.ViewModels
 		private async System.Threading.Tasks.Task InitializePrivacyPolicyUpdateInformation()
 		{
 			PrivacyPolicyUpdateInfo privacyPolicyUpdateInfo = await PrivacyPolicyUpdateService.QueryPrivacyPolicyUpdateInfo();
-			// The setter raises no property change, so a binding that read the default value
-			// earlier keeps showing it.
+			// The setter raises a property change, so a binding that read the default value
+			// earlier picks up the new date.
 			EffectiveDate = privacyPolicyUpdateInfo.EffectiveDate;
 		}
 	}
