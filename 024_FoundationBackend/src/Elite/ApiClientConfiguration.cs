@@ -113,9 +113,9 @@ namespace Foundation.Backend.Elite {
 				_bypassEndpoints = ApiClient.DefaultBypassEndpoints.ToImmutableSortedSet(Comparer.AbsoluteUriOrdinal);
 			//-----------------------------------------------------------------
 			_bypassEndpointProvider = new CyclingValueProvider<Uri>(_bypassEndpoints.ToReadOnlyList().Shuffle());
-			// Starts on the bypass endpoints; the direct endpoint is used only after the
-			// use-direct setting raises a change.
-			_directEndpointProvider = new ValueProviderSwitch<Uri>(_bypassEndpointProvider);
+			// Starts on the endpoints chosen by the current use-direct setting; later changes
+			// switch the source.
+			_directEndpointProvider = new ValueProviderSwitch<Uri>(_useDirectEndpointProvider.Value ? DirectEndpointProvider : _bypassEndpointProvider);
 			//-----------------------------------------------------------------
 			_overrideEndpointProvider = Quirks.Instance.Get<Uri>(Symbols.QuirkApiClientSvcProxyApiUri);
 			// An override endpoint, when the quirk supplies a value, takes precedence over the
