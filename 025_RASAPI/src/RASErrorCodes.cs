@@ -29,12 +29,13 @@ namespace RASAPI
         /// </summary>
         public string GetDescription(int code)
         {
-            // An unknown code throws KeyNotFoundException instead of returning a fallback text.
+            // An unknown code returns a generic fallback text that includes the code.
             // Only 600–847, 900–946 and 948–956 are present, so 947, anything from 848 to 899,
-            // anything below 600 and anything above 956 will throw. Callers passing raw return
-            // values from the remote access API should check the range first, or the class needs a
-            // TryGetValue path.
-            return errorCodes[code];
+            // anything below 600 and anything above 956 get the fallback text.
+            string description;
+            if (errorCodes.TryGetValue(code, out description))
+                return description;
+            return "Unknown error code " + code + ". ";
         }
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace RASAPI
         /// </summary>
         private void InitializeErrorCodes()
         {
-            // This is the lowest key in the table. Codes below 600, including 0, throw on lookup.
+            // This is the lowest key in the table. Codes below 600, including 0, get the fallback text.
             errorCodes.Add(600, "An operation is pending." );
             errorCodes.Add(601, "The port handle supplied is not valid." );
             errorCodes.Add(602, "The specified port is already open." );
@@ -344,8 +345,8 @@ namespace RASAPI
             errorCodes.Add(944, "The interface is not allowed to connect at this time. " );
             errorCodes.Add(945, "The saved router configuration is incompatible with the current router. " );
             errorCodes.Add(946, "Remote Access has detected older format user accounts that will not be migrated automatically. " );
-            // There is no entry for 947, so GetDescription(947) throws even though it falls inside
-            // the 900 series.
+            // There is no entry for 947, so GetDescription(947) returns the fallback text even though
+            // it falls inside the 900 series.
             errorCodes.Add(948, "The transport is already installed with the router. " );
             errorCodes.Add(949, "The signature length received in a packet from RADIUS server is not valid. Note\u00a0\u00a0Supported in Windows\u00a0XP and later versions of Windows." );
             errorCodes.Add(950, "The signature received in a packet from RADIUS server is not valid. Note\u00a0\u00a0Supported in Windows\u00a0XP and later versions of Windows." );
@@ -354,7 +355,7 @@ namespace RASAPI
             errorCodes.Add(953, "The length received in a packet with attribute from RADIUS server is not valid. Note\u00a0\u00a0Supported in Windows\u00a0XP and later versions of Windows." );
             errorCodes.Add(954, "The packet received from RADIUS server in not valid. Note\u00a0\u00a0Supported in Windows\u00a0XP and later versions of Windows." );
             errorCodes.Add(955, "Authenticator does not match in packet from RADIUS server. Note\u00a0\u00a0Supported in Windows\u00a0XP and later versions of Windows." );
-            // This is the highest key in the table. Any code above 956 throws on lookup.
+            // This is the highest key in the table. Any code above 956 gets the fallback text.
             errorCodes.Add(956, "Routing and Remote access server is either not configured or not running. Note\u00a0\u00a0Supported in Windows\u00a07 and later versions of Windows." );
             
         }

@@ -1,15 +1,14 @@
-using System.Collections.Generic;
 using RASAPI;
 using Xunit;
 
 public class RASErrorCodesTests
 {
     [Fact]
-    public void KnownCodeHasItsTextAndUnknownCodeThrows()
+    public void KnownCodeHasItsTextAndUnknownCodeGetsTheFallback()
     {
         var codes = new RASErrorCodes();
 
         Assert.Contains("user name", codes.GetDescription(691));
-        Assert.Throws<KeyNotFoundException>(() => codes.GetDescription(0));
+        Assert.Equal("Unknown error code 0. ", codes.GetDescription(0));
     }
 }
