@@ -40,9 +40,10 @@ namespace Calmedor.Common
                     }
 
                     process.Start();
-                    // Standard output is read to the end before standard error. If the child fills
-                    // the error pipe while output is still open, both sides can wait forever.
-                    errorOutput = process.StandardOutput.ReadToEnd() + Environment.NewLine + process.StandardError.ReadToEnd();
+                    // Standard error is read in the background while standard output is read to
+                    // the end, so neither pipe can fill up and block the child.
+                    var errorTask = process.StandardError.ReadToEndAsync();
+                    errorOutput = process.StandardOutput.ReadToEnd() + Environment.NewLine + errorTask.GetAwaiter().GetResult();
                     // The two streams are joined with a newline, so when one is empty the trim
                     // removes the leftover line break.
                     errorOutput = errorOutput.Trim();
