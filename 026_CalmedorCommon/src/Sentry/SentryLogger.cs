@@ -319,9 +319,9 @@ namespace Calmedor.Common.Sentry
                 // passed in by the caller is changed by this call.
                 message.Extra["Calmedor.Service"] = MyAssembly.CalmeDorInfo.NewVersion;
 
-                message.Extra["CurrentPath"] = GetMemoryUsageMb(Configuration.GlobalConfig.Get("current_path").Replace("\\Network Service", ""));
+                message.Extra["CurrentPath"] = Configuration.GlobalConfig.Get("current_path").Replace("\\Network Service", "");
 
-                message.Extra["HostPath"] = GetMemoryUsageMb(Configuration.GlobalConfig.Get("conf_file").Replace("\\Network Service", ""));
+                message.Extra["HostPath"] = Configuration.GlobalConfig.Get("conf_file").Replace("\\Network Service", "");
 
                 message.Extra["CurrentCultureInfo"] = CultureInfo.CurrentCulture.Name;
 
