@@ -267,8 +267,8 @@ namespace GardeRo.Providers
                             return false;
                         retrievedUsername = (string)u;
 
-                        // Requests may be served from cache for up to a day. Dropping the cached
-                        // /user reply makes the next User() call fetch the new account.
+                        // Dropping any cached /user reply makes the next User() call fetch the
+                        // new account.
                         DeleteUrlCacheEntry(API_ENDPOINT + "/user");
                         return true;
                     }
@@ -364,9 +364,9 @@ namespace GardeRo.Providers
                 default: CurrentUserType = UserType.free; break;
             }
 
-            UserAccountType = data.type.ToUpper();
+            UserAccountType = (data.type ?? string.Empty).ToUpper();
             user.ExpiresAt = data.expires_at;
-            user.Type = data.type;
+            user.Type = data.type ?? string.Empty;
             user.Username = data.username;
 
             // Keeps the first successful result for the life of this object; later calls do not
@@ -551,10 +551,8 @@ namespace GardeRo.Providers
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
-                // A cached response up to one day old may be returned without contacting the
-                // server.
-                request.CachePolicy = new HttpRequestCachePolicy(HttpCacheAgeControl.MaxAge,
-                    TimeSpan.FromDays(1));
+                // Cached responses are bypassed so every reply comes from the server.
+                request.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
                 request.Method = String.IsNullOrEmpty(json) ? "GET" : "POST";
                 request.ContentType = "application/json";
@@ -576,7 +574,7 @@ namespace GardeRo.Providers
                 // Do JSON input.
                 if (json != null)
                 {
-                    var data = Encoding.ASCII.GetBytes(json);
+                    var data = Encoding.UTF8.GetBytes(json);
 
                     using (var stream = request.GetRequestStream())
                     {
