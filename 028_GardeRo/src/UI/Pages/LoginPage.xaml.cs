@@ -25,6 +25,7 @@ namespace GardeRo.UI.Pages
         private void Hyperlink_OnRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             Utility.OpenUrlWebbrowser(e.Uri.AbsoluteUri, "");
+            e.Handled = true;
         }
 
         /// <summary>
