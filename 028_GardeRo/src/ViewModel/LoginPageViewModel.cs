@@ -43,14 +43,13 @@ namespace GardeRo.ViewModel
 
         private LoginPageViewModel()
         {
-            RememberLogin = true;
-
             bool b;
             // The remember choice is stored as bool text in AdditionalJson. It defaults to true
             // when that text is missing or not a bool. Because the setter saves settings, building
             // the instance writes settings back.
-            if (bool.TryParse(GlobalInfo.Settings.AdditionalJson, out b))
-                RememberLogin = b;
+            if (!bool.TryParse(GlobalInfo.Settings.AdditionalJson, out b))
+                b = true;
+            RememberLogin = b;
         }
 
         public ICommand LoginCommand
