@@ -161,7 +161,7 @@ namespace Vpn.Client.Dialogs.Service
         {
             Task
                 .Delay(AutoHideDelay)
-                .ContinueWith(_ => Hide(alertId));
+                .ContinueWith(_ => Hide(alertId), TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 }
