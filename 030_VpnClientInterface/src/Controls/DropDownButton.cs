@@ -47,6 +47,10 @@ namespace Vpn.Client.Interface.Controls
         {
             var control = (DropDownButton) d;
             var menu = (ContextMenu) e.NewValue;
+            if (menu == null)
+            {
+                return;
+            }
 
             menu.DataContext = control.DataContext;
             menu.PlacementTarget = control; // Need for specify position for popup.
