@@ -28,6 +28,7 @@ namespace Vpn.Client.Interface.Controls
         /// <param name="e"><see cref="T:System.Windows.RoutedEventArgs" /> that contains the event data.</param>
         protected override void OnChecked(RoutedEventArgs e)
         {
+            base.OnChecked(e);
             ChangeVisualState(true);
         }
 
@@ -37,6 +38,7 @@ namespace Vpn.Client.Interface.Controls
         /// <param name="e"><see cref="T:System.Windows.RoutedEventArgs" /> that contains the event data.</param>
         protected override void OnUnchecked(RoutedEventArgs e)
         {
+            base.OnUnchecked(e);
             ChangeVisualState(true);
         }
 
