@@ -188,19 +188,21 @@ namespace Vpn.Client.Services.Linking
             var tries = 2 * 60;
 
             _updateLinkingStatusTimer?.Dispose();
-            _updateLinkingStatusTimer = new System.Threading.Timer(state =>
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(state =>
             {
                 // The update task is not awaited, so a tick checks the status before this update
                 // has finished. The change is seen on a later tick.
                 SubscriptionService.UpdateSubscriptionInfo();
                 if (tries-- == 0 || SettingsService.LinkingStatus.Value == desiredStatus)
                 {
-                    // This disposes whichever timer the field holds now, which can be a newer
-                    // timer if a restart happened between ticks.
-                    _updateLinkingStatusTimer.Dispose();
-                    _updateLinkingStatusTimer = null;
+                    // This disposes only this timer and clears the field only if it still
+                    // holds this timer, so a newer timer keeps running.
+                    timer.Dispose();
+                    System.Threading.Interlocked.CompareExchange(ref _updateLinkingStatusTimer, null, timer);
                 }
             }, null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
+            _updateLinkingStatusTimer = timer;
         }
 
         /// <summary>
