@@ -63,10 +63,10 @@ namespace Vpn.Client.Services.NetworkAvailability
                 foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
                 {
                     // The interface is matched by the IPv4 index of the best route. An interface
-                    // without IPv4 properties can throw here, and the catch below turns that into
-                    // "not available".
+                    // without IPv4 support is skipped before its IPv4 properties are read.
                     if (ni.OperationalStatus != OperationalStatus.Up
                         || ni.NetworkInterfaceType == NetworkInterfaceType.Loopback
+                        || !ni.Supports(NetworkInterfaceComponent.IPv4)
                         || (NetworkInterfaceIndex)ni.GetIPProperties().GetIPv4Properties().Index != bestInterface)
                     {
                         continue;
