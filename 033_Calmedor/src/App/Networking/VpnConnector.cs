@@ -26,6 +26,8 @@ namespace App.Networking
 		private readonly string _installFileName;
 		private readonly string _hardwareId;
 		private readonly string _driverName;
+		private string _standardOutput;
+		private string _standardError;
 
 		public VpnConnector(OpenVpnAdapter adapter, string workingDir, string appDir)
 		{
@@ -105,9 +107,10 @@ namespace App.Networking
 					break;
 				}
 
-				while (!listProcess.StandardOutput.EndOfStream)
+				var outputReader = new StringReader(_standardOutput);
+				while (outputReader.Peek() >= 0)
 				{
-					var line = listProcess.StandardOutput.ReadLine();
+					var line = outputReader.ReadLine();
 					if (string.IsNullOrEmpty(line))
 						continue;
 
@@ -144,7 +147,7 @@ namespace App.Networking
 						continue;
 					}
 
-					var adapterId = createProcess.StandardOutput.ReadToEnd().Substring(0, 38);
+					var adapterId = _standardOutput.Substring(0, 38);
 					_log.Info(_driverName + " adapter created: " + adapterId + ".");
 					break;
 				}
@@ -165,17 +168,20 @@ namespace App.Networking
 			startInfo.StandardErrorEncoding = Encoding.UTF8;
 			process.StartInfo = startInfo;
 			process.Start();
-			// Output is read only after exit, so both streams must fit in the pipe buffers or the
-			// wait never returns.
+			// Both streams are drained while the tool runs, before waiting for it to exit.
+			var errorTask = process.StandardError.ReadToEndAsync();
+			_standardOutput = process.StandardOutput.ReadToEnd();
+			_standardError = errorTask.Result;
 			process.WaitForExit();
 			return process;
 		}
 
 		private void LogStandardError(Process process, string prefix)
 		{
-			while (!process.StandardError.EndOfStream)
+			var errorReader = new StringReader(_standardError);
+			while (errorReader.Peek() >= 0)
 			{
-				_log.Error(prefix + ": " + process.StandardError.ReadLine(), null);
+				_log.Error(prefix + ": " + errorReader.ReadLine(), null);
 			}
 		}
 	}
