@@ -224,8 +224,13 @@ namespace Calmedor.VpnLib
                 AddressFamily family;
                 if (!TryParseAddress(buffer, length, out host, out family))
                 {
-                    // A zero-length receive is posted for packets that fail to parse, so they are
-                    // never forwarded.
+                    // Packets that fail to parse are forwarded while IsOpen is set; otherwise a
+                    // zero-length receive is posted, so they are dropped.
+                    if (IsOpen)
+                    {
+                        nfapinet.NFAPI.nf_udpPostSend(id, remoteAddress, buffer, length, options);
+                        return;
+                    }
                     nfapinet.NFAPI.nf_udpPostReceive(id, remoteAddress, buffer, 0, options);
                     return;
                 }
