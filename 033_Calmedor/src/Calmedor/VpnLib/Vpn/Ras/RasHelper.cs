@@ -74,7 +74,7 @@ namespace Calmedor.VpnLib.Vpn.Ras
             switch (protocol)
             {
                 case VpnProtocol.Ikev2:
-                    virtualizedDevice = "vpn";
+                    virtualizedDevice = "ikev2";
                     break;
                 case VpnProtocol.Sstp:
                     virtualizedDevice = "sstp";
