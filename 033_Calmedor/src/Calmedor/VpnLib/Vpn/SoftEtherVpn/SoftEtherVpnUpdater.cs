@@ -16,6 +16,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
     {
         private readonly ILogger logger;
         private bool isUpdating;
+        private readonly object updateLock = new object();
 
         public event EventHandler<string> Updated;
 
@@ -32,7 +33,23 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
 
         private void SetIsUpdating(bool value)
         {
-            this.isUpdating = value;
+            lock (this.updateLock)
+            {
+                this.isUpdating = value;
+            }
+        }
+
+        private bool TryStartUpdating()
+        {
+            lock (this.updateLock)
+            {
+                if (this.isUpdating)
+                {
+                    return false;
+                }
+                this.isUpdating = true;
+                return true;
+            }
         }
 
         /// <summary>
@@ -41,7 +58,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
         /// </summary>
         public void BeginUpdate(string url, string sha256)
         {
-            if (!this.GetIsUpdating())
+            if (this.TryStartUpdating())
             {
                 Task.Run(delegate {
                     bool flag = false;
@@ -88,8 +105,8 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
 
         internal void RunUpdate(string url, string sha256)
         {
-            // The flag is set on the worker thread, not in BeginUpdate. A second BeginUpdate
-            // issued before this line runs still sees false.
+            // BeginUpdate sets the flag before starting the worker. Setting it here as well
+            // covers direct calls.
             this.SetIsUpdating(true);
             try
             {
