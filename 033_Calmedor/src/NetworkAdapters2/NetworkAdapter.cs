@@ -347,8 +347,8 @@ namespace NetworkAdapters2
 		{
 			RefreshInterface();
 
-			// If IPv6 properties are present, this returns at once and the installer is not run.
-			if (HasIPv6Properties())
+			// If IPv6 properties are absent, this returns at once and the installer is not run.
+			if (!HasIPv6Properties())
 			{
 				return;
 			}
@@ -359,7 +359,7 @@ namespace NetworkAdapters2
 			new TapAdapterInstaller(GetStringResource(8722)).RunInstallerAndLog(Id, EventCategory.Network, LogLevel.Debug);
 			RefreshInterface();
 
-			if (HasIPv6Properties())
+			if (!HasIPv6Properties())
 			{
 				log.Debug("IPv6 has been disabled");
 				return;
