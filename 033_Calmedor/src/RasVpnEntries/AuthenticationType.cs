@@ -1,7 +1,7 @@
 namespace RasVpnEntries
 {
     /// <summary>
-    /// Which pre-shared key slot a RAS entry's key goes to; None stores no key.
+    /// Whether a RAS entry stores a pre-shared key, always in the Client slot; None stores no key.
     /// </summary>
     internal enum AuthenticationType
     {

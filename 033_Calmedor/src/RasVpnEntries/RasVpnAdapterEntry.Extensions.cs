@@ -57,12 +57,8 @@ namespace RasVpnEntries {
             // settings stay as they were.
             var auth = GetAuthenticationType(settings);
             if (auth != AuthenticationType.None) {
-                // Any type other than Both or PreSharedKey keeps the Client key slot.
+                // Every type uses the Client key slot.
                 var key = DotRas.RasPreSharedKey.Client;
-                if (auth == AuthenticationType.Both)
-                    key = DotRas.RasPreSharedKey.Server;
-                else if (auth == AuthenticationType.PreSharedKey)
-                    key = DotRas.RasPreSharedKey.Ddm;
                 SetUsePreSharedKey(GetOptions(Entry), true);
                 // Stores the password under the selected key slot; this writes credentials
                 // immediately, apart from the later entry update.
