@@ -69,7 +69,7 @@ namespace VpnCliWrapper
     /// <summary>
     /// Cancellation event for wait
     /// </summary>
-    private readonly CancellationTokenSource requestCancel = new CancellationTokenSource();
+    private CancellationTokenSource requestCancel = new CancellationTokenSource();
 
     /// <summary>
     /// Logging instance
@@ -152,6 +152,11 @@ namespace VpnCliWrapper
 
       /// Change state
       state = ConnectionState2.Starting;
+
+      /// Fresh sync for this run
+      if (requestCancel.IsCancellationRequested)
+        requestCancel = new CancellationTokenSource();
+      requestLock.Reset();
 
       /// Create process
       var p = new Process();
@@ -598,8 +603,8 @@ namespace VpnCliWrapper
       if (e.Data.Contains(ResolveText(16712)))
       {
         log.Debug(ResolveText(16712));
-        // A disconnect line cancels every pending and later wait. The token is never recreated, so
-        // every Execute after this returns null without waiting.
+        // A disconnect line cancels every pending and later wait. The token is only recreated by the
+        // next start, so every Execute after this returns null without waiting.
         state = ConnectionState2.Disconnected;
         requestCancel.Cancel();
         return;
