@@ -126,10 +126,19 @@ namespace VpnLauncher
 			context.VpnProcess.ErrorDataReceived += new DataReceivedEventHandler(OnErrorDataReceived);
 			if (StopIfDisconnectRequested())
 			{
+				ReleaseUnstarted(context);
 				return;
 			}
 			GetLogger().Debug(ResourceStrings.Get(20758) + context.VpnProcess.StartInfo.FileName);
-			context.VpnProcess.Start();
+			try
+			{
+				context.VpnProcess.Start();
+			}
+			catch
+			{
+				ReleaseUnstarted(context);
+				throw;
+			}
 			vpnProcess = context.VpnProcess;
 			processStarted = true;
 			context.VpnProcess.BeginOutputReadLine();
@@ -161,6 +170,14 @@ namespace VpnLauncher
 			}
 			StopVpnProcess();
 			return true;
+		}
+
+		private static void ReleaseUnstarted(ConnectionContext context)
+		{
+			context.VpnProcess.Dispose();
+			IOHelper.SafeDelete(context.ConfigPath);
+			IOHelper.SafeDelete(context.AuthFilePath);
+			IOHelper.SafeDelete(context.LogFilePath);
 		}
 
 		void StopVpnProcess()
