@@ -58,7 +58,7 @@ namespace vpnlib.VPN.RAS
             }
 
             RasEntry newEntry;
-            // Failures are only logged, so the caller cannot tell whether the entry exists.
+            // Failures are logged and then passed on to the caller.
             try
             { 
                 RASEntry rasEntry = new RASEntry(entryName, options.Server,options.Protocol,out newEntry);
@@ -68,6 +68,7 @@ namespace vpnlib.VPN.RAS
             catch (Exception e)
             {
                 GlobalLog.LogMessage("Got exception in creating RASEntry: " + e.Message, LogLevel.Warning);
+                throw;
             }
            
         }
