@@ -330,6 +330,8 @@ namespace vpnlib.VPN.RAS
 
             // The interval is in seconds.
             Thread.Sleep(new TimeSpan(0, 0, interval));
+            _watcher.Disconnected -= watcher_Disconnected;
+            _watcher.Disconnected += watcher_Disconnected;
             _watcher.EnableRaisingEvents = true;
             ConnectionWatcherShouldTrigger = true;
 
