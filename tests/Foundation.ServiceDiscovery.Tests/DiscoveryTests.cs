@@ -7,6 +7,7 @@ using Foundation.Common.Vpn;
 using Foundation.Composition;
 using Foundation.ServiceDiscovery.Features;
 using Foundation.ServiceDiscovery.NativeCrashReport;
+using Foundation.ServiceDiscovery.Tracking;
 using Foundation.ServiceDiscovery.Update;
 using Foundation.Sdk.Composition;
 using Foundation.Sdk.Features.Toggling;
@@ -71,6 +72,42 @@ namespace Foundation.ServiceDiscovery.Tests
 
             Assert.Equal(4, settings.Modules["hydra.exe"].DumpCount);
             Assert.NotEqual(Discoverer<NativeCrashReportSettings>().DefaultConfiguration.Modules["hydra.exe"].DumpCount, settings.Modules["hydra.exe"].DumpCount);
+        }
+
+        [Fact]
+        public async Task A_crash_report_section_with_null_modules_keeps_its_other_members()
+        {
+            _listener.Answer = _ => DiscoveryHost.Document(("crash_rpt", "{\"modules\":null,\"refresh_seconds\":123}"));
+
+            var settings = await Discoverer<NativeCrashReportSettings>().QueryConfigurationAsync(CancellationToken.None);
+
+            Assert.Equal(123, settings.SettingsRefreshSeconds);
+            Assert.Empty(settings.Modules);
+        }
+
+        [Fact]
+        public async Task A_bad_section_in_the_answer_does_not_spoil_the_section_that_was_asked_for()
+        {
+            // "tracking" lacks its required member; the tracking discoverer is resolved so that it subscribes.
+            _listener.Answer = _ => DiscoveryHost.Document(("update", UpdateValue), ("tracking", "{}"));
+            Discoverer<TrackingSettings>();
+
+            var configuration = await Discoverer<UpdateAppConfiguration>().QueryConfigurationAsync(new VpnLocation("DE"), CancellationToken.None);
+
+            Assert.Equal(TimeSpan.FromSeconds(60), configuration.UpdateCheckInterval);
+        }
+
+        [Fact]
+        public void Section_metadata_hashes_and_compares_alike_before_and_after_its_id_is_read()
+        {
+            var metadata = SectionMetadata.Create("update", JObject.Parse("{\"id\":\"7\",\"timestamp\":1600000000}"));
+            var copy = metadata.Clone();
+            var hash = metadata.GetHashCode();
+
+            Assert.Equal("7", metadata.Id);
+            Assert.Equal(hash, metadata.GetHashCode());
+            Assert.Equal(metadata, copy);
+            Assert.Null(SectionMetadata.Create("update").AsToken());
         }
 
         [Fact]
