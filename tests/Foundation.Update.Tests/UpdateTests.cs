@@ -93,7 +93,7 @@ namespace Foundation.Update.Tests
         }
 
         [Fact]
-        public async Task A_downloaded_file_whose_hash_differs_is_refused_and_removed()
+        public async Task A_downloaded_file_whose_hash_differs_is_refused_removed_and_not_fetched_again()
         {
             Offer(_file.Length, new byte[] { 1, 2, 3 });
             var updater = await ConfiguredUpdater();
@@ -104,6 +104,9 @@ namespace Foundation.Update.Tests
             Assert.Equal(1, Downloads);
             Assert.False(File.Exists(UpdateFile));
             Assert.Null(_registry.GetInstance<IUpdateHistorian>().GetLastUpdateInfo());
+            // The refused file is kept in the history, so the next check does not fetch it again.
+            Assert.Equal(CheckUpdateResult.InvalidUpdateFile, await updater.CheckForUpdate(CancellationToken.None));
+            Assert.Equal(1, Downloads);
         }
 
         [Fact]
