@@ -149,8 +149,8 @@ namespace Foundation.Vpn.Hydra.Tests
 
             public bool TryGetNetworkInterface(NetworkInterfaceIndex index, out NetworkInterface networkInterface)
             {
-                networkInterface = null;
-                return false;
+                networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => NetworkInterfaceIndexExtensions.HasIndex(x, index));
+                return networkInterface != null;
             }
 
             public bool HasActiveTunnelConnections() => false;

@@ -161,6 +161,24 @@ namespace Foundation.Vpn.Hydra.Tests
             Assert.Equal(2, context.Updates);
         }
 
+        [Fact]
+        public void Revoking_the_adapter_and_process_permits_republishes_the_rules_without_them()
+        {
+            var module = Composition().Build().GetAllInstances(typeof(IFirewallModule)).OfType<HydraFirewallModule>().Single();
+            module.Initialize(new FirewallContext());
+            var loopback = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .First(x => x.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback);
+
+            var adapter = module.PermitNetworkAdapter((NetworkInterfaceIndex) loopback.GetIPProperties().GetIPv4Properties().Index);
+            var process = module.PermitProcess("hydra.exe");
+            Assert.True(module.FilteringRules.Count > 1);
+
+            adapter.Dispose();
+            Assert.Single(module.FilteringRules);
+            process.Dispose();
+            Assert.Empty(module.FilteringRules);
+        }
+
         /// <summary>
         /// Names a storage folder that does not exist yet, so the path provider creates it
         /// (re-applying access rights to an existing folder is Windows-only).
