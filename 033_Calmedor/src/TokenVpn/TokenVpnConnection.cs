@@ -161,8 +161,9 @@ namespace TokenVpn
                     if (input != null)
                         process.StandardInput.WriteLine(input);
                     process.StandardInput.Close();
+                    var errorTask = process.StandardError.ReadToEndAsync();
                     string output = process.StandardOutput.ReadToEnd().Trim();
-                    string error = process.StandardError.ReadToEnd().Trim();
+                    string error = errorTask.GetAwaiter().GetResult().Trim();
                     process.WaitForExit();
                     if (process.ExitCode != 0)
                         throw new Exception(string.Format("{0} exited with {1}: {2}", file, process.ExitCode, error));
