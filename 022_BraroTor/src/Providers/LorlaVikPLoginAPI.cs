@@ -304,7 +304,7 @@ namespace BraroTor.Providers
             try
             {
                 var req = (HttpWebRequest)WebRequest.Create(url);
-                req.CachePolicy = new HttpRequestCachePolicy(HttpCacheAgeControl.MaxAge, TimeSpan.FromDays(1));
+                req.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 req.Method = string.IsNullOrEmpty(json) ? "GET" : "POST";
                 req.ContentType = "application/json";
                 req.UserAgent = "CALMEDOR.APP-" + GlobalInfo.Version;
