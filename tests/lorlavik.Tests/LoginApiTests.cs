@@ -69,6 +69,20 @@ namespace GardeRo.Tests
         }
 
         [Fact]
+        public void An_account_without_a_type_counts_as_free()
+        {
+            GlobalInfo.Settings = new SettingsData { Token = "saved-token" };
+            _server.Reply("/user", @"{""ok"":{""user"":{""username"":""anna"",""bw"":0,""bw_available"":1000,""expires_at"":null,""type"":null,""noplan"":false}}}");
+            var api = new LorlaVikPLoginAPI();
+
+            var user = api.User();
+
+            Assert.Equal("anna", user.Username);
+            Assert.Equal(UserType.free, api.CurrentUserType);
+            Assert.Equal(string.Empty, user.Type);
+        }
+
+        [Fact]
         public void Logout_ends_the_session_at_the_server_and_forgets_it()
         {
             GlobalInfo.Settings = new SettingsData { Token = "saved-token", Username = "anna", PrivateData = "secret" };
