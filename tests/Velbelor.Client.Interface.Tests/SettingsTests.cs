@@ -71,6 +71,29 @@ namespace Velbelor.Client.Interface.Tests
         }
 
         [Fact]
+        public void The_excluded_domain_count_is_new_on_return_from_the_domain_page()
+        {
+            using (var host = new ClientHost())
+            {
+                var settings = host.Resolve<PrivacySecurityViewModel>();
+                settings.OnNavigatedTo(From("Menu"));
+                settings.OnNavigatedFrom(From("Menu"));
+                var domains = host.Resolve<ExcludeDomainsViewModel>();
+                domains.OnNavigatedTo(From("Settings"));
+                domains.Domain = "example.com";
+                domains.AddDomainCommand.Execute(new UIEventDescription { Action = "AddDomain" });
+                domains.OnNavigatedFrom(From("Settings"));
+                var raised = new System.Collections.Generic.List<string>();
+                settings.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+                settings.OnNavigatedTo(From("Settings"));
+
+                Assert.Contains(nameof(PrivacySecurityViewModel.ExcludedDomainsCount), raised);
+                Assert.Equal(1, settings.ExcludedDomainsCount);
+            }
+        }
+
+        [Fact]
         public async Task A_domain_change_asks_to_apply_only_while_connected_and_only_when_it_takes_effect()
         {
             using (var host = new ClientHost())
