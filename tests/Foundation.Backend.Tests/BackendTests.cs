@@ -106,5 +106,15 @@ namespace Foundation.Backend.Tests
 
             Assert.Equal(ApiClient.DefaultDirectEndpoints[0], configuration.Endpoint.Value);
         }
+
+        [Fact]
+        public void The_direct_endpoint_chosen_before_start_is_used_from_the_start()
+        {
+            _useDirectEndpoint.Value = Bool.True;
+
+            var configuration = _registry.GetInstance<IApiClientConfiguration>();
+
+            Assert.Equal(ApiClient.DefaultDirectEndpoints[0], configuration.Endpoint.Value);
+        }
     }
 }
