@@ -62,5 +62,16 @@ namespace Calmedor.Common.Tests
 
             Assert.Equal("fallback", SafeRunner.Catch<string>(() => throw new InvalidOperationException(), "fallback"));
         }
+
+        [Fact]
+        public void ProcessHelper_returns_when_the_child_writes_much_to_standard_error()
+        {
+            // 200000 bytes on standard error fill its pipe before standard output ends.
+            var run = System.Threading.Tasks.Task.Run(() => ProcessHelper.Start("/bin/sh", "-c \"yes e | head -c 200000 1>&2; echo done\""));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(0, run.Result.ExitCode);
+            Assert.StartsWith("done", run.Result.Output);
+        }
     }
 }
