@@ -70,6 +70,29 @@ namespace Calmedor.VpnLib.Tests
         }
 
         [Fact]
+        public void Adapter_install_reads_a_long_tool_output_without_hanging()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            try
+            {
+                // More than a pipe buffer of adapter lines on standard output.
+                string tool = System.IO.Path.Combine(dir, "tapinstall.exe");
+                System.IO.File.WriteAllText(tool, "#!/bin/sh\nyes '{00000000-0000-0000-0000-000000000000} x' | head -n 5000\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
+
+                var run = System.Threading.Tasks.Task.Run(() => new App.Networking.VpnConnector(OpenVpnAdapter.Tun, dir, dir).Run());
+                Assert.True(((IAsyncResult)run).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "tapinstall run hangs");
+                // No such adapter on this machine: the run ends with the adapter not found.
+                Assert.IsType<CommandLine.VpnConnectException2>(run.Exception.InnerException);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void External_adapter_change_is_kept_when_no_listener_handles_it()
         {
             var context = TestEnvironment.NewContext();

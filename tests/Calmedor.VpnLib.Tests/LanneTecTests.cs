@@ -190,6 +190,19 @@ namespace Calmedor.VpnLib.Tests
             Assert.Empty(Send(handler, twoQuestions).Data);
         }
 
+        [Fact]
+        public void Open_dns_filter_forwards_queries_it_does_not_parse()
+        {
+            TestEnvironment.NewContext();
+            // An MX query: the parser takes only A and AAAA questions.
+            byte[] mx = Query("mail.example");
+            mx[mx.Length - 3] = 15;
+
+            var post = Send(NFAPI.EventHandler, mx);
+            Assert.Equal(NFAPI.PostKind.UdpSend, post.Kind);
+            Assert.Equal(mx, post.Data);
+        }
+
         private static byte[] Query(string host)
         {
             var packet = new System.Collections.Generic.List<byte> { 0x12, 0x34, 0x01, 0x00, 0, 1, 0, 0, 0, 0, 0, 0 };
