@@ -37,13 +37,13 @@ namespace VpnFirewall {
             internal static readonly nfapinet.NF_RULE_EX AddressRule;
             internal static readonly nfapinet.NF_RULE_EX FilterRule;
             /// <summary>
-            /// The path passes through kZUxVDtM1a with 260 before it is stored. The result goes
+            /// The path passes through LanneTec.TrimPath with 260 before it is stored. The result goes
             /// into processName.
             /// </summary>
             internal static nfapinet.NF_RULE_EX BuildProcessRule(object processPath) {
                 nfapinet.NF_RULE_EX rule = default(nfapinet.NF_RULE_EX);
                 rule.filteringFlag = 0u;
-                rule.processName = Calmedor.VpnLib.LanneTec.kZUxVDtM1a(processPath, 260);
+                rule.processName = Calmedor.VpnLib.LanneTec.TrimPath(processPath, 260);
                 return rule;
             }
             /// <summary>
@@ -89,7 +89,7 @@ namespace VpnFirewall {
             internal static nfapinet.NF_RULE_EX BuildBlockRule(object processPath) {
                 nfapinet.NF_RULE_EX rule = default(nfapinet.NF_RULE_EX);
                 rule.filteringFlag = 1u;
-                rule.processName = Calmedor.VpnLib.LanneTec.kZUxVDtM1a(processPath, 260);
+                rule.processName = Calmedor.VpnLib.LanneTec.TrimPath(processPath, 260);
                 return rule;
             }
             /// <summary>

@@ -22,22 +22,22 @@ namespace Calmedor.VpnLib
 				// If either argument is null, the override is turned off.
 				if (hostname == null || remote == null)
 				{
-					this.pnid6tyDK8.ProcessName = string.Empty;
-					this.pnid6tyDK8.Family = AddressFamily.Unspecified;
-					this.pnid6tyDK8.Payload = null;
+					this.filterEventHandler.ProcessName = string.Empty;
+					this.filterEventHandler.Family = AddressFamily.Unspecified;
+					this.filterEventHandler.Payload = null;
 					log.Debug("Disable dns override");
 				}
 				else
 				{
-					this.pnid6tyDK8.ProcessName = hostname;
-					this.pnid6tyDK8.Family = remote.AddressFamily;
+					this.filterEventHandler.ProcessName = hostname;
+					this.filterEventHandler.Family = remote.AddressFamily;
 					var isIPv4 = remote.AddressFamily == AddressFamily.InterNetwork;
 					var bufSize = isIPv4 ? 4 : 16;
 					// The payload is a DNS answer record: a 2-byte name, type, class, a 4-byte TTL
 					// left at zero, a 2-byte data length, then the address. An IPv4 address gives
 					// 12 + 4 = 16 bytes, and an IPv6 address gives 12 + 16 = 28 bytes.
-					this.pnid6tyDK8.Payload = new byte[12 + bufSize];
-					var data = this.pnid6tyDK8.Payload;
+					this.filterEventHandler.Payload = new byte[12 + bufSize];
+					var data = this.filterEventHandler.Payload;
 
 					// 0xC0 0x0C is a DNS compression pointer to offset 12, the question name, so
 					// the answer reuses the queried hostname.

@@ -163,7 +163,7 @@ namespace Calmedor.VpnLib
         c.Warn("Firewall Error, nf_deleteBindingRules not successfull");
       // NetBIOS is opened for the block-all and app-limit modes and closed when connectivity is
       // limited to the VPN.
-      pnid6tyDK8.IsOpen = enablenetbios;
+      filterEventHandler.IsOpen = enablenetbios;
       var msgNet = enablenetbios ? "No " : "Preserve ";
       c.Debug("" + msgNet);
       // Runs only after the new rules are in place.

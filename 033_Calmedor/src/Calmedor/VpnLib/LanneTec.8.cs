@@ -145,7 +145,7 @@ namespace Calmedor.VpnLib
             internal string TrimPath(string path)
             {
                 // 260 is passed as the length limit for the path.
-                return LanneTec.kZUxVDtM1a(path, 260);
+                return LanneTec.TrimPath(path, 260);
             }
         }
 

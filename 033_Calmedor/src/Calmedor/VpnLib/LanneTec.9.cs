@@ -45,10 +45,6 @@ namespace Calmedor.VpnLib
             configuration.AddSettingsChanged(new FirewallSettingsWatcher { owner = this, settingsConfig = configuration }.OnVpnStateChanged);
         }
 
-        private FilterEventHandler pnid6tyDK8 => filterEventHandler;
-
-        internal static string kZUxVDtM1a(object path, int maxLength) => TrimPath(path, maxLength);
-
         private static string ResolveString(int id) => StringTable.ResourceStrings.GetString(id);
 
         private static object GetLogger(string name) => LoggerFactory.Get(name);
