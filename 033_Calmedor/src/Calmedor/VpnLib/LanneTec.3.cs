@@ -76,21 +76,21 @@ namespace Calmedor.VpnLib
                         // has.
                         if (ipv4 != null)
                         {
-                            AddExcludeRule(ruleManager, ipv4.Address, list);
+                            BindProcessesToAddress(ruleManager, ipv4.Address, list);
                         }
                         if (ipv6 != null)
                         {
-                            AddExcludeRule(ruleManager, ipv6.Address, list);
+                            BindProcessesToAddress(ruleManager, ipv6.Address, list);
                         }
                         break;
                     case SplitTunnelMode.Whitelisted:
                         if (ipv4 != null)
                         {
-                            AddIncludeRule(ruleManager, ipv4.Address, list);
+                            BindAllExceptProcesses(ruleManager, ipv4.Address, list);
                         }
                         if (ipv6 != null)
                         {
-                            AddIncludeRule(ruleManager, ipv6.Address, list);
+                            BindAllExceptProcesses(ruleManager, ipv6.Address, list);
                         }
                         break;
                     }
@@ -99,8 +99,8 @@ namespace Calmedor.VpnLib
                     if (!hasDefaultGateway || ipv6 == null)
                     {
                         disposableLogger.Debug(hasDefaultGateway ? (string)ResolveString(3222) : (string)ResolveString(3316));
-                        SetIntProperty(ruleManager, (int)GetUIntValue(vpnAdapter));
-                        SetIntProperty(ruleManager, (int)GetUIntValue(defaultAdapter));
+                        BlockIpv6Interface(ruleManager, (int)GetUIntValue(vpnAdapter));
+                        BlockIpv6Interface(ruleManager, (int)GetUIntValue(defaultAdapter));
                     }
                     // Set only after all rules are added, so an exception leaves the state
                     // unchanged for a later retry.

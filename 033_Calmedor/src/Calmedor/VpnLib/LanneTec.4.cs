@@ -180,7 +180,7 @@ namespace Calmedor.VpnLib
 
       foreach (var address in localafc.GetPreferredAddresses().Concat(localafc.GetAlternateAddresses()))
       {
-        AddAddressPermit(sockets, address, null);
+        AllowDns(sockets, address, null);
         attempt = true;
       }
 
@@ -230,10 +230,10 @@ namespace Calmedor.VpnLib
       ((ILogger)GetFlagValue(c)).Debug("AddIPv6FirewallAllowance!");
       // Inbound and outbound permits for UDP 500 and UDP 4500. Each direction swaps the local and
       // remote port ranges.
-      AddIPv6Permit(c, NF_DIRECTION.NF_D_IN, tunnel.GetRemotePortStart(), GetFirstPort(tunnel), 500, 500, ip6local, null);
-      AddIPv6Permit(c, NF_DIRECTION.NF_D_OUT, 500, 500, GetSecondPort(tunnel), GetFirstPort(tunnel), ip6local, null);
-      AddIPv6Permit(c, NF_DIRECTION.NF_D_IN, GetThirdPort(tunnel), GetFourthPort(tunnel), 4500, 4500, ip6local, null);
-      AddIPv6Permit(c, NF_DIRECTION.NF_D_OUT, 4500, 4500, GetThirdPort(tunnel), tunnel.GetLocalPortEnd(), ip6local, null);
+      AddPortRule(c, NF_DIRECTION.NF_D_IN, tunnel.GetRemotePortStart(), GetFirstPort(tunnel), 500, 500, ip6local, null);
+      AddPortRule(c, NF_DIRECTION.NF_D_OUT, 500, 500, GetSecondPort(tunnel), GetFirstPort(tunnel), ip6local, null);
+      AddPortRule(c, NF_DIRECTION.NF_D_IN, GetThirdPort(tunnel), GetFourthPort(tunnel), 4500, 4500, ip6local, null);
+      AddPortRule(c, NF_DIRECTION.NF_D_OUT, 4500, 4500, GetThirdPort(tunnel), tunnel.GetLocalPortEnd(), ip6local, null);
     }
     private void CloseUdpClients()
     {

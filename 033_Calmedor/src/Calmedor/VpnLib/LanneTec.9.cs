@@ -116,17 +116,6 @@ namespace Calmedor.VpnLib
 
         private static void SetFlag(object ruleManager, bool ignoreErrors) => ((FirewallRuleManager)ruleManager).DeleteRules(ignoreErrors);
 
-        private void AddIPv6Permit(FirewallRuleManager ruleManager, NF_DIRECTION direction, ushort localPort, ushort remotePort, ushort toLocalPort, ushort toRemotePort, byte[] remoteAddress, byte[] remoteMask)
-            => AddPortRule(ruleManager, direction, localPort, remotePort, toLocalPort, toRemotePort, remoteAddress, remoteMask);
-
-        private void AddAddressPermit(FirewallRuleManager ruleManager, IPAddress address, byte[] mask) => AllowDns(ruleManager, address, mask);
-
-        private static void SetIntProperty(FirewallRuleManager ruleManager, int interfaceId) => BlockIpv6Interface(ruleManager, interfaceId);
-
-        private static void AddExcludeRule(FirewallRuleManager ruleManager, IPAddress address, ICollection<string> processNames) => BindProcessesToAddress(ruleManager, address, processNames);
-
-        private static void AddIncludeRule(FirewallRuleManager ruleManager, IPAddress address, ICollection<string> processNames) => BindAllExceptProcesses(ruleManager, address, processNames);
-
         // The diversion ports: the local port that IKE (UDP 500) and IPsec (UDP 4500) each use
         // with the server, and the server ports they go to.
 
