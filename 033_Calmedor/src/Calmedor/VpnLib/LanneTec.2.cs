@@ -16,7 +16,7 @@ namespace Calmedor.VpnLib
 	{
 		internal void OverrideDNS(string hostname = null, IPAddress remote = null)
 		{
-			IDisposableLogger log = (IDisposableLogger)GetSubLogger3(this.logger, "DnsOverride");
+			IDisposableLogger log = (IDisposableLogger)GetSubLogger(this.logger, "DnsOverride");
 			try
 			{
 				// If either argument is null, the override is turned off.
@@ -67,7 +67,7 @@ namespace Calmedor.VpnLib
 
 		private void ApplyFirewallRules(string caller = null, FilterAction action = default(FilterAction), AdapterData.VpnAdapter adapter = null, IPAddress serverAddress = null, IKEv2Configuration ikev2Config = null)
 		{
-			IDisposableLogger logger = (IDisposableLogger)GetSubLogger3(this.logger, caller);
+			IDisposableLogger logger = (IDisposableLogger)GetSubLogger(this.logger, caller);
 			try
 			{
 				logger.Debug(string.Format("GetType().Name {0}", GetState()));
@@ -100,7 +100,7 @@ namespace Calmedor.VpnLib
 					}
 				}
 
-				var settings = (ServiceSettings)GetConfigObject(this.configuration);
+				var settings = (ServiceSettings)GetServiceSettings(this.configuration);
 				if (settings.KillSwitchWhitelist.Length != 0)
 				{
 					foreach (IPNetwork network in IpNetworkExtensions.ToIpNetworks(settings.KillSwitchWhitelist))
@@ -111,8 +111,8 @@ namespace Calmedor.VpnLib
 
 				if (adapter != null)
 				{
-					ResetHandle(adapter);
-					rules.Insert(0, GetRuleByIndex((int)GetUIntValue(adapter)));
+					RefreshAdapter(adapter);
+					rules.Insert(0, GetRuleByIndex((int)GetInterfaceIndex(adapter)));
 				}
 				if (serverAddress != null)
 					rules.Insert(0, VpnFirewall.FirewallRules.ProcessRuleFactory.BuildAddressRule(serverAddress, null));
@@ -138,7 +138,7 @@ namespace Calmedor.VpnLib
 			try
 			{
 				ThrowIfInactive();
-				IDisposableLogger logger = (IDisposableLogger)GetSubLogger3(this.logger, "DnsFilter");
+				IDisposableLogger logger = (IDisposableLogger)GetSubLogger(this.logger, "DnsFilter");
 				try
 				{
 					NF_RULE rule = default(NF_RULE);

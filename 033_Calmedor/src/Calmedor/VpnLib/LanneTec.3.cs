@@ -20,21 +20,21 @@ namespace Calmedor.VpnLib
         {
             using (IDisposableLogger disposableLogger = logger.Disposable("LanneTec.ApplySplitTunnel", LoggingLevel.Verbose))
             {
-                AdapterData.VpnAdapter vpnAdapter = (AdapterData.VpnAdapter)ReadAdapterNames(configuration.NetworkAdapters);
+                AdapterData.VpnAdapter vpnAdapter = (AdapterData.VpnAdapter)GetCurrentAdapter(configuration.NetworkAdapters);
                 // Without a VPN adapter no rules are added and the state stays unchanged.
                 if (vpnAdapter == null)
                 {
                     disposableLogger.Error("Could not find vpn network adapter.");
                     return;
                 }
-                AdapterData.VpnAdapter defaultAdapter = (AdapterData.VpnAdapter)ReadAdapters(configuration.NetworkAdapters);
-                ResetHandle(defaultAdapter);
-                disposableLogger.Debug(string.Format("defaultAdapter: {0}", GetUIntValue(defaultAdapter)));
+                AdapterData.VpnAdapter defaultAdapter = (AdapterData.VpnAdapter)GetProposedAdapter(configuration.NetworkAdapters);
+                RefreshAdapter(defaultAdapter);
+                disposableLogger.Debug(string.Format("defaultAdapter: {0}", GetInterfaceIndex(defaultAdapter)));
                 try
                 {
                     ThrowIfInactive();
                     FirewallRules.FirewallRuleManager ruleManager = new FirewallRules.FirewallRuleManager(disposableLogger);
-                    FirewallParams fp = (FirewallParams)GetFirewallParams(GetConfigObject(configuration));
+                    FirewallParams fp = (FirewallParams)GetFirewallParams(GetServiceSettings(configuration));
                     if (fp.Mode == SplitTunnelMode.None)
                     {
                         disposableLogger.Debug((string)ResolveString(2902));
@@ -51,8 +51,8 @@ namespace Calmedor.VpnLib
                     // whitelisted ones.
                     List<string> list = (fp.Mode == SplitTunnelMode.Blacklisted) ? fp.BlacklistedApps : fp.WhitelistedApps;
                     disposableLogger.Info(string.Format((string)ResolveString(3032), fp.Mode) + (list.Any() ? Environment.NewLine + string.Join(Environment.NewLine, list) : (string)ResolveString(3108)));
-                    ResetHandle(vpnAdapter);
-                    ResetHandle(defaultAdapter);
+                    RefreshAdapter(vpnAdapter);
+                    RefreshAdapter(defaultAdapter);
                     bool hasDefaultGateway = vpnAdapter.HasDefaultGateway();
                     ICollection<UnicastIPAddressInformation> addresses = defaultAdapter.GetUnicastAddresses();
                     UnicastIPAddressInformation ipv4 = addresses.FirstOrDefault((UnicastIPAddressInformation a) => a.Address.AddressFamily == AddressFamily.InterNetwork);
@@ -99,8 +99,8 @@ namespace Calmedor.VpnLib
                     if (!hasDefaultGateway || ipv6 == null)
                     {
                         disposableLogger.Debug(hasDefaultGateway ? (string)ResolveString(3222) : (string)ResolveString(3316));
-                        BlockIpv6Interface(ruleManager, (int)GetUIntValue(vpnAdapter));
-                        BlockIpv6Interface(ruleManager, (int)GetUIntValue(defaultAdapter));
+                        BlockIpv6Interface(ruleManager, (int)GetInterfaceIndex(vpnAdapter));
+                        BlockIpv6Interface(ruleManager, (int)GetInterfaceIndex(defaultAdapter));
                     }
                     // Set only after all rules are added, so an exception leaves the state
                     // unchanged for a later retry.

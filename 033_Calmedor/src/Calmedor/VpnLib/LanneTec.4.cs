@@ -24,7 +24,7 @@ namespace Calmedor.VpnLib
         string message;
         try
         {
-          var backup = (SettingsBackup)GetConfigItems(configuration);
+          var backup = (SettingsBackup)GetBackupState(configuration);
           if (backup.LanneTecBackup.RoutesToDelete.Count > 0)
           {
             c.Debug((string)ResolveString(3790));
@@ -43,9 +43,9 @@ namespace Calmedor.VpnLib
           }
 
           CloseUdpClients();
-          bool limitConnectivity = IsLimitConnectivityToVpn(((ServiceSettings)GetConfigObject(configuration)).FirewallParams);
+          bool limitConnectivity = IsLimitConnectivityToVpn(((ServiceSettings)GetServiceSettings(configuration)).FirewallParams);
           bool limitToApps = IsLimitAppsToVpn(GetFirewallParams(configuration.GetServiceSettings()));
-          List<string> limitApps = ((ServiceSettings)GetConfigObject(configuration)).FirewallParams.LimitToVpnApps;
+          List<string> limitApps = ((ServiceSettings)GetServiceSettings(configuration)).FirewallParams.LimitToVpnApps;
           // An app-limit request with an empty app list falls back to blocking everything.
           if (limitToApps && limitApps.Count < 1)
           {
@@ -172,7 +172,7 @@ namespace Calmedor.VpnLib
 
     private void AddAddressRules(FirewallRules.FirewallRuleManager sockets, AdapterData.VpnAdapter nf)
     {
-      ResetHandle(nf);
+      RefreshAdapter(nf);
 
       var localafc = nf.CreateStatistics();
 
@@ -187,7 +187,7 @@ namespace Calmedor.VpnLib
       // Reached only when neither the preferred nor the alternate addresses yielded an entry, so
       // no address permit was added.
       if (!attempt)
-        sockets.GetLogger().Warn("Firewall: Included IPs in firewall permits: " + GetServiceName(nf));
+        sockets.GetLogger().Warn("Firewall: Included IPs in firewall permits: " + GetAdapterName(nf));
     }
 
     private static List<string> GetDriverPaths() =>
@@ -213,10 +213,10 @@ namespace Calmedor.VpnLib
     {
       CloseUdpClients();
       var sockets = new FirewallRules.FirewallRuleManager(logger);
-      // The flag is set after the binding rules are deleted, and the state is reported as BlockAll
+      // The rules are deleted after the binding rules, and the state is reported as BlockAll
       // last.
       sockets.DeleteBindingRules(true);
-      SetFlag(sockets, true);
+      DeleteRules(sockets, true);
       SetState(FilterAction.BlockAll);
     }
 
@@ -260,7 +260,7 @@ namespace Calmedor.VpnLib
       int n = 1;
       while (true)
       {
-        port = (ushort)GetNetworkHelperValue();
+        port = (ushort)GetFreePort();
         try
         {
           var retVal = new UdpClient(port);

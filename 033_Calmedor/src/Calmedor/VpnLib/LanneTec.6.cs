@@ -227,9 +227,9 @@ namespace Calmedor.VpnLib
                         // Records whether the copy succeeded, so the thrown error shows if a stale
                         // driver may still be in place.
                         AddDictionaryEntry(ex.Data, ResourceStrings.GetString(6398), driverCopied);
-                        // Exit code 577 is the invalid image hash error, which turns the flag off.
-                        // Any other exit code sets it with true.
-                        SetEnabled(ex, GetExitCode(result) != errorInvalidImageHash);
+                        // Exit code 577 is the invalid image hash error, which marks the error not
+                        // recoverable. Any other exit code marks it recoverable.
+                        SetRecoverable(ex, GetExitCode(result) != errorInvalidImageHash);
                         if (!IsNullOrEmpty(result.Output))
                         {
                             AddDictionaryEntry(GetExceptionData(ex), ResolveString(6428), GetOutput(result));

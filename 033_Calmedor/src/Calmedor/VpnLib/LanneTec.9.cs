@@ -55,7 +55,7 @@ namespace Calmedor.VpnLib
 
         private static void LogError(object logger, object message, Exception exception) => ((ILogger)logger).Error((string)message, exception);
 
-        private static object GetSubLogger3(object logger, string name) => ((ILogger)logger).GetSubLogger(name);
+        private static object GetSubLogger(object logger, string name) => ((ILogger)logger).GetSubLogger(name);
 
         private static void DisposeObject(object value) => ((IDisposable)value)?.Dispose();
 
@@ -75,9 +75,9 @@ namespace Calmedor.VpnLib
 
         // Settings.
 
-        private static object GetConfigObject(object configuration) => ((Settings.Configuration)configuration).GetServiceSettings();
+        private static object GetServiceSettings(object configuration) => ((Settings.Configuration)configuration).GetServiceSettings();
 
-        private static object GetConfigItems(object configuration) => ((Settings.Configuration)configuration).GetBackupState();
+        private static object GetBackupState(object configuration) => ((Settings.Configuration)configuration).GetBackupState();
 
         private static object GetFirewallParams(object settings) => ((ServiceSettings)settings).FirewallParams;
 
@@ -90,15 +90,15 @@ namespace Calmedor.VpnLib
 
         private static object GetNetworkAdapters(object configuration) => ((Settings.Configuration)configuration).NetworkAdapters;
 
-        private static object ReadAdapterNames(object networkAdapters) => ((Settings.NetworkAdapters)networkAdapters).GetCurrentAdapter();
+        private static object GetCurrentAdapter(object networkAdapters) => ((Settings.NetworkAdapters)networkAdapters).GetCurrentAdapter();
 
-        private static object ReadAdapters(object networkAdapters) => ((Settings.NetworkAdapters)networkAdapters).ProposedNetworkAdapter();
+        private static object GetProposedAdapter(object networkAdapters) => ((Settings.NetworkAdapters)networkAdapters).ProposedNetworkAdapter();
 
-        private static void ResetHandle(object adapter) => ((AdapterData.VpnAdapter)adapter).Refresh();
+        private static void RefreshAdapter(object adapter) => ((AdapterData.VpnAdapter)adapter).Refresh();
 
-        private static uint GetUIntValue(object adapter) => ((AdapterData.VpnAdapter)adapter).GetInterfaceIndex();
+        private static uint GetInterfaceIndex(object adapter) => ((AdapterData.VpnAdapter)adapter).GetInterfaceIndex();
 
-        private static string GetServiceName(object adapter) => ((AdapterData.VpnAdapter)adapter).Name;
+        private static string GetAdapterName(object adapter) => ((AdapterData.VpnAdapter)adapter).Name;
 
         private static object GetIpAddressBytes(object address) => ((IPAddress)address).GetAddressBytes();
 
@@ -114,7 +114,7 @@ namespace Calmedor.VpnLib
 
         private static object GetFlagValue(object ruleManager) => ((FirewallRuleManager)ruleManager).GetLogger();
 
-        private static void SetFlag(object ruleManager, bool ignoreErrors) => ((FirewallRuleManager)ruleManager).DeleteRules(ignoreErrors);
+        private static void DeleteRules(object ruleManager, bool ignoreErrors) => ((FirewallRuleManager)ruleManager).DeleteRules(ignoreErrors);
 
         // The diversion ports: the local port that IKE (UDP 500) and IPsec (UDP 4500) each use
         // with the server, and the server ports they go to.
@@ -133,7 +133,7 @@ namespace Calmedor.VpnLib
 
         private static void SetThirdPort(FilterContext context, ushort port) => context.SetLocalPortEnd(port);
 
-        private static int GetNetworkHelperValue() => LocalPorts.GetFreePort();
+        private static int GetFreePort() => LocalPorts.GetFreePort();
 
         private static void RunCatchAction(Action action) => SafeRunner.Catch(action);
 
@@ -192,7 +192,7 @@ namespace Calmedor.VpnLib
 
         private static void AddDictionaryEntry(IDictionary dictionary, object key, object value) => dictionary[key] = value;
 
-        private static void SetEnabled(RecoverableException exception, bool recoverable) => exception.SetIsRecoverable(recoverable);
+        private static void SetRecoverable(RecoverableException exception, bool recoverable) => exception.SetIsRecoverable(recoverable);
 
         private static void InvokeEventHandler(EventHandler handler, object sender, EventArgs e) => handler(sender, e);
     }

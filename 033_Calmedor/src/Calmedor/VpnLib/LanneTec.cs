@@ -128,15 +128,15 @@ namespace Calmedor.VpnLib
         }
 
         /// <summary>
-        /// Marks the instance disabled with the same exception that is then thrown, so listeners
-        /// and callers see one error.
+        /// Marks the exception that is then thrown as not recoverable, so listeners and callers
+        /// see one error.
         /// </summary>
         private void ThrowIfInactive()
         {
             if (!isActive)
             {
                 RecoverableException exception = new RecoverableException((string)ResolveString(2096));
-                SetEnabled(exception, false);
+                SetRecoverable(exception, false);
                 throw exception;
             }
         }
@@ -147,20 +147,20 @@ namespace Calmedor.VpnLib
         /// </summary>
         internal void AllowOnlyVpnInterface(IPAddress remote)
         {
-            Calmedor.Common.Logging.IDisposableLogger disposableLogger = (Calmedor.Common.Logging.IDisposableLogger)GetSubLogger3(logger, ResolveString(2146));
+            Calmedor.Common.Logging.IDisposableLogger disposableLogger = (Calmedor.Common.Logging.IDisposableLogger)GetSubLogger(logger, ResolveString(2146));
 
             try
             {
-                AdapterData.VpnAdapter vpnAdapter = (AdapterData.VpnAdapter)ReadAdapterNames(configuration.NetworkAdapters);
+                AdapterData.VpnAdapter vpnAdapter = (AdapterData.VpnAdapter)GetCurrentAdapter(configuration.NetworkAdapters);
                 if (vpnAdapter == null)
                 {
                     LogWarning(disposableLogger, ResolveString(2192));
                     return;
                 }
-                AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)ReadAdapters(GetNetworkAdapters(configuration));
+                AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
                 adapter.Refresh();
-                ((Calmedor.Common.Logging.ILogger)disposableLogger).Debug((string)FormatString(ResolveString(2236), GetUIntValue(adapter)));
-                ResetHandle(vpnAdapter);
+                ((Calmedor.Common.Logging.ILogger)disposableLogger).Debug((string)FormatString(ResolveString(2236), GetInterfaceIndex(adapter)));
+                RefreshAdapter(vpnAdapter);
                 int tunnelIndex = (int)vpnAdapter.GetInterfaceIndex();
                 LogDebug(disposableLogger, string.Format((string)ResolveString(2278), tunnelIndex, GetState()));
                 // Base rules cover DHCP, ICMP and loopback; more specific rules are inserted in
@@ -222,9 +222,9 @@ namespace Calmedor.VpnLib
 
             // The adapter is read again after the rules are applied so the logged value reflects
             // the state after the change.
-            AdapterData.VpnAdapter c = (AdapterData.VpnAdapter)ReadAdapters(GetNetworkAdapters(configuration));
-            ResetHandle(c);
-            LogDebug(logger, string.Format((string)ResolveString(2236), GetUIntValue(c)));
+            AdapterData.VpnAdapter c = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
+            RefreshAdapter(c);
+            LogDebug(logger, string.Format((string)ResolveString(2236), GetInterfaceIndex(c)));
         }
     }
 }
