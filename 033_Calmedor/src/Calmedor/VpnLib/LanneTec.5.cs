@@ -20,8 +20,8 @@ namespace Calmedor.VpnLib
 			rule.toLocalPort = (ushort)(IPAddress.HostToNetworkOrder((int)toLocalPort) >> 16);
 			rule.toRemotePort = (ushort)(IPAddress.HostToNetworkOrder((int)toRemotePort) >> 16);
 			rule.remoteIpAddress = remoteAddress;
-			// A null mask falls back to the shared dataBuffer.
-			rule.remoteIpAddressMask = remoteMask ?? dataBuffer;
+			// A null mask falls back to the shared IPv4 mask.
+			rule.remoteIpAddressMask = remoteMask ?? ipv4Mask;
 			rule.ip_family = 2;
 			rule.direction = (byte)direction;
 			rule.filteringFlag = 32768U;
@@ -113,7 +113,7 @@ namespace Calmedor.VpnLib
 			byte[] remoteMask = mask;
 			// Without a caller mask, the default mask is chosen by address family.
 			if (mask == null)
-				remoteMask = GetAddressFamily(address) == AddressFamily.InterNetwork ? dataBuffer : ipv6Mask;
+				remoteMask = GetAddressFamily(address) == AddressFamily.InterNetwork ? ipv4Mask : ipv6Mask;
 			rule.remoteIpAddressMask = remoteMask;
 			NF_RULE finalRule = rule;
 			ruleManager.AddRule(finalRule, 1);

@@ -143,7 +143,7 @@ namespace Calmedor.VpnLib
             private string processName;
             private AddressFamily family;
             private byte[] payload;
-            private readonly object syncRoot;
+            private readonly object logger;
 
             public bool IsOpen
             {
@@ -173,7 +173,7 @@ namespace Calmedor.VpnLib
             {
                 // The same logger name as the outer class is used, so the driver's thread messages
                 // appear under LanneTec in the log.
-                this.syncRoot = GetLogger(typeof (LanneTec).Name);
+                this.logger = GetLogger(typeof (LanneTec).Name);
                 // A new handler starts open, with an empty process name, an unspecified family and
                 // no payload. Callers read these as "nothing set yet".
                 this.isOpen = true;
@@ -185,12 +185,12 @@ namespace Calmedor.VpnLib
 
             public void threadStart()
             {
-                LogDebug(syncRoot, "NFEventHandler::threadStart");
+                LogDebug(logger, "NFEventHandler::threadStart");
             }
 
             public void threadEnd()
             {
-                LogDebug(syncRoot, "NFEventHandler::threadEnd");
+                LogDebug(logger, "NFEventHandler::threadEnd");
             }
 
             /// <summary>

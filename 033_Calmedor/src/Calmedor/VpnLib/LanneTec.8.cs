@@ -70,7 +70,7 @@ namespace Calmedor.VpnLib
 
             public Calmedor.VpnLib.Settings.Configuration settingsConfig;
 
-            internal void OnVpnStateChanged(object sender, EventArgs e)
+            internal void OnSettingsChanged(object sender, EventArgs e)
             {
                 bool reapply;
                 // In Block or BlockAll the rules are always reapplied; in any other state except
@@ -87,9 +87,9 @@ namespace Calmedor.VpnLib
                 {
                     // In None, reapply only if any of the three firewall settings differs from the
                     // cached copy.
-                    reapply = owner.isRunning != settingsConfig.GetServiceSettings().FirewallParams.LimitConnectivityToVpn
-                        || owner.isBlocking != settingsConfig.GetServiceSettings().FirewallParams.LimitAppsToVpn
-                        || !owner.interfaceNames.SequenceEqual(settingsConfig.GetServiceSettings().FirewallParams.LimitToVpnApps);
+                    reapply = owner.limitConnectivityToVpn != settingsConfig.GetServiceSettings().FirewallParams.LimitConnectivityToVpn
+                        || owner.limitAppsToVpn != settingsConfig.GetServiceSettings().FirewallParams.LimitAppsToVpn
+                        || !owner.limitToVpnApps.SequenceEqual(settingsConfig.GetServiceSettings().FirewallParams.LimitToVpnApps);
                 }
 
                 if (reapply)
@@ -103,11 +103,11 @@ namespace Calmedor.VpnLib
 
                 // The cache is refreshed every time, even when nothing was reapplied, so the next
                 // event compares against current settings.
-                owner.isRunning = owner.configuration.GetServiceSettings().FirewallParams.LimitConnectivityToVpn;
-                owner.isBlocking = owner.configuration.GetServiceSettings().FirewallParams.LimitAppsToVpn;
+                owner.limitConnectivityToVpn = owner.configuration.GetServiceSettings().FirewallParams.LimitConnectivityToVpn;
+                owner.limitAppsToVpn = owner.configuration.GetServiceSettings().FirewallParams.LimitAppsToVpn;
                 // A copy is taken so later changes to the settings list do not change the cached
                 // one.
-                owner.interfaceNames = new List<string>(owner.configuration.GetServiceSettings().FirewallParams.LimitToVpnApps);
+                owner.limitToVpnApps = new List<string>(owner.configuration.GetServiceSettings().FirewallParams.LimitToVpnApps);
             }
         }
 

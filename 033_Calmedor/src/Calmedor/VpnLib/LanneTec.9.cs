@@ -33,16 +33,16 @@ namespace Calmedor.VpnLib
         {
             this.configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
             logger = LoggerFactory.Get(typeof(LanneTec).Name);
-            dataBuffer = new byte[] { 255, 255, 255, 255 };
+            ipv4Mask = new byte[] { 255, 255, 255, 255 };
             ipv6Mask = Enumerable.Repeat((byte)255, 16).ToArray();
             FirewallParams firewallParams = configuration.GetServiceSettings().FirewallParams;
-            isRunning = firewallParams.LimitConnectivityToVpn;
-            isBlocking = firewallParams.LimitAppsToVpn;
-            interfaceNames = new List<string>(firewallParams.LimitToVpnApps);
+            limitConnectivityToVpn = firewallParams.LimitConnectivityToVpn;
+            limitAppsToVpn = firewallParams.LimitAppsToVpn;
+            limitToVpnApps = new List<string>(firewallParams.LimitToVpnApps);
             filterEventHandler = InitializeDriver();
             isActive = true;
             Instance = this;
-            configuration.AddSettingsChanged(new FirewallSettingsWatcher { owner = this, settingsConfig = configuration }.OnVpnStateChanged);
+            configuration.AddSettingsChanged(new FirewallSettingsWatcher { owner = this, settingsConfig = configuration }.OnSettingsChanged);
         }
 
         private static string ResolveString(int id) => StringTable.ResourceStrings.GetString(id);

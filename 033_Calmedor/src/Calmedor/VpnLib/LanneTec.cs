@@ -15,14 +15,14 @@ namespace Calmedor.VpnLib
     {
         private readonly Settings.Configuration configuration;
         private readonly Calmedor.Common.Logging.ILogger logger;
-        private readonly byte[] dataBuffer;
+        private readonly byte[] ipv4Mask;
         private readonly byte[] ipv6Mask;
         private UdpClient ipSecClient;
         private UdpClient ikeClient;
         private FilterContext diversionRules;
-        private List<string> interfaceNames;
-        private bool isRunning;
-        private bool isBlocking;
+        private List<string> limitToVpnApps;
+        private bool limitConnectivityToVpn;
+        private bool limitAppsToVpn;
         private readonly FilterEventHandler filterEventHandler;
         private EventHandler exceptionHandler;
         private FilterAction currentState;
