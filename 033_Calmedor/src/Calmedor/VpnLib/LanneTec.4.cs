@@ -16,7 +16,7 @@ namespace Calmedor.VpnLib
     /// <summary> Called by vpnlib on disconnect. </summary>
     internal void VpnDisconnected(ILogger logger = null, IPAddress remote = null, IKEv2Configuration ikev2conf = null)
     {
-      using (var c = (logger ?? this.logger).GetSubLogger("LanneTec.VpnDisconnected"))
+      using (var log = (logger ?? this.logger).GetSubLogger("LanneTec.VpnDisconnected"))
       {
         List<NF_RULE_EX> rulesEx;
         bool enablenetbios;
@@ -27,12 +27,12 @@ namespace Calmedor.VpnLib
           var backup = (SettingsBackup)GetBackupState(configuration);
           if (backup.LanneTecBackup.RoutesToDelete.Count > 0)
           {
-            c.Debug((string)ResolveString(3790));
+            log.Debug((string)ResolveString(3790));
             foreach (var route in backup.LanneTecBackup.RoutesToDelete)
             {
               var entry = route;
               uint result = NativeInterop.IpHelperApi.DeleteRoute(ref entry);
-              c.Debug(result == 0
+              log.Debug(result == 0
                 ? string.Format((string)ResolveString(3948), route)
                 : string.Format((string)ResolveString(3856), route, result));
             }
@@ -49,7 +49,7 @@ namespace Calmedor.VpnLib
           // An app-limit request with an empty app list falls back to blocking everything.
           if (limitToApps && limitApps.Count < 1)
           {
-            c.Debug("Blocking with app limits has been requested but IPv6 can't be blocked on this OS! . No changes in current DNS settings will be made.");
+            log.Debug("Blocking with app limits has been requested but IPv6 can't be blocked on this OS! . No changes in current DNS settings will be made.");
             limitToApps = false;
           }
 
@@ -119,9 +119,9 @@ namespace Calmedor.VpnLib
           else
             CloseUdpClients();
 
-          ApplyRules(c, rulesEx, enablenetbios);
+          ApplyRules(log, rulesEx, enablenetbios);
           SetState(state);
-          c.Debug(message);
+          log.Debug(message);
         }
         catch (Exception exception)
         {
@@ -131,7 +131,7 @@ namespace Calmedor.VpnLib
         }
       }
     }
-    internal void ApplyRules(ILogger c, List<NF_RULE_EX> rulesEx, bool enablenetbios)
+    internal void ApplyRules(ILogger log, List<NF_RULE_EX> rulesEx, bool enablenetbios)
     {
       ThrowIfInactive();
       NF_STATUS retStatus;
@@ -149,7 +149,7 @@ namespace Calmedor.VpnLib
       // below only logs a warning.
       if (retStatus != NF_STATUS.NF_STATUS_SUCCESS)
         throw new Exception(string.Format("nf_setRulesEx failed {0}", retStatus));
-      LogRules(c, rulesEx);
+      LogRules(log, rulesEx);
       // Same three-attempt pattern for clearing the binding rules.
       oper = 2;
       do
@@ -160,34 +160,34 @@ namespace Calmedor.VpnLib
       }
       while (oper-- > 0);
       if (retStatus != NF_STATUS.NF_STATUS_SUCCESS)
-        c.Warn("Firewall Error, nf_deleteBindingRules not successfull");
+        log.Warn("Firewall Error, nf_deleteBindingRules not successfull");
       // NetBIOS is opened for the block-all and app-limit modes and closed when connectivity is
       // limited to the VPN.
       filterEventHandler.IsOpen = enablenetbios;
       var msgNet = enablenetbios ? "No " : "Preserve ";
-      c.Debug("" + msgNet);
+      log.Debug("" + msgNet);
       // Runs only after the new rules are in place.
       NativeInterop.IpHelperApi.DhcpFlush();
     }
 
-    private void AddAddressRules(FirewallRules.FirewallRuleManager sockets, AdapterData.VpnAdapter nf)
+    private void AddAddressRules(FirewallRules.FirewallRuleManager ruleManager, AdapterData.VpnAdapter adapter)
     {
-      RefreshAdapter(nf);
+      RefreshAdapter(adapter);
 
-      var localafc = nf.CreateStatistics();
+      var dnsServers = adapter.CreateStatistics();
 
       bool attempt = false;
 
-      foreach (var address in localafc.GetPreferredAddresses().Concat(localafc.GetAlternateAddresses()))
+      foreach (var address in dnsServers.GetPreferredAddresses().Concat(dnsServers.GetAlternateAddresses()))
       {
-        AllowDns(sockets, address, null);
+        AllowDns(ruleManager, address, null);
         attempt = true;
       }
 
       // Reached only when neither the preferred nor the alternate addresses yielded an entry, so
       // no address permit was added.
       if (!attempt)
-        sockets.GetLogger().Warn("Firewall: Included IPs in firewall permits: " + GetAdapterName(nf));
+        ruleManager.GetLogger().Warn("Firewall: Included IPs in firewall permits: " + GetAdapterName(adapter));
     }
 
     private static List<string> GetDriverPaths() =>
@@ -212,11 +212,11 @@ namespace Calmedor.VpnLib
     private void InstallFilters()
     {
       CloseUdpClients();
-      var sockets = new FirewallRules.FirewallRuleManager(logger);
+      var ruleManager = new FirewallRules.FirewallRuleManager(logger);
       // The rules are deleted after the binding rules, and the state is reported as BlockAll
       // last.
-      sockets.DeleteBindingRules(true);
-      DeleteRules(sockets, true);
+      ruleManager.DeleteBindingRules(true);
+      DeleteRules(ruleManager, true);
       SetState(FilterAction.BlockAll);
     }
 
@@ -225,15 +225,15 @@ namespace Calmedor.VpnLib
     /// </summary>
     private bool IsFirstUdpOpen => ikeClient != null && ipSecClient != null;
 
-    private void AllowIkeTraffic(FirewallRules.FirewallRuleManager c, FilterContext tunnel, byte[] ip6local)
+    private void AllowIkeTraffic(FirewallRules.FirewallRuleManager ruleManager, FilterContext tunnel, byte[] serverAddress)
     {
-      ((ILogger)GetFlagValue(c)).Debug("AddIPv6FirewallAllowance!");
+      ((ILogger)GetFlagValue(ruleManager)).Debug("AddIPv6FirewallAllowance!");
       // Inbound and outbound permits for UDP 500 and UDP 4500. Each direction swaps the local and
       // remote port ranges.
-      AddPortRule(c, NF_DIRECTION.NF_D_IN, tunnel.GetRemotePortStart(), GetFirstPort(tunnel), 500, 500, ip6local, null);
-      AddPortRule(c, NF_DIRECTION.NF_D_OUT, 500, 500, GetSecondPort(tunnel), GetFirstPort(tunnel), ip6local, null);
-      AddPortRule(c, NF_DIRECTION.NF_D_IN, GetThirdPort(tunnel), GetFourthPort(tunnel), 4500, 4500, ip6local, null);
-      AddPortRule(c, NF_DIRECTION.NF_D_OUT, 4500, 4500, GetThirdPort(tunnel), tunnel.GetLocalPortEnd(), ip6local, null);
+      AddPortRule(ruleManager, NF_DIRECTION.NF_D_IN, tunnel.GetRemotePortStart(), GetFirstPort(tunnel), 500, 500, serverAddress, null);
+      AddPortRule(ruleManager, NF_DIRECTION.NF_D_OUT, 500, 500, GetSecondPort(tunnel), GetFirstPort(tunnel), serverAddress, null);
+      AddPortRule(ruleManager, NF_DIRECTION.NF_D_IN, GetThirdPort(tunnel), GetFourthPort(tunnel), 4500, 4500, serverAddress, null);
+      AddPortRule(ruleManager, NF_DIRECTION.NF_D_OUT, 4500, 4500, GetThirdPort(tunnel), tunnel.GetLocalPortEnd(), serverAddress, null);
     }
     private void CloseUdpClients()
     {

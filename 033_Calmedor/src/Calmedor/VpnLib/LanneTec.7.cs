@@ -23,100 +23,100 @@ namespace Calmedor.VpnLib
         /// </summary>
         internal void LogRules(ILogger logger, List<nfapinet.NF_RULE_EX> rules)
         {
-            using (var l = logger.GetSubLogger("LogRule"))
+            using (var log = logger.GetSubLogger("LogRule"))
             {
-                foreach (nfapinet.NF_RULE_EX Rule in rules)
+                foreach (nfapinet.NF_RULE_EX rule in rules)
                 {
                     List<string> lines=new List<string>();
 
                     // Protocol, direction and the other numeric fields are logged as raw values,
                     // with no name lookup.
-                    if (Rule.protocol != 0)
-                        lines.Add(string.Format("  - Protocol: {0}", Rule.protocol));
+                    if (rule.protocol != 0)
+                        lines.Add(string.Format("  - Protocol: {0}", rule.protocol));
 
-                    if (Rule.processId != 0)
-                        lines.Add(string.Format("  - ProcessId: {0}", Rule.processId));
+                    if (rule.processId != 0)
+                        lines.Add(string.Format("  - ProcessId: {0}", rule.processId));
 
-                    if (Rule.direction != 0)
-                        lines.Add(string.Format("  - Direction:  {0}", Rule.direction));
+                    if (rule.direction != 0)
+                        lines.Add(string.Format("  - Direction:  {0}", rule.direction));
 
-                    if (Rule.localPort != 0)
+                    if (rule.localPort != 0)
                         lines.Add(string.Format("  - LocalPort:  {0}",
-                                                (ushort) IPAddress.NetworkToHostOrder((short) Rule.localPort)));
+                                                (ushort) IPAddress.NetworkToHostOrder((short) rule.localPort)));
 
-                    if (Rule.remotePort != 0)
+                    if (rule.remotePort != 0)
                         lines.Add(string.Format("  - RemotePort:  {0}",
-                                                (ushort) IPAddress.NetworkToHostOrder((short) Rule.remotePort)));
+                                                (ushort) IPAddress.NetworkToHostOrder((short) rule.remotePort)));
 
-                    if (Rule.ip_family != 0)
-                        lines.Add(string.Format("  - Ip_family:  {0}", Rule.ip_family));
+                    if (rule.ip_family != 0)
+                        lines.Add(string.Format("  - Ip_family:  {0}", rule.ip_family));
 
-                    if (Rule.localIpAddress != null || Rule.localIpAddressMask != null)
+                    if (rule.localIpAddress != null || rule.localIpAddressMask != null)
                     {
                         // With a mask, the address and mask are shown together as one IPNetwork in
                         // CIDR form. Without a mask, only the plain address is shown.
-                        var localIPString = (Rule.localIpAddressMask != null)
-                                                ? IPNetwork.Parse(new IPAddress(Rule.localIpAddress),
-                                                                  new IPAddress(Rule.localIpAddressMask)).ToString()
-                                                : new IPAddress(Rule.localIpAddress).ToString();
+                        var localIPString = (rule.localIpAddressMask != null)
+                                                ? IPNetwork.Parse(new IPAddress(rule.localIpAddress),
+                                                                  new IPAddress(rule.localIpAddressMask)).ToString()
+                                                : new IPAddress(rule.localIpAddress).ToString();
 
                         lines.Add("  - LocalAddress:  " + localIPString);
                     }
 
-                    if (Rule.remoteIpAddress != null || Rule.remoteIpAddressMask != null)
+                    if (rule.remoteIpAddress != null || rule.remoteIpAddressMask != null)
                     {
-                        var remoteIPString = (Rule.remoteIpAddressMask != null)
-                                                 ? IPNetwork.Parse(new IPAddress(Rule.remoteIpAddress),
-                                                                   new IPAddress(Rule.remoteIpAddressMask)).ToString()
-                                                 : new IPAddress(Rule.remoteIpAddress).ToString();
+                        var remoteIPString = (rule.remoteIpAddressMask != null)
+                                                 ? IPNetwork.Parse(new IPAddress(rule.remoteIpAddress),
+                                                                   new IPAddress(rule.remoteIpAddressMask)).ToString()
+                                                 : new IPAddress(rule.remoteIpAddress).ToString();
 
                         lines.Add("  - RemoteAddress:  " + remoteIPString);
                     }
 
-                    if (Rule.filteringFlag != 0)
-                        lines.Add(string.Format("  - FilteringFlag:  {0}", Rule.filteringFlag));
+                    if (rule.filteringFlag != 0)
+                        lines.Add(string.Format("  - FilteringFlag:  {0}", rule.filteringFlag));
 
-                    if (Rule.toLocalPort != 0)
+                    if (rule.toLocalPort != 0)
                         lines.Add(string.Format("  - ToLocalPort:  {0}",
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.toLocalPort)));
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.toLocalPort)));
 
-                    if (Rule.toRemotePort != 0)
+                    if (rule.toRemotePort != 0)
                         lines.Add(string.Format("  - ToRemotePort:  {0}",
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.toRemotePort)));
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.toRemotePort)));
 
-                    if (Rule.interfaceId != 0)
-                        lines.Add(string.Format("  - InterfaceId:  {0}", Rule.interfaceId));
+                    if (rule.interfaceId != 0)
+                        lines.Add(string.Format("  - InterfaceId:  {0}", rule.interfaceId));
 
-                    if (Rule.subInterfaceId != 0)
-                        lines.Add(string.Format("  - SubInterfaceId:  {0}", Rule.subInterfaceId));
+                    if (rule.subInterfaceId != 0)
+                        lines.Add(string.Format("  - SubInterfaceId:  {0}", rule.subInterfaceId));
 
                     // The null-conditional check skips both a null and an empty process name.
-                    if (Rule.processName?.Length > 0)
-                        lines.Add("  - ProcessName:  " + Rule.processName);
+                    if (rule.processName?.Length > 0)
+                        lines.Add("  - ProcessName:  " + rule.processName);
 
                     // A range is logged when either bound is non-zero. Both ends get the same
                     // byte-order swap as single ports.
-                    if (Rule.localPortRange.valueLow != 0 || Rule.localPortRange.valueHigh != 0)
+                    if (rule.localPortRange.valueLow != 0 || rule.localPortRange.valueHigh != 0)
                         lines.Add(string.Format("  - LocalPortRange:  {0} - {1}",
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.localPortRange.valueLow),
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.localPortRange.valueHigh)));
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.localPortRange.valueLow),
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.localPortRange.valueHigh)));
 
-                    if (Rule.remotePortRange.valueLow != 0 || Rule.remotePortRange.valueHigh != 0)
+                    if (rule.remotePortRange.valueLow != 0 || rule.remotePortRange.valueHigh != 0)
                         lines.Add(string.Format("  - RemotePortRange:  {0} - {1}",
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.remotePortRange.valueLow),
-                                                (ushort)IPAddress.NetworkToHostOrder((short)Rule.remotePortRange.valueHigh)));
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.remotePortRange.valueLow),
+                                                (ushort)IPAddress.NetworkToHostOrder((short)rule.remotePortRange.valueHigh)));
 
                     // RedirectTo is printed as the address built from its raw bytes, with no mask
                     // or port.
-                    if (Rule.redirectTo != null)
-                        lines.Add(string.Format("  - RedirectTo:  {0}", new IPAddress(Rule.redirectTo)));
+                    if (rule.redirectTo != null)
+                        lines.Add(string.Format("  - RedirectTo:  {0}", new IPAddress(rule.redirectTo)));
 
-                    if (Rule.localProxyProcessId != 0)
-                        lines.Add(string.Format("  - localProxyProcessId:  {0}", Rule.localProxyProcessId));
+                    if (rule.localProxyProcessId != 0)
+                        lines.Add(string.Format("  - localProxyProcessId:  {0}", rule.localProxyProcessId));
 
                     // Joining with newlines keeps each rule's fields in a single log call, so
                     // entries from different rules stay apart.
-                    l.Debug(string.Join(Environment.NewLine, lines));
+                    log.Debug(string.Join(Environment.NewLine, lines));
                 }
             }
         }

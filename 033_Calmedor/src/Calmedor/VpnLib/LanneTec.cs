@@ -39,28 +39,28 @@ namespace Calmedor.VpnLib
         {
             add
             {
-                EventHandler onException_ = exceptionHandler;
-                EventHandler comparisand;
+                EventHandler current = exceptionHandler;
+                EventHandler snapshot;
                 do
                 {
-                    comparisand = onException_;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(comparisand, value);
-                    onException_ = Interlocked.CompareExchange(ref exceptionHandler, value2, comparisand);
+                    snapshot = current;
+                    EventHandler combined = (EventHandler)Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange(ref exceptionHandler, combined, snapshot);
                 }
-                while ((object)onException_ != comparisand);
+                while ((object)current != snapshot);
             }
             remove
             {
-                EventHandler onException_ = exceptionHandler;
-                EventHandler comparisand;
+                EventHandler current = exceptionHandler;
+                EventHandler snapshot;
 
                 do
                 {
-                    comparisand = onException_;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(comparisand, value);
-                    onException_ = Interlocked.CompareExchange(ref exceptionHandler, value2, comparisand);
+                    snapshot = current;
+                    EventHandler remaining = (EventHandler)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange(ref exceptionHandler, remaining, snapshot);
                 }
-                while ((object)onException_ != comparisand);
+                while ((object)current != snapshot);
             }
         }
 
@@ -104,12 +104,12 @@ namespace Calmedor.VpnLib
 
                 try
                 {
-                    FirewallRuleManager cleaningContainer = new FirewallRuleManager(disposableLogger);
+                    FirewallRuleManager ruleManager = new FirewallRuleManager(disposableLogger);
 
                     // Rules are deleted before the IKE allowances are added, so the new rules are
                     // not mixed with those left from the previous state.
-                    cleaningContainer.DeleteRules(false);
-                    AllowIkeTraffic(cleaningContainer, diversionRules, (byte[])GetIpAddressBytes(remoteIp));
+                    ruleManager.DeleteRules(false);
+                    AllowIkeTraffic(ruleManager, diversionRules, (byte[])GetIpAddressBytes(remoteIp));
                     LogDebug(disposableLogger, ResolveString(1958));
                     SetState(FilterAction.None);
                 }
@@ -189,9 +189,9 @@ namespace Calmedor.VpnLib
                 // and the error is handled.
                 SetState(FilterAction.VpnOnly);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                HandleError(ex2, (string)ResolveString(2356));
+                HandleError(ex, (string)ResolveString(2356));
             }
             finally
             {
@@ -222,9 +222,9 @@ namespace Calmedor.VpnLib
 
             // The adapter is read again after the rules are applied so the logged value reflects
             // the state after the change.
-            AdapterData.VpnAdapter c = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
-            RefreshAdapter(c);
-            LogDebug(logger, string.Format((string)ResolveString(2236), GetInterfaceIndex(c)));
+            AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
+            RefreshAdapter(adapter);
+            LogDebug(logger, string.Format((string)ResolveString(2236), GetInterfaceIndex(adapter)));
         }
     }
 }
