@@ -37,28 +37,28 @@ namespace Calmedor.VpnLib
                     FirewallParams fp = (FirewallParams)GetFirewallParams(GetServiceSettings(configuration));
                     if (fp.Mode == SplitTunnelMode.None)
                     {
-                        disposableLogger.Debug((string)ResolveString(2902));
+                        disposableLogger.Debug(ResolveString(2902));
                         return;
                     }
                     // SetState below records SplitTunnel, so a repeated call returns here instead
                     // of adding duplicate rules.
                     if (GetState() != FilterAction.None)
                     {
-                        disposableLogger.Debug(string.Format((string)ResolveString(2950), GetState()));
+                        disposableLogger.Debug(string.Format(ResolveString(2950), GetState()));
                         return;
                     }
                     // Exclude mode acts on the blacklisted apps and Include mode on the
                     // whitelisted ones.
                     List<string> list = (fp.Mode == SplitTunnelMode.Blacklisted) ? fp.BlacklistedApps : fp.WhitelistedApps;
-                    disposableLogger.Info(string.Format((string)ResolveString(3032), fp.Mode) + (list.Any() ? Environment.NewLine + string.Join(Environment.NewLine, list) : (string)ResolveString(3108)));
+                    disposableLogger.Info(string.Format(ResolveString(3032), fp.Mode) + (list.Any() ? Environment.NewLine + string.Join(Environment.NewLine, list) : ResolveString(3108)));
                     RefreshAdapter(vpnAdapter);
                     RefreshAdapter(defaultAdapter);
                     bool hasDefaultGateway = vpnAdapter.HasDefaultGateway();
                     ICollection<UnicastIPAddressInformation> addresses = defaultAdapter.GetUnicastAddresses();
                     UnicastIPAddressInformation ipv4 = addresses.FirstOrDefault((UnicastIPAddressInformation a) => a.Address.AddressFamily == AddressFamily.InterNetwork);
-                    disposableLogger.Debug((string)ResolveString(3122) + ((ipv4 == null) ? (string)ResolveString(3166) : ipv4.Address.ToString()));
+                    disposableLogger.Debug(ResolveString(3122) + ((ipv4 == null) ? ResolveString(3166) : ipv4.Address.ToString()));
                     UnicastIPAddressInformation ipv6 = null;
-                    disposableLogger.Debug((string)ResolveString(3178) + ((ipv6 == null) ? (string)ResolveString(3166) : ipv6.Address.ToString()));
+                    disposableLogger.Debug(ResolveString(3178) + ((ipv6 == null) ? ResolveString(3166) : ipv6.Address.ToString()));
                     if (fp.Mode == SplitTunnelMode.Whitelisted)
                     {
                         // Driver paths are appended only in Include mode, before trimming, so they
@@ -98,7 +98,7 @@ namespace Calmedor.VpnLib
                     // found.
                     if (!hasDefaultGateway || ipv6 == null)
                     {
-                        disposableLogger.Debug(hasDefaultGateway ? (string)ResolveString(3222) : (string)ResolveString(3316));
+                        disposableLogger.Debug(hasDefaultGateway ? ResolveString(3222) : ResolveString(3316));
                         BlockIpv6Interface(ruleManager, (int)GetInterfaceIndex(vpnAdapter));
                         BlockIpv6Interface(ruleManager, (int)GetInterfaceIndex(defaultAdapter));
                     }

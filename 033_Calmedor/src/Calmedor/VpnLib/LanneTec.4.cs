@@ -27,14 +27,14 @@ namespace Calmedor.VpnLib
           var backup = (SettingsBackup)GetBackupState(configuration);
           if (backup.LanneTecBackup.RoutesToDelete.Count > 0)
           {
-            log.Debug((string)ResolveString(3790));
+            log.Debug(ResolveString(3790));
             foreach (var route in backup.LanneTecBackup.RoutesToDelete)
             {
               var entry = route;
               uint result = NativeInterop.IpHelperApi.DeleteRoute(ref entry);
               log.Debug(result == 0
-                ? string.Format((string)ResolveString(3948), route)
-                : string.Format((string)ResolveString(3856), route, result));
+                ? string.Format(ResolveString(3948), route)
+                : string.Format(ResolveString(3856), route, result));
             }
             // Clearing the list and saving the configuration means a later disconnect won't try to
             // delete these routes again.
@@ -60,7 +60,7 @@ namespace Calmedor.VpnLib
               rulesEx = new List<NF_RULE_EX> { RuleSet.ReservedRuleFactory.ReservedRule };
               enablenetbios = true;
               state = FilterAction.BlockAll;
-              message = (string)ResolveString(4286);
+              message = ResolveString(4286);
             }
             else
             {
@@ -72,7 +72,7 @@ namespace Calmedor.VpnLib
               rulesEx.Add(RuleSet.ReservedRuleFactory.ReservedRule);
               enablenetbios = true;
               state = FilterAction.LimitApps;
-              message = (string)ResolveString(4200);
+              message = ResolveString(4200);
             }
           }
           else
@@ -109,7 +109,7 @@ namespace Calmedor.VpnLib
 
             enablenetbios = false;
             state = FilterAction.LimitConnectivity;
-            message = (string)ResolveString(4098);
+            message = ResolveString(4098);
           }
 
           // Diversion rules go in front of every rule built above. Without an IKEv2 configuration,

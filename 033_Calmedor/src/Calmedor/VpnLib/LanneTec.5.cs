@@ -15,10 +15,10 @@ namespace Calmedor.VpnLib
 			// HostToNetworkOrder has only int/short/long overloads, so the port is widened to int,
 			// swapped, and the top 16 bits taken; e.g. port 80 (0x0050) becomes 0x5000 on a
 			// little-endian host.
-			rule.localPort = (ushort)(IPAddress.HostToNetworkOrder((int)localPort) >> 16);
-			rule.remotePort = (ushort)(IPAddress.HostToNetworkOrder((int)remotePort) >> 16);
-			rule.toLocalPort = (ushort)(IPAddress.HostToNetworkOrder((int)toLocalPort) >> 16);
-			rule.toRemotePort = (ushort)(IPAddress.HostToNetworkOrder((int)toRemotePort) >> 16);
+			rule.localPort = (ushort)(IPAddress.HostToNetworkOrder(localPort) >> 16);
+			rule.remotePort = (ushort)(IPAddress.HostToNetworkOrder(remotePort) >> 16);
+			rule.toLocalPort = (ushort)(IPAddress.HostToNetworkOrder(toLocalPort) >> 16);
+			rule.toRemotePort = (ushort)(IPAddress.HostToNetworkOrder(toRemotePort) >> 16);
 			rule.remoteIpAddress = remoteAddress;
 			// A null mask falls back to the shared IPv4 mask.
 			rule.remoteIpAddressMask = remoteMask ?? ipv4Mask;

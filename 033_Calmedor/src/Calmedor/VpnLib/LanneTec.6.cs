@@ -23,9 +23,9 @@ namespace Calmedor.VpnLib
         private FilterEventHandler InitializeDriver()
         {
             string baseDirectory = Path.GetDirectoryName((string)GetAssemblyLocation(GetExecutingAssembly()));
-            string osFolder = IsWindows8OrGreater() ? (string)ResolveString(5002) : ResourceStrings.GetString(4990);
-            string architectureFolder = Is64BitOperatingSystem() ? (string)ResolveString(5026) : (string)ResolveString(5014);
-            string driverSourcePath = (string)CombinePathArray(new string[] { baseDirectory, (string)ResolveString(1714), osFolder, architectureFolder, (string)ResolveString(5040) });
+            string osFolder = IsWindows8OrGreater() ? ResolveString(5002) : ResourceStrings.GetString(4990);
+            string architectureFolder = Is64BitOperatingSystem() ? ResolveString(5026) : ResolveString(5014);
+            string driverSourcePath = (string)CombinePathArray(new string[] { baseDirectory, ResolveString(1714), osFolder, architectureFolder, ResolveString(5040) });
 
             FilterEventHandler eventHandler = new FilterEventHandler();
             LogDebug(this.logger, ResolveString(5076));
@@ -77,7 +77,7 @@ namespace Calmedor.VpnLib
                         // or older versions keep the installed driver.
                         if (CompareVersions(sourceVersion, installedVersion) > 0)
                         {
-                            LogDebug(this.logger, string.Format((string)ResolveString(5314), sourceVersion, installedVersion));
+                            LogDebug(this.logger, string.Format(ResolveString(5314), sourceVersion, installedVersion));
                             if (!ServiceControllerExtensions.IsStoppedOrStopPending(service))
                             {
                                 LogDebug(this.logger, ResolveString(5428));
@@ -127,7 +127,7 @@ namespace Calmedor.VpnLib
 
             if (nfStatus != NF_STATUS.NF_STATUS_SUCCESS)
             {
-                LogDebug(this.logger, string.Format((string)ResolveString(5830), nfStatus));
+                LogDebug(this.logger, string.Format(ResolveString(5830), nfStatus));
 
                 bool driverCopied = false;
                 // At most two copy attempts. A failure on the first stops the service and waits
@@ -163,7 +163,7 @@ namespace Calmedor.VpnLib
                     {
                         if (attempt == 1)
                         {
-                            this.logger.ErrorWithSentry((string)ResolveString(5910), ex);
+                            this.logger.ErrorWithSentry(ResolveString(5910), ex);
                         }
                         else
                         {
@@ -209,7 +209,7 @@ namespace Calmedor.VpnLib
                 nfStatus = NFAPI.nf_registerDriver(ResourceStrings.GetString(5116));
                 if (nfStatus != NF_STATUS.NF_STATUS_SUCCESS)
                 {
-                    ProcessStartOutput result = ProcessHelper.Start(ResourceStrings.GetString(6080), (string)ResolveString(6088), null);
+                    ProcessStartOutput result = ProcessHelper.Start(ResourceStrings.GetString(6080), ResolveString(6088), null);
 
                     bool started = false;
                     // 1056 is the Windows "service already running" exit code. In that case the
@@ -223,7 +223,7 @@ namespace Calmedor.VpnLib
                     if (!started)
                     {
                         const int errorInvalidImageHash = 577; // 0x241 ERROR_INVALID_IMAGE_HASH
-                        var ex = new RecoverableException((string)FormatStringThreeArgs(ResourceStrings.GetString(6274), nfStatus, GetExitCode(result)));
+                        var ex = new RecoverableException(FormatStringThreeArgs(ResourceStrings.GetString(6274), nfStatus, GetExitCode(result)));
                         // Records whether the copy succeeded, so the thrown error shows if a stale
                         // driver may still be in place.
                         AddDictionaryEntry(ex.Data, ResourceStrings.GetString(6398), driverCopied);
@@ -246,7 +246,7 @@ namespace Calmedor.VpnLib
                 else
                 {
                     LogDebug(this.logger, ResolveString(6478));
-                    nfStatus = NFAPI.nf_init((string)ResolveString(5116), eventHandler);
+                    nfStatus = NFAPI.nf_init(ResolveString(5116), eventHandler);
                     if (nfStatus != NF_STATUS.NF_STATUS_SUCCESS)
                     {
                         // Registration worked but init did not. A plain Exception is thrown here,

@@ -94,7 +94,7 @@ namespace Calmedor.VpnLib
 
                 if (reapply)
                 {
-                    using (IDisposableLogger log = (IDisposableLogger)owner.logger.GetSubLogger(""))
+                    using (IDisposableLogger log = owner.logger.GetSubLogger(""))
                     {
                         log.Debug("");
                         owner.VpnDisconnected(log, null, null);

@@ -82,7 +82,7 @@ namespace Calmedor.VpnLib
         {
             if (remoteIp == null)
             {
-                throw new ArgumentNullException((string)ResolveString(1800));
+                throw new ArgumentNullException(ResolveString(1800));
             }
             // When the first UDP check fails, filters are installed instead and the state is not
             // changed here.
@@ -97,7 +97,7 @@ namespace Calmedor.VpnLib
             {
                 return;
             }
-            Calmedor.Common.Logging.IDisposableLogger disposableLogger = logger.GetSubLogger((string)ResolveString(1820));
+            Calmedor.Common.Logging.IDisposableLogger disposableLogger = logger.GetSubLogger(ResolveString(1820));
             try
             {
                 LogDebug(disposableLogger, FormatString(ResolveString(1876), GetState()));
@@ -115,14 +115,14 @@ namespace Calmedor.VpnLib
                 }
                 catch (Exception exception)
                 {
-                    HandleError(exception, (string)ResolveString(1998));
+                    HandleError(exception, ResolveString(1998));
                 }
             }
             finally
             {
                 if (disposableLogger != null)
                 {
-                    ((IDisposable)disposableLogger).Dispose();
+                    disposableLogger.Dispose();
                 }
             }
         }
@@ -135,7 +135,7 @@ namespace Calmedor.VpnLib
         {
             if (!isActive)
             {
-                RecoverableException exception = new RecoverableException((string)ResolveString(2096));
+                RecoverableException exception = new RecoverableException(ResolveString(2096));
                 SetRecoverable(exception, false);
                 throw exception;
             }
@@ -159,10 +159,10 @@ namespace Calmedor.VpnLib
                 }
                 AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
                 adapter.Refresh();
-                ((Calmedor.Common.Logging.ILogger)disposableLogger).Debug((string)FormatString(ResolveString(2236), GetInterfaceIndex(adapter)));
+                disposableLogger.Debug(FormatString(ResolveString(2236), GetInterfaceIndex(adapter)));
                 RefreshAdapter(vpnAdapter);
                 int tunnelIndex = (int)vpnAdapter.GetInterfaceIndex();
-                LogDebug(disposableLogger, string.Format((string)ResolveString(2278), tunnelIndex, GetState()));
+                LogDebug(disposableLogger, string.Format(ResolveString(2278), tunnelIndex, GetState()));
                 // Base rules cover DHCP, ICMP and loopback; more specific rules are inserted in
                 // front of them.
                 List<NF_RULE_EX> list = new List<NF_RULE_EX>
@@ -175,7 +175,7 @@ namespace Calmedor.VpnLib
                 // diversion, or a single rule for the remote address.
                 if (IsFirstUdpOpen)
                 {
-                    list.InsertRange(0, (IEnumerable<NF_RULE_EX>)VpnRuleBuilder.BuildVpnRules(remote, diversionRules));
+                    list.InsertRange(0, VpnRuleBuilder.BuildVpnRules(remote, diversionRules));
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace Calmedor.VpnLib
             }
             catch (Exception ex)
             {
-                HandleError(ex, (string)ResolveString(2356));
+                HandleError(ex, ResolveString(2356));
             }
             finally
             {
@@ -201,7 +201,7 @@ namespace Calmedor.VpnLib
 
         internal void BlockEverything()
         {
-            ApplyFirewallRules((string)ResolveString(2416), FilterAction.BlockEverything, null, null, null);
+            ApplyFirewallRules(ResolveString(2416), FilterAction.BlockEverything, null, null, null);
         }
 
         /// <summary>
@@ -213,18 +213,18 @@ namespace Calmedor.VpnLib
             IPAddress remote, 
             Calmedor.ComLib.IKEv2Configuration ikev2conf = null)
         {
-            logger.Debug(string.Concat((string)ResolveString(2450), remote == null ? null : remote.ToString()));
+            logger.Debug(string.Concat(ResolveString(2450), remote == null ? null : remote.ToString()));
             if (remote == null)
             {
                 LogDebug(logger, ResolveString(2470));
             }
-            ApplyFirewallRules((string)ResolveString(2508), FilterAction.SafeConnect, vpnAdapter, remote, ikev2conf);
+            ApplyFirewallRules(ResolveString(2508), FilterAction.SafeConnect, vpnAdapter, remote, ikev2conf);
 
             // The adapter is read again after the rules are applied so the logged value reflects
             // the state after the change.
             AdapterData.VpnAdapter adapter = (AdapterData.VpnAdapter)GetProposedAdapter(GetNetworkAdapters(configuration));
             RefreshAdapter(adapter);
-            LogDebug(logger, string.Format((string)ResolveString(2236), GetInterfaceIndex(adapter)));
+            LogDebug(logger, string.Format(ResolveString(2236), GetInterfaceIndex(adapter)));
         }
     }
 }
