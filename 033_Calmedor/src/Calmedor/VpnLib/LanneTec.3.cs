@@ -68,8 +68,7 @@ namespace Calmedor.VpnLib
                     // Every entry is trimmed, so a configured " app.exe " becomes "app.exe" before
                     // rules are built.
                     list = list.Select((string p) => p.Trim()).ToList();
-                    SplitTunnelMode splitTunnelMode = fp.Mode;
-                    switch (splitTunnelMode)
+                    switch (fp.Mode)
                     {
                     case SplitTunnelMode.Blacklisted:
                         // A rule is added only for address families the default adapter actually

@@ -206,8 +206,7 @@ namespace Calmedor.VpnLib
       // A rule with filteringFlag 0, added through the rule manager with 1 as its second argument.
       var rule = new NF_RULE();
       rule.filteringFlag = 0;
-      var ruleex = rule;
-      new FirewallRules.FirewallRuleManager(logger).AddRule(ruleex, 1);
+      new FirewallRules.FirewallRuleManager(logger).AddRule(rule, 1);
     }
     private void InstallFilters()
     {

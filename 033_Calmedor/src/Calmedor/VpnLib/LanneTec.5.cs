@@ -25,8 +25,7 @@ namespace Calmedor.VpnLib
 			rule.ip_family = 2;
 			rule.direction = (byte)direction;
 			rule.filteringFlag = 32768U;
-			NF_RULE finalRule = rule;
-			ApplyRule(ruleManager, finalRule, 0);
+			ApplyRule(ruleManager, rule, 0);
 		}
 
 		internal static string TrimPath(object path, int maxLength = 260)
@@ -98,8 +97,7 @@ namespace Calmedor.VpnLib
 			// 23 is the Windows AF_INET6 value; 2 is AF_INET.
 			rule.ip_family = 23;
 			rule.interfaceId = interfaceId;
-			NF_RULE finalRule = rule;
-			ApplyRule(ruleManager, finalRule, 1);
+			ApplyRule(ruleManager, rule, 1);
 		}
 
 		private void AllowDns(FirewallRules.FirewallRuleManager ruleManager, IPAddress address, byte[] mask = null)
@@ -115,8 +113,7 @@ namespace Calmedor.VpnLib
 			if (mask == null)
 				remoteMask = GetAddressFamily(address) == AddressFamily.InterNetwork ? ipv4Mask : ipv6Mask;
 			rule.remoteIpAddressMask = remoteMask;
-			NF_RULE finalRule = rule;
-			ruleManager.AddRule(finalRule, 1);
+			ruleManager.AddRule(rule, 1);
 		}
 	}
 }
