@@ -140,7 +140,7 @@ namespace Calmedor.VpnLib
         private partial class FilterEventHandler : nfapinet.NF_EventHandler
         {
             private bool isOpen;
-            private string processName;
+            private string hostName;
             private AddressFamily family;
             private byte[] payload;
             private readonly object logger;
@@ -151,10 +151,10 @@ namespace Calmedor.VpnLib
                 set { isOpen = value; }
             }
 
-            public string ProcessName
+            public string HostName
             {
-                get { return processName; }
-                set { processName = value; }
+                get { return hostName; }
+                set { hostName = value; }
             }
 
             public AddressFamily Family
@@ -174,10 +174,10 @@ namespace Calmedor.VpnLib
                 // The same logger name as the outer class is used, so the driver's thread messages
                 // appear under LanneTec in the log.
                 this.logger = GetLogger(typeof (LanneTec).Name);
-                // A new handler starts open, with an empty process name, an unspecified family and
+                // A new handler starts open, with an empty host name, an unspecified family and
                 // no payload. Callers read these as "nothing set yet".
                 this.isOpen = true;
-                this.processName = string.Empty;
+                this.hostName = string.Empty;
                 this.family = AddressFamily.Unspecified;
                 this.payload = null;
             }

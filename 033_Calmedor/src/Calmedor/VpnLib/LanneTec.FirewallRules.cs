@@ -22,14 +22,14 @@ namespace Calmedor.VpnLib
 				// If either argument is null, the override is turned off.
 				if (hostname == null || remote == null)
 				{
-					this.filterEventHandler.ProcessName = string.Empty;
+					this.filterEventHandler.HostName = string.Empty;
 					this.filterEventHandler.Family = AddressFamily.Unspecified;
 					this.filterEventHandler.Payload = null;
 					log.Debug("Disable dns override");
 				}
 				else
 				{
-					this.filterEventHandler.ProcessName = hostname;
+					this.filterEventHandler.HostName = hostname;
 					this.filterEventHandler.Family = remote.AddressFamily;
 					var isIPv4 = remote.AddressFamily == AddressFamily.InterNetwork;
 					var bufSize = isIPv4 ? 4 : 16;

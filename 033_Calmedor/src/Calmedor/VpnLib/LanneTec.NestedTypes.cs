@@ -235,7 +235,7 @@ namespace Calmedor.VpnLib
                     return;
                 }
 
-                if (ProcessName.Equals(host) && Family.Equals(family))
+                if (HostName.Equals(host) && Family.Equals(family))
                 {
                     byte[] payload = Payload;
                     if (payload != null && payload.Length != 0)
