@@ -26,10 +26,10 @@ namespace NetworkAdapterDetection
     private object lastAdapter;
     private static readonly string[] excludedAdapterNames = new string[4]
     {
-      ResourceStrings.xXIgRQwRZE(808),
-      ResourceStrings.xXIgRQwRZE(844),
-      ResourceStrings.xXIgRQwRZE(882),
-      ResourceStrings.xXIgRQwRZE(944)
+      ResourceStrings.GetString(808),
+      ResourceStrings.GetString(844),
+      ResourceStrings.GetString(882),
+      ResourceStrings.GetString(944)
     };
 
     private NetworkAdapter GetAdapterForTarget(string destinationHost)
@@ -43,20 +43,20 @@ namespace NetworkAdapterDetection
       int adapterError = IpHelperApi.gmndBk0QjG(ref destination, out interfaceIndex);
       if (adapterError == 0)
         return new NetworkAdapter(interfaceIndex);
-      using (IDisposableLogger subLogger = (IDisposableLogger) this.logger.GetSubLogger(ResourceStrings.xXIgRQwRZE(502)))
+      using (IDisposableLogger subLogger = (IDisposableLogger) this.logger.GetSubLogger(ResourceStrings.GetString(502)))
       {
-        subLogger.Error(string.Format(ResourceStrings.xXIgRQwRZE(544), adapterError), null);
+        subLogger.Error(string.Format(ResourceStrings.GetString(544), adapterError), null);
         // Only error 1231 gets a fallback lookup; any other code goes straight to the exception
         // below.
         if (adapterError == 1231)
         {
-          subLogger.Debug(ResourceStrings.xXIgRQwRZE(634));
+          subLogger.Debug(ResourceStrings.GetString(634));
           // A result of zero or less means the fallback found nothing, and the original error is
           // thrown.
           interfaceIndex = GetInterfaceIndexForAddress(ip);
           if (interfaceIndex > 0)
           {
-            subLogger.Debug(string.Format(ResourceStrings.xXIgRQwRZE(704), interfaceIndex));
+            subLogger.Debug(string.Format(ResourceStrings.GetString(704), interfaceIndex));
             return new NetworkAdapter(interfaceIndex);
           }
         }
@@ -90,6 +90,6 @@ namespace NetworkAdapterDetection
       return 0;
     }
 
-    private void OnNetworkChanged(object sender, EventArgs e) => this.RefreshNetworkAdapters((string) null, ResourceStrings.xXIgRQwRZE(956));
+    private void OnNetworkChanged(object sender, EventArgs e) => this.RefreshNetworkAdapters((string) null, ResourceStrings.GetString(956));
   }
 }

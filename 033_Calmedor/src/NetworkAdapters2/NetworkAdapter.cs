@@ -462,7 +462,7 @@ namespace NetworkAdapters2
 
 		private static string GetStringResource(int id)
 		{
-			return ResourceStrings.xXIgRQwRZE(id);
+			return ResourceStrings.GetString(id);
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace NetworkAdapters3 {
         }
 
         internal static object GetLocalizedString(int id) {
-            return StringTable.ResourceStrings.xXIgRQwRZE(id);
+            return StringTable.ResourceStrings.GetString(id);
         }
 
         public void Refresh() {

@@ -11,12 +11,12 @@ internal abstract class RegistryHelper
 
 		public static void SyncRegistryMarker(bool remove)
 		{
-			RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.ResourceStrings.xXIgRQwRZE(25086), writable: true);
+			RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.ResourceStrings.GetString(25086), writable: true);
 			try
 			{
 				if (registryKey == null)
 				{
-					throw new Exception(StringTable.ResourceStrings.xXIgRQwRZE(25170));
+					throw new Exception(StringTable.ResourceStrings.GetString(25170));
 				}
 				// The lock only serialises callers in this process; the existence check and delete
 				// are not atomic against other processes.
@@ -24,14 +24,14 @@ internal abstract class RegistryHelper
 				{
 					if (remove)
 					{
-						if (System.Linq.Enumerable.Contains(registryKey.GetSubKeyNames(), StringTable.ResourceStrings.xXIgRQwRZE(25268)))
+						if (System.Linq.Enumerable.Contains(registryKey.GetSubKeyNames(), StringTable.ResourceStrings.GetString(25268)))
 						{
-							registryKey.DeleteSubKey(StringTable.ResourceStrings.xXIgRQwRZE(25268));
+							registryKey.DeleteSubKey(StringTable.ResourceStrings.GetString(25268));
 						}
 					}
 					else
 					{
-						registryKey.CreateSubKey(StringTable.ResourceStrings.xXIgRQwRZE(25268));
+						registryKey.CreateSubKey(StringTable.ResourceStrings.GetString(25268));
 					}
 				}
 			}
@@ -49,18 +49,18 @@ internal abstract class RegistryHelper
 			using RegistryKey registryKey = GetRegistryKey(interfaceId, family, writable: true);
 			// An empty or null-containing collection is written as an empty string, which
 			// ReadTokens then returns as an empty array.
-			string s = ((!Calmedor.Common.CollectionExtensions.IsEmptyOrWithNulls((System.Collections.Generic.ICollection<string>)values)) ? string.Join(StringTable.ResourceStrings.xXIgRQwRZE(9360), (string[])values) : "");
-			registryKey.SetValue(StringTable.ResourceStrings.xXIgRQwRZE(25310), s, RegistryValueKind.String);
+			string s = ((!Calmedor.Common.CollectionExtensions.IsEmptyOrWithNulls((System.Collections.Generic.ICollection<string>)values)) ? string.Join(StringTable.ResourceStrings.GetString(9360), (string[])values) : "");
+			registryKey.SetValue(StringTable.ResourceStrings.GetString(25310), s, RegistryValueKind.String);
 		}
 
 		public static string[] ReadRegistryTokens(object interfaceId, RouteFlags family)
 		{
-			return ReadTokens(interfaceId, family, StringTable.ResourceStrings.xXIgRQwRZE(25310));
+			return ReadTokens(interfaceId, family, StringTable.ResourceStrings.GetString(25310));
 		}
 
 		public static string[] ReadRegistryTokensFromKey(object interfaceId, RouteFlags family)
 		{
-			return ReadTokens(interfaceId, family, StringTable.ResourceStrings.xXIgRQwRZE(25334));
+			return ReadTokens(interfaceId, family, StringTable.ResourceStrings.GetString(25334));
 		}
 
 		private static string[] ReadTokens(object interfaceId, RouteFlags family, string valueName)
@@ -96,7 +96,7 @@ internal abstract class RegistryHelper
 					// Each view is tried separately, so a failure in the 32-bit view does not stop
 					// the 64-bit pass.
 					using (RegistryKey registryKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, view))
-					using (RegistryKey uninstallKey = registryKey.OpenSubKey(StringTable.ResourceStrings.xXIgRQwRZE(25366), writable: true))
+					using (RegistryKey uninstallKey = registryKey.OpenSubKey(StringTable.ResourceStrings.GetString(25366), writable: true))
 					{
 						if (uninstallKey == null)
 						{
@@ -112,7 +112,7 @@ internal abstract class RegistryHelper
 									// A missing display name converts to an empty string, so it
 									// matches only if displayName is empty. A null entryKey throws
 									// and the catch below skips this entry.
-									if (!Convert.ToString(entryKey.GetValue(StringTable.ResourceStrings.xXIgRQwRZE(25500))).Contains((string)displayName))
+									if (!Convert.ToString(entryKey.GetValue(StringTable.ResourceStrings.GetString(25500))).Contains((string)displayName))
 									{
 										continue;
 									}
@@ -120,7 +120,7 @@ internal abstract class RegistryHelper
 								// The matched subkey name is kept after deletion because linked
 								// entries are found by comparing their value to it.
 								uninstallKey.DeleteSubKey(subKeyName);
-								using (RegistryKey registryKey3 = registryKey.OpenSubKey(StringTable.ResourceStrings.xXIgRQwRZE(25526), writable: true))
+								using (RegistryKey registryKey3 = registryKey.OpenSubKey(StringTable.ResourceStrings.GetString(25526), writable: true))
 								{
 									if (registryKey3 == null)
 									{
@@ -131,7 +131,7 @@ internal abstract class RegistryHelper
 									{
 										using (RegistryKey relatedKey = registryKey3.OpenSubKey(subKeyName2))
 										{
-											if (Convert.ToString(relatedKey.GetValue(StringTable.ResourceStrings.xXIgRQwRZE(25684))) != subKeyName)
+											if (Convert.ToString(relatedKey.GetValue(StringTable.ResourceStrings.GetString(25684))) != subKeyName)
 											{
 												continue;
 											}
@@ -162,11 +162,11 @@ internal abstract class RegistryHelper
             // Every family other than IPv6 uses the first path.
             if (family != RouteFlags.IPv6)
             {
-                obj = StringTable.ResourceStrings.xXIgRQwRZE(25710);
+                obj = StringTable.ResourceStrings.GetString(25710);
             }
             else
             {
-                obj = StringTable.ResourceStrings.xXIgRQwRZE(25838);
+                obj = StringTable.ResourceStrings.GetString(25838);
             }
 
             // interfaceId is appended directly, so it must carry any separator and formatting the

@@ -10,11 +10,6 @@ namespace StringTable
             return string.Empty;
         }
 
-        public static string xXIgRQwRZE(int id)
-        {
-            return string.Empty;
-        }
-
         public static string Get(int id)
         {
             return string.Empty;

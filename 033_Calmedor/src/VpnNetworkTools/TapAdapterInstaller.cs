@@ -25,9 +25,9 @@ namespace VpnNetworkTools
             var baseDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // The folder follows the operating system's bitness, not the process's, so a 32-bit
             // process on a 64-bit OS uses the 64-bit tool.
-            var architecture = System.Environment.Is64BitOperatingSystem ? ResourceStrings.xXIgRQwRZE(9322) : ResourceStrings.xXIgRQwRZE(9312);
-            installerPath = Path.Combine(baseDirectory, driverFolder, architecture, ResourceStrings.xXIgRQwRZE(9332));
-            logger = LoggerFactory.Get(ResourceStrings.xXIgRQwRZE(9278));
+            var architecture = System.Environment.Is64BitOperatingSystem ? ResourceStrings.GetString(9322) : ResourceStrings.GetString(9312);
+            installerPath = Path.Combine(baseDirectory, driverFolder, architecture, ResourceStrings.GetString(9332));
+            logger = LoggerFactory.Get(ResourceStrings.GetString(9278));
         }
 
         public void RunInstallerAndLog(
@@ -45,7 +45,7 @@ namespace VpnNetworkTools
             {
                 var output = ProcessHelper.Start(
                     installerPath,
-                    string.Concat(command, ResourceStrings.xXIgRQwRZE(9360), target, ResourceStrings.xXIgRQwRZE(9360), name),
+                    string.Concat(command, ResourceStrings.GetString(9360), target, ResourceStrings.GetString(9360), name),
                     null);
                 // Exit codes 0, 10, 11 and 13 count as accepted. Any exception, even alongside
                 // exit code 0, falls through to the warning.
@@ -62,14 +62,14 @@ namespace VpnNetworkTools
                 // appended only when present, because string.Concat treats null pieces as empty.
                 logger.Warn(
                     string.Concat(
-                        ResourceStrings.xXIgRQwRZE(9366),
+                        ResourceStrings.GetString(9366),
                         output.ExitCode.ToString(),
                         output.Exception == null
                             ? null
-                            : ResourceStrings.xXIgRQwRZE(9424) + output.Exception,
+                            : ResourceStrings.GetString(9424) + output.Exception,
                         string.IsNullOrEmpty(output.Output)
                             ? null
-                            : ResourceStrings.xXIgRQwRZE(9454) + output.Output));
+                            : ResourceStrings.GetString(9454) + output.Output));
             }
         }
 
@@ -78,12 +78,12 @@ namespace VpnNetworkTools
             switch (category)
             {
                 case EventCategory.General:
-                    return ResourceStrings.xXIgRQwRZE(9478);
+                    return ResourceStrings.GetString(9478);
                 case EventCategory.Network:
-                    return ResourceStrings.xXIgRQwRZE(9486);
+                    return ResourceStrings.GetString(9486);
             }
 
-            throw new ArgumentOutOfRangeException(ResourceStrings.xXIgRQwRZE(9494), category, null);
+            throw new ArgumentOutOfRangeException(ResourceStrings.GetString(9494), category, null);
         }
 
         /// <summary>
@@ -94,32 +94,32 @@ namespace VpnNetworkTools
         {
             if (level.HasFlag(LogLevel.None))
             {
-                yield return ResourceStrings.xXIgRQwRZE(27902);
+                yield return ResourceStrings.GetString(27902);
             }
 
             if (level.HasFlag(LogLevel.Trace))
             {
-                yield return ResourceStrings.xXIgRQwRZE(27924);
+                yield return ResourceStrings.GetString(27924);
             }
 
             if (level.HasFlag(LogLevel.Debug))
             {
-                yield return ResourceStrings.xXIgRQwRZE(27950);
+                yield return ResourceStrings.GetString(27950);
             }
 
             if (level.HasFlag(LogLevel.Info))
             {
-                yield return ResourceStrings.xXIgRQwRZE(27972);
+                yield return ResourceStrings.GetString(27972);
             }
 
             if (level.HasFlag(LogLevel.Warn))
             {
-                yield return ResourceStrings.xXIgRQwRZE(27994);
+                yield return ResourceStrings.GetString(27994);
             }
 
             if (level.HasFlag(LogLevel.Error))
             {
-                yield return ResourceStrings.xXIgRQwRZE(28012);
+                yield return ResourceStrings.GetString(28012);
             }
         }
     }

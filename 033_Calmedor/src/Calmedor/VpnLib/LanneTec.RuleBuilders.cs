@@ -91,7 +91,7 @@ namespace Calmedor.VpnLib
 
 		private static void BlockIpv6Interface(FirewallRules.FirewallRuleManager ruleManager, int interfaceId)
 		{
-			LogDebug(GetFlagValue(ruleManager), StringTable.ResourceStrings.xXIgRQwRZE(4896));
+			LogDebug(GetFlagValue(ruleManager), StringTable.ResourceStrings.GetString(4896));
 			NF_RULE rule = default(NF_RULE);
 			rule.filteringFlag = 1U;
 			// 23 is the Windows AF_INET6 value; 2 is AF_INET.

@@ -126,7 +126,7 @@ namespace Tunnel.Client
 
         private bool chainValid;
 
-        private static string LookupString(int id) => StringTable.ResourceStrings.xXIgRQwRZE(id);
+        private static string LookupString(int id) => StringTable.ResourceStrings.GetString(id);
 
         public string GetAccessToken() => accessToken;
 

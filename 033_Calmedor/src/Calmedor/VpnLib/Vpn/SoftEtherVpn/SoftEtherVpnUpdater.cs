@@ -22,7 +22,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
 
         public SoftEtherVpnUpdater()
         {
-            ILogger logger = LoggerFactory.Get(StringTable.ResourceStrings.xXIgRQwRZE(14972));
+            ILogger logger = LoggerFactory.Get(StringTable.ResourceStrings.GetString(14972));
             this.logger = logger;
         }
 
@@ -76,11 +76,11 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
                             // ErrorWithSentry.
                             if (ex1 is CustomMessageException)
                             {
-                                this.logger.Error(StringTable.ResourceStrings.xXIgRQwRZE(29556), ex1);
+                                this.logger.Error(StringTable.ResourceStrings.GetString(29556), ex1);
                             }
                             else
                             {
-                                this.logger.ErrorWithSentry(StringTable.ResourceStrings.xXIgRQwRZE(29556), ex1, null, null);
+                                this.logger.ErrorWithSentry(StringTable.ResourceStrings.GetString(29556), ex1, null, null);
                             }
                         }
                     }
@@ -99,7 +99,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
             }
             else
             {
-                this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14258));
+                this.logger.Debug(StringTable.ResourceStrings.GetString(14258));
             }
         }
 
@@ -122,13 +122,13 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
                         // stopping anything.
                         this.StopVpnService();
                         new FilesCopier().Copy(executablePath, PathHelper.GetBasePath(), null);
-                        this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14340));
+                        this.logger.Debug(StringTable.ResourceStrings.GetString(14340));
                     }
                     catch (FilesCopierException ex)
                     {
                         // Copy failures are rewrapped as CustomMessageException so they are logged
                         // without being sent to Sentry.
-                        throw new CustomMessageException(StringTable.ResourceStrings.xXIgRQwRZE(14388) + ex.Message);
+                        throw new CustomMessageException(StringTable.ResourceStrings.GetString(14388) + ex.Message);
                     }
                     finally
                     {
@@ -152,8 +152,8 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
 
         private void StopVpnService()
         {
-            this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14430));
-            using (ServiceController controller = ServiceControllerExtensions.GetService(StringTable.ResourceStrings.xXIgRQwRZE(13054)))
+            this.logger.Debug(StringTable.ResourceStrings.GetString(14430));
+            using (ServiceController controller = ServiceControllerExtensions.GetService(StringTable.ResourceStrings.GetString(13054)))
             {
                 if (controller != null)
                 {
@@ -170,7 +170,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
                     }
                     catch (Exception exception)
                     {
-                        throw new CustomMessageException(StringTable.ResourceStrings.xXIgRQwRZE(14466) + exception.Message);
+                        throw new CustomMessageException(StringTable.ResourceStrings.GetString(14466) + exception.Message);
                     }
                 }
             }
@@ -178,7 +178,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
 
         private string UnpackFiles(string cabFile)
         {
-            this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14572));
+            this.logger.Debug(StringTable.ResourceStrings.GetString(14572));
             // A fresh GUID name makes a collision unlikely. Any existing folder with that name is
             // still cleared so the unpack starts from an empty directory.
             Guid guid = Guid.NewGuid();
@@ -193,11 +193,11 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
             }
             catch (Exception)
             {
-                throw new Exception(StringTable.ResourceStrings.xXIgRQwRZE(14610));
+                throw new Exception(StringTable.ResourceStrings.GetString(14610));
             }
             if (!Unpacker.Unpack(cabFile, path))
             {
-                throw new CustomMessageException(StringTable.ResourceStrings.xXIgRQwRZE(14670));
+                throw new CustomMessageException(StringTable.ResourceStrings.GetString(14670));
             }
             return path;
         }
@@ -212,7 +212,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
             int num = 0;
             while (num < 3)
             {
-                this.logger.Debug(string.Format(StringTable.ResourceStrings.xXIgRQwRZE(14704), (num + 1), 3, url));
+                this.logger.Debug(string.Format(StringTable.ResourceStrings.GetString(14704), (num + 1), 3, url));
                 // Reset before each attempt so the catch block deletes only this attempt's temp
                 // file, or nothing if GetTempFileName itself failed.
                 path = null;
@@ -234,28 +234,28 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
                     {
                         Thread.Sleep(2000);
                     }
-                    this.logger.Error(StringTable.ResourceStrings.xXIgRQwRZE(14826), exception);
+                    this.logger.Error(StringTable.ResourceStrings.GetString(14826), exception);
                     IOHelper.SafeDelete(path);
                 }
                 num++;
             }
-            throw new CustomMessageException(StringTable.ResourceStrings.xXIgRQwRZE(14858));
+            throw new CustomMessageException(StringTable.ResourceStrings.GetString(14858));
         }
 
         private void VerifyHash(string filePath, string sha256)
         {
-            this.logger.Debug(StringTable.ResourceStrings.xXIgRQwRZE(14934));
+            this.logger.Debug(StringTable.ResourceStrings.GetString(14934));
             using (HashAlgorithm algorithm = HashHelper.GetSha256())
             {
                 using (FileStream stream = File.OpenRead(filePath))
                 {
-                    string hash = BitConverter.ToString(algorithm.ComputeHash(stream)).Replace(StringTable.ResourceStrings.xXIgRQwRZE(14966), string.Empty).ToLower();
+                    string hash = BitConverter.ToString(algorithm.ComputeHash(stream)).Replace(StringTable.ResourceStrings.GetString(14966), string.Empty).ToLower();
                     // The computed digest is lower-cased and compared by exact string equality, so
                     // the caller must pass the expected SHA-256 as lowercase hex with no
                     // separators. Any other casing or format fails verification.
                     if (hash != sha256)
                     {
-                        throw new CustomMessageException(StringTable.ResourceStrings.xXIgRQwRZE(14670));
+                        throw new CustomMessageException(StringTable.ResourceStrings.GetString(14670));
                     }
                 }
             }
