@@ -32,7 +32,7 @@ namespace NetworkAdapters3 {
         /// The GUID is always Guid.Empty, written in the format held by string entry 360.
         /// </summary>
         public PublicNetworkAdapter() {
-            RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+            Bootstrap.PreparationHook.Prepare();
             System.Guid guid = System.Guid.Empty;
             adapterGuid = guid.ToString((string)GetLocalizedString(360));
             // This list starts empty and is never filled here. Callers receive this same instance

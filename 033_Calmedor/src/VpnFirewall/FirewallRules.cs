@@ -67,7 +67,7 @@ namespace VpnFirewall {
                 return ((System.Net.IPAddress)address).GetAddressBytes();
             }
             internal static void EnsureNativeLoaded() {
-                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+                Bootstrap.PreparationHook.Prepare();
             }
             /// <summary>
             /// Ports go to the driver in network byte order. For example, 500 (0x01F4) becomes
@@ -107,7 +107,7 @@ namespace VpnFirewall {
                 Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
             }
             internal static void PrepareNativeLibrary() {
-                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+                Bootstrap.PreparationHook.Prepare();
             }
         }
 
@@ -117,7 +117,7 @@ namespace VpnFirewall {
                 Bootstrap.EmbeddedAssemblyLoader.EnsureInitialized();
             }
             internal static void PrepareReservedLibrary() {
-                RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+                Bootstrap.PreparationHook.Prepare();
             }
         }
 
@@ -243,7 +243,7 @@ namespace VpnFirewall {
                     return ((System.Net.IPAddress)mask).GetAddressBytes();
                 }
                 internal static void InitializeDhcpNative() {
-                    RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+                    Bootstrap.PreparationHook.Prepare();
                 }
                 internal static short ToNetworkPort(short port) {
                     return System.Net.IPAddress.HostToNetworkOrder(port);
@@ -257,7 +257,7 @@ namespace VpnFirewall {
                 internal static readonly nfapinet.NF_RULE_EX LoopbackRule;
                 static LoopbackRuleHolder() {
                     LoadSettingsData();
-                    RKCj2APq0JFXaAuMYxQ.XYyaFEPPR344QxPUAXR.Prepare();
+                    Bootstrap.PreparationHook.Prepare();
                     nfapinet.NF_RULE_EX rule = default(nfapinet.NF_RULE_EX);
                     rule.filteringFlag = 129u;
                     LoopbackRule = rule;

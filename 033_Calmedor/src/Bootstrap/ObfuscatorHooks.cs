@@ -9,11 +9,8 @@ namespace Bootstrap
         {
         }
     }
-}
 
-namespace RKCj2APq0JFXaAuMYxQ
-{
-    internal static class XYyaFEPPR344QxPUAXR
+    internal static class PreparationHook
     {
         internal static void Prepare()
         {
