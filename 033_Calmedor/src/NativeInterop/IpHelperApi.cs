@@ -47,10 +47,10 @@ namespace NativeInterop
         internal struct RouteRowValue
         {
             /// <summary>Address family (2: IPv4, 23: IPv6).</summary>
-            public uint bZsN2iieu7;
+            public uint Family;
             public ulong InterfaceLuid;
             /// <summary>Interface index.</summary>
-            public uint CMwNgN5wIp;
+            public uint InterfaceIndex;
             public uint MaxReassemblySize;
             public ulong InterfaceIdentifier;
             public uint MinRouterAdvertisementInterval;
@@ -75,7 +75,7 @@ namespace NativeInterop
             public uint[] ZoneIndices;
             public uint SitePrefixLength;
             /// <summary>Interface metric.</summary>
-            public uint OhoNUU1bjp;
+            public uint Metric;
             public uint NlMtu;
             public byte Connected;
             public byte SupportsWakeUpPatterns;
@@ -91,26 +91,22 @@ namespace NativeInterop
 
         /// <summary>GetIpForwardTable.</summary>
         [DllImport("iphlpapi.dll", EntryPoint = "GetIpForwardTable")]
-        internal static extern uint C0ddmb6b2H(IntPtr table, ref int size, bool order);
+        internal static extern uint GetIpForwardTable(IntPtr table, ref int size, bool order);
 
         /// <summary>CreateIpForwardEntry.</summary>
         [DllImport("iphlpapi.dll", EntryPoint = "CreateIpForwardEntry")]
-        internal static extern uint C00dLdGAoe(ref RouteEntry route);
-
-        /// <summary>DeleteIpForwardEntry.</summary>
-        [DllImport("iphlpapi.dll", EntryPoint = "DeleteIpForwardEntry")]
-        internal static extern uint siCdvJDvJJ(ref RouteEntry route);
+        internal static extern uint CreateIpForwardEntry(ref RouteEntry route);
 
         [DllImport("iphlpapi.dll", EntryPoint = "DeleteIpForwardEntry")]
         internal static extern uint DeleteRoute(ref RouteEntry route);
 
         /// <summary>GetIpInterfaceEntry.</summary>
         [DllImport("iphlpapi.dll", EntryPoint = "GetIpInterfaceEntry")]
-        internal static extern uint R83d3gdyMJ(ref RouteRowValue row);
+        internal static extern uint GetIpInterfaceEntry(ref RouteRowValue row);
 
         /// <summary>FlushIpNetTable: empties the ARP cache of one interface.</summary>
         [DllImport("iphlpapi.dll", EntryPoint = "FlushIpNetTable")]
-        internal static extern uint wEgdJwlTVn(uint interfaceIndex);
+        internal static extern uint FlushIpNetTable(uint interfaceIndex);
 
         [DllImport("iphlpapi.dll")]
         private static extern int GetBestInterface(uint destination, out int interfaceIndex);
@@ -125,7 +121,7 @@ namespace NativeInterop
         /// GetBestInterface: the interface that routes to destination (an IPv4 address as the
         /// system stores it); zero when found, else a Windows error code.
         /// </summary>
-        internal static int gmndBk0QjG(ref uint destination, out int interfaceIndex)
+        internal static int FindBestInterface(ref uint destination, out int interfaceIndex)
         {
             return GetBestInterface(destination, out interfaceIndex);
         }

@@ -16,11 +16,11 @@ namespace NativeRouteTables
             var size = 0;
             // The first call passes no buffer and ignores its result; it only fills size with the
             // number of bytes needed.
-            NativeInterop.IpHelperApi.C0ddmb6b2H(IntPtr.Zero, ref size, false);
+            NativeInterop.IpHelperApi.GetIpForwardTable(IntPtr.Zero, ref size, false);
             var buffer = Marshal.AllocHGlobal(size);
             try
             {
-                CheckResult(NativeInterop.IpHelperApi.C0ddmb6b2H(buffer, ref size, false));
+                CheckResult(NativeInterop.IpHelperApi.GetIpForwardTable(buffer, ref size, false));
                 // The buffer starts with a 32-bit row count, and the rows follow right after it at
                 // offset 4.
                 var count = Marshal.ReadInt32(buffer);
@@ -47,16 +47,16 @@ namespace NativeRouteTables
 
         public static void DisposeRow(RouteEntry route)
         {
-            CheckResult(NativeInterop.IpHelperApi.siCdvJDvJJ(ref route));
+            CheckResult(NativeInterop.IpHelperApi.DeleteRoute(ref route));
         }
 
         public static uint CalculateSize(int interfaceIndex)
         {
             var row = new RouteRowValue();
-            row.bZsN2iieu7 = 2u;
-            row.CMwNgN5wIp = (uint)interfaceIndex;
-            CheckResult(NativeInterop.IpHelperApi.R83d3gdyMJ(ref row));
-            return row.OhoNUU1bjp;
+            row.Family = 2u;
+            row.InterfaceIndex = (uint)interfaceIndex;
+            CheckResult(NativeInterop.IpHelperApi.GetIpInterfaceEntry(ref row));
+            return row.Metric;
         }
 
         public static RouteEntry GetRouteRow(object destination, object mask, int interfaceIndex, IPAddress gateway = null)
@@ -80,7 +80,7 @@ namespace NativeRouteTables
             // The route takes its metric from the interface, so it matches what CalculateSize
             // reports for that index.
             route.Qw3NiRoY8I = (int)CalculateSize(interfaceIndex);
-            CheckResult(NativeInterop.IpHelperApi.C00dLdGAoe(ref route));
+            CheckResult(NativeInterop.IpHelperApi.CreateIpForwardEntry(ref route));
             return route;
         }
 

@@ -40,7 +40,7 @@ namespace NetworkAdapterDetection
       uint destination = IpRangeHelper.ToIpv4UInt(ip);
       int interfaceIndex;
       // A zero return means a route was found and interfaceIndex holds the adapter to use.
-      int adapterError = IpHelperApi.gmndBk0QjG(ref destination, out interfaceIndex);
+      int adapterError = IpHelperApi.FindBestInterface(ref destination, out interfaceIndex);
       if (adapterError == 0)
         return new NetworkAdapter(interfaceIndex);
       using (IDisposableLogger subLogger = (IDisposableLogger) this.logger.GetSubLogger(ResourceStrings.GetString(502)))

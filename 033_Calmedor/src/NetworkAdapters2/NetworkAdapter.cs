@@ -335,7 +335,7 @@ namespace NetworkAdapters2
 			}
 
 			// A non-zero status is only logged; the caller is not told that the flush failed.
-			uint status = IpHelperApi.wEgdJwlTVn(index);
+			uint status = IpHelperApi.FlushIpNetTable(index);
 
 			if (status != 0u)
 			{
