@@ -7,7 +7,7 @@ namespace Logging
         /// <summary>
         /// The network interfaces of the machine.
         /// </summary>
-        public static NetworkInterface[] cLok0FJFRV()
+        public static NetworkInterface[] GetAllNetworkInterfaces()
         {
             return NetworkInterface.GetAllNetworkInterfaces();
         }

@@ -76,7 +76,7 @@ namespace NetworkAdapterDetection
       IPAddress localAddress = null;
       if (!NetworkHelper.CanConnect(address, out latency, out localAddress))
         return 0;
-      foreach (NetworkInterface networkInterface in LoggingHelper.cLok0FJFRV().Where(i => i.OperationalStatus == OperationalStatus.Up))
+      foreach (NetworkInterface networkInterface in LoggingHelper.GetAllNetworkInterfaces().Where(i => i.OperationalStatus == OperationalStatus.Up))
       {
         IPInterfaceProperties ipProps = networkInterface.GetIPProperties();
         foreach (UnicastIPAddressInformation unicastAddress in ipProps.UnicastAddresses)

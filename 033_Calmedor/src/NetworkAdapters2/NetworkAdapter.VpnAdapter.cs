@@ -14,7 +14,7 @@ namespace NetworkAdapters2
         /// The adapter whose interface id or name is the given text.
         /// </summary>
         internal NetworkAdapter(string id)
-            : this(LoggingHelper.cLok0FJFRV(), id)
+            : this(LoggingHelper.GetAllNetworkInterfaces(), id)
         {
         }
 

@@ -37,7 +37,7 @@ namespace NetworkAdapters2
 		{
 			// The first interface whose index equals id is used. If none matches, the constructor
 			// throws.
-			networkInterface = (from z in LoggingHelper.cLok0FJFRV()
+			networkInterface = (from z in LoggingHelper.GetAllNetworkInterfaces()
 								where InterfaceIndexHelper.GetInterfaceIndex(z) == id
 								select z).FirstOrDefault();
 
@@ -82,7 +82,7 @@ namespace NetworkAdapters2
 				throw new ArgumentNullException(GetStringResource(7496));
 			}
 
-			IEnumerable<NetworkInterface> nics = LoggingHelper.cLok0FJFRV();
+			IEnumerable<NetworkInterface> nics = LoggingHelper.GetAllNetworkInterfaces();
 			networkInterface = (from z in nics
 								where z.Name == name
 								select z).FirstOrDefault();
@@ -379,7 +379,7 @@ namespace NetworkAdapters2
 		/// </summary>
 		public void RefreshInterface()
 		{
-			NetworkInterface networkInterface = (from z in LoggingHelper.cLok0FJFRV()
+			NetworkInterface networkInterface = (from z in LoggingHelper.GetAllNetworkInterfaces()
 												 where z.Id == Id
 												 select z).FirstOrDefault<NetworkInterface>();
 			if (networkInterface == null)

@@ -83,7 +83,7 @@ namespace VpnConnectionHandling
             }
 
             // The client names the Windows adapter of its virtual adapter after the adapter.
-            var adapter = new NetworkAdapter(Logging.LoggingHelper.cLok0FJFRV().First(i => i.Name.IndexOf(accountName, StringComparison.OrdinalIgnoreCase) >= 0).Id);
+            var adapter = new NetworkAdapter(Logging.LoggingHelper.GetAllNetworkInterfaces().First(i => i.Name.IndexOf(accountName, StringComparison.OrdinalIgnoreCase) >= 0).Id);
             Connection.NetworkAdapters.RefreshAdapters(adapter);
             adapter.AreDnsAddressesValid(settings.DnsAddresses, RouteFlags.IPv4);
             adapter.AreDnsAddressesValid(settings.DnsAddressesV6, RouteFlags.IPv6);

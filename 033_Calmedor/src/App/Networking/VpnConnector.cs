@@ -119,9 +119,9 @@ namespace App.Networking
 					adapterIds.Add(line.Substring(0, 38));
 				}
 
-				// An adapter counts only when its id also appears in the list from cLok0FJFRV, not
+				// An adapter counts only when its id also appears in the list from GetAllNetworkInterfaces, not
 				// just in the tool's output.
-				var count = LoggingHelper.cLok0FJFRV().Count(i => adapterIds.Contains(i.Id));
+				var count = LoggingHelper.GetAllNetworkInterfaces().Count(i => adapterIds.Contains(i.Id));
 				if (count > 0)
 				{
 					found = true;
