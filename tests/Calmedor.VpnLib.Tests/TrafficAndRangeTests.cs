@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Calmedor.ComLib;
 using IpRangeUtilities;
 using TrafficMonitoring;
-using uWWr3RxTVGGSdOVMnRg;
 using Xunit;
 
 namespace Calmedor.VpnLib.Tests

@@ -12,18 +12,16 @@ using System.Net.Sockets;
 using AddressLists;
 using AdapterData;
 using NativeInterop;
-using HJJ8hCxcs9EtxfdkvUb;
 using InterfaceIndex;
 using Logging;
 using RegistryTools;
 using ProcessRunner;
 using Routing;
-using TJrn7JxN0db6b2HI83g;
-using uWWr3RxTVGGSdOVMnRg;
+using TrafficMonitoring;
 using VpnNetworkTools;
 using WlanScanner;
 using StringTable;
-using LogLevel = TJrn7JxN0db6b2HI83g.LogLevel;
+using LogLevel = VpnNetworkTools.LogLevel;
 
 namespace NetworkAdapters2
 {

@@ -19,7 +19,7 @@ namespace NetworkAdapters3 {
     /// An adapter that holds no real interface. Every query returns an empty, zero, null or Unknown
     /// value, and every setter does nothing.
     /// </summary>
-    internal partial class PublicNetworkAdapter : AdapterData.VpnAdapter, Calmedor.VpnLib.IPublicNetworkAdapter, uWWr3RxTVGGSdOVMnRg.TrafficCounter {
+    internal partial class PublicNetworkAdapter : AdapterData.VpnAdapter, Calmedor.VpnLib.IPublicNetworkAdapter, TrafficMonitoring.TrafficCounter {
 
         private readonly string adapterGuid;
         private readonly System.Collections.Generic.ICollection<System.Net.NetworkInformation.UnicastIPAddressInformation> unicastAddresses;

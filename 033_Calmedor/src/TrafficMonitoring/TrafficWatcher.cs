@@ -4,7 +4,6 @@ using Calmedor.ComLib;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using uWWr3RxTVGGSdOVMnRg;
 
 namespace TrafficMonitoring
 {

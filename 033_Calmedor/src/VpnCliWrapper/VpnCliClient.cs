@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using Calmedor.Common;
 using Calmedor.Common.Logging;
-using CliResponse = XeXWGJxloGn5alSgXiG.CliResponse;
 using ResourceStrings = StringTable.ResourceStrings;
 
 namespace VpnCliWrapper

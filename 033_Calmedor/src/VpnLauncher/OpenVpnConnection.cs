@@ -14,7 +14,6 @@ using Calmedor.Common;
 using Calmedor.Common.Logging;
 using Calmedor.VpnLib;
 using CommandLine;
-using HJJ8hCxcs9EtxfdkvUb;
 using Routing;
 using StringTable;
 using Telnet;
@@ -23,7 +22,7 @@ using NetworkAdapters2;
 using VpnConnections;
 using VpnNetworkTools;
 using ConnectionSettings = VpnSettings.ConnectionSettings;
-using LogLevel = TJrn7JxN0db6b2HI83g.LogLevel;
+using LogLevel = VpnNetworkTools.LogLevel;
 
 namespace VpnLauncher
 {

@@ -6,11 +6,7 @@ using System.Reflection;
 using Calmedor.Common;
 using Calmedor.Common.Logging;
 
-using HJJ8hCxcs9EtxfdkvUb;
-
 using StringTable;
-
-using TJrn7JxN0db6b2HI83g;
 
 namespace VpnNetworkTools
 {

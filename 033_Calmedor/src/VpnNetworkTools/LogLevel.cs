@@ -1,6 +1,6 @@
 using System;
 
-namespace TJrn7JxN0db6b2HI83g
+namespace VpnNetworkTools
 {
     /// <summary>
     /// The adapter bindings the adapter tool acts on, one run per flag set.

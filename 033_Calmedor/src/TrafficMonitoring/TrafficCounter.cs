@@ -1,4 +1,4 @@
-namespace uWWr3RxTVGGSdOVMnRg
+namespace TrafficMonitoring
 {
     /// <summary>
     /// Byte totals of an adapter since it came up.

@@ -1,4 +1,4 @@
-namespace HJJ8hCxcs9EtxfdkvUb
+namespace VpnNetworkTools
 {
     /// <summary>
     /// Which command the adapter tool runs for each binding.

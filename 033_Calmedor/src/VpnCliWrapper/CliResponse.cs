@@ -1,4 +1,4 @@
-namespace XeXWGJxloGn5alSgXiG
+namespace VpnCliWrapper
 {
     /// <summary>
     /// The answer of the VPN client's command line to one command: success, the lines it printed,
