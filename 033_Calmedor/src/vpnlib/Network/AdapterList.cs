@@ -33,7 +33,7 @@ namespace vpnlib.Network
         /// Does nothing unless Configuration.AvoidDNSLeak is on, both adapters are known and the
         /// VPN adapter has DNS servers.
         /// </summary>
-        public static void StartDNSLeakAvoidense()
+        public static void StartDNSLeakAvoidance()
         {
             lock (_sync)
             {
@@ -55,7 +55,7 @@ namespace vpnlib.Network
             }
         }
 
-        public static void StopDNSLeakAvoidense()
+        public static void StopDNSLeakAvoidance()
         {
             lock (_sync)
             {

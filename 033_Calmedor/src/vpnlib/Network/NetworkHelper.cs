@@ -10,7 +10,7 @@ namespace vpnlib.Network
         /// DNS servers of RAS entries and adapters are IPv4: any other address throws
         /// ArgumentException. Null arrays and null items pass (they mean "reset").
         /// </summary>
-        public static void IPAdressValidator(IPAddress[] addresses)
+        public static void IPAddressValidator(IPAddress[] addresses)
         {
             if (addresses == null)
                 return;

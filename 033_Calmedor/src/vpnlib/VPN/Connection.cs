@@ -201,7 +201,7 @@ namespace vpnlib.VPN
 
             // DNS leak avoidance is started only on Connected, so a failed dial skips stopping it.
             if (State != ConnectionState.Connecting)
-                AdapterList.StopDNSLeakAvoidense();
+                AdapterList.StopDNSLeakAvoidance();
             // The extern adapter is kept after an unwanted drop.
             if (unblockInternetIfBlocked)
                 AdapterList.ExternAdapter = null;
@@ -222,7 +222,7 @@ namespace vpnlib.VPN
         /// </summary>
         private void OnConnectedStateEntered(bool existingConnection)
         {
-            AdapterList.StartDNSLeakAvoidense();
+            AdapterList.StartDNSLeakAvoidance();
 
             if (FeatureConfiguration.UseTrafficMonitor)
             {
@@ -317,7 +317,7 @@ namespace vpnlib.VPN
             // changed.
             if (State != ConnectionState.Connected)
                 throw new NotSupportedException("Not connected");
-            NetworkHelper.IPAdressValidator(dnsServer);
+            NetworkHelper.IPAddressValidator(dnsServer);
 
             NetworkAdapter internalAdapter = AdapterList.VPNAdapter;
             if (internalAdapter != null)

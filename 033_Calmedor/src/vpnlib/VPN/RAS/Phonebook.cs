@@ -44,7 +44,7 @@ namespace vpnlib.VPN.RAS
         {
             // Names are matched without regard to case. An existing entry is kept unless force is
             // set, in which case it is removed and created again.
-            RasEntry entry = GetEntriesInteral().FirstOrDefault(e => string.Equals(e.Name, entryName, StringComparison.CurrentCultureIgnoreCase));
+            RasEntry entry = GetEntriesInternal().FirstOrDefault(e => string.Equals(e.Name, entryName, StringComparison.CurrentCultureIgnoreCase));
             if (entry != null)
             {
                 if (force)
@@ -73,14 +73,14 @@ namespace vpnlib.VPN.RAS
            
         }
 
-        private RasEntry[] GetEntriesInteral()
+        private RasEntry[] GetEntriesInternal()
         {
             return _book.Entries.ToArray();
         }
 
         public IEnumerable<RASEntry> GetEntries()
         {
-            return GetEntriesInteral().Select(e => new RASEntry(e));
+            return GetEntriesInternal().Select(e => new RASEntry(e));
         }
 
         private bool AreEntriesInitializing()
@@ -100,7 +100,7 @@ namespace vpnlib.VPN.RAS
             var strat = RASHelper.GetStrategy(protocol);
             // Throws InvalidOperationException when no entry uses the strategy; GetEntryName
             // throws ArgumentException instead.
-            entry = GetEntriesInteral().First(e => e.VpnStrategy == strat);
+            entry = GetEntriesInternal().First(e => e.VpnStrategy == strat);
             return new RASEntry(entry);
         }
 
@@ -108,7 +108,7 @@ namespace vpnlib.VPN.RAS
         {
             RasEntry entry;
             var strategy = RASHelper.GetStrategy(protocol);
-            entry = GetEntriesInteral().FirstOrDefault(e => e.VpnStrategy == strategy);
+            entry = GetEntriesInternal().FirstOrDefault(e => e.VpnStrategy == strategy);
             if (entry == null)
                 throw new ArgumentException("no such protocol found");
             return entry.Name;

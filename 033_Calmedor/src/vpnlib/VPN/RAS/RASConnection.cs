@@ -275,14 +275,14 @@ namespace vpnlib.VPN.RAS
         private void OnConnected(bool fireEvent, RasConnection con)
         {
             AdapterList.VPNAdapter = new NetworkAdapter(con.Device.Name, _entry.EntryName);
-            var aapter = AdapterList.VPNAdapter;
+            var adapter = AdapterList.VPNAdapter;
 
 
             //add vpn connection and auto-startup service to monitor
             _connectionMonitor.AddVpnConnectionToMonitor(con.EntryName);
 
             // Store previous DNS Server
-            aapter.OrigDnsServer = aapter.GetDNS().Take(2).ToArray();
+            adapter.OrigDnsServer = adapter.GetDNS().Take(2).ToArray();
 
             // The linkage fix runs only on systems older than Vista.
             if (!OSVersionHelper.IsWindowsVistaOrGreater)
@@ -294,13 +294,13 @@ namespace vpnlib.VPN.RAS
             }
 
             // Set MTU
-            aapter.SetMTU(Configuration.VPNAdapaterMTU.HasValue?Configuration.VPNAdapaterMTU.Value:_externAdapter.GetMTU());
+            adapter.SetMTU(Configuration.VPNAdapaterMTU.HasValue?Configuration.VPNAdapaterMTU.Value:_externAdapter.GetMTU());
 
             // Set DNS
             if (!_entry.DnsAddresses.IsEmpty() &&
                 _entry.DnsAddresses.All(b => !Equals(IPAddress.Any, b)))
             {
-                aapter.SetDNS(_entry.DnsAddresses);
+                adapter.SetDNS(_entry.DnsAddresses);
             }
 
             if (fireEvent)

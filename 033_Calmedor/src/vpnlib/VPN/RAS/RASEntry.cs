@@ -62,7 +62,7 @@ namespace vpnlib.VPN.RAS
             }
             else
             {
-                NetworkHelper.IPAdressValidator(options.DNSServer);
+                NetworkHelper.IPAddressValidator(options.DNSServer);
 
                 _entry.DnsAddress = options.DNSServer[0];
                 // Only the first two servers are kept; a single server clears the alternate.
