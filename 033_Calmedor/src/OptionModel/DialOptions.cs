@@ -21,13 +21,13 @@ namespace OptionModel
         public string Password { get; private set; }
 
         /// <summary>Whether CHAP is required.</summary>
-        public void SetFlag(bool requireChap)
+        public void SetRequireChap(bool requireChap)
         {
             RequireChap = requireChap;
         }
 
         /// <summary>Whether MS-CHAP v2 is required.</summary>
-        public void SetEnabled(bool requireMSChap2)
+        public void SetRequireMSChap2(bool requireMSChap2)
         {
             RequireMSChap2 = requireMSChap2;
         }

@@ -127,11 +127,11 @@ namespace Calmedor.VpnLib.Vpn.Ras
                     break;
                 case VpnProtocol.Sstp:
                     vpnEntry.SetProtocol(VpnProtocol.Sstp);
-                    // SSTP gets explicitly configured options (flag off, enabled on), while IKEv2
+                    // SSTP gets explicitly configured options (CHAP off, MS-CHAP v2 on), while IKEv2
                     // takes the defaults.
                     var options = new OptionModel.DialOptions();
-                    options.SetFlag(false);
-                    options.SetEnabled(true);
+                    options.SetRequireChap(false);
+                    options.SetRequireMSChap2(true);
                     vpnEntry.AddOption(options);
                     break;
                 default:
