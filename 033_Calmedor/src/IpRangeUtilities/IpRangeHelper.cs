@@ -6,10 +6,10 @@ namespace IpRangeUtilities
 
 	static class IpRangeHelper
 	{
-		public static IEnumerable<string> GetIpRange(object c, object d)
+		public static IEnumerable<string> GetIpRange(object startAddress, object endAddress)
 		{
-			string ipStart = (string)c;
-			string ipEnd = (string)d;
+			string ipStart = (string)startAddress;
+			string ipEnd = (string)endAddress;
 			long start = IpToLong(ipStart);
 			long end = IpToLong(ipEnd);
 			while (end >= start)
@@ -36,32 +36,32 @@ namespace IpRangeUtilities
 			}
 		}
 
-		public static uint ToIpv4UInt(this object c)
+		public static uint ToIpv4UInt(this object address)
 		{
 			// Bytes are read in machine byte order, so on little-endian hosts this differs from
 			// IpToLong.
-			return BitConverter.ToUInt32(((IPAddress)c).GetAddressBytes(), 0);
+			return BitConverter.ToUInt32(((IPAddress)address).GetAddressBytes(), 0);
 		}
 
-		private static long GetSubnetMask(int c)
+		private static long GetSubnetMask(int prefixLength)
 		{
-			return (long)(Math.Pow(2.0, 32.0) - Math.Pow(2.0, (double)(32 - c)));
+			return (long)(Math.Pow(2.0, 32.0) - Math.Pow(2.0, (double)(32 - prefixLength)));
 		}
 
-		private static string LongToIp(long c)
+		private static string LongToIp(long value)
 		{
 			IPAddress iPAddress;
-			if (IPAddress.TryParse(c.ToString(), out iPAddress))
+			if (IPAddress.TryParse(value.ToString(), out iPAddress))
 			{
 				return iPAddress.ToString();
 			}
 			return "";
 		}
 
-		private static long IpToLong(object c)
+		private static long IpToLong(object address)
 		{
 			IPAddress iPAddress;
-			if (IPAddress.TryParse((string)c, out iPAddress))
+			if (IPAddress.TryParse((string)address, out iPAddress))
 			{
 				byte[] bytes = iPAddress.GetAddressBytes();
 				return (long)bytes[0] << 24 | (long)bytes[1] << 16 | (long)bytes[2] << 8 | (long)bytes[3];

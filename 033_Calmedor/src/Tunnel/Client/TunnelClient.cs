@@ -130,60 +130,60 @@ namespace Tunnel.Client
 
         public string GetAccessToken() => accessToken;
 
-        public void SetAccessToken(string c)
+        public void SetAccessToken(string value)
         {
-            accessToken = c;
+            accessToken = value;
         }
 
-        public void SetUserName(string c)
+        public void SetUserName(string value)
         {
-            userName = c;
+            userName = value;
         }
 
-        public void SetHostName(string c)
+        public void SetHostName(string value)
         {
-            hostName = c;
+            hostName = value;
         }
 
-        public void SetHost(string c)
+        public void SetHost(string value)
         {
-            host = c;
+            host = value;
             // Keeps the first dot-separated label, e.g. "ab.example.net" gives "ab". A null
             // argument throws.
-            hostPrefix = c.Split('.')[0];
+            hostPrefix = value.Split('.')[0];
         }
 
-        public void SetEndpointAddress(string c)
+        public void SetEndpointAddress(string value)
         {
-            endpointAddress = c;
+            endpointAddress = value;
         }
 
         public bool GetNeedsRefresh() => needsRefresh;
 
-        private void SetNeedsRefresh(bool c)
+        private void SetNeedsRefresh(bool value)
         {
-            needsRefresh = c;
+            needsRefresh = value;
         }
 
         public ushort GetPort() => port;
 
-        private void SetPort(ushort c)
+        private void SetPort(ushort value)
         {
-            port = c;
+            port = value;
         }
 
         public bool GetPinMatched() => pinMatched;
 
-        private void SetPinMatched(bool c)
+        private void SetPinMatched(bool value)
         {
-            pinMatched = c;
+            pinMatched = value;
         }
 
         public bool GetChainValid() => chainValid;
 
-        private void SetChainValid(bool c)
+        private void SetChainValid(bool value)
         {
-            chainValid = c;
+            chainValid = value;
         }
 
         public string GetInfo() => CallApi<string>(LookupString(22046));
@@ -208,7 +208,7 @@ namespace Tunnel.Client
             return info;
         }
 
-        private T CallApi<T>(string c, Dictionary<string, string> d = null)
+        private T CallApi<T>(string path, Dictionary<string, string> parameters = null)
         {
             Dictionary<string, string> body = new Dictionary<string, string> {
 				{
@@ -230,9 +230,9 @@ namespace Tunnel.Client
                 body.Add(LookupString(22224), userName);
                 body.Add(LookupString(22244), hostName);
             }
-            if (d != null)
+            if (parameters != null)
             {
-                foreach (KeyValuePair<string, string> pair in d)
+                foreach (KeyValuePair<string, string> pair in parameters)
                 {
                     // Caller entries never overwrite the base keys. Duplicates are silently
                     // dropped.
@@ -246,7 +246,7 @@ namespace Tunnel.Client
             T result = default;
             if (GetPort() != 0)
             {
-                result = PostRequest<T>(c, GetPort(), bytes, true);
+                result = PostRequest<T>(path, GetPort(), bytes, true);
             }
             else
             {
@@ -255,7 +255,7 @@ namespace Tunnel.Client
                 // (timeout, TLS rejection) leaves the status null, so the loop moves on.
                 foreach (ushort candidatePort in ports)
                 {
-                    result = PostRequest<T>(c, candidatePort, bytes, true);
+                    result = PostRequest<T>(path, candidatePort, bytes, true);
                     Nullable<HttpStatusCode> nullable = lastStatusCode;
                     if (nullable.HasValue)
                     {
@@ -309,7 +309,7 @@ namespace Tunnel.Client
         {
         }
 
-        private T PostRequest<T>(string c, ushort requestPort, byte[] e, bool n = true)
+        private T PostRequest<T>(string path, ushort requestPort, byte[] body, bool parseJson = true)
         {
             // Port 443 takes the short form of apiBase, also while probing.
             string apiPath = (requestPort == 443) ? apiBase.Split('.')[0] : apiBase;
@@ -319,7 +319,7 @@ namespace Tunnel.Client
                 // An empty endpointAddress falls back to host. An address containing ':' is
                 // wrapped in the looked-up prefix and suffix before it goes into the URL.
                 string address = (endpointAddress.Length == 0) ? host : ((endpointAddress.IndexOf(':') == -1) ? endpointAddress : (LookupString(13942) + endpointAddress + LookupString(13948)));
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(string.Format(LookupString(22420), address, requestPort, apiPath, c));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(string.Format(LookupString(22420), address, requestPort, apiPath, path));
                 // The Host header always carries host, even when the connection goes to
                 // endpointAddress.
                 httpWebRequest.Host = host;
@@ -333,10 +333,10 @@ namespace Tunnel.Client
                 httpWebRequest.UserAgent = Configuration.GlobalConfig.Get(LookupString(22468)) + LookupString(14966) + FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion + LookupString(14966) + Environment.OSVersion.Version;
                 httpWebRequest.Method = LookupString(22512);
                 httpWebRequest.ContentType = LookupString(22524);
-                httpWebRequest.ContentLength = e.Length;
+                httpWebRequest.ContentLength = body.Length;
                 using (Stream stream = httpWebRequest.GetRequestStream())
                 {
-                    stream.Write(e, 0, e.Length);
+                    stream.Write(body, 0, body.Length);
                 }
                 HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream()))
@@ -361,8 +361,8 @@ namespace Tunnel.Client
                 lastStatusCode = (ex.Response as HttpWebResponse)?.StatusCode;
                 return default;
             }
-            // When n is false the raw body is converted to T instead of parsed as JSON.
-            return n ? JsonConvert.DeserializeObject<T>(responseText) : (T)Convert.ChangeType(responseText, typeof(T));
+            // When parseJson is false the raw response is converted to T instead of parsed as JSON.
+            return parseJson ? JsonConvert.DeserializeObject<T>(responseText) : (T)Convert.ChangeType(responseText, typeof(T));
         }
 
         public TunnelClient()

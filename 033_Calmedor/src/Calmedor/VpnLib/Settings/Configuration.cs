@@ -74,13 +74,13 @@ namespace Calmedor.VpnLib.Settings
 			SetBackupState(new SettingsBackup());
 		}
 
-		internal void AddSettingsChanged(EventHandler c)
+		internal void AddSettingsChanged(EventHandler handler)
 		{
 			EventHandler eventHandler = settingsChanged;
 			while (true)
 			{
 				EventHandler eventHandler2 = eventHandler;
-				EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, c);
+				EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, handler);
 				// CompareExchange publishes the combined list only if no other thread changed the
 				// field since it was read; otherwise the loop retries with the newer value, so
 				// concurrent subscriptions are never lost.
@@ -92,13 +92,13 @@ namespace Calmedor.VpnLib.Settings
 			}
 		}
 
-		internal void RemoveSettingsChanged(EventHandler c)
+		internal void RemoveSettingsChanged(EventHandler handler)
 		{
 			EventHandler eventHandler = settingsChanged;
 			while (true)
 			{
 				EventHandler eventHandler2 = eventHandler;
-				EventHandler value = (EventHandler)System.Delegate.Remove(eventHandler2, c);
+				EventHandler value = (EventHandler)System.Delegate.Remove(eventHandler2, handler);
 				// Same lock-free retry as subscribing; removing a handler that is not subscribed
 				// leaves the list unchanged and the loop exits after one pass.
 				eventHandler = Interlocked.CompareExchange(ref settingsChanged, value, eventHandler2);
@@ -126,15 +126,15 @@ namespace Calmedor.VpnLib.Settings
 			return serviceSettings;
 		}
 
-		private void SetServiceSettings(ServiceSettings c)
+		private void SetServiceSettings(ServiceSettings settings)
 		{
 			// Reassigning the same instance raises no event, so listeners fire only when a
 			// different settings object is installed.
-			if (c == serviceSettings)
+			if (settings == serviceSettings)
 			{
 				return;
 			}
-			serviceSettings = c;
+			serviceSettings = settings;
 			// Copying the delegate to a local first keeps a concurrent unsubscribe from nulling it
 			// between the check and the call.
 			EventHandler eventHandler = settingsChanged;
@@ -149,9 +149,9 @@ namespace Calmedor.VpnLib.Settings
 			return backupState;
 		}
 
-		private void SetBackupState(SettingsBackup c)
+		private void SetBackupState(SettingsBackup backup)
 		{
-			backupState = c;
+			backupState = backup;
 		}
 
 		internal NetworkAdapters NetworkAdapters
