@@ -25,14 +25,14 @@ namespace IpRangeUtilities
 					}
 					maxSize--;
 				}
-				double x = Math.Log((double)(end - start + 1L)) / Math.Log(2.0);
+				double x = Math.Log(end - start + 1L) / Math.Log(2.0);
 				byte maxDiff = (byte)(32.0 - Math.Floor(x));
 				if (maxSize < maxDiff)
 				{
 					maxSize = maxDiff;
 				}
 				yield return string.Concat(LongToIp(start), "/", maxSize.ToString());
-				start += (long)Math.Pow(2.0, (double)(32 - maxSize));
+				start += (long)Math.Pow(2.0, 32 - maxSize);
 			}
 		}
 
@@ -45,7 +45,7 @@ namespace IpRangeUtilities
 
 		private static long GetSubnetMask(int prefixLength)
 		{
-			return (long)(Math.Pow(2.0, 32.0) - Math.Pow(2.0, (double)(32 - prefixLength)));
+			return (long)(Math.Pow(2.0, 32.0) - Math.Pow(2.0, 32 - prefixLength));
 		}
 
 		private static string LongToIp(long value)
@@ -64,7 +64,7 @@ namespace IpRangeUtilities
 			if (IPAddress.TryParse((string)address, out iPAddress))
 			{
 				byte[] bytes = iPAddress.GetAddressBytes();
-				return (long)bytes[0] << 24 | (long)bytes[1] << 16 | (long)bytes[2] << 8 | (long)bytes[3];
+				return (long)bytes[0] << 24 | (long)bytes[1] << 16 | (long)bytes[2] << 8 | bytes[3];
 			}
 			return -1L;
 		}

@@ -43,7 +43,7 @@ namespace NetworkAdapterDetection
       int adapterError = IpHelperApi.FindBestInterface(ref destination, out interfaceIndex);
       if (adapterError == 0)
         return new NetworkAdapter(interfaceIndex);
-      using (IDisposableLogger subLogger = (IDisposableLogger) this.logger.GetSubLogger(ResourceStrings.GetString(502)))
+      using (IDisposableLogger subLogger = this.logger.GetSubLogger(ResourceStrings.GetString(502)))
       {
         subLogger.Error(string.Format(ResourceStrings.GetString(544), adapterError), null);
         // Only error 1231 gets a fallback lookup; any other code goes straight to the exception
@@ -90,6 +90,6 @@ namespace NetworkAdapterDetection
       return 0;
     }
 
-    private void OnNetworkChanged(object sender, EventArgs e) => this.RefreshNetworkAdapters((string) null, ResourceStrings.GetString(956));
+    private void OnNetworkChanged(object sender, EventArgs e) => this.RefreshNetworkAdapters(null, ResourceStrings.GetString(956));
   }
 }

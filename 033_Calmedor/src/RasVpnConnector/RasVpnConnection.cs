@@ -106,13 +106,13 @@ namespace RasVpnConnector
             }
 
             GetLogger().Warn($"Dial: {stateChangedEventArgs.ErrorMessage} (ErrorCode: {stateChangedEventArgs.ErrorCode})");
-            var networkCredential = (NetworkCredential)dialer?.Credentials;
+            var networkCredential = dialer?.Credentials;
 
             // Error 809 dials again with the same credentials, passing true. This happens only
             // when the stage is not its default value and the dialer still holds credentials.
             if (stateChangedEventArgs.ErrorCode == 809 && stage != default(ConnectionStage) && networkCredential != null)
             {
-                DoConnect((NetworkCredential)dialer.Credentials, true);
+                DoConnect(dialer.Credentials, true);
                 return;
             }
             

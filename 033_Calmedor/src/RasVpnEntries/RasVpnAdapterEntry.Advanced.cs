@@ -11,13 +11,13 @@ namespace RasVpnEntries {
         public void EnableSecureFileAndPrint() {
             SetIPv6Enabled(GetNetworkProtocols(Entry), true);
             SetSecureClientForMSNet(GetOptions(Entry), true);
-            ((DotRas.RasEntry)Entry).Options.SecureFileAndPrint = true;
+            Entry.Options.SecureFileAndPrint = true;
         }
 
         public void ApplyProtocolAndDevice() {
-            ((DotRas.RasEntry)Entry).EntryType = DotRas.RasEntryType.Vpn;
+            Entry.EntryType = DotRas.RasEntryType.Vpn;
 
-            var device = ((DotRas.RasEntry)Entry).Device;
+            var device = Entry.Device;
             // A device is looked up only when none is set or its name is null or empty, so an
             // existing device is kept.
             if (string.IsNullOrEmpty((string)(device != null ? GetDeviceName(device) : null))) {

@@ -48,7 +48,7 @@ namespace RasVpnEntries {
         }
 
         private void ApplyAuthenticationSettings(OptionModel.DialOptions settings) {
-            ((DotRas.RasEntry)Entry).Options.RequireChap = GetRequireChap(settings);
+            Entry.Options.RequireChap = GetRequireChap(settings);
             SetRequireMSEncryptedPassword(GetOptions(Entry), GetRequireMSEncryptedPassword(settings));
             SetRequireMSChap(GetOptions(Entry), settings.RequireMSChap);
             SetRequireMSChap2(GetOptions(Entry), GetRequireMSChap2(settings));

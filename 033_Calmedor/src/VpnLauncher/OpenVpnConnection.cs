@@ -61,7 +61,7 @@ namespace VpnLauncher
 			string baseDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ResourceStrings.Get(8722));
 			string platformDirectory = Path.Combine(baseDirectory, Environment.Is64BitOperatingSystem ? ResourceStrings.Get(9322) : ResourceStrings.Get(9312));
 			vpnExecutablePath = Path.Combine(platformDirectory, ResourceStrings.Get(20226));
-			new VpnConnector(((OpenVpnConfiguration)context.Configuration.GetConfiguration()).Adapter, platformDirectory, Path.Combine(baseDirectory, ResourceStrings.Get(5892))).Run();
+			new VpnConnector(context.Configuration.GetConfiguration().Adapter, platformDirectory, Path.Combine(baseDirectory, ResourceStrings.Get(5892))).Run();
 			adapterId = null;
 			if (Connection.LanneTec.GetState() == FilterAction.VpnConnected)
 			{
@@ -78,7 +78,7 @@ namespace VpnLauncher
 			context.LogFilePath = Path.GetTempFileName();
 			context.ManagementSecret = Guid.NewGuid().ToString();
 			File.WriteAllText(context.LogFilePath, context.ManagementSecret);
-			OpenVpnConfiguration configuration = (OpenVpnConfiguration)context.Configuration.GetConfiguration();
+			OpenVpnConfiguration configuration = context.Configuration.GetConfiguration();
 			context.ConfigLines = configuration.Configuration.Split(new[] { ResourceStrings.Get(20252) }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
 			int port = configuration.ChooseRandomPort ? random.Next(configuration.PortRange.Item1, configuration.PortRange.Item2) : configuration.PortRange.Item1;
 			Action<string, string> addLine = new Action<string, string>(context.AddConfigLine);

@@ -65,7 +65,7 @@ namespace Calmedor.VpnLib
     public void RunOnInit()
     {
       this.ExternAdapterChangeHandler.MonitorNetworkChanges();
-      this.ExternAdapterDetector.RefreshNetworkAdapters((string) null, (string) nameof (RunOnInit));
+      this.ExternAdapterDetector.RefreshNetworkAdapters(null, nameof (RunOnInit));
     }
   }
 }

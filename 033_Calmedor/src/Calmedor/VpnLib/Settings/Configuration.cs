@@ -277,7 +277,7 @@ namespace Calmedor.VpnLib.Settings
 
 		private SettingsEnvelope LoadEnvelope()
 		{
-			string json = (string)ConfigurationStore.Load();
+			string json = ConfigurationStore.Load();
 			// Unreadable or failed JSON yields null here, and defaults are used instead, so a
 			// corrupt file resets settings and backups rather than failing startup.
 			SettingsEnvelope result = SafeRunner.Catch<SettingsEnvelope>(() => JsonHelper.DeserializeFromString<SettingsEnvelope>(json), null);

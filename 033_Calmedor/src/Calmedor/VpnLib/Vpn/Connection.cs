@@ -744,7 +744,7 @@ namespace Calmedor.VpnLib.Vpn
 
                 if(IsConnected())
                 {
-                    ((IPublicNetworkAdapter)vpnAdapter).FlushArpCache();
+                    vpnAdapter.FlushArpCache();
                 }
             }
         }

@@ -394,7 +394,7 @@ namespace vpnlib.VPN.RAS
             using (var pb = new Phonebook(phonebook))
                 names = pb.GetEntries().Select(e => e.EntryName).ToArray();
             var cons = RasConnection.GetActiveConnections()
-                .Where(c => names.Contains(c.EntryName as String) )
+                .Where(c => names.Contains(c.EntryName) )
                 .ToList();
             if (!cons.Any())
                 return null;
