@@ -52,8 +52,7 @@ namespace Calmedor.VpnLib
     /// </summary>
     public Connection CreateConnection()
     {
-      Connection connection;
-      return this.connection = connection = new Connection(this);
+      return this.connection = new Connection(this);
     }
 
     public void FreeFirewall() => this.LanneTec.DisableFiltering();

@@ -205,7 +205,7 @@ namespace vpnlib.Network
 				443
 			};
 			int i = 0;
-			NetworkInterface networkInterface = null;
+			NetworkInterface networkInterface;
 			// Ports are tried in order, and the first test connection that maps to a local
 			// interface wins.
 			while ((networkInterface = RoutingTable.GetBestInterfaceManaged(address, array[i])) == null)

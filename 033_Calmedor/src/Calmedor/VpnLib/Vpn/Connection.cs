@@ -208,8 +208,8 @@ namespace Calmedor.VpnLib.Vpn
                         AddressFamily.InterNetwork
                     };
 
-                    long? latency = null;
-                    IPAddress localAddress = null;
+                    long? latency;
+                    IPAddress localAddress;
 
                     foreach(var family in match)
                     {

@@ -208,7 +208,7 @@ namespace Calmedor.VpnLib.Vpn.SoftEtherVpn
         /// </summary>
         private string DownloadFile(string url)
         {
-            string path = null;
+            string path;
             int num = 0;
             while (num < 3)
             {
