@@ -43,9 +43,9 @@ namespace Calmedor.VpnLib.Tests
         /// <summary>
         /// This machine's loopback interface, as the engine's adapter.
         /// </summary>
-        internal static NetworkAdapters2.NetworkAdapter Loopback()
+        internal static AdapterData.NetworkAdapter Loopback()
         {
-            return new NetworkAdapters2.NetworkAdapter(NetworkInterface.GetAllNetworkInterfaces()
+            return new AdapterData.NetworkAdapter(NetworkInterface.GetAllNetworkInterfaces()
                 .First(i => i.NetworkInterfaceType == NetworkInterfaceType.Loopback));
         }
     }

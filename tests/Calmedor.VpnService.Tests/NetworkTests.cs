@@ -22,7 +22,7 @@ namespace Calmedor.VpnService.Tests
         private static void Select(NetworkInterface adapter)
         {
             var adapters = Program.Context.Configuration.NetworkAdapters;
-            adapters.SetSelectedAdapter(adapter == null ? adapters.NoNetworkAdapter() : new NetworkAdapters2.NetworkAdapter(adapter));
+            adapters.SetSelectedAdapter(adapter == null ? adapters.NoNetworkAdapter() : new AdapterData.NetworkAdapter(adapter));
         }
 
         private static NetworkInterface Loopback()

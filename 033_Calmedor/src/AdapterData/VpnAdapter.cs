@@ -7,8 +7,8 @@ using Calmedor.VpnLib;
 namespace AdapterData
 {
     /// <summary>
-    /// A network adapter as the engine sees it: the real one (NetworkAdapters2.NetworkAdapter) or
-    /// the placeholder used while none is detected (NetworkAdapters3.PublicNetworkAdapter).
+    /// A network adapter as the engine sees it: the real one (NetworkAdapter) or
+    /// the placeholder used while none is detected (PublicNetworkAdapter).
     /// </summary>
     internal interface VpnAdapter : IPublicNetworkAdapter
     {

@@ -27,7 +27,7 @@ namespace NetworkAdapterDetection
       using (IDisposableLogger subLogger = this.logger.GetSubLogger("RefreshNetworkAdapters " + reason))
       {
         string host = destinationHost ?? global::Configuration.GlobalConfig.Get("ServerDomain");
-        NetworkAdapters2.NetworkAdapter adapter = null;
+        AdapterData.NetworkAdapter adapter = null;
         try
         {
           adapter = this.GetAdapterForTarget(host);

@@ -5,7 +5,6 @@ using Calmedor.VpnLib.Settings;
 using IpRangeUtilities;
 using Logging;
 using NativeInterop;
-using NetworkAdapters2;
 using StringTable;
 using System;
 using System.ComponentModel;

@@ -9,7 +9,7 @@ using Calmedor.ComLib;
 using Calmedor.Common.Logging;
 using Calmedor.VpnLib.Vpn.Ras;
 using NativeRouteTables;
-using NetworkAdapters2;
+using AdapterData;
 using RasVpnEntries;
 using Routing;
 using VpnConnections;

@@ -9,7 +9,7 @@ using Calmedor.ComLib;
 using ClientConfiguration;
 using ConfigErrors;
 using ConnectionModel;
-using NetworkAdapters2;
+using AdapterData;
 using Routing;
 using StartErrors;
 using Tunnel.Client;

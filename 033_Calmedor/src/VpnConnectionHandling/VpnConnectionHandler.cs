@@ -8,7 +8,7 @@ using Calmedor.ComLib;
 using CommandLine;
 using ConfigErrors;
 using ConnectionModel;
-using NetworkAdapters2;
+using AdapterData;
 using Routing;
 using ServiceErrors;
 using SoftEtherSetup;

@@ -18,7 +18,7 @@ using Routing;
 using StringTable;
 using Telnet;
 using Calmedor.VpnLib.Vpn;
-using NetworkAdapters2;
+using AdapterData;
 using VpnConnections;
 using VpnNetworkTools;
 using ConnectionSettings = VpnSettings.ConnectionSettings;

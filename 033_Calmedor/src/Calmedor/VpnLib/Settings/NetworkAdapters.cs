@@ -7,7 +7,6 @@ using System.Threading;
 using Calmedor.Common.Logging;
 using Calmedor.ComLib;
 using AdapterData;
-using NetworkAdapters3;
 
 namespace Calmedor.VpnLib.Settings
 {

@@ -6,7 +6,7 @@ using Calmedor.ComLib;
 using Logging;
 using ProcessRunner;
 
-namespace NetworkAdapters2
+namespace AdapterData
 {
     internal partial class NetworkAdapter
     {

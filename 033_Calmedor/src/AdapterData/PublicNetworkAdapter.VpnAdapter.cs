@@ -1,4 +1,4 @@
-namespace NetworkAdapters3 {
+namespace AdapterData {
     internal partial class PublicNetworkAdapter {
         public long GetTotalIn() {
             return 0L;

@@ -10,7 +10,6 @@ using Calmedor.ComLib;
 using Calmedor.VpnLib;
 using System.Net.Sockets;
 using AddressLists;
-using AdapterData;
 using NativeInterop;
 using InterfaceIndex;
 using Logging;
@@ -23,7 +22,7 @@ using WlanScanner;
 using StringTable;
 using LogLevel = VpnNetworkTools.LogLevel;
 
-namespace NetworkAdapters2
+namespace AdapterData
 {
 	internal partial class NetworkAdapter : VpnAdapter, IPublicNetworkAdapter, TrafficCounter
 	{

@@ -14,7 +14,7 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.ServiceProcess;
 
-namespace NetworkAdapters3 {
+namespace AdapterData {
     /// <summary>
     /// An adapter that holds no real interface. Every query returns an empty, zero, null or Unknown
     /// value, and every setter does nothing.
