@@ -45,12 +45,12 @@ namespace NativeRouteTables
             }
         }
 
-        public static void DisposeRow(RouteEntry route)
+        public static void DeleteRoute(RouteEntry route)
         {
             CheckResult(NativeInterop.IpHelperApi.DeleteRoute(ref route));
         }
 
-        public static uint CalculateSize(int interfaceIndex)
+        public static uint GetInterfaceMetric(int interfaceIndex)
         {
             var row = new RouteRowValue();
             row.Family = 2u;
@@ -59,7 +59,7 @@ namespace NativeRouteTables
             return row.Metric;
         }
 
-        public static RouteEntry GetRouteRow(object destination, object mask, int interfaceIndex, IPAddress gateway = null)
+        public static RouteEntry AddRoute(object destination, object mask, int interfaceIndex, IPAddress gateway = null)
         {
             var destinationValue = IpRangeHelper.ToIpv4UInt(destination);
             var maskValue = IpRangeHelper.ToIpv4UInt(mask);
@@ -77,9 +77,9 @@ namespace NativeRouteTables
             route.P4VNpf6hHE = interfaceIndex;
             route.V58N8A0dlO = 3;
             route.riRNevBiaJ = 3;
-            // The route takes its metric from the interface, so it matches what CalculateSize
+            // The route takes its metric from the interface, so it matches what GetInterfaceMetric
             // reports for that index.
-            route.Qw3NiRoY8I = (int)CalculateSize(interfaceIndex);
+            route.Qw3NiRoY8I = (int)GetInterfaceMetric(interfaceIndex);
             CheckResult(NativeInterop.IpHelperApi.CreateIpForwardEntry(ref route));
             return route;
         }

@@ -146,8 +146,8 @@ namespace RasVpnConnector
                 // connected.
                 try
                 {
-                    NativeRouteTableApi.GetRouteRow(IPAddress.Any, ipAddress, (int)interfaceIndex, null);
-                    NativeRouteTableApi.GetRouteRow(ipAddress, ipAddress, (int)interfaceIndex, null);
+                    NativeRouteTableApi.AddRoute(IPAddress.Any, ipAddress, (int)interfaceIndex, null);
+                    NativeRouteTableApi.AddRoute(ipAddress, ipAddress, (int)interfaceIndex, null);
                 }
                 catch (Exception e)
                 {
