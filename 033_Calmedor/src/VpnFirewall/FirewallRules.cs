@@ -57,14 +57,11 @@ namespace VpnFirewall {
                 // remoteIpAddress and an IPv6 address gives 16 bytes.
                 rule.ip_family = (ushort)GetAddressFamily(address);
                 rule.remoteIpAddress = ((System.Net.IPAddress)address).GetAddressBytes();
-                rule.remoteIpAddressMask = (byte[])(mask != null ? GetAddressBytes2(mask) : null);
+                rule.remoteIpAddressMask = (byte[])(mask != null ? GetRawAddressBytes(mask) : null);
                 return rule;
             }
             internal static System.Net.Sockets.AddressFamily GetAddressFamily(object address) {
                 return ((System.Net.IPAddress)address).AddressFamily;
-            }
-            internal static object GetAddressBytes2(object address) {
-                return ((System.Net.IPAddress)address).GetAddressBytes();
             }
             internal static void EnsureNativeLoaded() {
                 Bootstrap.PreparationHook.Prepare();
