@@ -9,10 +9,5 @@ namespace StringTable
         {
             return string.Empty;
         }
-
-        public static string Get(int id)
-        {
-            return string.Empty;
-        }
     }
 }

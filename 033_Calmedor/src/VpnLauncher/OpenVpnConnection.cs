@@ -42,7 +42,7 @@ namespace VpnLauncher
 		static OpenVpnConnection()
 		{
 			random = new Random();
-			deviceOpenedPatterns = new[] { ResourceStrings.Get(20108), ResourceStrings.Get(20142) };
+			deviceOpenedPatterns = new[] { ResourceStrings.GetString(20108), ResourceStrings.GetString(20142) };
 		}
 
 		internal void Connect(ConnectionSettings settings)
@@ -52,16 +52,16 @@ namespace VpnLauncher
 			context.Configuration = settings;
 			if (context.Configuration == null)
 			{
-				throw new ArgumentNullException(ResourceStrings.Get(12870));
+				throw new ArgumentNullException(ResourceStrings.GetString(12870));
 			}
 			disconnectReason = null;
 			SetState(ConnectionState.Connecting);
 			processStarted = false;
 			restartOnExit = false;
-			string baseDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ResourceStrings.Get(8722));
-			string platformDirectory = Path.Combine(baseDirectory, Environment.Is64BitOperatingSystem ? ResourceStrings.Get(9322) : ResourceStrings.Get(9312));
-			vpnExecutablePath = Path.Combine(platformDirectory, ResourceStrings.Get(20226));
-			new VpnConnector(context.Configuration.GetConfiguration().Adapter, platformDirectory, Path.Combine(baseDirectory, ResourceStrings.Get(5892))).Run();
+			string baseDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ResourceStrings.GetString(8722));
+			string platformDirectory = Path.Combine(baseDirectory, Environment.Is64BitOperatingSystem ? ResourceStrings.GetString(9322) : ResourceStrings.GetString(9312));
+			vpnExecutablePath = Path.Combine(platformDirectory, ResourceStrings.GetString(20226));
+			new VpnConnector(context.Configuration.GetConfiguration().Adapter, platformDirectory, Path.Combine(baseDirectory, ResourceStrings.GetString(5892))).Run();
 			adapterId = null;
 			if (Connection.LanneTec.GetState() == FilterAction.VpnConnected)
 			{
@@ -79,34 +79,34 @@ namespace VpnLauncher
 			context.ManagementSecret = Guid.NewGuid().ToString();
 			File.WriteAllText(context.LogFilePath, context.ManagementSecret);
 			OpenVpnConfiguration configuration = context.Configuration.GetConfiguration();
-			context.ConfigLines = configuration.Configuration.Split(new[] { ResourceStrings.Get(20252) }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+			context.ConfigLines = configuration.Configuration.Split(new[] { ResourceStrings.GetString(20252) }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
 			int port = configuration.ChooseRandomPort ? random.Next(configuration.PortRange.Item1, configuration.PortRange.Item2) : configuration.PortRange.Item1;
 			Action<string, string> addLine = new Action<string, string>(context.AddConfigLine);
-			addLine(ResourceStrings.Get(20258), null);
-			addLine(ResourceStrings.Get(20300), string.Format(ResourceStrings.Get(20324), IPAddress.Loopback, context.ManagementPort, context.LogFilePath.Replace(ResourceStrings.Get(4762), ResourceStrings.Get(20354))));
-			addLine(ResourceStrings.Get(20362), context.AuthFilePath.Replace(ResourceStrings.Get(4762), ResourceStrings.Get(20354)));
-			addLine(ResourceStrings.Get(20394), null);
-			addLine(ResourceStrings.Get(20422), configuration.Protocol == OpenVpnProtocol.Udp ? ResourceStrings.Get(20436) : ResourceStrings.Get(20446));
-			addLine(ResourceStrings.Get(20456), string.Format(ResourceStrings.Get(20472), context.Configuration.GetHostname(), port));
-			addLine(ResourceStrings.Get(20490), ResourceStrings.Get(20516));
-			addLine(ResourceStrings.Get(20562), ResourceStrings.Get(20584));
-			addLine(ResourceStrings.Get(20592), ResourceStrings.Get(20616));
+			addLine(ResourceStrings.GetString(20258), null);
+			addLine(ResourceStrings.GetString(20300), string.Format(ResourceStrings.GetString(20324), IPAddress.Loopback, context.ManagementPort, context.LogFilePath.Replace(ResourceStrings.GetString(4762), ResourceStrings.GetString(20354))));
+			addLine(ResourceStrings.GetString(20362), context.AuthFilePath.Replace(ResourceStrings.GetString(4762), ResourceStrings.GetString(20354)));
+			addLine(ResourceStrings.GetString(20394), null);
+			addLine(ResourceStrings.GetString(20422), configuration.Protocol == OpenVpnProtocol.Udp ? ResourceStrings.GetString(20436) : ResourceStrings.GetString(20446));
+			addLine(ResourceStrings.GetString(20456), string.Format(ResourceStrings.GetString(20472), context.Configuration.GetHostname(), port));
+			addLine(ResourceStrings.GetString(20490), ResourceStrings.GetString(20516));
+			addLine(ResourceStrings.GetString(20562), ResourceStrings.GetString(20584));
+			addLine(ResourceStrings.GetString(20592), ResourceStrings.GetString(20616));
 			if (configuration.Adapter == OpenVpnAdapter.Tap)
 			{
-				addLine(ResourceStrings.Get(20634), ResourceStrings.Get(19364));
+				addLine(ResourceStrings.GetString(20634), ResourceStrings.GetString(19364));
 			}
 			context.IsReady = false;
 			if (context.Configuration.GetSplitTunnelMode() != SplitTunnelMode.None)
 			{
-				addLine(ResourceStrings.Get(20666), ResourceStrings.Get(20702));
+				addLine(ResourceStrings.GetString(20666), ResourceStrings.GetString(20702));
 				context.IsReady = true;
 			}
-			context.ConfigLines.RemoveAll(line => line.StartsWith(ResourceStrings.Get(30348), StringComparison.OrdinalIgnoreCase));
+			context.ConfigLines.RemoveAll(line => line.StartsWith(ResourceStrings.GetString(30348), StringComparison.OrdinalIgnoreCase));
 			context.RouteAddresses = context.Configuration.GetExcludedAddresses();
 			context.DnsAddresses = context.Configuration.GetDnsServers();
 			if (!context.RouteAddresses.IsEmptyOrWithNulls() || !context.DnsAddresses.IsEmptyOrWithNulls())
 			{
-				addLine(ResourceStrings.Get(20490), ResourceStrings.Get(20714));
+				addLine(ResourceStrings.GetString(20490), ResourceStrings.GetString(20714));
 			}
 			File.WriteAllLines(context.ConfigPath, context.ConfigLines);
 			context.VpnProcess = new Process();
@@ -128,7 +128,7 @@ namespace VpnLauncher
 				ReleaseUnstarted(context);
 				return;
 			}
-			GetLogger().Debug(ResourceStrings.Get(20758) + context.VpnProcess.StartInfo.FileName);
+			GetLogger().Debug(ResourceStrings.GetString(20758) + context.VpnProcess.StartInfo.FileName);
 			try
 			{
 				context.VpnProcess.Start();
@@ -181,31 +181,31 @@ namespace VpnLauncher
 
 		void StopVpnProcess()
 		{
-			GetLogger().Debug(ResourceStrings.Get(20810));
+			GetLogger().Debug(ResourceStrings.GetString(20810));
 			try
 			{
-				if (managementClient == null || !managementClient.IsConnected() || !managementClient.SendCommand(ResourceStrings.Get(20876)))
+				if (managementClient == null || !managementClient.IsConnected() || !managementClient.SendCommand(ResourceStrings.GetString(20876)))
 				{
-					throw new Exception(ResourceStrings.Get(20908));
+					throw new Exception(ResourceStrings.GetString(20908));
 				}
-				GetLogger().Debug(ResourceStrings.Get(20976));
+				GetLogger().Debug(ResourceStrings.GetString(20976));
 			}
 			catch (Exception exception)
 			{
-				GetLogger().Error(ResourceStrings.Get(21058), exception);
+				GetLogger().Error(ResourceStrings.GetString(21058), exception);
 				try
 				{
-					GetLogger().Debug(ResourceStrings.Get(21102));
+					GetLogger().Debug(ResourceStrings.GetString(21102));
 					Process process = vpnProcess;
 					if (process != null)
 					{
 						process.Kill();
 					}
-					GetLogger().Debug(ResourceStrings.Get(21168));
+					GetLogger().Debug(ResourceStrings.GetString(21168));
 				}
 				catch (Exception killException)
 				{
-					GetLogger().Error(ResourceStrings.Get(21250), killException);
+					GetLogger().Error(ResourceStrings.GetString(21250), killException);
 				}
 			}
 		}
@@ -228,7 +228,7 @@ namespace VpnLauncher
 			{
 				return;
 			}
-			GetLogger().ErrorWithSentry(ResourceStrings.Get(21286) + e.Data, null, null, null);
+			GetLogger().ErrorWithSentry(ResourceStrings.GetString(21286) + e.Data, null, null, null);
 		}
 
 		void OnOutputDataReceived(object sender, DataReceivedEventArgs e)
@@ -239,12 +239,12 @@ namespace VpnLauncher
 			}
 			DeviceLineMatcher matcher = new DeviceLineMatcher();
 			matcher.Line = e.Data;
-			if (matcher.Line.StartsWith(ResourceStrings.Get(21310)))
+			if (matcher.Line.StartsWith(ResourceStrings.GetString(21310)))
 			{
 				return;
 			}
-			GetLogger().Debug(ResourceStrings.Get(21286) + matcher.Line);
-			if (e.Data.Contains(ResourceStrings.Get(21336)))
+			GetLogger().Debug(ResourceStrings.GetString(21286) + matcher.Line);
+			if (e.Data.Contains(ResourceStrings.GetString(21336)))
 			{
 				Disconnect(DisconnectReason.AuthFailed);
 				return;
@@ -255,7 +255,7 @@ namespace VpnLauncher
 				return;
 			}
 			int startIndex = pattern.Length;
-			int length = matcher.Line.LastIndexOf(ResourceStrings.Get(21426), StringComparison.OrdinalIgnoreCase) - startIndex;
+			int length = matcher.Line.LastIndexOf(ResourceStrings.GetString(21426), StringComparison.OrdinalIgnoreCase) - startIndex;
 			if (length <= 0)
 			{
 				return;
@@ -263,22 +263,22 @@ namespace VpnLauncher
 			try
 			{
 				string adapterName = matcher.Line.Substring(startIndex, length);
-				GetLogger().Debug(ResourceStrings.Get(21446) + adapterName + ResourceStrings.Get(21510));
+				GetLogger().Debug(ResourceStrings.GetString(21446) + adapterName + ResourceStrings.GetString(21510));
 				NetworkAdapter adapter = new NetworkAdapter(adapterName);
 				adapterId = adapter.Id;
-				GetLogger().Debug(ResourceStrings.Get(21522) + adapterName + ResourceStrings.Get(21556) + adapterId);
+				GetLogger().Debug(ResourceStrings.GetString(21522) + adapterName + ResourceStrings.GetString(21556) + adapterId);
 				adapter.RenewDhcpLease();
 			}
 			catch (Exception exception)
 			{
-				GetLogger().ErrorWithSentry(ResourceStrings.Get(21572), exception, null, null);
+				GetLogger().ErrorWithSentry(ResourceStrings.GetString(21572), exception, null, null);
 				Disconnect(DisconnectReason.Exception);
 			}
 		}
 
 		void Disconnect(DisconnectReason reason, bool notify = false)
 		{
-			GetLogger().Debug(string.Format(ResourceStrings.Get(14186), reason));
+			GetLogger().Debug(string.Format(ResourceStrings.GetString(14186), reason));
 			disconnectReason = reason;
 			if (notify)
 			{
@@ -289,14 +289,14 @@ namespace VpnLauncher
 
 		static int? GetAdapterIndex()
 		{
-			ProcessStartOutput output = ProcessHelper.Start(vpnExecutablePath, ResourceStrings.Get(21628), null);
+			ProcessStartOutput output = ProcessHelper.Start(vpnExecutablePath, ResourceStrings.GetString(21628), null);
 			if (output.Exception != null)
 			{
-				throw new Exception(string.Format(ResourceStrings.Get(21660), output.Exception));
+				throw new Exception(string.Format(ResourceStrings.GetString(21660), output.Exception));
 			}
 			if (output.ExitCode != 0)
 			{
-				throw new Exception(string.Format(ResourceStrings.Get(21770), output.ExitCode));
+				throw new Exception(string.Format(ResourceStrings.GetString(21770), output.ExitCode));
 			}
 			try
 			{
@@ -304,14 +304,14 @@ namespace VpnLauncher
 			}
 			catch (Exception)
 			{
-				throw new Exception(string.Concat(ResourceStrings.Get(21900), output.Output));
+				throw new Exception(string.Concat(ResourceStrings.GetString(21900), output.Output));
 			}
 		}
 
 		internal static int? ParseAdapterIndex(object output)
 		{
-			string text = ((string)output).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault(token => token.StartsWith(ResourceStrings.Get(22006)));
-			return (text != null) ? new int?(Convert.ToInt32(text.Replace(ResourceStrings.Get(22006), null))) : default(int?);
+			string text = ((string)output).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault(token => token.StartsWith(ResourceStrings.GetString(22006)));
+			return (text != null) ? new int?(Convert.ToInt32(text.Replace(ResourceStrings.GetString(22006), null))) : default(int?);
 		}
 
 		void Shutdown()
@@ -344,7 +344,7 @@ namespace VpnLauncher
 				PrefixMatcher matcher = new PrefixMatcher();
 				matcher.Prefix = key;
 				ConfigLines.RemoveAll(new Predicate<string>(matcher.MatchesPrefix));
-				ConfigLines.Add(string.Concat(matcher.Prefix, ResourceStrings.Get(9360), value).Trim());
+				ConfigLines.Add(string.Concat(matcher.Prefix, ResourceStrings.GetString(9360), value).Trim());
 			}
 
 			internal void OnProcessExited(object sender, EventArgs e)
@@ -401,7 +401,7 @@ namespace VpnLauncher
 				{
 					ManagementClient client;
 					Owner.managementClient = client = new ManagementClient(IPAddress.Loopback, ManagementPort);
-					Owner.GetLogger().Debug(string.Format(ResourceStrings.Get(29614), ManagementPort));
+					Owner.GetLogger().Debug(string.Format(ResourceStrings.GetString(29614), ManagementPort));
 					Dictionary<string, string> lastStateLines = new Dictionary<string, string>();
 					Stopwatch stopwatch = new Stopwatch();
 					if (client.IsConnected())
@@ -415,9 +415,9 @@ namespace VpnLauncher
 						{
 							return;
 						}
-						if (!client.SendCommand(ResourceStrings.Get(29672)))
+						if (!client.SendCommand(ResourceStrings.GetString(29672)))
 						{
-							Owner.GetLogger().Warn(ResourceStrings.Get(29686));
+							Owner.GetLogger().Warn(ResourceStrings.GetString(29686));
 						}
 						string response = client.ReadResponse();
 						if (Owner.StopIfDisconnectRequested())
@@ -426,22 +426,22 @@ namespace VpnLauncher
 						}
 						if (!string.IsNullOrEmpty(response))
 						{
-							string[] lines = response.Split(new[] { ResourceStrings.Get(29750) }, StringSplitOptions.RemoveEmptyEntries);
+							string[] lines = response.Split(new[] { ResourceStrings.GetString(29750) }, StringSplitOptions.RemoveEmptyEntries);
 							for (int i = 0; i < lines.Length; i++)
 							{
 								string line = lines[i];
-								if (line == ResourceStrings.Get(29758))
+								if (line == ResourceStrings.GetString(29758))
 								{
 									client.ReadResponse();
-									if (!client.SendCommand(ResourceStrings.Get(29840) + RemoveLineBreaks(Configuration.GetCredentials().UserName)))
+									if (!client.SendCommand(ResourceStrings.GetString(29840) + RemoveLineBreaks(Configuration.GetCredentials().UserName)))
 									{
-										Owner.GetLogger().Warn(ResourceStrings.Get(29876));
+										Owner.GetLogger().Warn(ResourceStrings.GetString(29876));
 									}
-									if (!client.SendCommand(ResourceStrings.Get(29946) + RemoveLineBreaks(Configuration.GetCredentials().Password)))
+									if (!client.SendCommand(ResourceStrings.GetString(29946) + RemoveLineBreaks(Configuration.GetCredentials().Password)))
 									{
-										Owner.GetLogger().Warn(ResourceStrings.Get(29982));
+										Owner.GetLogger().Warn(ResourceStrings.GetString(29982));
 									}
-									Owner.GetLogger().Debug(ResourceStrings.Get(30052));
+									Owner.GetLogger().Debug(ResourceStrings.GetString(30052));
 									stopwatch = Stopwatch.StartNew();
 									continue;
 								}
@@ -459,10 +459,10 @@ namespace VpnLauncher
 								}
 								if (changed)
 								{
-									Owner.GetLogger().Debug(ResourceStrings.Get(30090) + line);
+									Owner.GetLogger().Debug(ResourceStrings.GetString(30090) + line);
 								}
 								string state = parts[1];
-								if (state == ResourceStrings.Get(30124))
+								if (state == ResourceStrings.GetString(30124))
 								{
 									stopwatch.Stop();
 									if (Owner.GetState() != ConnectionState.Connected)
@@ -489,7 +489,7 @@ namespace VpnLauncher
 											{
 												return;
 											}
-											Owner.Connection.NetworkAdapters.RefreshAdapters(firewallTask.Command ?? throw new Exception(ResourceStrings.Get(30204)));
+											Owner.Connection.NetworkAdapters.RefreshAdapters(firewallTask.Command ?? throw new Exception(ResourceStrings.GetString(30204)));
 											firewallTask.Command.AreDnsAddressesValid(RouteAddresses, RouteFlags.None);
 											firewallTask.Command.AreDnsAddressesValid(DnsAddresses, RouteFlags.Dns);
 											if (Owner.StopIfDisconnectRequested())
@@ -500,24 +500,24 @@ namespace VpnLauncher
 										}
 										catch (Exception exception)
 										{
-											Owner.GetLogger().ErrorWithSentry(ResourceStrings.Get(29412), exception, null, null);
+											Owner.GetLogger().ErrorWithSentry(ResourceStrings.GetString(29412), exception, null, null);
 											Owner.Disconnect(DisconnectReason.Exception);
 											return;
 										}
 										Owner.RaiseStateChanged(new ConnectionStateChanged(ConnectionState.Connected));
 									}
 								}
-								else if (state == ResourceStrings.Get(30146))
+								else if (state == ResourceStrings.GetString(30146))
 								{
 									if (stopwatch.IsRunning && stopwatch.Elapsed.TotalSeconds > 10d)
 									{
 										stopwatch.Stop();
-										Owner.GetLogger().Warn(ResourceStrings.Get(30262));
+										Owner.GetLogger().Warn(ResourceStrings.GetString(30262));
 										Owner.restartOnExit = true;
 										Owner.StopVpnProcess();
 									}
 								}
-								else if (state == ResourceStrings.Get(30170) || state == ResourceStrings.Get(30182))
+								else if (state == ResourceStrings.GetString(30170) || state == ResourceStrings.GetString(30182))
 								{
 									stopwatch.Stop();
 								}
@@ -530,7 +530,7 @@ namespace VpnLauncher
 				{
 					if (!Owner.disconnectReason.HasValue)
 					{
-						Owner.GetLogger().Error(ResourceStrings.Get(30316), exception);
+						Owner.GetLogger().Error(ResourceStrings.GetString(30316), exception);
 					}
 				}
 			}
