@@ -112,7 +112,7 @@ namespace Calmedor.VpnLib
 
         private static void ApplyRule(object ruleManager, NF_RULE rule, int toHead) => ((FirewallRuleManager)ruleManager).AddRule(rule, toHead);
 
-        private static object GetFlagValue(object ruleManager) => ((FirewallRuleManager)ruleManager).GetLogger();
+        private static object GetRuleManagerLogger(object ruleManager) => ((FirewallRuleManager)ruleManager).GetLogger();
 
         private static void DeleteRules(object ruleManager, bool ignoreErrors) => ((FirewallRuleManager)ruleManager).DeleteRules(ignoreErrors);
 

@@ -226,7 +226,7 @@ namespace Calmedor.VpnLib
 
     private void AllowIkeTraffic(FirewallRules.FirewallRuleManager ruleManager, FilterContext tunnel, byte[] serverAddress)
     {
-      ((ILogger)GetFlagValue(ruleManager)).Debug("AddIPv6FirewallAllowance!");
+      ((ILogger)GetRuleManagerLogger(ruleManager)).Debug("AddIPv6FirewallAllowance!");
       // Inbound and outbound permits for UDP 500 and UDP 4500. Each direction swaps the local and
       // remote port ranges.
       AddPortRule(ruleManager, NF_DIRECTION.NF_D_IN, tunnel.GetRemotePortStart(), GetFirstPort(tunnel), 500, 500, serverAddress, null);

@@ -91,7 +91,7 @@ namespace Calmedor.VpnLib
 
 		private static void BlockIpv6Interface(FirewallRules.FirewallRuleManager ruleManager, int interfaceId)
 		{
-			LogDebug(GetFlagValue(ruleManager), StringTable.ResourceStrings.GetString(4896));
+			LogDebug(GetRuleManagerLogger(ruleManager), StringTable.ResourceStrings.GetString(4896));
 			NF_RULE rule = default(NF_RULE);
 			rule.filteringFlag = 1U;
 			// 23 is the Windows AF_INET6 value; 2 is AF_INET.
@@ -102,7 +102,7 @@ namespace Calmedor.VpnLib
 
 		private void AllowDns(FirewallRules.FirewallRuleManager ruleManager, IPAddress address, byte[] mask = null)
 		{
-			LogDebug(GetFlagValue(ruleManager), Resources.ANY_allowDns_CFG);
+			LogDebug(GetRuleManagerLogger(ruleManager), Resources.ANY_allowDns_CFG);
 			NF_RULE rule = default(NF_RULE);
 			rule.filteringFlag = 0U;
 			rule.remotePort = (ushort)(IPAddress.HostToNetworkOrder(53) >> 16);
