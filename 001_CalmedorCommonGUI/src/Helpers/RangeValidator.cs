@@ -50,7 +50,7 @@ namespace Calmedor.Common.GUI.Helpers
             if (!parsed || @int < Min || @int > Max)
             {
                  // Placeholders {0}, {1} and {2} receive ObjectName, Min and Max.
-                 var msg = string.Format(gBFBoloubIQnBE5tRM.EkO4qBEbAkalxdyTIb.j1CcNmyPtn(244), ObjectName, Min, Max);
+                 var msg = string.Format(HiddenStrings.Get(244), ObjectName, Min, Max);
                 return new ValidationResult(false, msg);
             }
             return ValidationResult.ValidResult;

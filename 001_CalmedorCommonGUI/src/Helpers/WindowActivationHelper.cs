@@ -11,14 +11,14 @@ namespace Calmedor.Common.GUI.Helpers
         /// </summary>
         public static void SetWindowFlag(this object window)
         {
-            var fi = typeof(Window).GetField(gBFBoloubIQnBE5tRM.EkO4qBEbAkalxdyTIb.j1CcNmyPtn(310), BindingFlags.Instance | BindingFlags.NonPublic);
+            var fi = typeof(Window).GetField(HiddenStrings.Get(310), BindingFlags.Instance | BindingFlags.NonPublic);
             if(fi == null)
                 return;
             // A non-Window argument makes GetValue throw ArgumentException.
             var cheatEngine = fi.GetValue(window);
             if (cheatEngine == null)
                 return;
-            cheatEngine.GetType().InvokeMember(gBFBoloubIQnBE5tRM.EkO4qBEbAkalxdyTIb.j1CcNmyPtn(344), BindingFlags.SetProperty, null, cheatEngine, new object[] { true });
+            cheatEngine.GetType().InvokeMember(HiddenStrings.Get(344), BindingFlags.SetProperty, null, cheatEngine, new object[] { true });
         }
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the missing string decryptor: it decodes nothing and gives the id as text.
-namespace gBFBoloubIQnBE5tRM
+namespace Calmedor.Common.GUI.Helpers
 {
-    internal static class EkO4qBEbAkalxdyTIb
+    internal static class HiddenStrings
     {
-        internal static string j1CcNmyPtn(int id)
+        internal static string Get(int id)
         {
             return id.ToString();
         }
