@@ -199,7 +199,7 @@ namespace Foundation.Vpn.Hydra
                     args => args.Value == OperationalState.Connected,
                     token);
 
-                var connectErrorOccuredTask = TaskServices.WaitForEventAsync<ValueEventArgs<OperationalError>>(
+                var connectErrorOccurredTask = TaskServices.WaitForEventAsync<ValueEventArgs<OperationalError>>(
                     handler => host.ErrorOccurred += handler,
                     handler => host.ErrorOccurred -= handler,
                     token);
@@ -211,10 +211,10 @@ namespace Foundation.Vpn.Hydra
                 token.ThrowIfCancellationRequested();
 
                 // Whichever finishes first wins: Started, an error, or the host process exiting.
-                var startReadyTask = await Task.WhenAny(stateChangedTask, connectErrorOccuredTask, host.Exhausted).ConfigureAwait(false);
-                if (startReadyTask == connectErrorOccuredTask)
+                var startReadyTask = await Task.WhenAny(stateChangedTask, connectErrorOccurredTask, host.Exhausted).ConfigureAwait(false);
+                if (startReadyTask == connectErrorOccurredTask)
                 {
-                    var errorArguments = await connectErrorOccuredTask.ConfigureAwait(false);
+                    var errorArguments = await connectErrorOccurredTask.ConfigureAwait(false);
                     // The error enum is reported only as its number, e.g. error 5 gives the
                     // message "5".
                     throw new VpnException(((int)errorArguments.Value).ToString(CultureInfo.InvariantCulture));

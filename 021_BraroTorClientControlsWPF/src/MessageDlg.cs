@@ -15,7 +15,7 @@ namespace BraroTor.Client.Controls.WPF
         /// <summary>
         /// Yes/No; true for Yes.
         /// </summary>
-        public static bool Quetion(string text, string title, Window owner = null)
+        public static bool Question(string text, string title, Window owner = null)
         {
             return Show(text, title, MessageType.Question, owner);
         }

@@ -55,12 +55,12 @@ namespace BraroTor
             // CreateDirectory does nothing if the folder exists. The folder must exist before the
             // fallback log or the service configuration use it.
             Directory.CreateDirectory(GlobalInfo.AppDataFolder);
-            SentryLogger.Me.OnSentryExceptionOccured += OnSentryExceptionOccured;
+            SentryLogger.Me.OnSentryExceptionOccurred += OnSentryExceptionOccurred;
 
             // Make sure the service is present
             if (!ServiceManager.IsVPNServiceInstalled())
             {
-                if (MessageDlg.Quetion(XamlLocalization.Dynamic["ERROR_Service_Not_Installed_Text"], XamlLocalization.Dynamic["ERROR_Service_Not_Installed_Title"]))
+                if (MessageDlg.Question(XamlLocalization.Dynamic["ERROR_Service_Not_Installed_Text"], XamlLocalization.Dynamic["ERROR_Service_Not_Installed_Title"]))
                 {
                     ServiceManager.InstallAndStartService();
 
@@ -90,14 +90,14 @@ namespace BraroTor
             catch 
             {
                 // Any exception while connecting is treated as the service not running.
-                if (!HanldeServiceNotRunningSituation()) return false;
+                if (!HandleServiceNotRunningSituation()) return false;
             }
 
             _serviceInterface.Configuration.SetAppDataFolder(GlobalInfo.AppDataFolder);
 
             // This reapplies the folder on every configuration renewal, not only for the first
             // configuration.
-            _serviceInterface.CondigurationRenewed += delegate
+            _serviceInterface.ConfigurationRenewed += delegate
             {
                 _serviceInterface.Configuration.SetAppDataFolder(GlobalInfo.AppDataFolder);
             };
@@ -163,7 +163,7 @@ namespace BraroTor
                             {
                                 var val = Encoding.ASCII.GetString(Convert.FromBase64String(cmdLineParams[i + 1]));
                                 string key;
-                                GlobalInfo.Settings.AdditionalJson = SignatureEOFReader.ReadEOFSiganatureData(val, out key)
+                                GlobalInfo.Settings.AdditionalJson = SignatureEOFReader.ReadEOFSignatureData(val, out key)
                                     ? key
                                     : "";
 
@@ -239,7 +239,7 @@ namespace BraroTor
             return true;
         }
 
-        private void OnSentryExceptionOccured(Exception exc)
+        private void OnSentryExceptionOccurred(Exception exc)
         {
             _globalLog.WriteToLog("Sentry exception: " + exc.Message, LogLevel.Error);
         }
@@ -248,9 +248,9 @@ namespace BraroTor
         /// Returns true only after the service was started and the connection re-established. If
         /// the user declines or the start fails, it requests shutdown and returns false.
         /// </summary>
-        private bool HanldeServiceNotRunningSituation()
+        private bool HandleServiceNotRunningSituation()
         {
-            if (MessageDlg.Quetion(XamlLocalization.Dynamic["ERROR_Service_Not_Started_Text"], XamlLocalization.Dynamic["ERROR_Service_Not_Started_Title"]))
+            if (MessageDlg.Question(XamlLocalization.Dynamic["ERROR_Service_Not_Started_Text"], XamlLocalization.Dynamic["ERROR_Service_Not_Started_Title"]))
             {
                 try
                 {
@@ -342,7 +342,7 @@ namespace BraroTor
                 bool retry = false;
                 if (status.Result == 1)
                 {
-                    retry = HanldeServiceNotRunningSituation();
+                    retry = HandleServiceNotRunningSituation();
                 }
                 else if (status.Result == 2)
                 {

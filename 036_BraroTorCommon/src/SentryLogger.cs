@@ -31,7 +31,7 @@ namespace BraroTor.Common
         /// <summary>
         /// Raised on the sending thread when a report could not be prepared or sent.
         /// </summary>
-        public event Action<Exception> OnSentryExceptionOccured;
+        public event Action<Exception> OnSentryExceptionOccurred;
 
         /// <summary>
         /// Reports every exception that reaches the top of a thread of this process. A second call
@@ -109,7 +109,7 @@ namespace BraroTor.Common
                 }
                 catch (Exception ex)
                 {
-                    var handler = OnSentryExceptionOccured;
+                    var handler = OnSentryExceptionOccurred;
                     if (handler != null) handler(ex);
                 }
             }

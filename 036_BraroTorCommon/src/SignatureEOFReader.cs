@@ -14,7 +14,7 @@ namespace BraroTor.Common
         /// True when the file is a signed PE file with text after its certificate table; data is
         /// that text without its zero padding, else null.
         /// </summary>
-        public static bool ReadEOFSiganatureData(string path, out string data)
+        public static bool ReadEOFSignatureData(string path, out string data)
         {
             data = null;
             byte[] file = File.ReadAllBytes(path);

@@ -45,7 +45,7 @@ namespace BraroTor.Client.Common.Tests
         {
             var serviceInterface = _fixture.NewServiceInterface();
             int renewed = 0;
-            serviceInterface.CondigurationRenewed += delegate { renewed++; };
+            serviceInterface.ConfigurationRenewed += delegate { renewed++; };
             GlobalInfo.Settings = new SettingsData
             {
                 AvoidDnsLeaks = true,

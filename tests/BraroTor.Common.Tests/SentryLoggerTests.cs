@@ -78,7 +78,7 @@ public class SentryLoggerTests : IDisposable
         _status = 500;
         var failures = new BlockingCollection<Exception>();
         Action<Exception> handler = failures.Add;
-        SentryLogger.Me.OnSentryExceptionOccured += handler;
+        SentryLogger.Me.OnSentryExceptionOccurred += handler;
         try
         {
             SentryLogger.Me.QueueException(new InvalidOperationException("no route"));
@@ -89,7 +89,7 @@ public class SentryLoggerTests : IDisposable
         }
         finally
         {
-            SentryLogger.Me.OnSentryExceptionOccured -= handler;
+            SentryLogger.Me.OnSentryExceptionOccurred -= handler;
         }
     }
 }

@@ -44,7 +44,7 @@ public class SignatureEOFReaderTests
         try
         {
             string data;
-            Assert.Equal(found, SignatureEOFReader.ReadEOFSiganatureData(path, out data));
+            Assert.Equal(found, SignatureEOFReader.ReadEOFSignatureData(path, out data));
             Assert.Equal(expected, data);
         }
         finally

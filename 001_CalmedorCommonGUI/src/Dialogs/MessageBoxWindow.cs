@@ -80,7 +80,7 @@ namespace Calmedor.Common.GUI.Dialogs
                     break;
             }
 
-            this.img.Source = MessageBoxWindow.ToImageSoure(icon);
+            this.img.Source = MessageBoxWindow.ToImageSource(icon);
             this.img.Visibility = Visibility.Visible;
         }
 
@@ -192,7 +192,7 @@ namespace Calmedor.Common.GUI.Dialogs
         /// <summary>
         /// Takes object but casts to Icon, so any other argument throws InvalidCastException.
         /// </summary>
-        internal static System.Windows.Media.ImageSource ToImageSoure(object icon)
+        internal static System.Windows.Media.ImageSource ToImageSource(object icon)
         {
             return Imaging.CreateBitmapSourceFromHIcon(((Icon)icon).Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }

@@ -13,7 +13,7 @@ namespace RallaZa
         /// Builds a new object on each access, so callers can change it freely; only exit regions
         /// are filled and EntryRegions stays null.
         /// </summary>
-        private static OnionFruitCountryInfo DefualtInfo => new OnionFruitCountryInfo()
+        private static OnionFruitCountryInfo DefaultInfo => new OnionFruitCountryInfo()
         {
             ExitRegions = new[]
             {

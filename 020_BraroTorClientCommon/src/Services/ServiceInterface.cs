@@ -40,7 +40,7 @@ namespace BraroTor.Client.Common.Services
         /// Raised each time a new configuration channel is made; the service may have restarted and
         /// lost what the client had set.
         /// </summary>
-        public event EventHandler CondigurationRenewed;
+        public event EventHandler ConfigurationRenewed;
 
         public Configuration Configuration { get; private set; }
 
@@ -77,7 +77,7 @@ namespace BraroTor.Client.Common.Services
         public void InitConfiguration()
         {
             Configuration = new Configuration(Open(new ChannelFactory<IConfiguration>(GetBinding(), GetAddress(typeof(IConfiguration)))));
-            var handler = CondigurationRenewed;
+            var handler = ConfigurationRenewed;
             if (handler != null) handler(this, EventArgs.Empty);
         }
 

@@ -16,7 +16,7 @@ namespace BraroTor.Helpers
     class CalmeDorRasHelper : RasHelper
     {
 
-        bool _IsNeworkBlockedWindowVisible = false;
+        bool _isNetworkBlockedWindowVisible = false;
 
 
         /// <summary>
@@ -27,9 +27,9 @@ namespace BraroTor.Helpers
         {
             // Invoke blocks until the dialog closes, so the flag stays set for the dialog's whole
             // lifetime and repeated events are dropped.
-            if (_IsNeworkBlockedWindowVisible) { return; }
+            if (_isNetworkBlockedWindowVisible) { return; }
 
-            _IsNeworkBlockedWindowVisible = true;
+            _isNetworkBlockedWindowVisible = true;
             Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     NetworkBlockedDlg dlg = new NetworkBlockedDlg();
@@ -55,7 +55,7 @@ namespace BraroTor.Helpers
 
                     // Cleared whether the user accepted or declined, so a later block can show the
                     // dialog again.
-                    _IsNeworkBlockedWindowVisible = false;
+                    _isNetworkBlockedWindowVisible = false;
 
                 }));
         }
@@ -125,7 +125,7 @@ namespace BraroTor.Helpers
                     GlobalLog.Instance.WriteToLog("Using fallback protocol " + protocol, LogLevel.Debug);
 
                     //connect with this protocol...
-                    if (protocol != VPNProtocol.PPTP || (MessageDlg.Quetion(XamlLocalization.Dynamic["WARN_PPTP_Fallback"], XamlLocalization.Dynamic["WARN_PPTP_FallbackTitle"] , null)))
+                    if (protocol != VPNProtocol.PPTP || (MessageDlg.Question(XamlLocalization.Dynamic["WARN_PPTP_Fallback"], XamlLocalization.Dynamic["WARN_PPTP_FallbackTitle"] , null)))
                     {
                         // Returning here skips the help prompt; the short delay lets this handler
                         // finish first.
@@ -141,7 +141,7 @@ namespace BraroTor.Helpers
             {
                 GlobalLog.Instance.WriteToLog(XamlLocalization.Dynamic["UI_RasHelper_TimeoutOtherProtocol"], LogLevel.Error);
 
-                if (MessageDlg.Quetion(XamlLocalization.Dynamic["UI_RasHelper_TimeoutShowHelp"], XamlLocalization.Dynamic["UI_RasHelper_TimeoutShowHelp_Title"], null))
+                if (MessageDlg.Question(XamlLocalization.Dynamic["UI_RasHelper_TimeoutShowHelp"], XamlLocalization.Dynamic["UI_RasHelper_TimeoutShowHelp_Title"], null))
                 {
                     // An empty SupportUrl skips opening the page.
                     if ( !string.IsNullOrEmpty(GlobalInfo.ProviderInstance.SupportUrl))

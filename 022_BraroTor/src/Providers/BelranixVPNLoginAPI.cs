@@ -376,7 +376,7 @@ namespace BraroTor.Providers
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                     if (LastUserInfo != null)
-                        HandleInvaildToken();
+                        HandleInvalidToken();
                 }
 
                 return null;
@@ -387,7 +387,7 @@ namespace BraroTor.Providers
                 return null;
             }
         }
-        void HandleInvaildToken()
+        void HandleInvalidToken()
         {
             MessageDlg.Warn(XamlLocalization.Dynamic["UI_API_InvalidToken"],
                 XamlLocalization.Dynamic["UI_API_InvalidTokenTitle"], null);

@@ -335,7 +335,7 @@ namespace BraroTor.Providers
                 GlobalLog.Instance.WriteToLog(ex.Message, LogLevel.Error);
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    if (LastUserInfo != null) HandleInvaildToken();
+                    if (LastUserInfo != null) HandleInvalidToken();
                 }
                 return null;
             }
@@ -346,7 +346,7 @@ namespace BraroTor.Providers
             }
         }
 
-        private void HandleInvaildToken()
+        private void HandleInvalidToken()
         {
             MessageDlg.Warn(XamlLocalization.Dynamic["UI_API_InvalidToken"], XamlLocalization.Dynamic["UI_API_InvalidTokenTitle"]);
         }

@@ -227,7 +227,7 @@ namespace BraroTor.Providers {
             catch (WebException we) {
                 GlobalLog.Instance.WriteToLog(we.Message, LogLevel.Error);
                 if (we.Status == WebExceptionStatus.ProtocolError) {
-                    if (LastUserInfo != null) HandleInvaildToken();
+                    if (LastUserInfo != null) HandleInvalidToken();
                 }
                 return null;
             }
@@ -237,7 +237,7 @@ namespace BraroTor.Providers {
             }
         }
 
-        private void HandleInvaildToken() {
+        private void HandleInvalidToken() {
             MessageDlg.Warn(XamlLocalization.Dynamic["UI_API_InvalidToken"], XamlLocalization.Dynamic["UI_API_InvalidTokenTitle"]);
         }
 

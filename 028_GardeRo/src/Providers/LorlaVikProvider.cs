@@ -596,7 +596,7 @@ namespace GardeRo.Providers
                 // authorization failures.
                 if (webException.Status == WebExceptionStatus.ProtocolError && handleInvalidToken)
                 {
-                    HandleInvaildToken();
+                    HandleInvalidToken();
                 }
 
                 // The error response is returned so callers can read its body.
@@ -615,7 +615,7 @@ namespace GardeRo.Providers
         /// <summary>
         /// Only the last three characters of the token are logged, or "xxx" when there is no token.
         /// </summary>
-        private void HandleInvaildToken()
+        private void HandleInvalidToken()
         {
             //check the token
             var lastTK = "xxx";

@@ -382,7 +382,7 @@ namespace GardeRo.ViewModel
         /// </summary>
         public Task RefreshTrafficFromAPI()
         {
-            Task refereshTask = new Task(() =>
+            Task refreshTask = new Task(() =>
             {
                 while (true)
                 {
@@ -410,8 +410,8 @@ namespace GardeRo.ViewModel
                         Thread.Sleep(1000);
                 }
             });
-            refereshTask.Start();
-            return refereshTask;
+            refreshTask.Start();
+            return refreshTask;
         }
 
         /// <summary>
