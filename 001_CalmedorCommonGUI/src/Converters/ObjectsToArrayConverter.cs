@@ -9,7 +9,7 @@ public class ObjectsToArrayConverter : IMultiValueConverter
     public object Convert(object[]? values, Type targetType, object? parameter, CultureInfo culture) {
         // The copy stops later changes to the binding's values array from reaching the result; a
         // null array throws.
-        return ((Array)values).Clone();
+        return values.Clone();
     }
 
     public object[] ConvertBack(

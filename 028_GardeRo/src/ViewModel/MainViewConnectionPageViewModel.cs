@@ -461,7 +461,7 @@ namespace GardeRo.ViewModel
             foreach (var server in ordered)
             {
                 
-                var extended = server.Value as LorlaVikPLoginAPI.VPNServerInfoExtended;
+                var extended = server.Value;
                 if (extended == null)
                     continue;
                 var temp = new API_NetworkInfo

@@ -58,7 +58,7 @@ namespace Vpn.Client.Services.Bandwidth
             BandwidthEvents.BandwidthNotification += HandleBandwidthNotification;
             UserService.UserTypeChanged += HandleUserTypeChanged;
             BandwidthResetWatcher.BandwidthReset += HandleBandwidthReset;
-            ((IServiceManagementEvents)ServiceManagement).UserTrafficChanged += HandleUserTrafficChanged;
+            ServiceManagement.UserTrafficChanged += HandleUserTrafficChanged;
 
             // Runs off the constructor thread so that creating the service never waits on the
             // query; until it finishes, readers see the persisted values.
@@ -140,7 +140,7 @@ namespace Vpn.Client.Services.Bandwidth
             BandwidthEvents.BandwidthNotification -= HandleBandwidthNotification;
             UserService.UserTypeChanged -= HandleUserTypeChanged;
             BandwidthResetWatcher.BandwidthReset -= HandleBandwidthReset;
-            ((IServiceManagementEvents) ServiceManagement).UserTrafficChanged -= HandleUserTrafficChanged;
+            ServiceManagement.UserTrafficChanged -= HandleUserTrafficChanged;
         }
 
         private void HandleUserTrafficChanged([NotNull] object sender, [NotNull] ValueEventArgs<UserTrafficStatistics[]> e)

@@ -86,7 +86,7 @@ namespace Vpn.Client.Services.PrivacyPolicyUpdate
 
                 // A quirk value takes priority over the experiment from the subscription
                 // configuration. When it is present, the configuration fetch is never awaited.
-                var info = ((QuirkContainer)Quirks.Instance).Get<PrivacyPolicyUpdateInfoRaw>(PrivacyPolicyUpdateExperimentKey);
+                var info = Quirks.Instance.Get<PrivacyPolicyUpdateInfoRaw>(PrivacyPolicyUpdateExperimentKey);
                 if (info.Value != null)
                 {
                     var enablePopup = Chrono.FromUnixTimeSeconds(info.Value.EnablePopupTimestamp);
