@@ -94,7 +94,7 @@ namespace Calmedor.Common {
         /// <param name="os">the OS to check against running OS</param>
         /// <returns>true if the running OS is the same or later than the one passed in as argument</returns>
         public static bool IsWindowsVersionOrGreater(KnownOS os) {
-            bool retVal = default(bool);
+            bool retVal;
             try {
                 // An enum value with no map entry throws KeyNotFoundException, which is rethrown
                 // below as ArgumentException.

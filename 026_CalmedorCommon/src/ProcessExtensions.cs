@@ -10,13 +10,10 @@ namespace Calmedor.Common {
 
         public static string GetMainModuleFileName(this Process p, int capacity = 1024)
         {
-			StringBuilder sb = default;
-			uint size = default;
-
-			sb = new StringBuilder(capacity);
+			StringBuilder sb = new StringBuilder(capacity);
 			// The size passed in is one more than the buffer capacity, and on success it is
 			// updated to the number of characters written.
-			size = (uint)(sb.Capacity + 1);
+			uint size = (uint)(sb.Capacity + 1);
 
 			// Returns null when the call fails, for example when the process has exited or access
 			// to its handle is denied; reading Handle itself may throw.

@@ -9,8 +9,7 @@ namespace Calmedor.Common
     {
         public static ProcessStartOutput Start(string fileName, string arguments, ILogger logger = null)
         {
-            ProcessStartInfo startInfo = default;
-            string errorOutput = default;
+            string errorOutput;
             ProcessStartOutput output = new ProcessStartOutput();
 
             if (fileName == null)
@@ -18,7 +17,7 @@ namespace Calmedor.Common
                 throw new ArgumentNullException("fileName");
             }
 
-            startInfo = new ProcessStartInfo(fileName, arguments);
+            ProcessStartInfo startInfo = new ProcessStartInfo(fileName, arguments);
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardError = true;

@@ -6,14 +6,12 @@ namespace Calmedor.Common
     {
         public static string ReplaceFirst(this string text, string search, string replace)
         {
-            int index = default;
-
             if (text == null)
                 throw new ArgumentNullException("cannot be null");
 
             // Ordinal matching avoids culture-specific rules. A null search throws here, and an
             // empty search matches at index 0, so replace is put in front.
-            index = text.IndexOf(search, StringComparison.Ordinal);
+            int index = text.IndexOf(search, StringComparison.Ordinal);
             if (index < 0)
                 return text;
 

@@ -12,7 +12,7 @@ namespace Calmedor.Common.GUI.Helpers
 				return false;
 			}
 
-			var rs = false;
+			bool rs;
 
 			// MailAddress also accepts display-name forms, so this is looser than a bare address
 			// check.

@@ -141,7 +141,7 @@ namespace BraroTor.Providers
         /// <returns></returns>
         private bool LoginInternal(string user, string pass)
         {
-            bool success = true;
+            bool success;
             LastUserInfo = null;
 
             this.Token="A sample token";

@@ -74,7 +74,7 @@ namespace BraroTor.Providers {
         }
 
         private bool LoginInternal(string user, string pass) {
-            bool result = true;
+            bool result;
             LastUserInfo = null;
 
             Token = "A sample token";

@@ -152,7 +152,7 @@ namespace BraroTor.Providers
         private bool LoginInternal(string user, string pass)
         {
 
-            bool hasError = true;
+            bool hasError;
             LastUserInfo = null;
 
             Token = "A sample token";

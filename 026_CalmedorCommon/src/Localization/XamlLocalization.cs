@@ -69,7 +69,7 @@ namespace Calmedor.Common.Localization
         static ResourceDictionary currentResource = null;
         private static void ApplyLanguage(string culture)
         {
-            ResourceDictionary newResource = null;
+            ResourceDictionary newResource;
 
             try
             {

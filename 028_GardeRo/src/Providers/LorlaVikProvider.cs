@@ -309,7 +309,7 @@ namespace GardeRo.Providers
             PrepareApiCall();
             var res = PerformRequest(API_ENDPOINT + "/logout",
                 new Dictionary<string, string>() { { "X-Authorization", Token } });
-            var s = GetResponseString(res);
+            GetResponseString(res);
             Token = null;
             GlobalInfo.Settings.PrivateData = null;
             GlobalInfo.Settings.Token = null;
