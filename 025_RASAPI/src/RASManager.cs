@@ -162,10 +162,10 @@ namespace RASAPI
         struct RASENTRYNAME
         {
             public int dwSize;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256 + 1)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = RAS_MaxEntryName + 1)]
             public string szEntryName;
             public int dwFlags;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260 + 1)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH + 1)]
             public string szPhonebook;
         }
 
