@@ -10,9 +10,9 @@ namespace Calmedor.Common.GUI.Helpers
         /// Null, non-string, empty or all-whitespace input counts as valid. Otherwise every
         /// non-blank line must parse, and one bad line fails the whole list.
         /// </summary>
-        public static bool Validate(object e)
+        public static bool Validate(object value)
         {
-            var s = e as string;
+            var s = value as string;
             if (string.IsNullOrWhiteSpace(s))
                 return true;
             // Splits only on Environment.NewLine ("\r\n" on Windows), so lines separated by a bare

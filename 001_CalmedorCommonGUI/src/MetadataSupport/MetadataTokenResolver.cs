@@ -48,19 +48,19 @@ namespace MetadataSupport
             return (MetadataTokenResolver)MetadataTokenResolver.instance;
         }
 
-        internal static Type GetTypeFromHandle(RuntimeTypeHandle e)
+        internal static Type GetTypeFromHandle(RuntimeTypeHandle handle)
         {
-            return Type.GetTypeFromHandle(e);
+            return Type.GetTypeFromHandle(handle);
         }
 
-        internal static object GetModules(object e)
+        internal static object GetModules(object assembly)
         {
-            return ((Assembly)e).GetModules();
+            return ((Assembly)assembly).GetModules();
         }
 
-        internal static ModuleHandle GetModuleHandle(object e)
+        internal static ModuleHandle GetModuleHandle(object module)
         {
-            return ((Module)e).ModuleHandle;
+            return ((Module)module).ModuleHandle;
         }
     }
 }
