@@ -132,8 +132,7 @@ namespace Foundation.ServiceDiscovery
 
         /// <summary>
         /// Here a bad section is not turned into a default. The ServiceDiscoveryException
-        /// is logged, and no ConfigurationChanged is
-        /// raised.
+        /// is logged, and no ConfigurationChanged is raised.
         /// </summary>
         private void HandleConfigurationChanged(object sender, ConfigurationChangedEventArgs e)
         {
