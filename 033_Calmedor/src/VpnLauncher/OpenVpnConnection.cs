@@ -125,7 +125,7 @@ namespace VpnLauncher
 			context.VpnProcess.ErrorDataReceived += new DataReceivedEventHandler(OnErrorDataReceived);
 			if (StopIfDisconnectRequested())
 			{
-				ReleaseUnstarted(context);
+				context.ReleaseProcessAndFiles();
 				return;
 			}
 			GetLogger().Debug(ResourceStrings.GetString(20758) + context.VpnProcess.StartInfo.FileName);
@@ -135,7 +135,7 @@ namespace VpnLauncher
 			}
 			catch
 			{
-				ReleaseUnstarted(context);
+				context.ReleaseProcessAndFiles();
 				throw;
 			}
 			vpnProcess = context.VpnProcess;
@@ -169,14 +169,6 @@ namespace VpnLauncher
 			}
 			StopVpnProcess();
 			return true;
-		}
-
-		private static void ReleaseUnstarted(ConnectionContext context)
-		{
-			context.VpnProcess.Dispose();
-			IOHelper.SafeDelete(context.ConfigPath);
-			IOHelper.SafeDelete(context.AuthFilePath);
-			IOHelper.SafeDelete(context.LogFilePath);
 		}
 
 		void StopVpnProcess()
@@ -347,14 +339,23 @@ namespace VpnLauncher
 				ConfigLines.Add(string.Concat(matcher.Prefix, ResourceStrings.GetString(9360), value).Trim());
 			}
 
-			internal void OnProcessExited(object sender, EventArgs e)
+			/// <summary>
+			/// Disposes the VPN process and deletes its temp files, the one with the plain-text
+			/// credentials included.
+			/// </summary>
+			internal void ReleaseProcessAndFiles()
 			{
-				VpnProcess.OutputDataReceived -= new DataReceivedEventHandler(Owner.OnOutputDataReceived);
-				VpnProcess.ErrorDataReceived -= new DataReceivedEventHandler(Owner.OnErrorDataReceived);
 				VpnProcess.Dispose();
 				IOHelper.SafeDelete(ConfigPath);
 				IOHelper.SafeDelete(AuthFilePath);
 				IOHelper.SafeDelete(LogFilePath);
+			}
+
+			internal void OnProcessExited(object sender, EventArgs e)
+			{
+				VpnProcess.OutputDataReceived -= new DataReceivedEventHandler(Owner.OnOutputDataReceived);
+				VpnProcess.ErrorDataReceived -= new DataReceivedEventHandler(Owner.OnErrorDataReceived);
+				ReleaseProcessAndFiles();
 				ManagementClient client = Owner.managementClient;
 				if (client != null)
 				{
