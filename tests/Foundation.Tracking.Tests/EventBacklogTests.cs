@@ -9,6 +9,7 @@ using Foundation.Common.Data;
 using Foundation.Common.Web;
 using Foundation.Tracking.Distribution;
 using Foundation.Tracking.Distribution.Channel;
+using Foundation.Tracking.Distribution.Events;
 using Foundation.Tracking.Distribution.Storage;
 using Xunit;
 
@@ -91,6 +92,32 @@ namespace Foundation.Tracking.Tests
             var second = backlog.Flush();
 
             Assert.Same(second, await Task.WhenAny(second, Task.Delay(TimeSpan.FromSeconds(5))));
+        }
+
+        /// <summary>
+        /// Serializes as the program does, after a pause.
+        /// </summary>
+        private sealed class SlowSerializer : IEventSerializer
+        {
+            public byte[] SerializeEvent(TrackMetadata metadata)
+            {
+                Thread.Sleep(300);
+                return new DefaultJsonEventSerializer().SerializeEvent(metadata);
+            }
+        }
+
+        [Fact]
+        public async Task A_flush_hands_on_the_events_written_before_it()
+        {
+            var storage = new MemoryStorage();
+            var backlog = new EventBacklog(Policy, new HttpChannel(new Uri("http://127.0.0.1:9/"), new ChannelParameters()),
+                ValueProvider.Create("client"), Valuable.Create(Bool.False), storage, new JsonLinesBatchAdapterFactory(), new SlowSerializer());
+
+            await backlog.Write(new TrackMetadata("app_start", new Dictionary<string, object>()));
+            await backlog.Flush();
+
+            // The send fails (nothing listens), so the event is stored for later.
+            Assert.Single(storage.Records);
         }
 
         private async Task<DefaultEventRecordSerializationStrategy> OpenStorage()

@@ -47,9 +47,12 @@ namespace Foundation.Tracking.Distribution {
         private readonly IEventSerializer _eventSerializer;
         private readonly Func<IReadOnlyCollection<EventRecord>, Task> _receiveAction;
 
-        private readonly BufferBlock<TrackMetadata> _eventsBufferBlock;
+        /// <summary>
+        /// Holds the events and, behind them, the flush markers.
+        /// </summary>
+        private readonly BufferBlock<object> _eventsBufferBlock;
 
-        private readonly TransformBlock<TrackMetadata, byte[]> _serializeEventsBlock;
+        private readonly TransformBlock<object, object> _serializeEventsBlock;
         private readonly BatchBlock<BatchItem> _batchEventsBlock;
         private readonly ActionBlock<BatchItem[]> _actionEventsBlock;
 
@@ -57,16 +60,20 @@ namespace Foundation.Tracking.Distribution {
             _eventSerializer = eventSerializer.NotNull("eventSerializer");
             _receiveAction = receiveAction.NotNull("receiveAction");
 
-            _eventsBufferBlock = new BufferBlock<TrackMetadata>();
-            _serializeEventsBlock = new TransformBlock<TrackMetadata, byte[]>(SerializeEvent, BlocksMaxDegreeOfParallelism);
+            _eventsBufferBlock = new BufferBlock<object>();
+            // A flush marker passes the serialize and record stages as it is.
+            _serializeEventsBlock = new TransformBlock<object, object>(item => item is TrackMetadata metadata ? SerializeEvent(metadata) : item, BlocksMaxDegreeOfParallelism);
             // Only the delivery block and the batch block are stored as fields; the record block
             // is reached through the links.
-            var convertToEventRecordBlock = new TransformBlock<byte[], EventRecordContainer>(TransformEvent, BlocksMaxDegreeOfParallelism);
+            var convertToEventRecordBlock = new TransformBlock<object, BatchItem>(item => item as BatchItem ?? TransformEvent((byte[])item), BlocksMaxDegreeOfParallelism);
             _batchEventsBlock = new BatchBlock<BatchItem>(batchSize);
             _actionEventsBlock = new ActionBlock<BatchItem[]>(ReceiveAction, ActionMaxDegreeOfParallelism);
 
             _eventsBufferBlock.LinkTo(_serializeEventsBlock, PropagateCompletionOption);
             _serializeEventsBlock.LinkTo(convertToEventRecordBlock, PropagateCompletionOption);
+            // The record block hands its items on in order, so when it offers a marker every event
+            // sent before the marker is in the batch block already.
+            convertToEventRecordBlock.LinkTo(new ActionBlock<BatchItem>(TriggerBatch), item => item is NotifyConsumedBatchItem);
             convertToEventRecordBlock.LinkTo(_batchEventsBlock, PropagateCompletionOption);
             _batchEventsBlock.LinkTo(_actionEventsBlock, PropagateCompletionOption);
         }
@@ -76,19 +83,28 @@ namespace Foundation.Tracking.Distribution {
         }
 
         /// <summary>
-        /// Posts a marker after the pending events, then forces a partial batch. The marker is
-        /// consumed in the finally block of the delivery that holds it, so the await ends when that
-        /// batch is handed over, even if the receive action throws.
+        /// Posts a marker after the pending events; once they reach the batch block the marker
+        /// follows them and forces a partial batch. The marker is consumed in the finally block of
+        /// the delivery that holds it, so the await ends when that batch is handed over, even if
+        /// the receive action throws.
         /// </summary>
         public async Task TriggerBatchAsync() {
             var flushObject = new NotifyConsumedBatchItem();
-            // If the batch block is already completed the post is refused and the call returns at
+            // If the pipeline is already completed the post is refused and the call returns at
             // once.
+            if (!DataflowBlock.Post(_eventsBufferBlock, flushObject)) {
+                return;
+            }
+            await flushObject.ConsumedTask.ConfigureAwait(false);
+        }
+
+        private void TriggerBatch(BatchItem flushObject) {
+            // A batch block completed meanwhile refuses the marker; its waiter is released at once.
             if (!DataflowBlock.Post(_batchEventsBlock, flushObject)) {
+                flushObject.Consumed();
                 return;
             }
             _batchEventsBlock.TriggerBatch();
-            await flushObject.ConsumedTask.ConfigureAwait(false);
         }
 
         public void Complete() {
