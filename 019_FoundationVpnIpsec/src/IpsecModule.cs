@@ -189,22 +189,22 @@ namespace Foundation.Vpn.Ipsec
             Check.NotNull(connectionAttemptInfo, nameof(connectionAttemptInfo));
             Check.NotNull(connectionLogConsumer, nameof(connectionLogConsumer));
 
-            EnsureRequiredServicesRunning();
-
             // Cast assumes the attempt info came from CreateConnectionAttemptAsync of this
             // protocol; any other type throws InvalidCastException.
             var configuration = (IpsecConnectionConfiguration)connectionAttemptInfo;
-            var entry = await EnsureDialEntry(configuration.Domain).ConfigureAwait(false);
-
-            // Refuses to dial while another tunnel is active, reporting it as the same status RAS
-            // error 817 maps to.
-            if (_networkInterfaceCatalog.HasActiveTunnelConnections())
-            {
-                throw new VpnAdapterException(NetworkAdapterStatus.AddressAlreadyExists);
-            }
 
             try
             {
+                EnsureRequiredServicesRunning();
+                var entry = await EnsureDialEntry(configuration.Domain).ConfigureAwait(false);
+
+                // Refuses to dial while another tunnel is active, reporting it as the same status RAS
+                // error 817 maps to.
+                if (_networkInterfaceCatalog.HasActiveTunnelConnections())
+                {
+                    throw new VpnAdapterException(NetworkAdapterStatus.AddressAlreadyExists);
+                }
+
                 IConnection connection;
                 ConnectionHandle connectionHandle;
 

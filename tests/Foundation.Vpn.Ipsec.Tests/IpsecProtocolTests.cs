@@ -50,6 +50,49 @@ namespace Foundation.Vpn.Ipsec.Tests
             }
         }
 
+        [Fact]
+        public async Task A_connect_that_fails_before_dialing_still_logs_its_fault_and_completes_the_log()
+        {
+            var source = new IpsecServerCatalogTests.DiscoverySource { Domains = "[\"a.example\"]" };
+            var protocol = new IpsecProtocol(new AuthorizationStrings(), new IpsecServerCatalog(source), new RasFactory(), new Interfaces { ActiveTunnel = true }, new Product());
+            var attempt = await protocol.CreateConnectionAttemptAsync(new VpnOptions { VirtualLocation = new VpnLocation("us") }, new ConnectionReportProperties(), new NetworkAdapter[0]);
+            var log = new ConnectionLog();
+
+            // Here the RAS services cannot be reached; on Windows another tunnel is up.
+            await Assert.ThrowsAnyAsync<Exception>(() => protocol.ConnectAsync(attempt, log, CancellationToken.None));
+
+            Assert.True(log.Completed);
+            Assert.Equal(1, Assert.Single(log.Entries).Fault);
+        }
+
+        private sealed class ConnectionLog : IVpnConnectionLogConsumer
+        {
+            public readonly List<VpnConnectionLogEntry> Entries = new List<VpnConnectionLogEntry>();
+            public bool Completed;
+
+            public void AddEntry(VpnConnectionLogEntry entry) => Entries.Add(entry);
+
+            public void Complete() => Completed = true;
+        }
+
+        /// <summary>
+        /// An empty phone book: adding an entry fails.
+        /// </summary>
+        private sealed class Entries : IEntryCatalog
+        {
+            public IEntry AddVpnEntry(string profileName, string deviceName, string serverAddress) => throw new VpnAdapterException(NetworkAdapterStatus.ActionFailed);
+
+            public bool TryGetEntry(string profileName, out IEntry entry)
+            {
+                entry = null;
+                return false;
+            }
+
+            public void RemoveEntry(string profileName)
+            {
+            }
+        }
+
         private sealed class RasFactory : IRasFactory
         {
             public FakeDialer Dialer { get; } = new FakeDialer();
@@ -60,7 +103,7 @@ namespace Foundation.Vpn.Ipsec.Tests
 
             public IConnectionCatalog CreateConnectionCatalog() => throw new NotSupportedException();
 
-            public IEntryCatalog CreateEntryCatalog() => null;
+            public IEntryCatalog CreateEntryCatalog() => new Entries();
         }
 
         private sealed class FakeDialer : IDialer
@@ -120,7 +163,9 @@ namespace Foundation.Vpn.Ipsec.Tests
                 return false;
             }
 
-            public bool HasActiveTunnelConnections() => false;
+            public bool ActiveTunnel;
+
+            public bool HasActiveTunnelConnections() => ActiveTunnel;
         }
 
         private sealed class Product : IProductInstance
