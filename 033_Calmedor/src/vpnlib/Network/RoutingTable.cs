@@ -76,9 +76,18 @@ namespace vpnlib.Network
 							try
 							{
 								object syncRoot2 = RoutingTable._syncRoot;
-								lock (syncRoot2)
+								// A tick never waits for the lock: BlockInternet and UnblockInternet
+								// hold it while they wait for the tick to leave, so it skips its turn.
+								if (Monitor.TryEnter(syncRoot2))
 								{
-									RoutingTable.DeleteDefaultRoutes(vpnAdapterIndex);
+									try
+									{
+										RoutingTable.DeleteDefaultRoutes(vpnAdapterIndex);
+									}
+									finally
+									{
+										Monitor.Exit(syncRoot2);
+									}
 								}
 							}
 							finally
@@ -183,7 +192,7 @@ namespace vpnlib.Network
 
 		/// <summary>
 		/// ip is set only when destinationHost had to be resolved; otherwise it stays null. The
-		/// first resolved address is used.
+		/// first resolved IPv4 address is used, as the test connection and the routes are IPv4.
 		/// </summary>
 		public static NetworkAdapter GetAdapterForTarget(string destinationHost, out string ip)
 		{
@@ -192,11 +201,11 @@ namespace vpnlib.Network
 			if (!IPAddress.TryParse(destinationHost, out address))
 			{
 				IPHostEntry hostEntry = Dns.GetHostEntry(destinationHost);
-				if (hostEntry.AddressList.Length == 0)
+				address = hostEntry.AddressList.FirstOrDefault(candidate => candidate.AddressFamily == AddressFamily.InterNetwork);
+				if (address == null)
 				{
 					throw new Exception("Could not Resolve target");
 				}
-				address = hostEntry.AddressList[0];
 				ip = address.ToString();
 			}
 			int[] array = new int[]
