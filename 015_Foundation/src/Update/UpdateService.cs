@@ -89,13 +89,24 @@ namespace Foundation.Update
         }
 
         /// <summary>
-        /// async void: an exception from CreateAsync here is not caught by this handler.
+        /// async void: an exception from CreateAsync is logged and reported here, and the updater
+        /// keeps its last configuration.
         /// </summary>
         private async void HandleUpdateAppConfigurationUpdated(object sender, ValueEventArgs<UpdateAppConfiguration> args)
         {
             Logger.Trace("Update app configuration updated.");
-            var config = await _configurationFactory.CreateAsync(args.Value)
+            UpdateConfig config;
+            try
+            {
+                config = await _configurationFactory.CreateAsync(args.Value)
                                                     .ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception, "{0}: Failed to create updater configuration.", nameof(HandleUpdateAppConfigurationUpdated));
+                ExceptionPolicy.ReportException(exception);
+                return;
+            }
 
             Logger.Trace("Update app configuration changed: {0}", config);
             StartUpdater(config);
