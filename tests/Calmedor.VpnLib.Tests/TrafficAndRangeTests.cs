@@ -48,14 +48,18 @@ namespace Calmedor.VpnLib.Tests
             var updates = new BlockingCollection<TrafficInfo>();
             var watcher = TrafficWatcher.Start(counter, new TrafficMonitorParams { Interval = 20, CurrentTrafficIn = 200 }, out Task task);
             watcher.TrafficUpdated += (sender, info) => updates.Add(info);
+            int stops = 0;
+            watcher.Stopped += (sender, e) => stops++;
 
             Assert.True(updates.TryTake(out TrafficInfo first, 5000));
             Assert.True(updates.TryTake(out TrafficInfo second, 5000));
+            Assert.Equal(0, stops);
             watcher.Dispose();
 
             Assert.Equal(new ulong[] { 500, 200, 700, 200 }, new[] { first.AddedTrafficSinceLastUpdateIn, first.AddedTrafficSinceLastUpdateOut, first.CurrentTrafficIn, first.CurrentTrafficOut });
             Assert.Equal(new ulong[] { 300, 200, 1000, 400 }, new[] { second.AddedTrafficSinceLastUpdateIn, second.AddedTrafficSinceLastUpdateOut, second.CurrentTrafficIn, second.CurrentTrafficOut });
             Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+            Assert.Equal(1, stops);
         }
 
         [Fact]

@@ -49,11 +49,6 @@ namespace TrafficMonitoring
 		{
 			TrafficWatcher.CancellationWaiter waiter = new TrafficWatcher.CancellationWaiter();
 			waiter.token = token;
-			EventHandler stopped = this.Stopped;
-			if (stopped != null)
-			{
-				stopped(this, EventArgs.Empty);
-			}
 			while (!waiter.token.IsCancellationRequested)
 			{
 				try
@@ -212,6 +207,12 @@ namespace TrafficMonitoring
 			internal void Run()
 			{
 				this.watcher.Monitor();
+				// Raised once, when monitoring has ended.
+				EventHandler stopped = this.watcher.Stopped;
+				if (stopped != null)
+				{
+					stopped(this.watcher, EventArgs.Empty);
+				}
 			}
 
 			internal void LogTaskFault(Task task)
