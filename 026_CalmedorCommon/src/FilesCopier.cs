@@ -66,6 +66,7 @@ namespace Calmedor.Common
 
             var temps = new List<string>(pendingCopy.Count);
             bool rolledBack = false;
+            bool restoreFailed = false;
             for (int index = 0; index < pendingCopy.Count; index++)
             {
                 var entry = pendingCopy[index];
@@ -122,22 +123,30 @@ namespace Calmedor.Common
                         IOHelper.SafeDelete(originalName);
                         File.Move(tempName, originalName);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        // The moved-aside original stays under its temp name.
+                        restoreFailed = true;
+                        logger.Error("Error while restoring " + tempName, ex);
                     }
                 }
             }
-            // Temp files are removed on both success and rollback; on rollback only those whose
-            // move back failed still exist.
-            foreach (var temp in temps)
+            // Temp files are removed on success; on rollback only those whose move back failed
+            // still exist, and they are kept.
+            if (!rolledBack)
             {
-                IOHelper.SafeDelete(temp);
+                foreach (var temp in temps)
+                {
+                    IOHelper.SafeDelete(temp);
+                }
             }
             // Rollback is reported only after restoring and cleanup, so callers see the exception
             // last.
             if (rolledBack)
             {
-                throw new FilesCopierException("Updating failed. All changes were rolled back.",
+                throw new FilesCopierException(restoreFailed
+                    ? "Updating failed. Not all changes could be rolled back."
+                    : "Updating failed. All changes were rolled back.",
                     FilesCopierFailure.Rollback);
             }
         }
