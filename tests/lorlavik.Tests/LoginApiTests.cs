@@ -83,6 +83,18 @@ namespace GardeRo.Tests
         }
 
         [Fact]
+        public void A_server_error_other_than_unauthorized_keeps_the_session()
+        {
+            GlobalInfo.Settings = new SettingsData { Token = "saved-token", Username = "anna" };
+
+            // No reply is set for /user, so the server answers 404.
+            Assert.Null(new LorlaVikPLoginAPI().User());
+
+            Assert.Equal("saved-token", GlobalInfo.Settings.Token);
+            Assert.Equal("anna", GlobalInfo.Settings.Username);
+        }
+
+        [Fact]
         public void Logout_ends_the_session_at_the_server_and_forgets_it()
         {
             GlobalInfo.Settings = new SettingsData { Token = "saved-token", Username = "anna", PrivateData = "secret" };

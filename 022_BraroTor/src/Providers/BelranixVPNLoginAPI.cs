@@ -370,10 +370,10 @@ namespace BraroTor.Providers
             }
             catch (WebException ex)
             {
-                // Failures become null after logging. An HTTP error status warns about the token
-                // only once user info exists.
+                // Failures become null after logging. An authorization failure (401) warns about
+                // the token only once user info exists.
                 GlobalLog.Instance.WriteToLog(ex.Message, LogLevel.Error);
-                if (ex.Status == WebExceptionStatus.ProtocolError)
+                if (ex.Status == WebExceptionStatus.ProtocolError && (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     if (LastUserInfo != null)
                         HandleInvalidToken();

@@ -348,7 +348,7 @@ namespace BraroTor.Providers
             catch (WebException ex)
             {
                 GlobalLog.Instance.WriteToLog(ex.Message, LogLevel.Error);
-                if (ex.Status == WebExceptionStatus.ProtocolError)
+                if (ex.Status == WebExceptionStatus.ProtocolError && (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     if (LastUserInfo != null) HandleInvalidToken();
                 }

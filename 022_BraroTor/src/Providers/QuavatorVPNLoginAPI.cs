@@ -226,7 +226,7 @@ namespace BraroTor.Providers {
             }
             catch (WebException we) {
                 GlobalLog.Instance.WriteToLog(we.Message, LogLevel.Error);
-                if (we.Status == WebExceptionStatus.ProtocolError) {
+                if (we.Status == WebExceptionStatus.ProtocolError && (we.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized) {
                     if (LastUserInfo != null) HandleInvalidToken();
                 }
                 return null;

@@ -377,10 +377,10 @@ namespace BraroTor.Providers
             }
             catch (WebException ex)
             {
-                // Every failure is logged and returned as null. An HTTP error status shows the
-                // invalid-token warning only once user info has been loaded.
+                // Every failure is logged and returned as null. An authorization failure (401)
+                // shows the invalid-token warning only once user info has been loaded.
                 GlobalLog.Instance.WriteToLog(ex.Message, LogLevel.Error);
-                if (ex.Status == WebExceptionStatus.ProtocolError)
+                if (ex.Status == WebExceptionStatus.ProtocolError && (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     if (LastUserInfo != null)
                         HandleInvalidToken();

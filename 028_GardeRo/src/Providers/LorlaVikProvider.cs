@@ -592,9 +592,9 @@ namespace GardeRo.Providers
 
             var resp = webException.Response;
                 
-                // ProtocolError covers any non-success status the server sent, not only
-                // authorization failures.
-                if (webException.Status == WebExceptionStatus.ProtocolError && handleInvalidToken)
+                // Only an authorization failure (401) means the token is invalid; any other error
+                // status leaves the session as it is.
+                if (webException.Status == WebExceptionStatus.ProtocolError && (resp as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized && handleInvalidToken)
                 {
                     HandleInvalidToken();
                 }
