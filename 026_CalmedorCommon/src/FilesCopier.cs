@@ -131,17 +131,16 @@ namespace Calmedor.Common
                     }
                 }
             }
-            // Temp files are removed on success; on rollback only those whose move back failed
-            // still exist, and they are kept.
-            if (!rolledBack)
+            else
             {
+                // Temp files are removed on success; on rollback only those whose move back failed
+                // still exist, and they are kept.
                 foreach (var temp in temps)
                 {
                     IOHelper.SafeDelete(temp);
                 }
             }
-            // Rollback is reported only after restoring and cleanup, so callers see the exception
-            // last.
+            // Rollback is reported only after restoring, so callers see the exception last.
             if (rolledBack)
             {
                 throw new FilesCopierException(restoreFailed
