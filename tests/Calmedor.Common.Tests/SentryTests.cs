@@ -115,7 +115,8 @@ namespace Calmedor.Common.Tests
                 SentryLogger.Instance.EnqueueException(new TimeoutException("slow"));
                 server.WaitForRequests(1);
 
-                Assert.Single(server.Requests);
+                // The flush timer's first tick may run late and retry a failed report once.
+                Assert.InRange(server.Requests.Count, 1, kept ? 2 : 1);
                 Assert.Equal(kept, Backups.Length == 1);
             }
         }
